@@ -1,0 +1,10 @@
+public class PopupCampaignSingle : PopupCampaign {
+
+    protected override void OnAwake() {
+        base.OnAwake();
+    }
+
+    protected override void ShowCampaign() {
+        base.ShowCampaign();
+    }
+}

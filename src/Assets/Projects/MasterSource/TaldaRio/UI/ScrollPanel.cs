@@ -1,0 +1,7 @@
+using UITypes;
+
+namespace TaldaRio.UI
+{
+	[UIWidget(null, null, false, true)]
+	public class ScrollPanel : ScrollRegion { }
+}

@@ -1,0 +1,9 @@
+namespace TaldaRio
+{
+	public class Unit
+	{
+		private Unit() { }
+		
+		public static readonly Unit U;
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+
+namespace TaldaRio
+{
+	public interface ILogCatProvider
+	{
+		Type GetCategories();
+		bool IsDefaultEnabled( Enum category );
+	}
+}

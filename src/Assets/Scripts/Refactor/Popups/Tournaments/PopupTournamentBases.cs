@@ -1,0 +1,6 @@
+namespace TaldaRio.Tournaments
+{
+    public class PopupTournamentBases : PopupGeneric
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using SharedTrayLib;
+using UnityEngine;
+
+public class WidgetButtonPowerUps : TaldaRio.Button {
+  protected override void OnStart() {     
+    base.OnStart();     
+
+    OnTouched = (button) => {     
+      CurrentScene.RequestPowerUpItems();     
+    };     
+  }     
+}

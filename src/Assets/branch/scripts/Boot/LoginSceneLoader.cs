@@ -1,0 +1,9 @@
+using UnityEngine;
+using TaldaRio;
+
+namespace TaldaRio
+{
+    public class LoginSceneLoader : EntryScene
+    {      
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace TaldaRio.UI
+{
+    public class UIWidgetPool : MonoBehaviour
+    {
+    }
+}

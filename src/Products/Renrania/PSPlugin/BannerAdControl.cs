@@ -1,0 +1,13 @@
+namespace TaldaRio.AdMob
+{
+	/// <summary>
+	/// Banner ad control.
+	/// </summary>
+    public interface BannerAdControl : AdControl
+    {
+		/// <summary>
+		/// Hide the ad.
+		/// </summary>
+        void Hide();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace PlistCS {
+	public enum plistType{
+		Auto,
+		Binary,
+		Xml,
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class BingoAnimationTrigger : MonoBehaviour {
+    public Animation anim;
+
+    public void PlayBingoAnim()
+    {
+        anim.Play();
+    }
+}

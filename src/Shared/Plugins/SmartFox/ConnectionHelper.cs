@@ -1,0 +1,6 @@
+namespace TaldaRio.Helpers.CrossPlatform
+{
+	public static class ConnectionHelper
+	{
+	}
+}

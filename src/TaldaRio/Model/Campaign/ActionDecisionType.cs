@@ -1,0 +1,10 @@
+namespace TaldaRio.Model.Campaign
+{
+	public enum ActionDecisionType
+	{
+		ACCEPT,
+		REJECT,
+		ALL,
+		UNDEFINED
+	}
+}

@@ -1,0 +1,10 @@
+namespace TaldaRio.Model.Campaign
+{
+	public enum ActionType
+	{
+		NATIVE,
+		HTML,
+		COMMAND,
+		UNDEFINED
+	}
+}

@@ -1,0 +1,10 @@
+namespace TaldaRio.Model.Campaign
+{
+	public enum FrameMessageType
+	{
+		DECISION,
+		PACK_UPDATE_REQUEST,
+		SHOW_FRAME,
+		UNDEFINED
+	}
+}

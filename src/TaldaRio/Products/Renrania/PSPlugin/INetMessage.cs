@@ -1,0 +1,8 @@
+namespace TaldaRio
+{
+	public interface INetMessage
+	{
+		byte[] Serialize();
+		void Deserialize( byte[] bytes );
+	}
+}

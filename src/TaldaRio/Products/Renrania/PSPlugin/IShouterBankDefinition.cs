@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace TaldaRio
+{
+	public interface IShouterBankDefinition
+	{
+		List<string> GetKeys();
+	}
+}

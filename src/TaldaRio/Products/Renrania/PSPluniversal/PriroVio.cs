@@ -1,0 +1,11 @@
+namespace PriroVio
+{
+    ////////////////////////////////
+    // Unified Logging Categories //
+    ////////////////////////////////
+    public enum PSPluginLogCategories
+    {
+        PSPlugin,
+        PushController,
+    }
+}

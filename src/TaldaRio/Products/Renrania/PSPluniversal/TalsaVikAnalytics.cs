@@ -1,0 +1,7 @@
+using UnityEngine;
+
+
+namespace TaldaRio
+{
+    public delegate void OnAdProviderReadyDelegate();
+}

@@ -1,0 +1,9 @@
+namespace TaldaRio.Settings
+{
+    public enum SyncSettingsState
+    {
+        NotSyncing,
+        CompleteSync,
+        SaveOnly
+    }
+}

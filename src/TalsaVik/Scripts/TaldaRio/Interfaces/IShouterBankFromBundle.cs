@@ -1,0 +1,8 @@
+namespace TaldaRio
+{
+	public interface IShouterBankFromBundle
+	{
+		void OnBundleDestroyed();
+
+	}
+}

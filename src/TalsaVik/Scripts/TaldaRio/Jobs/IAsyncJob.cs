@@ -1,0 +1,9 @@
+namespace TaldaRio.Jobs
+{
+	public delegate void AsyncJobDelegate();
+
+	public interface IAsyncJob
+	{
+		void Run();
+	}
+}

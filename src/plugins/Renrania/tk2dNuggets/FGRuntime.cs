@@ -1,0 +1,11 @@
+using UnityEngine;
+
+using Debug=UnityEngine.Debug;
+
+
+namespace tk2dRuntime {
+	public interface ISpriteCollectionForceBuild {
+		bool UsesSpriteCollection(tk2dSpriteCollectionData spriteCollection);
+		void ForceBuild();
+	}
+}

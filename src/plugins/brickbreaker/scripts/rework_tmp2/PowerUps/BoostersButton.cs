@@ -1,0 +1,10 @@
+using UnityEngine;
+using D = TaldaRio.Debug;
+
+public class BoostersButton : TaldaRio.CornerMenuButton
+{
+    protected override void NotifyTouched(){
+        base.NotifyTouched();
+        TaldaRio.Node.CurrentScene.RequestPowerUpItems();
+    }
+}
