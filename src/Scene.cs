@@ -1,26 +1,19 @@
 using FyberPlugin;
 using TaldaRio;
-using TaldaRio.Audio;
-using TaldaRio.Campaign;
-using TaldaRio.DialogDatasets;
-using TaldaRio.Economy;
 using TaldaRio.Events;
 using TaldaRio.Extensions;
-using TaldaRio.Facebook;
 using TaldaRio.FacebookSDK;
 using TaldaRio.Jobs;
 using TaldaRio.Model;
 using TaldaRio.Model.Friend;
-using TaldaRio.Quizz;
-using TaldaRio.Shouters;
 using TaldaRio.Tournaments;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using PriroVio;
 using Sfs2X.Core;
+using BaseEvent = Sfs2X.Core.BaseEvent;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
-using Stores;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -53,7 +46,7 @@ namespace TaldaRio
 		public int TopMenuBaseSortingLayer;
 
 		[HideInInspector]
-		public List<TaldaRio.Model.UserVariables> PlayerList = new List<TaldaRio.Model.UserVariables>();
+		public List<UserVariables> PlayerList = new List<UserVariables>();
 		[HideInInspector]
 		public List<TaldaRio.Node> ActiveNodes = new List<TaldaRio.Node>();
 
@@ -1178,7 +1171,7 @@ namespace TaldaRio
 					dictionary[utfStringArray.GetValue(i) as string] = (utfStringArray.GetValue(i + 1) as string);
 				}
 				float @float = obj.GetFloat("graphApiVersion", -1f);
-				FacebookController.PostOpenGraphStory(utfString, dictionary, new float?(@float));
+				FacebookController.PostOpenGraphStory(utfString, dictionary, @float);
 			}
 		}
 
@@ -1532,7 +1525,7 @@ namespace TaldaRio
 
 		public bool CheckFacebookLoginOrError(string localKey = "PopupSystem.FacebookLoginReminder", Action<bool> onAccept = null)
 		{
-			if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType != GameController.LoginType.Default)
+			if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook)
 			{
 				this.ClosePopup<PopupSystem>("FacebookLoginReminer");
 				this.OpenPopup<PopupSystem>(delegate(PopupSystem p)

@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using System;
 using UnityEngine;
 
@@ -44,8 +45,8 @@ namespace TaldaRio
 			if (this.impactFX != null)
 			{
 				this.impactFX.Stop(true);
-				this.impactFX.gameObject.SetSortingLayer(GetSortingLayer());
-				this.impactFX.gameObject.SetSortingOrder(GetSortingOrder() + 1);
+				this.impactFX.gameObject.SetSortingLayer(this.GetSortingLayer());
+				this.impactFX.gameObject.SetSortingOrder(this.GetSortingOrder() + 1);
 			}
 		}
 

@@ -108,9 +108,9 @@ public class BingoBallWidget : Node
             SplineStepper.Duration = stepDuration;
             if (SplineStepper.IsPaused)
             {
-                RunAction(new NodeActionScaleTo(stepDuration, 0.5f), null);
+                RunAction(new NodeActionScaleTo(stepDuration, 0.5f));
                 NodeActionRotateBy actionRotate = new NodeActionRotateBy(stepDuration, -360);
-                offsetLabel.GetComponent<Node>().RunAction(actionRotate, null);
+                offsetLabel.GetComponent<Node>().RunAction(actionRotate);
                 SplineStepper.Resume();
             }
             else

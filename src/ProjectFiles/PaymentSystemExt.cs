@@ -1,4 +1,3 @@
-using TaldaRio.Misc;
 
 namespace TaldaRio
 {

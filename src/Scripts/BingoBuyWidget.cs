@@ -2,11 +2,9 @@ using UnityEngine;
 using System.Collections;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TimeUtils = TaldaRio.TimeUtils;
 
 using System.Collections.Generic;
 using System.Linq;
-using Bingo;
 
 #if UNITY_EDITOR || DEVELOPMENT_BUILD
 using Sfs2X.Entities;
@@ -361,7 +359,7 @@ public class BingoBuyWidget : Node
 			int maxFreeCards = bingoRoomVariables.GetInt("maxFreeCards", 1);
 
 			GetChildLabel("LabelMaxCards")
-				.NullChain(l => { l.text = Singleton<Locales>.GetInstance().Get("BingoGameScene.MaxCardsAndFree",
+				.NullChain(l => { l.text = SingletonDefault<Locales>.GetInstance().Get("BingoGameScene.MaxCardsAndFree",
 					maxRoomCards, maxFreeCards); return l; });
 
 			this.autoBuyMaxCards = maxRoomCards;
@@ -457,7 +455,7 @@ public class BingoBuyWidget : Node
 		node.RunAction(new NodeActionMoveTo(0.8f, new Vector2(this.tabsArrow.transform.localPosition.x, newTab.transform.localPosition.y), false, null)
 		{
 			Interpolator = new Interpolator.ElasticOut(0.7f)
-		}, null);
+		});
 	}
 
 	protected override void OnActiveChanged(bool bEnable)
@@ -632,9 +630,9 @@ public class BingoBuyWidget : Node
 			tk2dTextMesh LabelGamesAutoBuy = this.GetChildLabel("GamesAutoBuyLabel");
 
 			LabelCardsAutoBuy.text =
-				Singleton<Locales>.GetInstance().Get("BingoGameScene.AutomaticPurchase4", cards);
+				SingletonDefault<Locales>.GetInstance().Get("BingoGameScene.AutomaticPurchase4", cards);
 			LabelGamesAutoBuy.text =
-				Singleton<Locales>.GetInstance().Get("BingoGameScene.AutomaticPurchase6", games);
+				SingletonDefault<Locales>.GetInstance().Get("BingoGameScene.AutomaticPurchase6", games);
 
 			Button ButtonCancel = this.GetChildButton("ButtonCancel");
 

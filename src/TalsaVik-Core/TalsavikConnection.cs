@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Sfs2X.Core;
 using UnityEngine;
 using TaldaRio.Connection;
-using TaldaRio.Util;
 using TaldaRio.Extensions;
 using Maintenance = TaldaRio.TalsavikConfiguration.Maintenance;
 using Sfs2X.Entities.Data;
@@ -190,7 +189,7 @@ namespace TaldaRio {
                         onSuccess(credentials);
                     }, statusError => {
                         var isPhone = PlayerPrefs.GetInt("savedIsPhone", 0);
-                        var accountKitLoginType = isPhone == 1 ? AccountKit.LoginType.EMAIL : AccountKit.LoginType.PHONE_NUMBER;
+                        var accountKitLoginType = isPhone == 1 ? AccountKit.LoginType.Email : AccountKit.LoginType.Phone;
                         var savedEmailOrPhone = PlayerPrefs.GetString("savedEmailOrPhone", null);
                         AccountKitAuthentication.Login(accountKitLoginType, savedEmailOrPhone, authCode => {
                                 PSLog.L(CONN_LOG_CATEGORY, true).Invoke(PSLog.Format(CONN_LOG_CATEGORY, "AccountKit login ok"));

@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using UnityEngine;
 using System.Linq;
 namespace TaldaRio
@@ -110,7 +111,7 @@ public class PopupWelcome : Popup
 
     private void DownloadBackground()
     {
-        DownloadImage(BackgroundFtpPath, GetChildGameObject("Background"), DownloadController.CacheType.ExpireTime, callback: (result, go) =>
+        DownloadImage(BackgroundFtpPath, GetChildGameObject("Background"), DownloadController.CacheType.ExpireTime, OnCompleted: (result, go) =>
         {
             Intro();
         });

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TaldaRio;
-using TaldaRio.UI.UIHelpers;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 
 public class WidgetToast : Widget

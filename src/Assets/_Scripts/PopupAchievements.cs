@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.Interpolator;
-using TaldaRio.PropertyAttributes;
-using TaldaRio.Stores;
+using static TaldaRio.Interpolator;
 using UnityEngine;
 
 public class PopupAchievements : Popup
@@ -217,7 +215,7 @@ public class PopupAchievements : Popup
 		var visibleNode = visibleBubble.GetOrAddComponent<Node>();
 		var invisibleNode = invisibleBubble.GetOrAddComponent<Node>();
 
-		if(!visibleBubble.IsActive())
+		if(!visibleBubble.IsActive)
 			visibleBubble.SetActive(true);
 
 		var scaleIn = new NodeActionScaleTo(0.2f, 0.0f) { Interpolator = new ElasticIn(1.0f) };

@@ -50,7 +50,7 @@ namespace TaldaRio.Tournaments
 		void RequestTournamentData()
 		{
 			tournamentDataRequested = true;
-			this.CurrentScene.RequestTournamentData();
+			CurrentScene.RequestTournamentData();
 		}
 
 		private void OpenTournamentPopup()

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 
 namespace TaldaRio

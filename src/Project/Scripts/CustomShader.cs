@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 [ExecuteInEditMode]
 public class CustomShader : MonoBehaviour, IUpdateHandler

@@ -1,5 +1,3 @@
-using TaldaRio.Misc;
-using TaldaRio.Types;
 using TaldaRio.Helpers;
 using TaldaRio.Events;
 
@@ -25,7 +23,7 @@ namespace TaldaRio.Settings
             }
             set
             {
-                instance.SetProperty(instance.GetPropertyName(s => s._isMusicEnabled), ref instance._isMusicEnabled, value);
+                instance.SetProperty(instance.GetPropertyName<AudioUserSettings, bool>(s => s._isMusicEnabled), ref instance._isMusicEnabled, value);
             }
         }
 
@@ -37,7 +35,7 @@ namespace TaldaRio.Settings
             }
             set
             {
-                instance.SetProperty(instance.GetPropertyName(s => s._isSfxEnabled), ref instance._isSfxEnabled, value);
+                instance.SetProperty(instance.GetPropertyName<AudioUserSettings, bool>(s => s._isSfxEnabled), ref instance._isSfxEnabled, value);
             }
         }
         #endregion

@@ -59,7 +59,7 @@ namespace TaldaRio
                     targetingInfo.Add("birthday", GameClient.Instance.Player.Birthday);
                 }
 
-                if (GameClient.Instance.Player.Gender != Player.eGender.UNSET)
+                if (GameClient.Instance.Player.Gender != Player.GenderType.Undefined)
                 {
                     targetingInfo.Add("gender", GameClient.Instance.Player.Gender);
                 }

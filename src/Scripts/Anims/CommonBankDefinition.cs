@@ -4,7 +4,6 @@ using UnityEngine;
 
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.Loading;
 
 namespace TaldaRio
 {

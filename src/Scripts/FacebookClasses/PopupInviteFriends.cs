@@ -1,5 +1,4 @@
 using TaldaRio;
-using TaldaRio.Animation;
 using TaldaRio.Extensions;
 using TaldaRio.FacebookSDK;
 using TaldaRio.FacebookSDK.MiniJSON;
@@ -7,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using GridLayout = TaldaRio.GridLayout;
 
 public class PopupInviteFriends : Popup
 {
@@ -102,12 +102,12 @@ public class PopupInviteFriends : Popup
         GetChildTransform("PanelFriends").gameObject.SetActive(false);
 
         // Load the facebook error message
-        GetChildLabel("LabelFacebook").text = Locales.Singleton.Get("PopupInviteFriends.LoadingFriends");
+        GetChildLabel("LabelFacebook").text = Locales.Instance.Get("PopupInviteFriends.LoadingFriends");
 
         // If we're logged in, we can proceed to FB invitable friends
         if (Node.CurrentScene.CheckFacebookLoginOrError("PopupSystem.FacebookLoginReminder", accept =>
         {
-            if (!accept) GetChildLabel("LabelFacebook").text = Locales.Singleton.Get("PopupInviteFriends.FailedToLoadFriends");
+            if (!accept) GetChildLabel("LabelFacebook").text = Locales.Instance.Get("PopupInviteFriends.FailedToLoadFriends");
             Closable = true;
         }))
         {
@@ -119,7 +119,7 @@ public class PopupInviteFriends : Popup
             Closable = false;
         }
 
-        if (GameController.Instance.Connection.CurrentLoginType != Node.LoginType.Facebook)
+        if (GameController.Instance.Connection.CurrentLoginType != TalsavikConnection.LoginType.Facebook)
         {
             GameObject friendsBoxInvite = GetChildGameObject("FriendsBox");
             if (friendsBoxInvite != null)
@@ -153,10 +153,10 @@ public class PopupInviteFriends : Popup
 
         AdjustTitleLable(true);
 
-        if (GameController.Instance.Connection.CurrentLoginType == Node.LoginType.Facebook)
+        if (GameController.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook)
         {
             // Load the facebook error message
-            GetChildLabel("LabelFacebook").text = Locales.Singleton.Get("PopupInviteFriends.LoadingFriends");
+            GetChildLabel("LabelFacebook").text = Locales.Instance.Get("PopupInviteFriends.LoadingFriends");
 
             // Request the facebook invitable friends
             GameController.GetInstance().FBController.ListInvitableFriends(delegate (Facebook.Unity.IGraphResult result)
@@ -166,7 +166,7 @@ public class PopupInviteFriends : Popup
 
                 if (dictionaryData == null)
                 {
-                    GetChildLabel("LabelFacebook").text = Locales.Singleton.Get("PopupInviteFriends.LoadingFriendsError");
+                    GetChildLabel("LabelFacebook").text = Locales.Instance.Get("PopupInviteFriends.LoadingFriendsError");
                     AdjustTitleLable(true);
                 }
                 // If we have invitable friends
@@ -192,12 +192,12 @@ public class PopupInviteFriends : Popup
                 // If there are no invitable friends, all friends are already in the game
                 else
                 {
-                    GetChildLabel("LabelFacebook").text = Locales.Singleton.Get("PopupInviteFriends.NoInvitableFriends");                
+                    GetChildLabel("LabelFacebook").text = Locales.Instance.Get("PopupInviteFriends.NoInvitableFriends");                
                 }
             },
             delegate ()
             {
-                GetChildLabel("LabelFacebook").text = Locales.Singleton.Get("PopupInviteFriends.FailedToLoadFriends");
+                GetChildLabel("LabelFacebook").text = Locales.Instance.Get("PopupInviteFriends.FailedToLoadFriends");
             });
 
             GetChildLabel("FriendsNum").text = gameClient.Player.Friends != null ? gameClient.Player.Friends.Count.ToString() : "0";
@@ -332,7 +332,7 @@ public class PopupInviteFriends : Popup
 
             currentBatch = friendsToInvite[i];
    
-            GameController.GetInstance().FBController.SendInvitation(Locales.Singleton.Get("Facebook.Invitation"), currentBatch.ToArray(), callback);
+            GameController.GetInstance().FBController.SendInvitation(Locales.Instance.Get("Facebook.Invitation"), currentBatch.ToArray(), callback);
             currentBatch.Clear();
         }
 

@@ -47,9 +47,9 @@ public class PopupLevelUp : Popup
 		{
             if (Node.CurrentScene.CheckFacebookLoginOrError("PopupSystem.FacebookShareReminder"))
             {
-                string gameName = Locales.Singleton.Get("game.presentationName");
-                string title = Locales.Singleton.Get("PopupLevelUp.ShareTitle", gameName, gameName);
-                string description = Locales.Singleton.Get("PopupLevelUp.ShareDescription");
+                string gameName = Locales.Instance.Get("game.presentationName");
+                string title = Locales.Instance.Get("PopupLevelUp.ShareTitle", gameName, gameName);
+                string description = Locales.Instance.Get("PopupLevelUp.ShareDescription");
 
                 FacebookController.PostFeed(title, description);
             }

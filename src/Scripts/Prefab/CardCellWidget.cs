@@ -150,7 +150,7 @@ public class CardCellWidget : MonoBehaviour {
 		IsMarked = marked;
 		Line.UpdateRemainingCells();
 		UpdateCell();
-		return GetFeedbackSound(soundToPlay, Line.RemainingCells == 0 ? BingoSFX.CellAudioSFX.Success : BingoSFX.CellAudioSFX.None);
+		return GetFeedbackSound(soundToPlay, Line.RemainingCells == 0 ? BingoSFX.CellAudioSFX.Line : BingoSFX.CellAudioSFX.None);
 	}
 
 	// Picks the sound with priority: the first one unless it is none.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using TaldaRio.Extensions;
-using TaldaRio.Serializers;
 using UnityEngine;
 
 // ReSharper disable RedundantTypeArgumentsOfMethod

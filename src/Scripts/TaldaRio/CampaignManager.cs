@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TalsaVik.Actors.Campaign;
-using TaldaRio.Controller.Campaign;
 using TaldaRio.Extensions;
 using TaldaRio.FacebookSDK;
 using TaldaRio.Model.Campaign;
-using TaldaRio.Serializers;
 using UnityEngine;
 
 namespace TaldaRio

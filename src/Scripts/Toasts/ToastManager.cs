@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
     using UnityEngine;
 
-    using TaldaRio.UI.UITypes;
+    using static TaldaRio.UI.UITypes;
 
     public class ToastManager : PersistentSingleton<ToastManager, ReuseGameObject>, IInputHandler
     {
@@ -150,7 +150,7 @@ using System.Collections.Generic;
 
             var sortingOrder = (position - positions.Length) * 10 - 50;
             toast.UpdateSortingOrder(sortingOrder);
-            toast.RunAction(action, null);
+            toast.RunAction(action);
         }
 
         private void MoveActivesOneDown()
@@ -184,7 +184,7 @@ using System.Collections.Generic;
                 inUseToast.UpdateSortingOrder(sortingOrder);
 
                 inUseToast.StopAllActions();
-                inUseToast.RunAction(action, null);
+                inUseToast.RunAction(action);
             }
         }
 
@@ -201,7 +201,7 @@ using System.Collections.Generic;
 
             toast.StopAllActions();
             seq.OnFinish(a => DismissActualToast());
-            toast.RunAction(seq, null);
+            toast.RunAction(seq);
         }
 
         private void DismissActualToast(WidgetToast _toast = null)

@@ -1,7 +1,7 @@
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Settings;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 
 public class PopupLobbyTutorial : Popup
@@ -132,7 +132,7 @@ public class PopupLobbyTutorial : Popup
 	public override void IntroTween()
 	{
 		NodeActionFadeIn fadeIn = new NodeActionFadeIn(0.5f, new TaldaRio.Interpolator.Fade());
-		RunAction(fadeIn, null);
+		RunAction(fadeIn);
 	}
 
 	public override void OutroTween()

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio {
     public class WidgetContainer : Node

@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using TaldaRio;
 using System.Collections;
 using System.Collections.Generic;

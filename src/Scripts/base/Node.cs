@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio
 {
@@ -807,19 +807,19 @@ namespace TaldaRio
 					yield break;
 				}
 
-				popup.Init (this, position, null, true, onPreDestroy, null);
+				popup.transform.localPosition = position; popup.OnPreDestroy += onPreDestroy; if ( !popup.DelayedPreInit () ) popup.PreInit ();
 
-				popup.PopupAnimation.OnPreOpen (p =>
+				popup.OnOpen += p =>
 				{
 					OnPopupVisibilityChanged?.Invoke (p, true);
 					popup.IntroTween ();
-				} ).OnPreClosed (p =>
+				}; popup.OnClosed += p =>
 				{
-					popup.OutroTween ();
-				} ).OnPostClosed (p =>
+					if ( p.isActiveAndEnabled ) popup.OutroTween ();
+				}; popup.OnPreDestroy += p =>
 				{
 					OnPopupVisibilityChanged?.Invoke (popup, false);
-				} );
+				};
 
 				onPopupLoaded?.Invoke (popup);
 			}

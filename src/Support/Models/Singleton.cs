@@ -1,15 +1,15 @@
 using System;
 
 using TaldaRio.Helpers.CrossPlatform;
-using TaldaRio.Types;
 using UnityEngine;
-using TaldaRio.Misc;
 using TaldaRio.Extensions;
 
 namespace TaldaRio
 {
     public abstract class SingletonFlag
     {
+        public interface IFeatureUpdate { }
+        public interface IFeatureLateUpdate { }
     }
 
     public class SingletonNoFeatures : SingletonFlag

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using TaldaRio.Helpers;
 using UnityEngine;
 using TaldaRio;
-using TaldaRio.Types;
-using TaldaRio.Misc;
 using TaldaRio.Extensions;
 
 namespace TaldaRio.Settings

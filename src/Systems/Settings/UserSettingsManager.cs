@@ -1,5 +1,3 @@
-using TaldaRio.Misc;
-using TaldaRio.Types;
 using TaldaRio.Events;
 
 namespace TaldaRio.Settings

@@ -1,5 +1,4 @@
 using TaldaRio;
-using TaldaRio.Misc;
 
 namespace TaldaRio.Settings
 {

@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using System;
 using System.Collections.Generic;
 

@@ -77,7 +77,7 @@ namespace TaldaRio.Analytics
 
                 started = true;
                 prevId = id;
-                DeviceIdentification.Instance.SetTalsaVikIdentifier("appsflyer", AppsFlyer.getAppsFlyerId(), ok =>
+                DeviceIdentification.DeviceIdentification.Instance.SetTalsaVikIdentifier("appsflyer", AppsFlyer.getAppsFlyerId(), ok =>
                 {
                     if (!ok)
                     {

@@ -3,8 +3,7 @@ using System;
 using System.Collections.Generic;
 
 using TaldaRio.Extensions;
-using TaldaRio.UI.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio {
     /**

@@ -26,7 +26,7 @@ namespace PriroVio
         }
 
 
-        public string GetString(string key, string defaultValue)
+        public string GetString(string key, string defaultValue = null)
         {
             try
             {
@@ -44,7 +44,7 @@ namespace PriroVio
             }
         }
 
-        public int GetInt(string key, int defaultValue)
+        public int GetInt(string key, int defaultValue = 0)
         {
             string result = GetString(key, defaultValue.ToString());
             try
@@ -64,7 +64,7 @@ namespace PriroVio
             }
         }
 
-        public long GetLong(string key, long defaultValue)
+        public long GetLong(string key, long defaultValue = 0)
         {
             string result = GetString(key, defaultValue.ToString());
             try
@@ -84,7 +84,7 @@ namespace PriroVio
             }
         }
 
-        public bool GetBool(string key, bool defaultValue)
+        public bool GetBool(string key, bool defaultValue = false)
         {
             string result = GetString(key, defaultValue.ToString());
             try
@@ -104,7 +104,7 @@ namespace PriroVio
             }
         }
 
-        public Hashtable GetHash(string key, Hashtable defaultValue)
+        public Hashtable GetHash(string key, Hashtable defaultValue = null)
         {
             return
                 MiniJsonExtensions.hashtableFromJson(GetString(key, defaultValue == null

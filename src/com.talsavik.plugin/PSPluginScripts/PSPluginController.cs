@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Jobs;
-using TaldaRio.UX;
 using XUPorterJSON;
 using Screen = UnityEngine.Screen;
 

@@ -1,10 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using TaldaRio.Configs;
-using TaldaRio.UI.Elements;
 using TaldaRio.Extensions;
-using TaldaRio.Overlays;
 using TaldaRio;
 
 namespace TaldaRio
@@ -26,7 +23,7 @@ namespace TaldaRio
             public bool AdminOnly = false;
 
             [System.NonSerialized, HideInInspector]
-            public Button CategoryButton;
+            public UnityEngine.UI.Button CategoryButton;
 
             public string GetDisplayTitle()
             {
@@ -60,9 +57,9 @@ namespace TaldaRio
 
         static AdminMenu instance;
 
-        private Button closeButton;
-        private Button hideButton;
-        private Button showButton;
+        private UnityEngine.UI.Button closeButton;
+        private UnityEngine.UI.Button hideButton;
+        private UnityEngine.UI.Button showButton;
 
         private ScrollRect categoryPanel;
         private RectTransform contentPanel;
@@ -94,13 +91,13 @@ namespace TaldaRio
 
             mainPanel = this.GetChild<RectTransform>("MainPanel");
 
-            closeButton = this.GetChild<Button>("CloseButton");
+            closeButton = this.GetChild<UnityEngine.UI.Button>("CloseButton");
             closeButton.onClick.AddListener(delegate() { Close(); });
 
-            hideButton = this.GetChild<Button>("HideButton");
+            hideButton = this.GetChild<UnityEngine.UI.Button>("HideButton");
             hideButton.onClick.AddListener(delegate() { Show(false); });
 
-            showButton = this.GetChild<Button>("ShowButton");
+            showButton = this.GetChild<UnityEngine.UI.Button>("ShowButton");
             showButton.onClick.AddListener(delegate() { Show(true); });
 
             categoryPanel = this.GetChild<ScrollRect>("CategoryPanel");
@@ -117,7 +114,7 @@ namespace TaldaRio
 
                 if (!category.AdminOnly || GameClient.Instance.IsPlayerAdmin())
                 {
-                    var categoryButton = Object.Instantiate(CategoryButtonPrefab).GetComponent<Button>();
+                    var categoryButton = Object.Instantiate(CategoryButtonPrefab).GetComponent<UnityEngine.UI.Button>();
                     categoryButton.transform.SetParent(categoryPanel.content, false);
                     categoryButton.GetComponentInChildren<Text>().text = category.GetDisplayTitle();
 

@@ -6,7 +6,6 @@ using Facebook.Unity;
 using TaldaRio;
 using TaldaRio.Extensions;
 using PriroVio;
-using PriroVio.AndroidUtils;
 using Sfs2X.Entities.Data;
 using UnityEngine;
 

@@ -84,7 +84,7 @@ public class PopupWebview : TaldaRio.Popup
     protected virtual void ConfigureWidgetWebview(Transform box, bool transparent)
     {
         widgetWebview = this.GetChildWidget<WidgetWebview>("WidgetWebview");
-        widgetWebview.Init(fullscreen: false, box: box, toggleableCloseButton: false);
+        widgetWebview.Init(forceFullScreen: false, box: box, openLinksInExternalBrowser: false);
         widgetWebview.Transparent = transparent;
         widgetWebview.BackButtonEnable = false;
         widgetWebview.ImmersiveMode = true;

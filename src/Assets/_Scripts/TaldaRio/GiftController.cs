@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using TaldaRio;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using PriroVio;
 using UnityEngine.UI;
 

@@ -66,7 +66,7 @@ namespace TaldaRio
                 {
                     dict.Add("birthYear", year.ToString());
                 }
-                if (sex != Player.GenderType.Unspecified)
+                if (sex != Player.GenderType.Undefined)
                 {
                     dict.Add("gender", sex == Player.GenderType.Female ? "FEMALE" : "MALE");
                 }

@@ -197,7 +197,7 @@ public class DailyGiftWidget : Widget
 
     void GetFacebookFriends()
     {
-        if (GameController.Instance.Connection.CurrentLoginType == GameController.LoginType.Facebook)
+        if (GameController.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook)
         {
             GameController.GetInstance().FBController.ListInvitableFriends(result =>
             {

@@ -41,7 +41,7 @@ public class WidgetToastLayout
 		if (buttonShare)
 		{
 			buttonShare.OnTouched = _ => {
-				if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == FacebookController.LoginType.AnonymousLogin)
+				if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType != TalsavikConnection.LoginType.Facebook)
 				{
 					FacebookController.PostFeedWithoutCustomPopup(achievement.Title, achievement.Description, null);
 				}

@@ -1,5 +1,5 @@
+using TaldaRio.Extensions;
 using System;
-using TaldaRio.Serialization;
 
 namespace TaldaRio {
 	[Serializable]

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.FacebookSDK;
-using TaldaRio.Interpolator;
+using static TaldaRio.Interpolator;
 using TaldaRio.Model.Quiz;
 using TaldaRio.Scripts.Popups;
 using Sfs2X.Core;
@@ -289,7 +289,7 @@ public class NewLobbyWidget : Node
 	{
 		if ((bool)buttonDailyGift)
 		{
-			if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == ServerConnection.LoginType.FACEBOOK)
+			if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook)
 			{
 				FacebookController fBController = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.FBController;
 				fBController.CheckScope("publish_actions", false, delegate(bool publish_res, List<string> publish_permissions)

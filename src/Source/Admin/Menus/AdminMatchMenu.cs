@@ -3,7 +3,6 @@ using UnityEngine;
 using TaldaRio;
 using TaldaRio.UI;
 using TaldaRio.Extensions;
-using TaldaRio.Overlays;
 
 namespace TaldaRio
 {

@@ -2,11 +2,9 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text;
 using TaldaRio;
-using TaldaRio.Configs;
 using TaldaRio.Extensions;
 using TaldaRio.UI;
 using System;
-using TaldaRio.Utilities;
 
 namespace TaldaRio
 {

@@ -33,7 +33,7 @@ public class NewTopMenu : Node
         for (int i = 0; i < Enumerable.Count(playerBoxes); i++)
         {
             WidgetSmallPlayerBox aBox = GetChildTransform("PlayerBox" + i).GetComponent<WidgetSmallPlayerBox>();
-            aBox.Init(PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.CurrentScene);
+            aBox.Init(PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.CurrentScene as GameScene);
 
             aBox.GetChildSprite("SpriteTurnFeedback").gameObject.SetActive(false);
 

@@ -1,6 +1,6 @@
 using TaldaRio.Events;
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio
 {
@@ -562,7 +562,7 @@ namespace TaldaRio
 
         private void RequestFacebookAppInfo()
         {
-            FBController.RequestFacebookAppInfo();
+            FBController.RequestFacebookAppInfo(null);
         }
 
         public void OnConnection()
@@ -944,7 +944,7 @@ namespace TaldaRio
 
         public class myReverserClass : IComparer  
         {
-            int IComparer.Compare( Object x, Object y )  
+            int IComparer.Compare( object x, object y )  
             {
                 Hashtable a = x as Hashtable;
                 Hashtable b = y as Hashtable;

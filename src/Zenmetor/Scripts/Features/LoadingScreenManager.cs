@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using TaldaRio.Data;
 using UnityEngine;
 using TaldaRio.Extensions;
-using TaldaRio.Extensions.System;
-using TaldaRio.Extensions.Unity;
 
 namespace TaldaRio
 {
@@ -82,7 +79,7 @@ namespace TaldaRio
         {
             if (LoadingTips == null || LoadingTips.Count == 0)
             {
-                LoadingTips = Locales.Instance.GetMatching(new TaldaRio.Data.Wildcard("LoadingScreen.Tips.*"));
+                LoadingTips = Locales.Instance.GetMatching(new TaldaRio.Wildcard("LoadingScreen.Tips.*"));
             }
 
         }
@@ -139,8 +136,8 @@ namespace TaldaRio
                 Showing = show;
                 if (animate)
                 {
-                    node.ShowNode(show, speed: 0.5f
-                        , onComplete: done, interpolator: show ? (Interpolator)new Interpolator.BackOut(1.70158f) : Interpolator.Exp10Out);
+                    node.ShowNode(show, duration: 0.5f
+                        , onFinished: done, interpolator: show ? (Interpolator)new Interpolator.BackOut(1.70158f) : Interpolator.Exp10Out);
 
                 }
                 else
@@ -202,7 +199,7 @@ namespace TaldaRio
         public void UpdateProgress(float progress)
         {
             progress = Mathf.Clamp01(progress);
-            LoadingProgress.SetProgress(progress, animate: false);
+            LoadingProgress.SetProgress(progress, false);
             LoadingProgressLabel.text = MiscExt.Percentage(progress, 0);
         }
     }

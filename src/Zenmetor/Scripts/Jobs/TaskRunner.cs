@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TaldaRio.Data;
-using TaldaRio.Extensions.System;
 using TaldaRio.Helpers.CrossPlatform;
 using UnityEngine;
 

@@ -245,7 +245,7 @@ public class MiniGameRanking : Node
         RunAction(new NodeActionMoveTo(0.3f, vector, false, null)
         {
             Interpolator = new Interpolator.Fade()
-        }, null);
+        });
         visible = !visible;
     }
 

@@ -8,7 +8,6 @@ using UnityEngine;
 using TalsaVik.Actors;
 using TalsaVik.Actors.Campaign;
 
-using TalsaVik.Context.Common;
 
 using TaldaRio;
 using TaldaRio.Model.Campaign;

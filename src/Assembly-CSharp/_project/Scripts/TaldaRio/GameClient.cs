@@ -14,16 +14,12 @@ using Sfs2X.Logging;
 using Sfs2X.Requests;
 
 using PriroVio;
-using TaldaRio.Topics;
 using TaldaRio.Tournaments;
-using TaldaRio.PersistentData;
 using TaldaRio.Settings;
-using TaldaRio.UI.UITypes;
-using TaldaRio.Iap;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Fyber;
 using TaldaRio.Extensions;
 using TaldaRio.Connection;
-using TaldaRio.Ads;
 
 namespace TaldaRio
 {
@@ -1137,7 +1133,7 @@ namespace TaldaRio
             return sfs;
         }
 
-        protected bool SendExtensionRequest(IRequest request)
+        public bool SendExtensionRequest(IRequest request)
         {            
             if ( PersistentSingleton<HTTPClient, ReuseGameObject>.Instance.IsConnected && IsConnected)
             {                
@@ -1611,7 +1607,7 @@ namespace TaldaRio
             loginParameters.PutUtfString("locale", Locales.GetInstance().LocaleCode);
             loginParameters.PutUtfString("environment", Credentials.Environment);
             loginParameters.PutUtfString("authType", Credentials.AuthType);
-            loginParameters.PutUtfString("idDevice", DeviceIdentification.GetInstance().GetTalsaVikDeviceId() );
+            loginParameters.PutUtfString("idDevice", DeviceIdentification.DeviceIdentification.GetInstance().GetTalsaVikDeviceId() );
 
             // Advertising ID
             string advertisingId = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.FindAdvertisingId();
@@ -2692,7 +2688,7 @@ namespace TaldaRio
             {
                 if (Client != null)
                 {
-                    Client.Send(new NetAdminServer.NetAdminMessage(Id, NetAdminServer.AdminServerMessageType.Response, new AdminCommandResponse(response, data).ToHash()));
+                    Client.Send(new NetAdminServer.NetAdminMessage(Id, NetAdminServer.AdminServerMessageType.Command_Response, new AdminCommandResponse(response, data).ToHash()));
                 }
 
                 UnityEngine.Debug.Log(String.Format("Admin Command finished: {0} response {1}", Type, response));

@@ -148,7 +148,7 @@ namespace TaldaRio {
 				IsPurchasingPopupOpen = true;
 				if (timeoutSeconds > 0f) {
 					StoreController.Instance.WaitForFramesAndExec(
-						10, _ => {
+						10, () => {
 							StoreController.Instance.WaitForSecondsAndExec(
 								timeoutSeconds, ClosePurchasingPopup);
 						});
@@ -372,7 +372,7 @@ namespace TaldaRio {
 		}
 
 		public PaymentReceipt AddPendingReceipts(Product product) {
-			PaymentReceipt receipt = new PaymentReceipt(product, GameClient.Instance.IdUser);
+			PaymentReceipt receipt = new PaymentReceipt(product, GameClient.Instance.IdUser, 0, null);
 			PSLog.L(CommonLogCategories.StoreReceipt).Invoke(PSLog.Format(CommonLogCategories.StoreReceipt, "Adding new receipt: [{0}] {1} ", receipt.Id, receipt.Receipt));
 			pendingReceiptsList.Add(receipt);
 			CreateTransactionTimeStamp(receipt.TransactionID);

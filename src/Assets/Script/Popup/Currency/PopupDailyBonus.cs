@@ -2,9 +2,7 @@ using System;
 using UnityEngine;
 using Sfs2X.Entities.Data;
 using TaldaRio;
-using TaldaRio.Download;
 using TaldaRio.Extensions;
-using TaldaRio.AB;
 using TaldaRio.FacebookSDK;
 
 public class PopupDailyBonus : Popup

@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Sfs2X.Entities.Data;
 using TaldaRio;
-using TaldaRio.AB;
-using TaldaRio.Interpolator;
+using static TaldaRio.Interpolator;
 
 public class PopupDailyGift : Popup
 {
@@ -63,7 +62,7 @@ public class PopupDailyGift : Popup
     {
         if (PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance)
         {
-            PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.RequestHaveRewardAction("social.dailyGift");
+            PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.RequestHaveRewardAction("social.dailyGift", 0);
         }
 
         base.Close();

@@ -1,6 +1,6 @@
 using UnityEngine;
 using TaldaRio;
-using TaldaRio.Interpolator;
+using static TaldaRio.Interpolator;
 
 public class PopupDoubleOrNothing : Popup
 {

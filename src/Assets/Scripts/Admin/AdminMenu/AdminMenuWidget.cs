@@ -1,9 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TaldaRio.UI;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Extensions;
-using TaldaRio.Overlays;
 
 namespace TaldaRio
 {

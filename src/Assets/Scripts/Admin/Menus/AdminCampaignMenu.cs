@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using TaldaRio;
-using TaldaRio.Servers;
 using TaldaRio.Extensions;
 using TaldaRio.UI;
 
@@ -14,7 +13,7 @@ namespace TaldaRio
         public const string MENU_PREFAB = "AdminMenu/Menus/AdminCampaignMenu";
 
         public Dropdown decisionPointDropdown;
-        public Button decisionPointButton;
+        public UnityEngine.UI.Button decisionPointButton;
 
         public AdminCampaignMenu() : base()
         {

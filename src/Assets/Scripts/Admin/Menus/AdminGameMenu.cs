@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
 using TaldaRio;
-using TaldaRio.Servers;
 using TaldaRio.Extensions;
 using TaldaRio.UI;
 
@@ -18,14 +17,14 @@ namespace TaldaRio
 
         public Dropdown environmentDropdown;
         public InputField environmentHost;
-        public Button environmentSaveButton;
-        public Button environmentResetButton;
+        public UnityEngine.UI.Button environmentSaveButton;
+        public UnityEngine.UI.Button environmentResetButton;
 
         const string THEME_PROP = "theme.override";
         public Dropdown themeDropdown;
         public InputField themeCustom;
-        public Button themeSaveButton;
-        public Button themeResetButton;
+        public UnityEngine.UI.Button themeSaveButton;
+        public UnityEngine.UI.Button themeResetButton;
 
         public AdminGameMenu() : base()
         {

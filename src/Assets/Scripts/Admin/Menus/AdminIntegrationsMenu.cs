@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using TaldaRio;
-using TaldaRio.Servers;
 using TaldaRio.Extensions;
 using TaldaRio.UI;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TaldaRio;
-using TaldaRio.Configs;
 using TaldaRio.UI;
 
 namespace TaldaRio

@@ -40,7 +40,7 @@ namespace TaldaRio.DeltaDNA
 
 		private void StartSdk()
 		{
-			bool enabled = GameController.GetGlobalFlag("tracking.deltadna.enabled", defaultVal: false);
+			bool enabled = GameController.GetGlobalFlag("tracking.deltadna.enabled", defaultValue: false);
 
 			if (!enabled)
 			{

@@ -46,11 +46,11 @@ namespace TaldaRio
 			if (inited)
 				return;
 			
-			ButtonLeft = GetChildButton("ButtonLeft").Map(b => b.OnTouched = _ => {
+			ButtonLeft = GetChildButton("ButtonLeft").Map<Button>(b => b.OnTouched = _ => {
 				TryUpdateValue(false);
 			});
 			
-			ButtonRight = GetChildButton("ButtonRight").Map(b => b.OnTouched = _ => {
+			ButtonRight = GetChildButton("ButtonRight").Map<Button>(b => b.OnTouched = _ => {
 				TryUpdateValue(true);
 			});
 

@@ -71,7 +71,7 @@ namespace TaldaRio.UI.Shaders
             }
             stencilValueParam.IntVal = (int)StencilValue;
 
-            shader.UpdateShader();
+            shader.UpdateShader(false);
         }
 
         public virtual void RefreshCustomParams()

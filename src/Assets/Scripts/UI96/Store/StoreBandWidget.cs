@@ -30,11 +30,11 @@ public class StoreBandWidget : WidgetContainer
                    
         if(pos == 1){
             GetChildSprite("SpriteBestValue").SetSprite("estrella_mejor-oferta");
-            GetChildLabel("LabelBestValue").text = Singleton<Locales>.GetInstance().Get("PopupStore.bestOffer");
+            GetChildLabel("LabelBestValue").text = SingletonDefault<Locales>.GetInstance().Get("PopupStore.bestOffer");
         }
         else if(pos == 3){
             GetChildSprite("SpriteBestValue").SetSprite("estrella_mas-vendido");
-            GetChildLabel("LabelBestValue").text = Singleton<Locales>.GetInstance().Get("PopupStore.topSeller");
+            GetChildLabel("LabelBestValue").text = SingletonDefault<Locales>.GetInstance().Get("PopupStore.topSeller");
         }else{
             GetChildSprite("SpriteBestValue").gameObject.SetActive(false);
         }
@@ -145,11 +145,11 @@ public class StoreBandWidget : WidgetContainer
             if (ShouldShowPaymentMethodOptionsBeforePurchase(paymentMethod, paymentMethods, country)) {
                 Cont.Run(Cont.MapCont(RequestBoaCompraProduct(country, pack), delegate(BoaCompraPayments.CurrencyPack boaCompraProduct) {
                     if (boaCompraProduct != null) {
-                        var title = Singleton<Locales>.Instance.Get("PopupPaymentMethod.ChoosePaymentMethod");
-                        var buy1 = Singleton<Locales>.Instance.GetDefault("PopupPaymentMethod.GooglePlay", "Google Play");
-                        var buy2 = Singleton<Locales>.Instance.GetDefault("PopupPaymentMethod.BoaCompra", "BoaCompra");
-                        var paymentMethodInfo = Singleton<Locales>.GetInstance().GetDefault("PopupPaymentMethod.GooglePlayInfo", string.Empty);
-                        var boacompraMoreInfo = Singleton<Locales>.GetInstance().GetDefault("PopupPaymentMethod.BoaCompraMoreInfo", string.Empty);
+                        var title = SingletonDefault<Locales>.Instance.Get("PopupPaymentMethod.ChoosePaymentMethod");
+                        var buy1 = SingletonDefault<Locales>.Instance.GetDefault("PopupPaymentMethod.GooglePlay", "Google Play");
+                        var buy2 = SingletonDefault<Locales>.Instance.GetDefault("PopupPaymentMethod.BoaCompra", "BoaCompra");
+                        var paymentMethodInfo = SingletonDefault<Locales>.GetInstance().GetDefault("PopupPaymentMethod.GooglePlayInfo", string.Empty);
+                        var boacompraMoreInfo = SingletonDefault<Locales>.GetInstance().GetDefault("PopupPaymentMethod.BoaCompraMoreInfo", string.Empty);
                         PopupPaymentMethod.Ask(
                             title, buy1, buy2, 
                             () => { PersistentSingleton<PlatformPayments, HideInHierarchy>.Instance.BeginPurchase(platformProduct, callback, null, null, true); },

@@ -156,7 +156,7 @@ public class RankingPlayerWidget : Node
     
     private void RequestInvite() {
         TaldaRio.GameController.GetInstance().FBController.SendInvitation(
-            Singleton<Locales>.GetInstance().Get("Facebook.Invitation"),
+            SingletonDefault<Locales>.GetInstance().Get("Facebook.Invitation"),
             new string[] {friend.PlatformId.ToString()},
             res => {}
         );

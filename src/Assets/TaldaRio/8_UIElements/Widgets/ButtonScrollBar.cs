@@ -47,7 +47,7 @@ namespace TaldaRio
 			{
 				if(Input.GetTouch(0).phase == TouchPhase.Moved )
 				{
-					UI.UITypes.InputData input = GenerateInputData();
+					UI.UITypes.InputData input = WidgetContainer.GenerateInputData();
 					ScrollTouchMoved(input);
 				}
 			}

@@ -11,8 +11,8 @@ namespace TaldaRio {
 
         private static NetActorClient client;
 
-        public Button connectButton;
-        public Button disconnectButton;
+        public UnityEngine.UI.Button connectButton;
+        public UnityEngine.UI.Button disconnectButton;
         public InputField ipInputField;
         public InputField portInputField;  
 

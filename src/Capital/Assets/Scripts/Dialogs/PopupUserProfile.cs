@@ -4,8 +4,7 @@ using System.Linq;
 using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.Interpolator;
-using SmartFoxClientAPI.Protocol.Util;
+using static TaldaRio.Interpolator;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using TaldaRio.UI.Behaviours;
@@ -145,7 +144,7 @@ using TaldaRio.Model.Friend;
 			Node bubbleShowingRoot = bubbleShowing.GetOrAddComponent<Node>();
 			Node bubbleHidingRoot = bubbleHiding.GetOrAddComponent<Node>();
 
-			if(!bubbleShowing.IsActive()) {
+			if(!bubbleShowing.IsActive) {
 				bubbleShowing.SetActive(true);
 			}
 
@@ -360,11 +359,11 @@ using TaldaRio.Model.Friend;
 				credits.text = string.Format("{0:#,###0}", gameClient.Player.UserVariables.Credits);
                 levelBarShader = levelBarShader ?? (!GetChildSprite("levelBarBar") ? null : GetChildSprite("levelBarBar").GetComponent<CustomShader>());
                 if (levelBarShader) { 
-                    levelBarShader.SetParam(new CustomShader.CustomParam("_Alpha", CustomShader.ParamType.Float, PersistentSingleton<GameClient>.Instance.Player.UserVariables.NextLevelPct / 100f));
+                    levelBarShader.SetParam(new CustomShader.CustomParam("_Alpha", CustomShader.ParamType.Float, PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.Player.UserVariables.NextLevelPct / 100f));
                     levelBarShader.Dirty = true; 
                 }
         		labelExpPercentage = GetChildLabel("levelUpPercentage");
-                labelExpPercentage.text = PersistentSingleton<GameClient>.Instance.Player.UserVariables.NextLevelPct + "%";
+                labelExpPercentage.text = PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.Player.UserVariables.NextLevelPct + "%";
 
 				if (changeNickForAll) {
 					Scene scene = GameController.GetCurrentScene ();
@@ -523,7 +522,7 @@ using TaldaRio.Model.Friend;
     	}
 
     	private bool IsFriend(long _id){
-			if (!PersistentSingleton<GameClient>.Instance.FeaturesFriends ()) {
+			if (!PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.FeaturesFriends ()) {
 				return false;
 			}
 			List<FriendExtract> friends = FriendListManager.Instance.FriendList.GetListData();
@@ -553,7 +552,7 @@ using TaldaRio.Model.Friend;
     	}
 
     	private bool HasSendedFriendRequest(long _id){
-			if (!PersistentSingleton<GameClient>.Instance.FeaturesFriends ()) {
+			if (!PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.FeaturesFriends ()) {
 				return false;
 			}
 			List<UserNotifcation> sentRequests = FriendListManager.Instance.SentRequestList.GetListData();
@@ -567,7 +566,7 @@ using TaldaRio.Model.Friend;
     	}
 
     	private bool HasBeenFriendRequested(long _id){
-			if (!PersistentSingleton<GameClient>.Instance.FeaturesFriends ()) {
+			if (!PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.FeaturesFriends ()) {
 				return false;
 			}
 			List<UserNotifcation> receivedRequests = FriendListManager.Instance.ReceivedRequestList.GetListData();
@@ -581,7 +580,7 @@ using TaldaRio.Model.Friend;
     	}
 
     	private bool IsBlocked(long _id){
-			if (!PersistentSingleton<GameClient>.Instance.FeaturesFriends ()) {
+			if (!PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.FeaturesFriends ()) {
 				return false;
 			}
 			List<UserNotifcation> blockedList = FriendListManager.Instance.BlockedList.GetListData();

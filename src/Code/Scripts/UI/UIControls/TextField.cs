@@ -106,11 +106,11 @@ namespace TaldaRio
                 
                 BlockInputMutex();
                 
-                AudioManager.GetInstance().PlaySound("btn-click");
+                AudioManager.GetInstance().PlaySound("btn-click", true);
 
                 Keyboard.Input(string.Empty, (type, s) => 
                 {
-                    if (type == Keyboard.KeyboardReturnType.Done)
+                    if (type == Keyboard.KeyboardReturnType.Submit)
                     {
                         UpdateText(s);
 

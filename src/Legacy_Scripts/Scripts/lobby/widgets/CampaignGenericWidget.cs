@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sfs2X.Entities.Data;
-using TaldaRio.DeviceSettings;
 using UnityEngine;
 using Facebook.Unity;
 using TaldaRio.FacebookSDK.MiniJSON;
@@ -98,7 +97,7 @@ public class CampaignGenericWidget : TaldaRio.Node {
 			if (lotteryPrice.Second == System.Math.Abs(amount)) {
 				gameClient.RequestLobbyAction(CHRISTMAS_REWARD_ACTION, cachedLlotteryTicket + 1);
 				Close();
-				ShowErrorMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupCampaign.ChristmasLottery.Confirmed", cachedLlotteryTicket));
+				ShowErrorMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupCampaign.ChristmasLottery.Confirmed", cachedLlotteryTicket), PopupError.FeedbackType.Success);
 			} else {
 				gameClient.RequestCurrencyPacks(lotteryPrice.First);
 			}
@@ -331,10 +330,10 @@ public class CampaignGenericWidget : TaldaRio.Node {
 									                                                          lotteryPrice.Second.ToStringLocale(),
 									                                                          lotteryPrice.First.ToStringLocale(lotteryPrice.Second == 1)),
 										res => {
-											if(res == PopupGeneric.ResultCode.Yes) {
+											if(res == PopupGeneric.ResultCode.Accept) {
 												RequestLotteryTicket(christmasSelector.Value);
 											}
-										}, showCancel: true);
+										}, hasCancel: true);
 								}
 							} else
 							{
@@ -351,7 +350,7 @@ public class CampaignGenericWidget : TaldaRio.Node {
     }
 
     private void GetFacebookFriends() {		
-		if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == PlatformNetworkInterface.LoginType.Facebook) {
+		if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook) {
 			GameController.GetInstance().FBController.ListInvitableFriends(result => {
 				Dictionary<string, object> data = string.IsNullOrEmpty(result.Error) && !string.IsNullOrEmpty(result.RawResult) ?
 					Json.Deserialize(result.RawResult) as Dictionary<string, object> : null;

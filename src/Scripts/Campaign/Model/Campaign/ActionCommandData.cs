@@ -1,5 +1,4 @@
 using TaldaRio.Extensions;
-using TaldaRio.Serializers;
 
 namespace TaldaRio.Model.Campaign
 {

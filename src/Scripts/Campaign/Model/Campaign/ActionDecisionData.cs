@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using TaldaRio.Extensions;
-using TaldaRio.Serializers;
 
 namespace TaldaRio.Model.Campaign
 {

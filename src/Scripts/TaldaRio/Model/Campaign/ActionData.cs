@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using TaldaRio.Extensions;
-using TaldaRio.Serializers;
 
 namespace TaldaRio.Model.Campaign
 {

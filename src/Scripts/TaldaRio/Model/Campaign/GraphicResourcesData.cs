@@ -1,7 +1,4 @@
-using TaldaRio.Controller.Campaign;
 using TaldaRio.Extensions;
-using TaldaRio.Model.Localization;
-using TaldaRio.Serializers;
 
 namespace TaldaRio.Model.Campaign
 {

@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using UnityEngine;
 using TaldaRio;
 

@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using UnityEngine;
 using TaldaRio;
 
@@ -61,7 +62,7 @@ namespace Assets.Scripts.Bingo.Widgets {
 
 		void InitAvatar(Avatar avatar, long talsavikId) {
 			
-			avatar.InitImage(talsavikId, 0.34f, 0.34f, sortingLayerName: "UI", sortingOrder: avatar.gameObject.GetSortingOrder() - 1);
+			avatar.InitImage(talsavikId, 0.34f, 0.34f, 0f, Vector3.zero, "UI", avatar.gameObject.GetSortingOrder() - 1);
 		}
 			
 	}

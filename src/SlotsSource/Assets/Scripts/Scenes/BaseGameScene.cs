@@ -190,7 +190,7 @@ namespace TaldaRio
 
         protected virtual void OnReceivedPalomasTips(long amount)
         {
-            AudioManager.Instance.PlaySound("launchTip");
+            AudioManager.Instance.PlaySound("launchTip", false);
             string msg = this.GetPalomasMessage();
             if(!string.IsNullOrEmpty(msg))
                 ToastManager.FireInfoToast(Locales.Instance.Get("PalomaTips.Title"), msg);

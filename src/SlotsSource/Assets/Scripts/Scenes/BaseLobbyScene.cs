@@ -156,7 +156,7 @@ namespace TaldaRio
             {
                 p.Init(Locales.GetInstance().Get("PopupGeneric.ChallengeReceiveTitle"),
                     Locales.GetInstance().Get("PopupGeneric.ChallengeReceiveDesc", inviter, players, coins),
-                    PopupGeneric.ButtonLayout.AcceptDenyButton);
+                    2);
                 p.buttonAccept.OnTouched = _ =>
                 {
                     var hostItem = GetHostItemFromParameters(parameters);

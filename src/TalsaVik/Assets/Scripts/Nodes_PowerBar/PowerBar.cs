@@ -65,7 +65,7 @@ namespace TaldaRio
                 buttonUnlockSuperPower.RunAction(new NodeActionParallel(
                                                      new NodeActionFollowSpline(1f, unlockerSpline),
                                                      new NodeActionRotateToQuat(1f, Quaternion.Euler(0, 0, 5f), false).SetPingPong()
-                                                 ).Repeat(), null);
+                                                 ).Repeat());
 
                 // Hide the power button until it is unlocked
 

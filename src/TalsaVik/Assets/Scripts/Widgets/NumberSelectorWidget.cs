@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using TaldaRio.Extensions;
-using UITypes = TaldaRio.UITypes;
+using UITypes = TaldaRio.UI.UITypes;
 
 namespace TaldaRio.UI.Widgets
 {
   using System;
   using UnityEngine;
+  using GridLayout = TaldaRio.GridLayout;
 
 
 	[UIWidget("UICoreLib", "Common")]	

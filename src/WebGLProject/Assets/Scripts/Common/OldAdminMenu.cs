@@ -13,37 +13,37 @@ namespace TaldaRio {
         public int SortingOrder = 1000;
 
         private Transform mainPanel;
-        private Button buttonHideShow;
+        private UnityEngine.UI.Button buttonHideShow;
         private Text labelHideShow;
-        private Button buttonClose;
+        private UnityEngine.UI.Button buttonClose;
 
-        private Button buttonButtonAdminServer;
+        private UnityEngine.UI.Button buttonButtonAdminServer;
         private Text labelAdminServer;
 
-        private Button buttonLogger;
+        private UnityEngine.UI.Button buttonLogger;
         private Text labelLogger;
 
-        private Button buttonSFSLog;
+        private UnityEngine.UI.Button buttonSFSLog;
         private Text labelSFSLog;
 
-        private Button buttonFSFDebug;
+        private UnityEngine.UI.Button buttonFSFDebug;
         private Text labeFSFDebug;
 
-        private Button buttonKillConnection;
+        private UnityEngine.UI.Button buttonKillConnection;
 
-        private Button buttonDebugFailPurchases;
+        private UnityEngine.UI.Button buttonDebugFailPurchases;
         private Text labelDebugFailPurchases;
 
-        private Button buttonDebugBreakSignature;
+        private UnityEngine.UI.Button buttonDebugBreakSignature;
         private Text labelDebugBreakSignature;
 
-        private Button buttonVerifyPurchases;
+        private UnityEngine.UI.Button buttonVerifyPurchases;
 
         private Text labelInfo;
 
-        private Button buttonProvidersStatus;
+        private UnityEngine.UI.Button buttonProvidersStatus;
 
-        private Button buttonShowAd;
+        private UnityEngine.UI.Button buttonShowAd;
         private InputField inputAdProvider;
 
         private bool showing = true;
@@ -57,43 +57,43 @@ namespace TaldaRio {
 
             mainPanel = node.GetChildTransform("MainPanel");
 
-            buttonHideShow = node.GetChildWidget<Button>("ButtonHideShow");
+            buttonHideShow = node.GetChildWidget<UnityEngine.UI.Button>("ButtonHideShow");
             buttonHideShow.onClick.AddListener(() => Toggle());
             buttonHideShow.GetComponent<RectTransform>().anchoredPosition = new Vector3(0, -300);
 
             labelHideShow = node.GetChildWidget<Text>("LabelHideShow");
-            buttonClose = node.GetChildWidget<Button>("ButtonClose");
+            buttonClose = node.GetChildWidget<UnityEngine.UI.Button>("ButtonClose");
             buttonClose.onClick.AddListener(() => Close());
 
-            buttonButtonAdminServer = node.GetChildWidget<Button>("ButtonAdminServer");
+            buttonButtonAdminServer = node.GetChildWidget<UnityEngine.UI.Button>("ButtonAdminServer");
             buttonButtonAdminServer.onClick.AddListener(() => ToggleAdminServer());
             labelAdminServer = node.GetChildWidget<Text>("LabelAdminServer");
 
-            buttonLogger = node.GetChildWidget<Button>("ButtonLogger");
+            buttonLogger = node.GetChildWidget<UnityEngine.UI.Button>("ButtonLogger");
             buttonLogger.onClick.AddListener(() => ToggleLogger());
             labelLogger = node.GetChildWidget<Text>("LabelLogger");
 
-            buttonSFSLog = node.GetChildWidget<Button>("ButtonSFSLog");
+            buttonSFSLog = node.GetChildWidget<UnityEngine.UI.Button>("ButtonSFSLog");
             buttonSFSLog.onClick.AddListener(() => ToggleSFSLog());
             labelSFSLog = node.GetChildWidget<Text>("LabelSFSLog");
 
-            buttonFSFDebug = node.GetChildWidget<Button>("ButtonFSFDebug");
+            buttonFSFDebug = node.GetChildWidget<UnityEngine.UI.Button>("ButtonFSFDebug");
             buttonFSFDebug.onClick.AddListener(() => ToggleSFSDebug());
             labeFSFDebug = node.GetChildWidget<Text>("LabeFSFDebug");
 
 
-            buttonKillConnection = node.GetChildWidget<Button>("ButtonKillConnection");
+            buttonKillConnection = node.GetChildWidget<UnityEngine.UI.Button>("ButtonKillConnection");
             buttonKillConnection.onClick.AddListener(() => KillConnection());
             
-            buttonDebugFailPurchases = node.GetChildWidget<Button>("ButtonDebugFailPurchases");
+            buttonDebugFailPurchases = node.GetChildWidget<UnityEngine.UI.Button>("ButtonDebugFailPurchases");
             buttonDebugFailPurchases.onClick.AddListener(() => ToggleFailPurchases());
             labelDebugFailPurchases = node.GetChildWidget<Text>("LabelDebugFailPurchases");
             
-            buttonDebugBreakSignature = node.GetChildWidget<Button>("ButtonDebugBreakSignature");
+            buttonDebugBreakSignature = node.GetChildWidget<UnityEngine.UI.Button>("ButtonDebugBreakSignature");
             buttonDebugBreakSignature.onClick.AddListener(() => ToggleBreakSignature());
             labelDebugBreakSignature = node.GetChildWidget<Text>("LabelDebugBreakSignature");
             
-            buttonVerifyPurchases = node.GetChildWidget<Button>("ButtonVerifyPurchases");
+            buttonVerifyPurchases = node.GetChildWidget<UnityEngine.UI.Button>("ButtonVerifyPurchases");
             buttonVerifyPurchases.onClick.AddListener(() => VerifyPurchases());
             
             OnButtonClick("ButtonShowAd", ShowAd);
@@ -105,7 +105,7 @@ namespace TaldaRio {
         }
 
         private void OnButtonClick(string buttonName, UnityEngine.Events.UnityAction action) {
-            var button = node.GetChildWidget<Button>(buttonName);
+            var button = node.GetChildWidget<UnityEngine.UI.Button>(buttonName);
             button.onClick.AddListener(action);
         }
         

@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,11 +82,11 @@ public class PopupConfiguration : Popup
 	void InitButtons()
 	{
 		GetChildButton("ButtonHelp").OnTouched = x => {
-			Utils.OpenInWebView(Locales.instance.Get("game.url_help"), false, true, true);
+			Utils.OpenInWebView(Locales.Instance.Get("game.url_help"), false, true, true);
 		};
 
 		GetChildButton("ButtonHowToPlay").OnTouched = x => {
-			Utils.OpenInWebView(Locales.instance.Get("game.url_howto"), false, true, true);
+			Utils.OpenInWebView(Locales.Instance.Get("game.url_howto"), false, true, true);
 
 		};
 
@@ -95,15 +96,15 @@ public class PopupConfiguration : Popup
 		};
 
 		CheckBox buttonMusic = GetChildWidget<CheckBox>("ButtonMusic");
-		buttonMusic.SetChecked(AudioManager.instance.IsMusicEnabled(), true);
+		buttonMusic.SetChecked(AudioManager.Instance.IsMusicEnabled(), true);
 		buttonMusic.OnTouched = delegate(Button x) {
-			AudioManager.instance.SetMusicEnabled(buttonMusic.IsChecked());
+			AudioManager.Instance.SetMusicEnabled(buttonMusic.IsChecked());
 		};
 
 		CheckBox buttonSound = GetChildWidget<CheckBox>("ButtonSound");
-		buttonSound.SetChecked(AudioManager.instance.IsSfxEnabled(), true);
+		buttonSound.SetChecked(AudioManager.Instance.IsSfxEnabled(), true);
 		buttonSound.OnTouched = delegate(Button x) {
-			AudioManager.instance.SetSfxEnabled(buttonSound.IsChecked());
+			AudioManager.Instance.SetSfxEnabled(buttonSound.IsChecked());
 		};
 
 		Button adminMenuButton = GetChildButton("ButtonAdminMenu");
@@ -129,9 +130,9 @@ public class PopupConfiguration : Popup
 			}
 			else
 			{
-				Traveler.instance.ShowLoadingPopup(()=>
+				Traveler.Instance.ShowLoadingPopup(()=>
 				{
-					GameController.instance.Connection.ForceDisconnect(DisconnectionFlag.GoToLogin | DisconnectionFlag.ClearToken);
+					GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.GoToLogin | DisconnectionFlag.ClearToken);
 				});
 			}
 		};
@@ -150,33 +151,33 @@ public class PopupConfiguration : Popup
 		CheckBox buttonNotifications = GetChildWidget<CheckBox>("ButtonNotifications");
 		if (buttonNotifications != null)
 		{
-			if (PSPluginController.instance.PushController.NotificationsAlwaysEnbaled)
+			if (PSPluginController.Instance.PushController.NotificationsAlwaysEnbaled)
 			{	// these games always have push notifications and therefore do not use checkbox
 				buttonNotifications.SetActive(false);
 			}
 			else
 			{	// other get notification checkbox button
-				buttonNotifications.SetChecked(PSPluginController.instance.PushController.NotificationsEnabled, true);
+				buttonNotifications.SetChecked(PSPluginController.Instance.PushController.NotificationsEnabled, true);
 				buttonNotifications.OnTouched = delegate (Button x) {
-					PSPluginController.instance.PushController.NotificationsEnabled = !PSPluginController.instance.PushController.NotificationsEnabled;
+					PSPluginController.Instance.PushController.NotificationsEnabled = !PSPluginController.Instance.PushController.NotificationsEnabled;
 				};
 			}
 		}
 
 		Button buttonFbMatch = GetChildButton("ButtonFbMatch");
 		buttonFbMatch.OnTouched += _ => {
-			GameController.instance.Connection.MatchFacebookAccount();
+			GameController.Instance.Connection.MatchFacebookAccount();
 			Close();
 		};
-		if (GameController.instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook)
+		if (GameController.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook)
 			buttonFbMatch.SetActive(false);
 
 		Button buttonGPlusMatch = GetChildButton("ButtonGPlusMatch");
 		buttonGPlusMatch.OnTouched += _ => {
-			GameController.instance.Connection.MatchGPlusAccount();
+			GameController.Instance.Connection.MatchGPlusAccount();
 			Close();
 		};
-		if (GameController.instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.GooglePlus)
+		if (GameController.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.GooglePlus)
 			buttonGPlusMatch.SetActive(false);
 
 	}
@@ -204,13 +205,13 @@ public class PopupConfiguration : Popup
 								if(hostItem.IsCurrentHost())
 								{
 									ShowErrorMessage(
-										Locales.instance.Get ("PopupConfiguration.MigrateSameServer", hostItem.Name),
+										Locales.Instance.Get ("PopupConfiguration.MigrateSameServer", hostItem.Name),
 										PopupError.FeedbackType.Neutral,
 										false);
 								}
 								else
 								{
-									GameController.instance.Connection.MigrateHost(hostItem, ok => Close());
+									GameController.Instance.Connection.MigrateHost(hostItem, ok => Close());
 								}
 							}
 						}

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using TaldaRio;
 using System.Collections.Generic;
-using Fresco;
 using TaldaRio.Extensions;
 
 public class PopupReportChat : Popup

@@ -1,8 +1,6 @@
 using UnityEngine;
 using TaldaRio;
-using Fresco;
 using TaldaRio.Extensions;
-using Logic;
 
 
 public class PopupRules : Popup

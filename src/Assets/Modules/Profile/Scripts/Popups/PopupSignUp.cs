@@ -5,8 +5,6 @@ using System;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
-using Logic;
-using Fresco;
 
 public class PopupSignUp : Popup
 {

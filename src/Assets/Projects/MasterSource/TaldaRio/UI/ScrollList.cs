@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using TaldaRio.Extensions;
 using UnityEngine;
-using UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio.UI
 {

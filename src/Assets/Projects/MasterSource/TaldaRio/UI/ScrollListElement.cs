@@ -1,6 +1,6 @@
 using TaldaRio.Extensions;
 using UnityEngine;
-using UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio.UI
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio.UI
 {

@@ -1,4 +1,4 @@
-using UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio.UI
 {

@@ -1,7 +1,7 @@
 using System;
 using TaldaRio.Extensions;
 using UnityEngine;
-using UITypes;
+using static TaldaRio.UI.UITypes;
 using Object = UnityEngine.Object;
 
 namespace TaldaRio.UI
@@ -536,7 +536,7 @@ namespace TaldaRio.UI
 		/// <returns>The offset</returns>
 		private Vector2 CalculateOffset(Vector2 delta)
 		{
-			if (Limit == ScrollLimitType.Free)
+			if (Limit == ScrollLimitType.Unrestricted)
 				return Vector2.zero;
 
 			Vector2 offset = Vector2.zero;

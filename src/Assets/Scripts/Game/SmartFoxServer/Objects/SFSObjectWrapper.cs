@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using TaldaRio.Extensions;
 using TaldaRio.Helpers.CrossPlatform;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using Sfs2X.Entities.Data;
 using UnityEngine;
 

@@ -199,7 +199,7 @@ namespace TaldaRio.Tournaments
         {
             OpenPopup<PopupTournamentBases>(delegate (PopupTournamentBases p)
             {
-                p.Init(Locales.Instance.Get("PopupTournamentInfo.Info"), tournament.Description);
+                p.Init(Locales.Instance.Get("PopupTournamentInfo.Info"), tournament.Description, 1);
             });
         }
 

@@ -57,7 +57,7 @@ namespace TalsaVik.Actors.Campaign
         {
             var currentAction = CurrentDecision.Action.Data;
 
-            if ((decisionType == ActionDecisionType.PRIMARY) || (decisionType == ActionDecisionType.ALL))
+            if ((decisionType == ActionDecisionType.ACCEPT) || (decisionType == ActionDecisionType.ALL))
             {
                 if (currentAction.ActionCommand != null)
                 {

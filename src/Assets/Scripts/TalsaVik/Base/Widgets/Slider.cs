@@ -1,6 +1,7 @@
+using TaldaRio.Extensions;
 using System;
 using UnityEngine;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio
 {

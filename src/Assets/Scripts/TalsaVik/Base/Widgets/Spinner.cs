@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 /* Spinner
  * - Spins at Time * Axis * (Angle/TimeStep) per seconds deltatimes

@@ -117,7 +117,7 @@ public class PopupFreeCoins : Popup
             GetChildButton("ButtonVideo").SetActive(false);
         }
         
-        GameClient.Instance.RequestHaveRewardAction("social.share");
+        GameClient.Instance.RequestHaveRewardAction("social.share", 0);
         
         GetChildWidget<GridLayout>("Buttons").Map(delegate(GridLayout b)
         {

@@ -77,7 +77,7 @@ public class PopupGameDuel : Popup
 
             NodeAction doClose = new NodeActionInvoke(Close);
 
-            NodeAction sound = new NodeActionPlaySound("game-duel");		
+            NodeAction sound = new NodeActionPlaySound("game-duel", false);		
 
             node.RunAction(new NodeActionSequence(delay, sound, setScale,
                                                     scaleToAction,

@@ -7,7 +7,6 @@ using TaldaRio.UI.Friends;
 using System.Linq;
 using TaldaRio.Model.Friend;
 using TaldaRio.Model.Match;
-using TaldaRio.Util.DynamicListData;
 using TaldaRio.Extensions;
 
 namespace TaldaRio
@@ -291,7 +290,7 @@ namespace TaldaRio
 
             Scene CurrentScene = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.CurrentScene;
 
-            CurrentScene.ShowErrorMessage(msg);
+            CurrentScene.ShowErrorMessage(msg, PopupError.FeedbackType.Error);
         }
 
         /// <summary>

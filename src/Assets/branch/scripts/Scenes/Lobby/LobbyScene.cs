@@ -1,10 +1,8 @@
 using UnityEngine;
 using TaldaRio.Extensions;
 using PriroVio;
-using com.projectParse.common;
 
 using TaldaRio;
-using TaldaRio.Cache;
 using TaldaRio.UI;
 using TaldaRio.Settings;
 

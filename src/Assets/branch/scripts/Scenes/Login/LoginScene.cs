@@ -106,7 +106,7 @@ namespace TaldaRio
         {
             this.ShowDialog("PopupError.GenericTitle", "PopupGeneric.Exit", (c) =>
             {
-                if (c == PopupGeneric.ResultCode.OK)
+                if (c == PopupGeneric.ResultCode.Accept)
                 {
                     Application.Quit();
                 }

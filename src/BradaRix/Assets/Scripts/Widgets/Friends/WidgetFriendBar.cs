@@ -72,8 +72,8 @@ namespace TaldaRio.UI.Friends
 				tk2dSprite sprite = GetChildSprite("DefaultAvatar");
 
 				float avatarSizeModifier= 0.66f;
-				avatar.InitImage(relationship.Friend.Id, sprite.scale.x * avatarSizeModifier, sprite.scale.y * avatarSizeModifier, offset: sprite.transform.localPosition,
-					sortingLayer: sprite.GetSortingLayer(), sortingLayerOffset: sprite.GetSortingOrder() + 1);
+				avatar.InitImage(relationship.Friend.Id, sprite.scale.x * avatarSizeModifier, sprite.scale.y * avatarSizeModifier, 0f, sprite.transform.localPosition,
+					sprite.GetSortingLayer(), sprite.GetSortingOrder() + 1);
 			}
 		}
 

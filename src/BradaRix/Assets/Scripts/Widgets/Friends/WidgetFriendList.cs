@@ -4,9 +4,8 @@ using TaldaRio.Model.Friend;
 using TaldaRio.Model.Match;
 using TaldaRio.Scripts.Popups;
 using TaldaRio.UI;
-using TaldaRio.UI.Scrolling;
 using UnityEngine;
-using Locales = TaldaRio.Singleton.Locales;
+using Locales = TaldaRio.Locales;
 
 namespace TaldaRio.UI.Friends
 {
@@ -104,7 +103,7 @@ namespace TaldaRio.UI.Friends
 		}
 
 		private bool CheckOutside(Vector2 pos) {
-			return !GetMaxBounds(new[] { "DimFade" }).Contains2D(pos) && !menuWidget.GetMaxBounds(new[] { "DimFade" }).Contains2D(pos);
+			return !this.GetMaxBounds(new[] { "DimFade" }).Contains2D(pos) && !menuWidget.GetMaxBounds(new[] { "DimFade" }).Contains2D(pos);
 		}
 
 		protected override List<UITypes.IInputHandler> GetInputWidgetList()

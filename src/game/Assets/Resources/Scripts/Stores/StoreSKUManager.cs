@@ -1,4 +1,5 @@
 namespace TaldaRio {
+	using TaldaRio.Extensions;
 	using System;
 	using System.Collections;
 	using UnityEngine;

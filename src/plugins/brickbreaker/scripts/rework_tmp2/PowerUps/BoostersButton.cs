@@ -1,5 +1,4 @@
 using UnityEngine;
-using D = TaldaRio.Debug;
 
 public class BoostersButton : TaldaRio.CornerMenuButton
 {

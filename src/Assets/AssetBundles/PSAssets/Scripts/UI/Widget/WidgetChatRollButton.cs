@@ -1,7 +1,6 @@
 using UnityEngine;
 using TaldaRio;
-using TaldaRio.UI.UITypes;
-using TaldaRio.UI.UIHelpers;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Extensions;
 
 public class WidgetChatRollButton : Button

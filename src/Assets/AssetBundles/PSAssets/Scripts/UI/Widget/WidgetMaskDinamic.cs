@@ -1,7 +1,6 @@
 using UnityEngine;
 using TaldaRio;
 using TaldaRio.UI;
-using TaldaRio.UI.UIHelpers;
 
 public class WidgetMaskDinamic : Node
 { 

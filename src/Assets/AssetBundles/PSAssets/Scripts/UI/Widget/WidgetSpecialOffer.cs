@@ -1,8 +1,8 @@
 using TaldaRio;
 using TaldaRio.Events;
 using TaldaRio.Extensions;
-using TaldaRio.PlatformPayments;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.PlatformPayments;
+using static TaldaRio.UI.UITypes;
 using Sfs2X.Entities.Data;
 using TaldaRio.DeltaDNA;
 

@@ -251,7 +251,7 @@ public class PopupWaitingUsers : TaldaRio.Popup
 			}
 			else
 			{
-				p.Init(TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>.GetInstance().Get("PopupGeneric.BeginGameResponseTitle"), TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>.GetInstance().Get("PopupGeneric.BeginGameResponseDesc"), PopupGeneric.PopupGenericType.TwoOptions);
+				p.Init(TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>.GetInstance().Get("PopupGeneric.BeginGameResponseTitle"), TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>.GetInstance().Get("PopupGeneric.BeginGameResponseDesc"), 2);
 				p.buttonAccept.OnTouched = delegate
 				{
 					ShowBeginGameRequestPopup();

@@ -3,7 +3,6 @@ using Sfs2X.Entities.Data;
 using UnityEngine;
 using TaldaRio;
 using Fortumo;
-using Fresco;
 
 [AddComponentMenu("PopupMenu/Store"), ExecuteInEditMode]
 public class PopupStore : Popup
@@ -40,8 +39,8 @@ public class PopupStore : Popup
         {
             buttonTrialPay.OnTouched += _ =>
             {
-                AdController.Instance.Find<TrialPayProvider>().ShowAd("coins", value: null,
-                    onCompleteCallback: (bool ok) =>
+                AdController.Instance.Find<TrialPayProvider>().ShowAd("coins", false, null,
+                    (bool ok) =>
                     {
                         if (!ok)
                         {
@@ -175,11 +174,11 @@ public class PopupStore : Popup
 
     protected void CampaignsLogic()
     {
-        CampaignManager.KnockDecisionPoint(storeType == 0 ? CampaignManager.DecisionPoint.STORE_OPEN : CampaignManager.DecisionPoint.CREDITS_STORE_OPEN);
+        CampaignManager.KnockDecisionPoint(storeType == 0 ? CampaignManager.DecisionPoint.OPEN_COINS_STORE : CampaignManager.DecisionPoint.OPEN_CREDITS_STORE);
 
         OnClosed += _ => 
             {
-                CampaignManager.KnockDecisionPoint(storeType == 0 ? CampaignManager.DecisionPoint.STORE_CLOSE : CampaignManager.DecisionPoint.CREDITS_STORE_CLOSE);
+                CampaignManager.KnockDecisionPoint(storeType == 0 ? CampaignManager.DecisionPoint.CLOSE_COINS_STORE : CampaignManager.DecisionPoint.CLOSE_CREDITS_STORE);
             };
     }
 

@@ -217,7 +217,7 @@ namespace PriroVio
         private void DeleteAll()
         {
             ShowDialog("Delete all messages", "Do you really want to delete all messages? This action can not be undone.", res => {
-                if (res == PopupGeneric.ResultCode.Ok)
+                if (res == PopupGeneric.ResultCode.Accept)
                 {
                     PersistentSingleton<PSPluginController, ShowInHierarchy>.Instance.InboxController.RemoveAllMessages();
                 }

@@ -3,7 +3,7 @@ using System;
 using TaldaRio.Extensions;
 using TaldaRio.UI;
 using TaldaRio.UI.Behaviours;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using System.Collections.Generic;
 
 //-------------------------------------------------------------------------

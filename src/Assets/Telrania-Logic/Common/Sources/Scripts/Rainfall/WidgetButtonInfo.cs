@@ -1,5 +1,4 @@
 using TaldaRio;
-using PopupUtilsLib;
 
 public class WidgetButtonInfo : Button
 {

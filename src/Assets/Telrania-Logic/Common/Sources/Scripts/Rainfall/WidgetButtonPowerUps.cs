@@ -1,4 +1,3 @@
-using SharedTrayLib;
 using UnityEngine;
 
 public class WidgetButtonPowerUps : TaldaRio.Button {

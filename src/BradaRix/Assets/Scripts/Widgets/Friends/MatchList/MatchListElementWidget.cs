@@ -5,7 +5,7 @@ using TaldaRio.Extensions;
 using TaldaRio.Model.Match;
 using TaldaRio.UI;
 using UnityEngine;
-using Locales = TaldaRio.Singleton.Locales;
+using Locales = TaldaRio.Locales;
 
 namespace TaldaRio.UI.Friends
 {
@@ -73,7 +73,7 @@ namespace TaldaRio.UI.Friends
 				Avatar avatar = avatars[i];
 				var userData = users[i].User;
 
-				avatar.InitImage(userData.Id, 0.362f, 0.362f, sortingLayer: avatar.GetSortingLayer(), sortingLayerOffset: avatar.GetSortingOrder() - 1);
+				avatar.InitImage(userData.Id, 0.362f, 0.362f, 0f, Vector3.zero, avatar.GetSortingLayer(), avatar.GetSortingOrder() - 1);
 				avatar.GetChildSprite("SpriteLaurel").SetActive(users[i].WonCoins > 0);
 				var label = avatar.GetChildLabel("LabelAvatarName");
 				if (label != null && label.IsActive()) {

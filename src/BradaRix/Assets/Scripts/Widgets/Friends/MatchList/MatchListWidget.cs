@@ -2,7 +2,7 @@ using TaldaRio.Extensions;
 using TaldaRio.Model.Match;
 using TaldaRio.UI;
 using UnityEngine;
-using Locales = TaldaRio.Singleton.Locales;
+using Locales = TaldaRio.Locales;
 
 namespace TaldaRio.UI.Friends
 {

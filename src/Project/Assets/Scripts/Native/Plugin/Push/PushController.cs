@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using TaldaRio.Extensions;
 using XUPorterJSON;
 using TaldaRio;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace PriroVio
 {

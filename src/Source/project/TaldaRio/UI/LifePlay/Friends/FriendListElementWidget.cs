@@ -1,6 +1,5 @@
 using UnityEngine;
 using FyberPlugin;
-using UnityExtensions;
 using System;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Friend;

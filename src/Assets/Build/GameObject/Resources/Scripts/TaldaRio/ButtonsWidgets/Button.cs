@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using TaldaRio.Extensions;
-using TaldaRio.UI.Message;
 
 namespace TaldaRio
 {
@@ -502,7 +501,7 @@ namespace TaldaRio
 			}
 			else
 			{
-				AudioManager.Instance.PlaySound(ClickSoundPath);
+				AudioManager.Instance.PlaySound(ClickSoundPath, true);
 			}
 		}
 
@@ -662,7 +661,7 @@ namespace TaldaRio
 			}
 			else
 			{
-				SetPrice(CurrencyType.Coins, null);
+				SetPrice(CurrencyType.Coins, (long?)null);
 			}
 		}
 

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace TaldaRio.UI.Widgets
 {
     [RequireComponent(typeof(GridLayout))]
-    [UIWidget(autoInit: false)]
+    [UIWidget]
     public class LoadingBar : Widget
     {
         public tk2dTextMesh LabelLoadingTips { get; private set; }

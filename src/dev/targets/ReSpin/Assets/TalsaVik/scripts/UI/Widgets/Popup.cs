@@ -1,10 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Extensions;
 
-using PSLogCategories = CommonLogCategories;
+using PSLogCategories = TaldaRio.CommonLogCategories;
 
 namespace TaldaRio
 {
@@ -337,7 +337,7 @@ namespace TaldaRio
 		
 		protected virtual bool CheckOutside(Vector2 pos)
 		{
-			return ! GetMaxBounds("DimFade").Contains2D(pos);
+			return ! this.GetMaxBounds("DimFade").Contains2D(pos);
 		}
 		
 		protected virtual void AddDim()

@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using System.Collections.Generic;
 using UnityEngine;
 

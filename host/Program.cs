@@ -1,0 +1,125 @@
+// The host example: does Unity's part (runs the engine stand-in's frame loop on StartupScene) and reads typed commands.
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+
+public static class Program
+{
+	public static void Main(string[] args)
+	{
+		// Loading the game assembly lets the views find the game's components by name.
+		System.Reflection.Assembly.Load("Assembly-CSharp");
+		var scene = args.Length > 0 ? args[0] : "StartupScene";
+		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH, type PATH TEXT, back, quit");
+		EngineLoop.Start(scene);
+		Run(0.1f);
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0)
+				continue;
+			try
+			{
+				switch (parts[0])
+				{
+					case "wait": Run(float.Parse(parts[1], CultureInfo.InvariantCulture)); break;
+					case "tree": PrintTree(parts.Length > 1 ? parts[1] : null); break;
+					case "click": Click(parts[1]); break;
+					case "type": Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty); break;
+					case "back": Input.SimulateKey(KeyCode.Escape); Run(0.1f); break;
+					case "quit": EngineLoop.Quit(); return;
+					default: Console.WriteLine("host: unknown command " + parts[0]); break;
+				}
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine("host: " + ex.Message);
+			}
+		}
+		EngineLoop.Quit();
+	}
+
+	// Frames for that game time, paced at real time so that network answers arrive as they would on a device.
+	static void Run(float seconds)
+	{
+		for (var t = 0f; t < seconds; t += EngineLoop.FrameStep)
+		{
+			EngineLoop.Frame();
+			Thread.Sleep((int)(EngineLoop.FrameStep * 1000));
+		}
+	}
+
+	static GameObject Find(string path)
+	{
+		var names = path.Trim('/').Split('/');
+		foreach (var root in EngineLoop.RootObjects.Where(r => r && r.activeInHierarchy))
+		{
+			var found = root.name == names[0] ? (names.Length == 1 ? root.transform : root.transform.Find(string.Join("/", names.Skip(1)))) : null;
+			if (found != null && found.gameObject.activeInHierarchy)
+				return found.gameObject;
+		}
+		// Not from a root: the first active object whose path ends with PATH.
+		foreach (var root in EngineLoop.RootObjects.Where(r => r && r.activeInHierarchy))
+			foreach (var t in root.GetComponentsInChildren<Transform>())
+				if (PathOf(t).EndsWith("/" + path.Trim('/')) || t.name == path)
+					return t.gameObject;
+		throw new Exception("no active object at " + path);
+	}
+
+	static string PathOf(Transform t)
+	{
+		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+	}
+
+	static void PrintTree(string path)
+	{
+		var roots = path == null ? EngineLoop.RootObjects.Where(r => r && r.activeInHierarchy).ToList() : new[] { Find(path) }.ToList();
+		foreach (var root in roots)
+			Print(root.transform, 0);
+	}
+
+	static void Print(Transform t, int depth)
+	{
+		if (!t.gameObject.activeInHierarchy)
+			return;
+		var line = new string(' ', depth * 2) + t.name;
+		foreach (var c in t.GetComponents<Component>())
+		{
+			var type = c.GetType();
+			if (type.Name == "tk2dTextMesh" || type.FullName == "UnityEngine.UI.Text")
+				line += " \"" + type.GetProperty("text").GetValue(c) + "\"";
+			for (var b = type; b != null; b = b.BaseType)
+				if (b.FullName == "TaldaRio.Widget" || b.FullName == "TaldaRio.Button")
+				{
+					line += " [" + type.Name + "]";
+					break;
+				}
+		}
+		Console.WriteLine(line);
+		foreach (Transform child in t)
+			Print(child, depth + 1);
+	}
+
+	// A touch (down, then up) at the centre of the object's bounds, through Input, so the scene's own routing takes it.
+	static void Click(string path)
+	{
+		var go = Find(path);
+		var renderer = go.GetComponent<Renderer>();
+		var centre = renderer != null ? renderer.bounds.center : go.transform.position;
+		Vector2 screen = Camera.main.WorldToScreenPoint(centre);
+		Input.SimulateTouch(screen, TouchPhase.Began);
+		Input.SimulateTouch(screen, TouchPhase.Ended);
+		Run(0.2f);
+	}
+
+	// Text into the input field at PATH, as the device keyboard would: the field opens the keyboard, the text is typed and done.
+	static void Type(string path, string text)
+	{
+		Click(path);
+		TouchScreenKeyboard.SimulateInput(text);
+		Run(0.2f);
+	}
+}

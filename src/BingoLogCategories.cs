@@ -1,0 +1,5 @@
+// Log categories of the bingo game (PSLog).
+public enum BingoLogCategories
+{
+	Timer
+}

@@ -1,0 +1,57 @@
+using System;
+using TaldaRio;
+using TaldaRio.Extensions;
+
+namespace PriroVio
+{
+	// One inbox message row: title, text and an unread mark; touching the row views the message, "ButtonDelete" removes it.
+	public class WidgetMessageBar : Button
+	{
+		public Action<WidgetMessageBar> OnMessageViewed;
+
+		private InboxController.InboxMessage message;
+
+		public void SetMessage(InboxController.InboxMessage message)
+		{
+			if (this.message != null && this.message.MsgWidget == this)
+			{
+				this.message.MsgWidget = null;
+			}
+			this.message = message;
+			message.MsgWidget = this;
+
+			GetChildLabel("LabelTitle").Map(l => l.text = message.MessageData.GetTitle());
+			GetChildLabel("LabelMessage").Map(l => l.text = message.MessageData.GetMessage());
+			GetChildButton("ButtonDelete").Map(b =>
+			{
+				b.gameObject.SetActive(message.MessageData.CanBeDeleted());
+				b.OnTouched = _ => PSPluginController.Instance.InboxController.RemoveMessage(message.MessageData.GetId());
+			});
+			OnTouched = _ => View();
+			UpdateUnread();
+		}
+
+		public void UpdateUnread()
+		{
+			GetChildGameObject("SpriteUnread").Map(go => go.SetActive(message != null && message.Unread));
+		}
+
+		private void View()
+		{
+			message.ViewMessage();
+			if (OnMessageViewed != null)
+			{
+				OnMessageViewed(this);
+			}
+		}
+
+		protected override void OnDie()
+		{
+			if (message != null && message.MsgWidget == this)
+			{
+				message.MsgWidget = null;
+			}
+			base.OnDie();
+		}
+	}
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using Sfs2X.Core;
+using Sfs2X.Entities;
+using Sfs2X.Entities.Data;
+
+namespace TaldaRio
+{
+	// In-game scene of a multiplayer room: keeps the room's players, the absent mode and the final points.
+	public class GameScene : BaseGameScene
+	{
+		public bool FeaturesGameRanking = true;
+
+		public event Action<List<UserVariables>> OnPlayerListUpdated;
+
+		public bool ManualAbsentActive { get; set; }
+
+		public bool FeaturesAusentMode
+		{
+			get { return HasManualAbsent; }
+		}
+
+		// Game not started yet and seats left in the room.
+		public bool IsWaitingForUsers
+		{
+			get { return !gameStarted && maxPlayersGame > 0 && PlayerList.Count < maxPlayersGame; }
+		}
+
+		public int[] FinalPoints { get; protected set; }
+
+		public bool DuelPopupFinished { get; private set; }
+
+		protected override void RegisterServerCommands()
+		{
+			base.RegisterServerCommands();
+			SubscribeToServerEvent(SFSEvent.USER_ENTER_ROOM, c => RefreshPlayerList());
+			SubscribeToServerEvent(SFSEvent.USER_EXIT_ROOM, c => RefreshPlayerList());
+			SubscribeToServerExtension("game.manualAbsent", p => ManualAbsentActive = p.GetBool("manualAbsent"));
+			SubscribeToServerExtension("game.points", p => FinalPoints = p.GetIntArray("points"));
+		}
+
+		protected override void OnRoomJoin()
+		{
+			base.OnRoomJoin();
+			Room room = gameClient.GetLastJoinedRoom();
+			maxPlayersGame = room == null ? 0 : room.MaxUsers;
+			DuelPopupFinished = false;
+			RefreshPlayerList();
+		}
+
+		protected override void OnUserChangedVariable(Sfs2X.Entities.Variables.UserVariable var, string varName)
+		{
+			base.OnUserChangedVariable(var, varName);
+			RefreshPlayerList();
+		}
+
+		// Rebuilds PlayerList from the users of the joined game room, in user-id order.
+		public void RefreshPlayerList()
+		{
+			Room room = gameClient.GetLastJoinedRoom();
+			PlayerList.Clear();
+			if (room != null)
+			{
+				List<User> users = new List<User>(room.UserList);
+				users.Sort((a, b) => a.Id.CompareTo(b.Id));
+				foreach (User user in users)
+				{
+					SFSUser sfsUser = user as SFSUser;
+					if (sfsUser == null)
+						continue;
+					UserVariables vars = new UserVariables(user.Id);
+					List<string> names = new List<string>();
+					foreach (var v in user.GetVariables())
+						names.Add(v.Name);
+					vars.UpdateUser(sfsUser, names);
+					PlayerList.Add(vars);
+				}
+			}
+			numPlayersGame = PlayerList.Count;
+			if (OnPlayerListUpdated != null)
+				OnPlayerListUpdated(PlayerList);
+		}
+
+		// The versus intro has ended: the game goes on.
+		public virtual void OnDuelPopupFinished()
+		{
+			DuelPopupFinished = true;
+			gameStopped = false;
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace TaldaRio
+{
+	/// <summary>The game's animation manager (GameClient.GetAnimManager).</summary>
+	public interface IAnimationManager
+	{
+	}
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using static TaldaRio.UI.UITypes;
+
+namespace TaldaRio.Model.Friend
+{
+	public class FriendListProvider : ListDataProvider<FriendExtract>
+	{
+		public List<FriendExtract> GetListData()
+		{
+			return GetListData(null);
+		}
+
+		public bool RemoveWithId(long id)
+		{
+			return RemoveAll(f => f.Relationship != null && f.Relationship.Friend != null && f.Relationship.Friend.Id == id);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections;
+
+namespace TaldaRio
+{
+	[Serializable]
+	public class SerializableHashtable : Hashtable
+	{
+	}
+}

@@ -1,0 +1,269 @@
+// Stand-in for the game's SmartFox extension, lobby area: client ready (lobby join), ping, server time, ranges,
+// campaigns, daily bonus, reward actions and user variables.
+using System;
+using System.Linq;
+using Sfs2X.Entities.Data;
+
+namespace GameServer
+{
+	public class Lobby
+	{
+		readonly State state;
+		readonly SfsServer sfs;
+
+		public Lobby(State state, SfsServer sfs)
+		{
+			this.state = state;
+			this.sfs = sfs;
+			sfs.On("lobby.clientready", ClientReady);
+			sfs.On("lobby.ping", Ping);
+			sfs.On("lobby.timeserver", TimeServer);
+			sfs.On("lobby.listRanges", ListRanges);
+			sfs.On("campaign.list", CampaignList);
+			sfs.On("lobby.dailybonus", DailyBonus);
+			sfs.On("lobby.collectbonus", CollectBonus);
+			sfs.On("lobby.haveRewardAction", HaveRewardAction);
+			sfs.On("lobby.action", Action);
+			sfs.On("lobby.userVariables", UserVariables);
+		}
+
+		static long Millis(DateTime time)
+		{
+			return (long)(time - DateTime.UnixEpoch).TotalMilliseconds;
+		}
+
+		// The lobby's hosts ("s": [name, ip, port, id] each, read by GameClient.GetAvailableHosts): this server only.
+		public void SetHosts(int port)
+		{
+			var host = SFSArray.NewInstance();
+			host.AddUtfString("Room 1");
+			host.AddUtfString("127.0.0.1");
+			host.AddInt(port);
+			host.AddShort(1);
+			var hosts = SFSArray.NewInstance();
+			hosts.AddSFSArray(host);
+			state.Lobby.Vars.PutSFSArray("s", hosts);
+		}
+
+		// After the user variables: the client is put in the lobby room (TalsavikConnection waits for that room join).
+		void ClientReady(Session s, ISFSObject p, Room room)
+		{
+			sfs.Join(s, state.Lobby);
+		}
+
+		// lobby.pong: u users online, r game rooms, cg game rooms whose game has started.
+		void Ping(Session s, ISFSObject p, Room room)
+		{
+			var res = SFSObject.NewInstance();
+			res.PutInt("u", sfs.Sessions.Count);
+			res.PutInt("r", state.Rooms.Count(r => r.IsGame));
+			res.PutInt("cg", state.Rooms.Count(r => r.IsGame && !r.Vars.IsNull("$GS")));
+			sfs.Reply(s, "lobby.pong", res);
+		}
+
+		void TimeServer(Session s, ISFSObject p, Room room)
+		{
+			var res = SFSObject.NewInstance();
+			res.PutLong("t", Millis(DateTime.UtcNow));
+			sfs.Reply(s, "lobby.timeserver", res);
+		}
+
+		void ListRanges(Session s, ISFSObject p, Room room)
+		{
+			var loyalty = SFSArray.NewInstance();
+			foreach (LevelRange r in state.LoyaltyRanges)
+			{
+				var obj = SFSObject.NewInstance();
+				obj.PutUtfString("title", r.Title);
+				obj.PutUtfString("description", r.Title);
+				obj.PutInt("min", r.Min);
+				obj.PutInt("max", r.Max);
+				obj.PutDouble("multiplier.dailyBonus", r.DailyBonusMultiplier);
+				loyalty.AddSFSObject(obj);
+			}
+			var res = SFSObject.NewInstance();
+			res.PutSFSArray("loyalty", loyalty);
+			res.PutSFSArray("status", SFSArray.NewInstance());
+			sfs.Reply(s, "lobby.listRanges", res);
+		}
+
+		// c: the campaigns; a: their ad groups; pk: their packs (the stand-in keeps campaigns only).
+		void CampaignList(Session s, ISFSObject p, Room room)
+		{
+			var campaigns = SFSArray.NewInstance();
+			foreach (ISFSObject c in state.Campaigns)
+			{
+				campaigns.AddSFSObject(c);
+			}
+			var res = SFSObject.NewInstance();
+			res.PutSFSArray("c", campaigns);
+			res.PutSFSArray("a", SFSArray.NewInstance());
+			res.PutSFSArray("pk", SFSArray.NewInstance());
+			sfs.Reply(s, "campaign.list", res);
+		}
+
+		bool BonusAvailable(Account a, DateTime now)
+		{
+			return a.LastBonus == null || now >= a.LastBonus.Value + state.DailyPeriod;
+		}
+
+		// The day of the streak that is (or was, once collected) today's: the streak breaks after a missed day.
+		int BonusDay(Account a, DateTime now)
+		{
+			if (a.LastBonus == null || now >= a.LastBonus.Value + state.DailyPeriod + state.DailyPeriod)
+			{
+				return 1;
+			}
+			return BonusAvailable(a, now) ? a.BonusDay % state.DailyBonusCoins.Length + 1 : a.BonusDay;
+		}
+
+		long BonusCoins(Account a, int day)
+		{
+			int level = a.Level;
+			LevelRange range = state.LoyaltyRanges.FirstOrDefault(r => level >= r.Min && level <= r.Max);
+			return (long)(state.DailyBonusCoins[day - 1] * (range == null ? 1.0 : range.DailyBonusMultiplier));
+		}
+
+		// ncc: time (ms) from which the bonus can be collected; lcc: coins last collected; tcc: minutes left;
+		// grantBonus: collectable now; db: the days, each {b: [coins benefit]}, today's with f (friends) and cf (coins a friend).
+		ISFSObject DailyBonusState(Account a)
+		{
+			DateTime now = DateTime.UtcNow;
+			bool available = BonusAvailable(a, now);
+			DateTime next = available ? now : a.LastBonus.Value + state.DailyPeriod;
+			int today = BonusDay(a, now);
+			var days = SFSArray.NewInstance();
+			for (int day = 1; day <= state.DailyBonusCoins.Length; day++)
+			{
+				var info = SFSObject.NewInstance();
+				var benefits = SFSArray.NewInstance();
+				benefits.AddSFSObject(State.Benefit(day, 2, "lobby.coins", BonusCoins(a, day)));
+				info.PutSFSArray("b", benefits);
+				if (day == today)
+				{
+					info.PutInt("f", 0);
+					info.PutInt("cf", state.DailyBonusCoinsPerFriend);
+				}
+				days.AddSFSObject(info);
+			}
+			var res = SFSObject.NewInstance();
+			res.PutLong("ncc", Millis(next));
+			res.PutLong("lcc", a.LastBonusCoins);
+			res.PutInt("tcc", (int)Math.Ceiling((next - now).TotalMinutes));
+			res.PutBool("grantBonus", available);
+			res.PutSFSArray("db", days);
+			return res;
+		}
+
+		void DailyBonus(Session s, ISFSObject p, Room room)
+		{
+			sfs.Reply(s, "lobby.dailybonus", DailyBonusState(s.Account));
+		}
+
+		// Collects today's bonus when it is due (coins added, user variables pushed), then answers the new state.
+		void CollectBonus(Session s, ISFSObject p, Room room)
+		{
+			Account a = s.Account;
+			DateTime now = DateTime.UtcNow;
+			if (BonusAvailable(a, now))
+			{
+				int day = BonusDay(a, now);
+				long coins = BonusCoins(a, day);
+				a.Coins += coins;
+				a.LastBonus = now;
+				a.BonusDay = day;
+				a.LastBonusCoins = coins;
+				sfs.PushUserVars(s);
+			}
+			sfs.Reply(s, "lobby.dailybonus", DailyBonusState(a));
+		}
+
+		TimeSpan RewardWait(Account a, string action, DateTime now)
+		{
+			DateTime last;
+			if (!a.RewardActions.TryGetValue(action, out last))
+			{
+				return TimeSpan.Zero;
+			}
+			TimeSpan left = last + state.DailyPeriod - now;
+			return left > TimeSpan.Zero ? left : TimeSpan.Zero;
+		}
+
+		ISFSArray RewardBenefits(string action)
+		{
+			var benefits = SFSArray.NewInstance();
+			if (action == "social.dailyGift")
+			{
+				benefits.AddSFSObject(State.Benefit(1, 2, "lobby.coins", state.DailyGiftCoins));
+			}
+			return benefits;
+		}
+
+		// d: the action; benefits: what it gives; giveUniqueBenefit: it gives them once a period; time: ms until it can be done again.
+		void HaveRewardAction(Session s, ISFSObject p, Room room)
+		{
+			string action = p.GetUtfString("d");
+			ISFSArray benefits = RewardBenefits(action);
+			var res = SFSObject.NewInstance();
+			res.PutUtfString("d", action);
+			res.PutSFSArray("benefits", benefits);
+			res.PutBool("giveUniqueBenefit", benefits.Size() > 0);
+			res.PutLong("time", (long)RewardWait(s.Account, action, DateTime.UtcNow).TotalMilliseconds);
+			sfs.Reply(s, "lobby.haveRewardAction", res);
+		}
+
+		// Does a reward action: when due, its coins benefits are added; lobby.onRewardAction tells the client.
+		void Action(Session s, ISFSObject p, Room room)
+		{
+			Account a = s.Account;
+			string action = p.GetUtfString("d");
+			DateTime now = DateTime.UtcNow;
+			ISFSArray benefits = RewardBenefits(action);
+			bool granted = benefits.Size() > 0 && RewardWait(a, action, now) == TimeSpan.Zero;
+			if (granted)
+			{
+				for (int i = 0; i < benefits.Size(); i++)
+				{
+					ISFSObject b = benefits.GetSFSObject(i);
+					if (b.GetUtfString("de") == "lobby.coins")
+					{
+						a.Coins += b.GetInt("int");
+					}
+					else if (b.GetUtfString("de") == "lobby.credits")
+					{
+						a.Credits += b.GetInt("int");
+					}
+				}
+				a.RewardActions[action] = now;
+				sfs.PushUserVars(s);
+			}
+			var res = SFSObject.NewInstance();
+			res.PutUtfString("d", action);
+			res.PutBool("granted", granted);
+			res.PutSFSArray("benefits", granted ? benefits : SFSArray.NewInstance());
+			sfs.Reply(s, "lobby.onRewardAction", res);
+		}
+
+		// A player's values: id, u (SmartFox id, -1 offline), n, country and the user values (p, cl, cr, mc, g, a, lr), b.
+		void UserVariables(Session s, ISFSObject p, Room room)
+		{
+			Account a = state.FindById(p.GetLong("id"));
+			if (a == null)
+			{
+				var error = SFSObject.NewInstance();
+				error.PutBool("error", true);
+				error.PutUtfString("message", "Unknown user " + p.GetLong("id"));
+				sfs.Reply(s, "lobby.userVariables", error);
+				return;
+			}
+			Session online = sfs.FindSession(a.Id);
+			ISFSObject res = sfs.UserValues(a);
+			res.PutLong("id", a.Id);
+			res.PutInt("u", online == null ? -1 : online.Id);
+			res.PutUtfString("n", a.Nick);
+			res.PutUtfString("country", a.Country);
+			res.PutSFSArray("b", SFSArray.NewInstance());
+			sfs.Reply(s, "lobby.userVariables", res);
+		}
+	}
+}

@@ -1,0 +1,46 @@
+// Stand-in for the game's servers: the SmartFox server and the web API together, startable in-process (tests) or by Program.
+namespace GameServer
+{
+	public class Server
+	{
+		readonly int httpPort;
+		readonly int sfsPort;
+
+		public State State { get; private set; }
+		public SfsServer Sfs { get; private set; }
+		public WebApi Web { get; private set; }
+		public Lobby Lobby { get; private set; }
+		public Store Store { get; private set; }
+		public int HttpPort { get { return Web.Port; } }
+		public int SfsPort { get { return Sfs.Port; } }
+		public string WebUrl { get { return "http://127.0.0.1:" + HttpPort; } }
+
+		// Port 0: a free port is chosen (read it from HttpPort / SfsPort after Start).
+		public Server(int httpPort = 8080, int sfsPort = 9933, State state = null)
+		{
+			this.httpPort = httpPort;
+			this.sfsPort = sfsPort;
+			State = state ?? new State();
+			Sfs = new SfsServer(State);
+			Web = new WebApi(State, () => Sfs.Port);
+			Lobby = new Lobby(State, Sfs);
+			Store = new Store(State, Sfs);
+		}
+
+		public void Start()
+		{
+			Sfs.Start(sfsPort);
+			Web.Start(httpPort);
+			lock (State.Sync)
+			{
+				Lobby.SetHosts(Sfs.Port);
+			}
+		}
+
+		public void Stop()
+		{
+			Web.Stop();
+			Sfs.Stop();
+		}
+	}
+}

@@ -1,0 +1,234 @@
+// Stand-in for the game's servers: the state they keep (accounts, rooms, the store catalogue), in memory.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Sfs2X.Entities.Data;
+
+namespace GameServer
+{
+	public class Account
+	{
+		public long Id;
+		public string Nick;
+		public string Email;
+		public string Password;
+		public string Token;
+		public string DeviceId;
+		public string Gender;
+		public string Country = "GB";
+		public bool Guest;
+		public bool Validated = true;
+		public bool IsNew = true;
+		public long Coins;
+		public long Credits;
+		public long Experience;
+		public long WeekPoints;
+		public int GamesPlayed;
+		public int GamesWon;
+		public long MaxCoins;
+		// Daily bonus: when it was last collected, the day of the streak it was, and the coins given.
+		public DateTime? LastBonus;
+		public int BonusDay;
+		public long LastBonusCoins;
+		// Reward actions (e.g. social.dailyGift): when each was last granted.
+		public readonly Dictionary<string, DateTime> RewardActions = new Dictionary<string, DateTime>();
+
+		public int Level
+		{
+			get { return State.LevelOf(Experience); }
+			set { Experience = State.LevelStart(value); }
+		}
+	}
+
+	public class Room
+	{
+		public int Id;
+		public string Name;
+		public string GroupId;
+		public bool IsGame;
+		public int MaxUsers;
+		public ISFSObject Vars = SFSObject.NewInstance();
+		public readonly List<Session> Users = new List<Session>();
+	}
+
+	public class LevelRange
+	{
+		public string Title;
+		public int Min;
+		public int Max;
+		public double DailyBonusMultiplier = 1.0;
+	}
+
+	// A store item; Scope 0 global, 1 lobby, 2 game.
+	public class StoreItem
+	{
+		public int Id;
+		public string Title;
+		public string Description;
+		public string[] EquipmentTypes;
+		public int? CostCoins;
+		public int? CostCredits;
+		public int Scope;
+		public bool Equipable;
+		public long? MaxGames;
+		public long? Duration;
+		// Benefits as the client reads them: {id, t (type), de (description), int | d | str}.
+		public readonly List<ISFSObject> Benefits = new List<ISFSObject>();
+	}
+
+	public class State
+	{
+		// Every reader and writer of the state holds this lock.
+		public readonly object Sync = new object();
+
+		public string GameName = "bingo";
+		public int GameId = 1;
+		public string Environment = "dev";
+		public int MinGameVersion = 0;
+		public int MaxRounds = 3;
+		public int MaxPointsRounds = 5;
+		public int MinCoinsGame = 100;
+		public int[] LevelRanges = { 0, 1, 10, 30 };
+		public long InitialCoins = 5000;
+		public long InitialCredits = 10;
+		public bool Maintenance;
+		public long[] DailyBonusCoins = { 500, 750, 1000, 1500, 2500 };
+		public int DailyBonusCoinsPerFriend = 100;
+		public long DailyGiftCoins = 300;
+		public TimeSpan DailyPeriod = TimeSpan.FromHours(24);
+
+		public readonly List<Account> Accounts = new List<Account>();
+		public readonly List<Room> Rooms = new List<Room>();
+		public readonly List<StoreItem> Items = new List<StoreItem>();
+		// Password recovery mails "sent", by e-mail address.
+		public readonly List<string> RecoveryMails = new List<string>();
+		// Campaigns shown in the lobby, as campaign.list sends them ({id, ord, ...}).
+		public readonly List<ISFSObject> Campaigns = new List<ISFSObject>();
+		// Loyalty ranges by level: the client shows the one at index "lr" of the user values.
+		public readonly List<LevelRange> LoyaltyRanges = new List<LevelRange>
+		{
+			new LevelRange { Title = "Bronze", Min = 1, Max = 9, DailyBonusMultiplier = 1.0 },
+			new LevelRange { Title = "Silver", Min = 10, Max = 29, DailyBonusMultiplier = 1.5 },
+			new LevelRange { Title = "Gold", Min = 30, Max = 999, DailyBonusMultiplier = 2.0 },
+		};
+		public Room Lobby { get; private set; }
+
+		long nextAccountId = 1000;
+		int nextRoomId = 1;
+
+		public State()
+		{
+			Lobby = AddRoom("Lobby", "lobby", false, 500);
+			AddRoom("Chat", "chats", false, 500);
+			AddItem("Private game", new[] { "lobby.private.game" }, 200, 2);
+			AddItem("Pairs game", new[] { "lobby.pair.game" }, 150, 1);
+			AddItem("Fast game", new[] { "lobby.fast.game" }, 100, 1);
+			AddItem("Coins x2", new[] { "coinsmultiplicator" }, 1000, 5).Benefits.Add(Benefit(1, 5, "lobby.multiplicator.coins", 2.0));
+			AddItem("Points x2", new[] { "pointsmultiplicator" }, 1000, 5).Benefits.Add(Benefit(2, 5, "lobby.multiplicator", 2.0));
+		}
+
+		// Experience needed to reach a level: 500 * (level - 1) * level / 2 (level 1 from 0, level 2 from 500, 3 from 1500 ...).
+		public static long LevelStart(int level)
+		{
+			level = Math.Max(1, level);
+			return 500L * (level - 1) * level / 2;
+		}
+
+		public static int LevelOf(long experience)
+		{
+			int level = 1;
+			while (LevelStart(level + 1) <= experience)
+			{
+				level++;
+			}
+			return level;
+		}
+
+		public Room AddRoom(string name, string groupId, bool isGame, int maxUsers)
+		{
+			var room = new Room { Id = nextRoomId++, Name = name, GroupId = groupId, IsGame = isGame, MaxUsers = maxUsers };
+			Rooms.Add(room);
+			return room;
+		}
+
+		public StoreItem AddItem(string title, string[] equipmentTypes, int? costCoins, int? costCredits)
+		{
+			var item = new StoreItem
+			{
+				Id = Items.Count + 1, Title = title, Description = title, EquipmentTypes = equipmentTypes,
+				CostCoins = costCoins, CostCredits = costCredits, Scope = 1, MaxGames = 1
+			};
+			Items.Add(item);
+			return item;
+		}
+
+		// A benefit object: t is the value type (2 int, 5 double), de what it gives (lobby.coins, lobby.credits ...).
+		public static ISFSObject Benefit(int id, int type, string description, object value)
+		{
+			var b = SFSObject.NewInstance();
+			b.PutInt("id", id);
+			b.PutInt("t", type);
+			b.PutUtfString("de", description);
+			if (value is double)
+			{
+				b.PutDouble("d", (double)value);
+			}
+			else if (value is string)
+			{
+				b.PutUtfString("str", (string)value);
+			}
+			else
+			{
+				b.PutInt("int", Convert.ToInt32(value));
+			}
+			return b;
+		}
+
+		public Account CreateAccount(string nick, string email, string password, string gender, string deviceId, bool guest)
+		{
+			var account = new Account
+			{
+				Id = nextAccountId++, Nick = nick, Email = email, Password = password, Gender = gender, DeviceId = deviceId,
+				Guest = guest, Coins = InitialCoins, Credits = InitialCredits
+			};
+			if (string.IsNullOrEmpty(account.Nick))
+			{
+				account.Nick = "guest" + account.Id;
+			}
+			Accounts.Add(account);
+			NewToken(account);
+			return account;
+		}
+
+		public string NewToken(Account account)
+		{
+			account.Token = Guid.NewGuid().ToString("N");
+			return account.Token;
+		}
+
+		public Account FindByEmail(string email)
+		{
+			return string.IsNullOrEmpty(email) ? null : Accounts.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));
+		}
+
+		public Account FindByToken(string token)
+		{
+			return string.IsNullOrEmpty(token) ? null : Accounts.FirstOrDefault(a => a.Token == token);
+		}
+
+		public Account FindById(long id)
+		{
+			return Accounts.FirstOrDefault(a => a.Id == id);
+		}
+
+		public Account FindGuestByDevice(string deviceId)
+		{
+			return string.IsNullOrEmpty(deviceId) ? null : Accounts.FirstOrDefault(a => a.Guest && a.DeviceId == deviceId);
+		}
+
+		public Room FindRoom(int id)
+		{
+			return Rooms.FirstOrDefault(r => r.Id == id);
+		}
+	}
+}

@@ -1,0 +1,115 @@
+// Stand-in for the SmartFox client API (Sfs2X): interfaces of the typed key/value object and the typed array.
+using System.Collections;
+using Sfs2X.Util;
+
+namespace Sfs2X.Entities.Data
+{
+	public interface ISFSObject
+	{
+		bool IsNull(string key);
+		bool ContainsKey(string key);
+		void RemoveElement(string key);
+		string[] GetKeys();
+		int Size();
+		string GetDump();
+		string GetDump(bool format);
+		SFSDataWrapper GetData(string key);
+
+		bool GetBool(string key);
+		byte GetByte(string key);
+		short GetShort(string key);
+		int GetInt(string key);
+		long GetLong(string key);
+		float GetFloat(string key);
+		double GetDouble(string key);
+		string GetUtfString(string key);
+		string GetText(string key);
+		bool[] GetBoolArray(string key);
+		ByteArray GetByteArray(string key);
+		short[] GetShortArray(string key);
+		int[] GetIntArray(string key);
+		long[] GetLongArray(string key);
+		float[] GetFloatArray(string key);
+		double[] GetDoubleArray(string key);
+		string[] GetUtfStringArray(string key);
+		ISFSArray GetSFSArray(string key);
+		ISFSObject GetSFSObject(string key);
+
+		void Put(string key, SFSDataWrapper val);
+		void PutNull(string key);
+		void PutBool(string key, bool val);
+		void PutByte(string key, byte val);
+		void PutShort(string key, short val);
+		void PutInt(string key, int val);
+		void PutLong(string key, long val);
+		void PutFloat(string key, float val);
+		void PutDouble(string key, double val);
+		void PutUtfString(string key, string val);
+		void PutText(string key, string val);
+		void PutBoolArray(string key, bool[] val);
+		void PutByteArray(string key, ByteArray val);
+		void PutShortArray(string key, short[] val);
+		void PutIntArray(string key, int[] val);
+		void PutLongArray(string key, long[] val);
+		void PutFloatArray(string key, float[] val);
+		void PutDoubleArray(string key, double[] val);
+		void PutUtfStringArray(string key, string[] val);
+		void PutSFSArray(string key, ISFSArray val);
+		void PutSFSObject(string key, ISFSObject val);
+	}
+
+	public interface ISFSArray : IEnumerable
+	{
+		int Count { get; }
+		int Size();
+		bool Contains(object obj);
+		bool IsNull(int index);
+		object GetElementAt(int index);
+		SFSDataWrapper GetWrappedElementAt(int index);
+		object RemoveElementAt(int index);
+		string GetDump();
+		string GetDump(bool format);
+
+		bool GetBool(int index);
+		byte GetByte(int index);
+		short GetShort(int index);
+		int GetInt(int index);
+		long GetLong(int index);
+		float GetFloat(int index);
+		double GetDouble(int index);
+		string GetUtfString(int index);
+		string GetText(int index);
+		bool[] GetBoolArray(int index);
+		ByteArray GetByteArray(int index);
+		short[] GetShortArray(int index);
+		int[] GetIntArray(int index);
+		long[] GetLongArray(int index);
+		float[] GetFloatArray(int index);
+		double[] GetDoubleArray(int index);
+		string[] GetUtfStringArray(int index);
+		ISFSArray GetSFSArray(int index);
+		ISFSObject GetSFSObject(int index);
+
+		void Add(SFSDataWrapper val);
+		void AddNull();
+		void AddBool(bool val);
+		void AddByte(byte val);
+		void AddShort(short val);
+		void AddInt(int val);
+		void AddLong(long val);
+		void AddFloat(float val);
+		void AddDouble(double val);
+		void AddUtfString(string val);
+		void AddText(string val);
+		void AddBoolArray(bool[] val);
+		void AddByteArray(ByteArray val);
+		void AddShortArray(short[] val);
+		void AddIntArray(int[] val);
+		void AddLongArray(long[] val);
+		void AddFloatArray(float[] val);
+		void AddDoubleArray(double[] val);
+		void AddUtfStringArray(string[] val);
+		void AddSFSArray(ISFSArray val);
+		void AddSFSObject(ISFSObject val);
+	}
+}

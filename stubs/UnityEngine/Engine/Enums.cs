@@ -1,0 +1,31 @@
+// Stand-in for UnityEngine (Unity engine, run headless): small enums of the object model.
+using System;
+
+namespace UnityEngine
+{
+	[Flags]
+	public enum HideFlags
+	{
+		None = 0,
+		HideInHierarchy = 1,
+		HideInInspector = 2,
+		DontSaveInEditor = 4,
+		NotEditable = 8,
+		DontSaveInBuild = 16,
+		DontUnloadUnusedAsset = 32,
+		DontSave = 52,
+		HideAndDontSave = 61
+	}
+
+	public enum Space
+	{
+		World = 0,
+		Self = 1
+	}
+
+	public enum SendMessageOptions
+	{
+		RequireReceiver = 0,
+		DontRequireReceiver = 1
+	}
+}
