@@ -43,7 +43,7 @@ public static class Program
 	}
 
 	// Frames for that game time, paced at real time so that network answers arrive as they would on a device.
-	static void Run(float seconds)
+	public static void Run(float seconds)
 	{
 		for (var t = 0f; t < seconds; t += EngineLoop.FrameStep)
 		{
@@ -52,7 +52,7 @@ public static class Program
 		}
 	}
 
-	static GameObject Find(string path)
+	public static GameObject Find(string path)
 	{
 		var names = path.Trim('/').Split('/');
 		foreach (var root in EngineLoop.RootObjects.Where(r => r && r.activeInHierarchy))
@@ -74,7 +74,7 @@ public static class Program
 		return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 	}
 
-	static void PrintTree(string path)
+	public static void PrintTree(string path)
 	{
 		var roots = path == null ? EngineLoop.RootObjects.Where(r => r && r.activeInHierarchy).ToList() : new[] { Find(path) }.ToList();
 		foreach (var root in roots)
@@ -104,7 +104,7 @@ public static class Program
 	}
 
 	// A touch (down, then up) at the centre of the object's bounds, through Input, so the scene's own routing takes it.
-	static void Click(string path)
+	public static void Click(string path)
 	{
 		var go = Find(path);
 		var renderer = go.GetComponent<Renderer>();
@@ -116,7 +116,7 @@ public static class Program
 	}
 
 	// Text into the input field at PATH, as the device keyboard would: the field opens the keyboard, the text is typed and done.
-	static void Type(string path, string text)
+	public static void Type(string path, string text)
 	{
 		Click(path);
 		TouchScreenKeyboard.SimulateInput(text);

@@ -35,7 +35,7 @@ namespace UnityEngine
 			"it" => SystemLanguage.Italian, _ => SystemLanguage.Unknown
 		};
 
-		static string persistentDir;
+		internal static string persistentDir;
 
 		// The folder holding the game's data: the one that holds Resources.
 		public static string dataPath => Path.GetDirectoryName(Path.GetFullPath(Resources.RootPath).TrimEnd(Path.DirectorySeparatorChar));

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public static class PlayerPrefs
 	{
-		static JObject values;
+		internal static JObject values;
 
 		// Stand-in only: the file that holds the values.
 		public static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");

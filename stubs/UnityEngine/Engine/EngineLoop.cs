@@ -64,6 +64,9 @@ namespace UnityEngine
 			SceneManager.Reset();
 			Resources.ClearCache();
 			Time.Reset();
+			// A restart reads the data folder and PlayerPrefs file again.
+			Application.persistentDir = null;
+			PlayerPrefs.values = null;
 			s_Quit = false;
 		}
 	}

@@ -1,0 +1,67 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using TaldaRio;
+using UnityEngine;
+
+// The engine stand-in is one per process: tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	// One run of the game as the host starts it: a fresh data folder, the server stand-in on free loopback
+	// ports (the game pointed at it by its own host override), the engine loop on a scene.
+	public sealed class GameRun : IDisposable
+	{
+		public readonly GameServer.Server Server;
+		public readonly string DataDir;
+
+		public GameRun(bool withServer = true, string dataDir = null)
+		{
+			DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
+			System.Reflection.Assembly.Load("Assembly-CSharp");
+			EngineLoop.Reset();
+			if (withServer)
+			{
+				Server = new GameServer.Server(0, 0);
+				Server.Start();
+			}
+			// With no server, the host points at a loopback port that nothing listens on.
+			Prefs.Set(AdminGameMenu.GetPropKey("hosturl"), withServer ? Server.WebUrl : "http://127.0.0.1:9");
+		}
+
+		public GameRun Start(string scene = "StartupScene")
+		{
+			EngineLoop.Start(scene);
+			return this;
+		}
+
+		// Runs frames until the condition holds (true) or the real-time limit passes (false).
+		public bool RunUntil(Func<bool> done, float seconds = 20f)
+		{
+			var watch = Stopwatch.StartNew();
+			while (watch.Elapsed.TotalSeconds < seconds)
+			{
+				EngineLoop.Frame();
+				if (done())
+					return true;
+				Thread.Sleep(2);
+			}
+			return false;
+		}
+
+		public static T Find<T>() where T : UnityEngine.Object
+		{
+			return UnityEngine.Object.FindObjectOfType<T>();
+		}
+
+		public void Dispose()
+		{
+			EngineLoop.Quit();
+			EngineLoop.Reset();
+			Server?.Stop();
+		}
+	}
+}
