@@ -90,7 +90,7 @@ public static class Program
 		{
 			var type = c.GetType();
 			if (type.Name == "tk2dTextMesh" || type.FullName == "UnityEngine.UI.Text")
-				line += " \"" + type.GetProperty("text").GetValue(c) + "\"";
+				line += " \"" + (type.GetProperty("text")?.GetValue(c) ?? type.GetField("text")?.GetValue(c)) + "\"";
 			for (var b = type; b != null; b = b.BaseType)
 				if (b.FullName == "TaldaRio.Widget" || b.FullName == "TaldaRio.Button")
 				{

@@ -23,6 +23,7 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
 			System.Reflection.Assembly.Load("Assembly-CSharp");
 			EngineLoop.Reset();
+			ResetSingletons();
 			if (withServer)
 			{
 				Server = new GameServer.Server(0, 0);
@@ -50,6 +51,31 @@ namespace Game.Tests
 				Thread.Sleep(2);
 			}
 			return false;
+		}
+
+		// A new run is a new process for the game: its singletons (persistent and plain) start over,
+		// else those that the last run's quit shut down stay dead.
+		static void ResetSingletons()
+		{
+			var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+			foreach (var type in typeof(GameController).Assembly.GetTypes())
+			{
+				for (var t = type.BaseType; t != null; t = t.BaseType)
+				{
+					if (!t.IsGenericType || t.ContainsGenericParameters)
+						continue;
+					var def = t.GetGenericTypeDefinition();
+					if (def == typeof(PersistentSingleton<,>))
+					{
+						t.GetProperty("_instance", flags).SetValue(null, null);
+						t.GetProperty("IsDead", flags).SetValue(null, false);
+						t.GetProperty("IsReady", flags).SetValue(null, false);
+					}
+					else if (def == typeof(Singleton<,>))
+						t.GetField("instance", flags).SetValue(null, null);
+				}
+			}
+			PersistentSingletonStatics.Container = null;
 		}
 
 		public static T Find<T>() where T : UnityEngine.Object

@@ -7,19 +7,66 @@ namespace Game.Tests.Connection
 {
 	public class LoginTests
 	{
+		// A returning player: the account exists on the server and its platform token is saved on the device.
+		internal static Account SavedAccount(GameRun run)
+		{
+			Account account;
+			lock (run.Server.State.Sync)
+			{
+				account = run.Server.State.CreateAccount("Maria", "maria@test", "secret", "FEMALE", "dev1", false);
+			}
+			PlayerPrefs.SetString("talsavikToken", account.Token);
+			return account;
+		}
+
+		// The login scene's chain runs to the end: SmartFox login, user variables, lobby room joined.
+		internal static Account LogIn(GameRun run)
+		{
+			Account account = SavedAccount(run);
+			run.Start();
+			Assert.True(run.RunUntil(() => GameController.Instance != null && GameController.Instance.Connection.IsConnectionReady(), 30));
+			return account;
+		}
+
 		[Fact]
-		public void SavedTokenLogsInAndFillsThePlayer()
+		public void SavedTokenLogsInAndTheLoginFillsThePlayer()
 		{
 			using (var run = new GameRun())
 			{
-				Account account;
 				lock (run.Server.State.Sync)
 				{
-					account = run.Server.State.CreateAccount("Maria", "maria@test", "secret", "FEMALE", "dev1", false);
+					run.Server.State.MinCoinsGame = 250;
 				}
-				PlayerPrefs.SetString("talsavikToken", account.Token);
+				Account account = LogIn(run);
+				var client = GameClient.Instance;
+				Assert.True(client.IsLoggedIn);
+				Assert.Equal(Player.GenderType.Female, client.Player.Gender);
+				Assert.True(client.Player.AccountValidated);
+				Assert.Equal(250, client.MinCoinsGame);
+				Assert.True(client.IsNewPlayer);
+				Assert.Equal(5000, client.InitialCoins);
+				Assert.Equal(account.Id, client.Player.UserVariables.TalsavikId);
+				Assert.Equal("Maria", client.Player.UserVariables.NickName);
+				Assert.Equal(5000, client.Player.UserVariables.Coins);
+			}
+		}
+
+		[Fact]
+		public void RefusedLoginDisconnectsAndTellsThePlayer()
+		{
+			using (var run = new GameRun())
+			{
+				SavedAccount(run);
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.GameName = "closed";
+				}
 				run.Start();
-				Assert.True(run.RunUntil(() => GameClient.Instance != null && GameClient.Instance.UserVariablesInitialized, 30));
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupGeneric>() != null, 30));
+				Assert.Equal(Locales.Instance.Get("ConnectionUI.SFSLoginError"), GameRun.Find<PopupGeneric>().GetChildLabel("LabelDesc").text);
+				Assert.False(GameClient.Instance.IsLoggedIn);
+				Assert.False(GameClient.Instance.IsConnected);
+				Assert.False(GameController.Instance.Connection.HasRunningJob());
 			}
 		}
 	}
