@@ -11,6 +11,16 @@ public static class Program
 	{
 		// Loading the game assembly lets the views find the game's components by name.
 		System.Reflection.Assembly.Load("Assembly-CSharp");
+		// GAME_HOST_URL points the game's web API at another server, through the game's own host override (admin menu).
+		var hostUrl = Environment.GetEnvironmentVariable("GAME_HOST_URL");
+		if (!string.IsNullOrEmpty(hostUrl))
+			TaldaRio.Prefs.Set(TaldaRio.AdminGameMenu.GetPropKey("hosturl"), hostUrl);
+		// GAME_STORE_PRICES "sku=0.99 GBP;..." lists prices on the billing stand-in's store (which takes no payment).
+		foreach (var entry in (Environment.GetEnvironmentVariable("GAME_STORE_PRICES") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries))
+		{
+			var kv = entry.Split('=', ' ');
+			UnityEngine.Purchasing.UnityPurchasing.SetTestPrice(kv[0], decimal.Parse(kv[1], CultureInfo.InvariantCulture), kv[2]);
+		}
 		var scene = args.Length > 0 ? args[0] : "StartupScene";
 		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH, type PATH TEXT, back, quit");
 		EngineLoop.Start(scene);

@@ -32,6 +32,12 @@ public class BingoGameClient : GameClient
 		return vars != null && vars.GetString("roomName", string.Empty).ToLower() == ROOKIE_ROOM;
 	}
 
+	// The game's sounds and voices (BingoSFX, BingoVoices) shout through the bingo shouter.
+	protected override IShouter SpawnShouter()
+	{
+		return BingoShouter.Instance;
+	}
+
 	private void SendRoomRequest(string command, ISFSObject parameters)
 	{
 		SendExtensionRequest(CreateExtensionRequest(command, parameters, GetLastJoinedRoom()));

@@ -22,7 +22,9 @@ namespace TaldaRio
 		{
 			if (Bridge == null)
 			{
-				onError(TalsavikCredentials.Error.PlatformError("AccountKit is not available on this platform"));
+				// As a native login would, the answer comes on a later frame.
+				PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.WaitForFramesAndExec(2, () =>
+					onError(TalsavikCredentials.Error.PlatformError("AccountKit is not available on this platform")));
 				return;
 			}
 			Bridge.Init(ok =>

@@ -54,7 +54,18 @@ namespace TaldaRio
 			}
 			else
 			{
-				ShowRetry("ConnectionUI.Maintenance", null);
+				// The game is in maintenance: its popup retries the connection or leaves the game.
+				JobFinished();
+				var scene = CurrentScene;
+				if (scene != null && !scene.IsPopupOpen<PopupMaintenance>(POPUP_TAG))
+				{
+					IsReconnectPending = true;
+					scene.OpenPopup<PopupMaintenance>(p => p.Init(() =>
+					{
+						IsReconnectPending = false;
+						GameController.Instance.Connection.Retry();
+					}), null, POPUP_TAG);
+				}
 			}
 		}
 
@@ -79,7 +90,11 @@ namespace TaldaRio
 		public static void NotifyOldVersion()
 		{
 			JobFinished();
-			ShowMessage("ConnectionUI.OldVersion");
+			var scene = CurrentScene;
+			if (scene != null)
+			{
+				scene.OpenPopup<PopupUpdateVersion>(p => p.Init(), null, POPUP_TAG);
+			}
 		}
 
 		public static void NotifySFSLoginError(short errorCode)

@@ -26,13 +26,13 @@ namespace TaldaRio
 
 		public static void PutFriendFavourite(Action<string> onSuccess, Action<string> onError, long friendId, bool favourite)
 		{
-			client.Put(string.Format("/friends/{0}/favourite", friendId), null,
+			client.Put(string.Format("/friends/{0}/favourite", friendId), new Dictionary<string, string>(),
 				new Dictionary<string, string> { { "favourite", favourite ? "true" : "false" } }, onSuccess, onError);
 		}
 
 		public static void PutFriendRequestAction(Action<string> onSuccess, Action<string> onError, long friendId, bool accept)
 		{
-			client.Put(string.Format("/friends/requests/{0}", friendId), null,
+			client.Put(string.Format("/friends/requests/{0}", friendId), new Dictionary<string, string>(),
 				new Dictionary<string, string> { { "accept", accept ? "true" : "false" } }, onSuccess, onError);
 		}
 

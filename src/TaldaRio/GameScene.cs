@@ -48,6 +48,27 @@ namespace TaldaRio
 			RefreshPlayerList();
 		}
 
+		// A created game (with a bet) not started yet opens its waiting room; it closes when the game starts ($GS).
+		protected override void OnStart()
+		{
+			base.OnStart();
+			Room room = gameClient.GetLastJoinedRoom();
+			if (room == null || !room.IsGame || gameClient.GetRoomVariables("r") == null)
+				return;
+			maxPlayersGame = room.MaxUsers;
+			RefreshPlayerList();
+			long bet = gameClient.GetRoomBetCoins();
+			if (bet > 0 && gameClient.GetRoomGameStarted() == null)
+				OpenPopup<PopupWaitingUsers>(p => p.Init(room.MaxUsers, gameClient.GetRoomPairs(), gameClient.GetRoomFast(), gameClient.GetRoomRounds(), gameClient.GetRoomMaxPoints(), bet));
+		}
+
+		protected override void OnRoomChangedVariable(Sfs2X.Entities.Variables.RoomVariable var, string varName)
+		{
+			base.OnRoomChangedVariable(var, varName);
+			if (varName == "$GS")
+				ClosePopup<PopupWaitingUsers>();
+		}
+
 		protected override void OnUserChangedVariable(Sfs2X.Entities.Variables.UserVariable var, string varName)
 		{
 			base.OnUserChangedVariable(var, varName);

@@ -51,13 +51,13 @@ namespace GameServer
 			sfs.Join(s, state.Lobby);
 		}
 
-		// lobby.pong: u users online, r game rooms, cg game rooms whose game has started.
+		// lobby.pong: u users online, r game rooms, cg the gifts held for the user (the scene's OnReceivedLobbyPong reads it so).
 		void Ping(Session s, ISFSObject p, Room room)
 		{
 			var res = SFSObject.NewInstance();
 			res.PutInt("u", sfs.Sessions.Count);
 			res.PutInt("r", state.Rooms.Count(r => r.IsGame));
-			res.PutInt("cg", state.Rooms.Count(r => r.IsGame && !r.Vars.IsNull("$GS")));
+			res.PutInt("cg", s.Account.Gifts.Count);
 			sfs.Reply(s, "lobby.pong", res);
 		}
 

@@ -11,6 +11,12 @@ namespace GameServer
 		public WebApi Web { get; private set; }
 		public Lobby Lobby { get; private set; }
 		public Store Store { get; private set; }
+		public Rooms Rooms { get; private set; }
+		public Bingo Bingo { get; private set; }
+		public Bonus Bonus { get; private set; }
+		public Social Social { get; private set; }
+		public Chat Chat { get; private set; }
+		public Tournaments Tournaments { get; private set; }
 		public int HttpPort { get { return Web.Port; } }
 		public int SfsPort { get { return Sfs.Port; } }
 		public string WebUrl { get { return "http://127.0.0.1:" + HttpPort; } }
@@ -25,6 +31,13 @@ namespace GameServer
 			Web = new WebApi(State, () => Sfs.Port);
 			Lobby = new Lobby(State, Sfs);
 			Store = new Store(State, Sfs);
+			Web.AccountChanged = Sfs.PushUserVars;
+			Rooms = new Rooms(State, Sfs);
+			Bingo = new Bingo(State, Sfs);
+			Bonus = new Bonus(State, Sfs);
+			Social = new Social(State, Sfs, Web);
+			Chat = new Chat(State, Sfs);
+			Tournaments = new Tournaments(State, Sfs, Bingo);
 		}
 
 		public void Start()
@@ -39,6 +52,8 @@ namespace GameServer
 
 		public void Stop()
 		{
+			Bingo.Stop();
+			Tournaments.Stop();
 			Web.Stop();
 			Sfs.Stop();
 		}

@@ -499,6 +499,9 @@ namespace GameServer
 			}
 		}
 
+		// Told before a client enters a room (its variables may still be set for the roomJoin).
+		public event Action<Session, Room> Joining;
+
 		// The client joins the room (leaving the rooms it was in): roomJoin to it, userEnterRoom to the others.
 		public void Join(Session s, Room room)
 		{
@@ -506,6 +509,7 @@ namespace GameServer
 			{
 				return;
 			}
+			Joining?.Invoke(s, room);
 			foreach (Room old in s.Rooms.ToList())
 			{
 				Leave(s, old, true);

@@ -30,8 +30,18 @@ namespace GameServer
 		public DateTime? LastBonus;
 		public int BonusDay;
 		public long LastBonusCoins;
+		// Bingo cards given (bingo.useGiftCards).
+		public int GiftCards;
+		// Double or nothing: the prize that can be staked now.
+		public long DoubleStake;
 		// Reward actions (e.g. social.dailyGift): when each was last granted.
 		public readonly Dictionary<string, DateTime> RewardActions = new Dictionary<string, DateTime>();
+		// Store (Store.cs): items owned, gifts held for the user, benefits of the items in use.
+		public readonly List<OwnedItem> Inventory = new List<OwnedItem>();
+		public readonly List<HeldGift> Gifts = new List<HeldGift>();
+		public readonly List<ISFSObject> Benefits = new List<ISFSObject>();
+		// User config documents (web API /api/user/config/{id}/{game}?property=...), JSON text by "id/game/property".
+		public readonly Dictionary<string, string> Configs = new Dictionary<string, string>();
 
 		public int Level
 		{
@@ -96,10 +106,35 @@ namespace GameServer
 		public int DailyBonusCoinsPerFriend = 100;
 		public long DailyGiftCoins = 300;
 		public TimeSpan DailyPeriod = TimeSpan.FromHours(24);
+		// Bingo rounds (Bingo.cs): buy phase, time between balls, pause after the last prize; the room defaults.
+		public TimeSpan BingoBuyTime = TimeSpan.FromSeconds(30);
+		public TimeSpan BingoBallInterval = TimeSpan.FromSeconds(3);
+		public TimeSpan BingoEndTime = TimeSpan.FromSeconds(8);
+		public int BingoCardPrice = 10;
+		public int BingoMaxCards = 12;
+		public int BingoMaxFreeCards = 1;
+		// Shares of the pot (percent of the coins paid for cards) for line, two lines and bingo.
+		public int[] BingoPrizeShares = { 15, 25, 50 };
+		public int BingoLuckyBallPrice = 50;
 
 		public readonly List<Account> Accounts = new List<Account>();
 		public readonly List<Room> Rooms = new List<Room>();
 		public readonly List<StoreItem> Items = new List<StoreItem>();
+		// Currency packs sold through the platform stores, the payment platform of each platform label, the receipts credited
+		// (by order id) and the stores' public keys that receipts are signed with (none: no receipt verifies).
+		public readonly List<CurrencyPack> Packs = new List<CurrencyPack>
+		{
+			new CurrencyPack { Id = 1, Sku = "bingo.coins.1", CurrencyType = 0, Amount = 10000 },
+			new CurrencyPack { Id = 2, Sku = "bingo.coins.2", CurrencyType = 0, Amount = 55000, Discount = 10 },
+			new CurrencyPack { Id = 3, Sku = "bingo.coins.3", CurrencyType = 0, Amount = 120000, Discount = 20 },
+			new CurrencyPack { Id = 4, Sku = "bingo.credits.1", CurrencyType = 1, Amount = 50 },
+			new CurrencyPack { Id = 5, Sku = "bingo.credits.2", CurrencyType = 1, Amount = 300, Discount = 15 },
+		};
+		public readonly Dictionary<string, string> PaymentPlatforms = new Dictionary<string, string> { { "android", "google" }, { "ios", "apple" } };
+		public readonly HashSet<string> CreditedReceipts = new HashSet<string>();
+		public readonly Dictionary<string, byte[]> StoreKeys = new Dictionary<string, byte[]>();
+		public long NextOwnedId = 1;
+		public long NextGiftId = 1;
 		// Password recovery mails "sent", by e-mail address.
 		public readonly List<string> RecoveryMails = new List<string>();
 		// Campaigns shown in the lobby, as campaign.list sends them ({id, ord, ...}).
@@ -123,8 +158,10 @@ namespace GameServer
 			AddItem("Private game", new[] { "lobby.private.game" }, 200, 2);
 			AddItem("Pairs game", new[] { "lobby.pair.game" }, 150, 1);
 			AddItem("Fast game", new[] { "lobby.fast.game" }, 100, 1);
+			// Power-ups work in games (scope 2).
 			AddItem("Coins x2", new[] { "coinsmultiplicator" }, 1000, 5).Benefits.Add(Benefit(1, 5, "lobby.multiplicator.coins", 2.0));
 			AddItem("Points x2", new[] { "pointsmultiplicator" }, 1000, 5).Benefits.Add(Benefit(2, 5, "lobby.multiplicator", 2.0));
+			Items.Where(i => i.Benefits.Count > 0).ToList().ForEach(i => i.Scope = 2);
 		}
 
 		// Experience needed to reach a level: 500 * (level - 1) * level / 2 (level 1 from 0, level 2 from 500, 3 from 1500 ...).

@@ -22,6 +22,10 @@ namespace GameServer
 		public int Port { get; private set; }
 		// Every request path served, in order (for tests and the console).
 		public readonly List<string> Requests = new List<string>();
+		// Called (under the state lock) when a web request changed an account's coins or credits: the server pushes them.
+		public Action<Account> AccountChanged;
+		// Route groups of other areas (Social.cs): (method, path segments, args) -> (status, text or bytes), null when not theirs.
+		public readonly List<Func<string, string[], Dictionary<string, string>, Tuple<int, object>>> Routes = new List<Func<string, string[], Dictionary<string, string>, Tuple<int, object>>>();
 
 		public WebApi(State state, Func<int> sfsPort)
 		{
@@ -74,13 +78,17 @@ namespace GameServer
 						return;
 					}
 					int length = 0;
-					string header;
+					string header, method = requestLine.Split(' ')[0];
 					while (!string.IsNullOrEmpty(header = ReadLine(stream)))
 					{
 						int colon = header.IndexOf(':');
 						if (colon > 0 && header.Substring(0, colon).Trim().Equals("Content-Length", StringComparison.OrdinalIgnoreCase))
 						{
 							int.TryParse(header.Substring(colon + 1).Trim(), out length);
+						}
+						if (colon > 0 && header.Substring(0, colon).Trim().Equals("X-HTTP-Method-Override", StringComparison.OrdinalIgnoreCase))
+						{
+							method = header.Substring(colon + 1).Trim().ToUpperInvariant();
 						}
 					}
 					var body = new byte[length];
@@ -97,8 +105,8 @@ namespace GameServer
 					string target = parts.Length > 1 ? parts[1] : "/";
 					int status;
 					string contentType;
-					string answer = Route(target, Encoding.UTF8.GetString(body), out status, out contentType);
-					byte[] payload = Encoding.UTF8.GetBytes(answer);
+					object answer = Route(method, target, Encoding.UTF8.GetString(body), out status, out contentType);
+					byte[] payload = answer as byte[] ?? Encoding.UTF8.GetBytes((string)answer);
 					string head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}; charset=utf-8\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
 						status, status == 200 ? "OK" : status == 404 ? "Not Found" : "Error", contentType, payload.Length);
 					byte[] headBytes = Encoding.ASCII.GetBytes(head);
@@ -140,7 +148,7 @@ namespace GameServer
 			return args;
 		}
 
-		string Route(string target, string body, out int status, out string contentType)
+		object Route(string method, string target, string body, out int status, out string contentType)
 		{
 			int q = target.IndexOf('?');
 			string path = q < 0 ? target : target.Substring(0, q);
@@ -164,6 +172,14 @@ namespace GameServer
 				{
 					return new JObject { ["maintenance"] = state.Maintenance }.ToString(Formatting.None);
 				}
+				if (seg.Length == 5 && seg[0] == "api" && seg[1] == "payment" && seg[4] == "devicePayments")
+				{
+					return DevicePayments(seg[2]);
+				}
+				if (seg.Length == 4 && seg[0] == "api" && seg[1] == "payment")
+				{
+					return VerifyReceipt(seg[2], args);
+				}
 				if (seg.Length >= 3 && seg[0] == "api" && seg[1] == "platform")
 				{
 					switch (seg[2])
@@ -173,6 +189,20 @@ namespace GameServer
 						case "status": return Status(args);
 						case "logout": return Logout(args);
 						case "recover": return Recover(args);
+					}
+				}
+				if (seg.Length == 5 && seg[0] == "api" && seg[1] == "user" && seg[2] == "config")
+				{
+					return UserConfig(method == "POST", seg[3] + "/" + seg[4], args, body, out status);
+				}
+				foreach (var group in Routes)
+				{
+					Tuple<int, object> answer = group(method, seg, args);
+					if (answer != null)
+					{
+						status = answer.Item1;
+						contentType = answer.Item2 is byte[] ? "image/png" : "application/json";
+						return answer.Item2;
 					}
 				}
 			}
@@ -291,6 +321,71 @@ namespace GameServer
 			return Credentials(state.CreateAccount(Arg(args, "username"), email, password, Arg(args, "gender"), device, false));
 		}
 
+		// The products sold on a platform's store: {paymentPlatform: [sku ...]}.
+		string DevicePayments(string platformLabel)
+		{
+			string platform;
+			if (!state.PaymentPlatforms.TryGetValue(platformLabel, out platform))
+			{
+				return Error("unknown_platform", "No store for platform " + platformLabel);
+			}
+			return new JObject { [platform] = new JArray(state.Packs.Select(p => p.Sku)) }.ToString(Formatting.None);
+		}
+
+		// A store receipt (data: base64 of {json, signature}) checked against the store's key; the pack bought is credited to
+		// idUser once a receipt (by its order id), and consume tells the client to finish the purchase.
+		string VerifyReceipt(string platform, Dictionary<string, string> args)
+		{
+			byte[] key;
+			if (!state.StoreKeys.TryGetValue(platform, out key))
+			{
+				return Error("no_store_key", "No key to verify " + platform + " receipts with");
+			}
+			JObject payload, purchase;
+			byte[] signature;
+			try
+			{
+				payload = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(Arg(args, "data") ?? string.Empty)));
+				signature = Convert.FromBase64String((string)payload["signature"] ?? string.Empty);
+				purchase = JObject.Parse((string)payload["json"] ?? "{}");
+			}
+			catch (Exception e) when (e is FormatException || e is JsonException)
+			{
+				return Error("invalid_receipt", "The receipt is not readable");
+			}
+			using (var rsa = System.Security.Cryptography.RSA.Create())
+			{
+				rsa.ImportSubjectPublicKeyInfo(key, out _);
+				if (!rsa.VerifyData(Encoding.UTF8.GetBytes((string)payload["json"]), signature,
+					System.Security.Cryptography.HashAlgorithmName.SHA1, System.Security.Cryptography.RSASignaturePadding.Pkcs1))
+				{
+					return Error("invalid_signature", "The receipt is not signed by the store");
+				}
+			}
+			string orderId = (string)purchase["orderId"];
+			long idUser;
+			Account account = long.TryParse(Arg(args, "idUser"), out idUser) ? state.FindById(idUser) : null;
+			CurrencyPack pack = state.Packs.FirstOrDefault(p => p.Sku == (string)purchase["productId"]);
+			if (account == null || pack == null || string.IsNullOrEmpty(orderId) || orderId != Arg(args, "transactionId"))
+			{
+				return Error("invalid_purchase", "Unknown user, product or transaction");
+			}
+			bool credit = state.CreditedReceipts.Add(orderId);
+			if (credit)
+			{
+				if (pack.CurrencyType == 0)
+				{
+					account.Coins += pack.Amount;
+				}
+				else
+				{
+					account.Credits += pack.Amount;
+				}
+				AccountChanged?.Invoke(account);
+			}
+			return new JObject { ["consume"] = true, ["credited"] = credit, ["amount"] = pack.Amount, ["currencyType"] = pack.CurrencyType }.ToString(Formatting.None);
+		}
+
 		string Login(Dictionary<string, string> args)
 		{
 			Account account = state.FindByEmail(Arg(args, "email"));
@@ -320,6 +415,35 @@ namespace GameServer
 				account.Token = null;
 			}
 			return new JObject { ["loggedOut"] = account != null }.ToString(Formatting.None);
+		}
+
+		// The user's config document of a game (property "prefs": the user settings): GET reads it ({} when none), POST replaces it.
+		string UserConfig(bool post, string game, Dictionary<string, string> args, string body, out int status)
+		{
+			status = 200;
+			Account account = state.FindByToken(Arg(args, "talsavikToken"));
+			if (account == null)
+			{
+				status = 401;
+				return Error("invalid_token", "The token is not valid");
+			}
+			string key = game + "/" + (Arg(args, "property") ?? "prefs");
+			if (post)
+			{
+				JObject doc;
+				try
+				{
+					doc = JObject.Parse(body.TrimEnd('\0'));
+				}
+				catch (JsonReaderException e)
+				{
+					status = 400;
+					return Error("bad_config", e.Message);
+				}
+				account.Configs[key] = doc.ToString(Formatting.None);
+			}
+			string stored;
+			return account.Configs.TryGetValue(key, out stored) ? stored : "{}";
 		}
 
 		string Recover(Dictionary<string, string> args)

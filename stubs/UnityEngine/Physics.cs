@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine (Unity engine, run headless): rigidbodies (state only), 2D colliders with point tests from the transform and view size.
+// Stand-in for UnityEngine (Unity engine, run headless): rigidbodies, 2D colliders with point tests from the transform and view size,
+// and a 2D step: spinning bodies turn and slow by their angular drag, triggers entered and left are told.
+using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
@@ -24,6 +26,7 @@ namespace UnityEngine
 		public bool isKinematic;
 		public float mass = 1f;
 		public float angularVelocity;
+		public float angularDrag = 0.05f;
 		public Vector2 velocity;
 
 		public void WakeUp() => sleeping = false;
@@ -55,6 +58,8 @@ namespace UnityEngine
 			var half = BoxSize * 0.5f;
 			return Mathf.Abs(local.x) <= half.x && Mathf.Abs(local.y) <= half.y;
 		}
+
+		internal Vector2 Centre => transform.TransformPoint(new Vector3(offset.x, offset.y, 0f));
 
 		protected Vector2 LocalPoint(Vector2 point)
 		{
@@ -110,6 +115,43 @@ namespace UnityEngine
 
 	public static class Physics2D
 	{
+		static readonly HashSet<(Collider2D, Collider2D)> s_Touching = new HashSet<(Collider2D, Collider2D)>();
+
+		// One physics step: dynamic bodies turn (degrees a second about z) and slow; a trigger pair with a body whose
+		// centre lies inside the other collider enters (OnTriggerEnter2D on both objects) and leaves (OnTriggerExit2D).
+		internal static void Step(float dt)
+		{
+			var bodies = Object.FindObjectsOfType<Rigidbody2D>();
+			if (bodies.Length == 0)
+			{
+				s_Touching.Clear();
+				return;
+			}
+			foreach (var body in bodies.Where(b => !b.isKinematic))
+			{
+				body.transform.Rotate(0f, 0f, body.angularVelocity * dt);
+				body.angularVelocity *= Mathf.Clamp01(1f - body.angularDrag * dt);
+			}
+			var colliders = Object.FindObjectsOfType<Collider2D>().Where(c => c.Active).ToArray();
+			var now = new HashSet<(Collider2D, Collider2D)>();
+			foreach (var a in colliders.Where(c => c.GetComponentInParent<Rigidbody2D>() != null))
+				foreach (var b in colliders)
+					if (a != b && (a.isTrigger || b.isTrigger) && b.OverlapPoint(a.Centre) && !now.Contains((b, a)))
+						now.Add((a, b));
+			foreach (var pair in now.Where(p => !s_Touching.Contains(p)).ToArray())
+				Tell("OnTriggerEnter2D", pair);
+			foreach (var pair in s_Touching.Where(p => !now.Contains(p)).ToArray())
+				Tell("OnTriggerExit2D", pair);
+			s_Touching.Clear();
+			s_Touching.UnionWith(now);
+		}
+
+		static void Tell(string message, (Collider2D a, Collider2D b) pair)
+		{
+			if (pair.a) pair.a.gameObject.SendMessage(message, pair.b, SendMessageOptions.DontRequireReceiver);
+			if (pair.b) pair.b.gameObject.SendMessage(message, pair.a, SendMessageOptions.DontRequireReceiver);
+		}
+
 		static Collider2D[] Hits(Vector2 point) =>
 			Object.FindObjectsOfType<Collider2D>().Where(c => c.OverlapPoint(point)).ToArray();
 

@@ -76,6 +76,14 @@ namespace Game.Tests
 				}
 			}
 			PersistentSingletonStatics.Container = null;
+			// A travel cut off by the last run's end, and the last run's settings manager blocking travels.
+			foreach (var name in new[] { "interrupt", "OnPreTravelBlocked", "<IsTraveling>k__BackingField", "<IsPreparingScene>k__BackingField" })
+			{
+				var field = typeof(Traveler).GetField(name, flags);
+				field.SetValue(null, field.FieldType == typeof(bool) ? (object)false : null);
+			}
+			// A retry dialog the last run left unanswered.
+			typeof(ConnectionUI).GetProperty("IsReconnectPending").SetValue(null, false);
 		}
 
 		public static T Find<T>() where T : UnityEngine.Object

@@ -25,6 +25,7 @@ namespace UnityEngine
 			Input.BeginFrame();
 			Engine.RunStarts();
 			Engine.RunMessage("FixedUpdate");
+			Physics2D.Step(FrameStep);
 			Coroutines.ResumeFixed();
 			Engine.RunMessage("Update");
 			Coroutines.Resume(false);

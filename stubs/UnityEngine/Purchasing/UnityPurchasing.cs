@@ -142,6 +142,8 @@ namespace UnityEngine.Purchasing
 	{
 		// Stand-in only: set by tests; when true a purchase is paid and handed to ProcessPurchase with a receipt.
 		public static bool TestPaysPurchases;
+		// Stand-in only: the key the store signs its receipts with (Google Play format); unsigned receipts validate nowhere.
+		public static System.Security.Cryptography.RSA TestStoreKey;
 
 		static readonly Dictionary<string, KeyValuePair<decimal, string>> testPrices = new Dictionary<string, KeyValuePair<decimal, string>>();
 
@@ -212,15 +214,18 @@ namespace UnityEngine.Purchasing
 					listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
 					return;
 				}
-				product.transactionID = Guid.NewGuid().ToString("N");
-				var payload = Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, object>
+				product.transactionID = "GPA." + Guid.NewGuid().ToString("N");
+				var json = Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, object>
 				{
-					{ "productId", product.definition.id }, { "transactionId", product.transactionID },
-					{ "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }
+					{ "orderId", product.transactionID }, { "packageName", Application.identifier }, { "productId", product.definition.id },
+					{ "purchaseTime", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }, { "purchaseState", 0 }, { "purchaseToken", Guid.NewGuid().ToString("N") }
 				});
+				var signature = TestStoreKey == null ? string.Empty : Convert.ToBase64String(TestStoreKey.SignData(System.Text.Encoding.UTF8.GetBytes(json),
+					System.Security.Cryptography.HashAlgorithmName.SHA1, System.Security.Cryptography.RSASignaturePadding.Pkcs1));
+				var payload = Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, object> { { "json", json }, { "signature", signature } });
 				product.receipt = Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, object>
 				{
-					{ "Store", "TestStore" }, { "TransactionID", product.transactionID }, { "Payload", payload }
+					{ "Store", "GooglePlay" }, { "TransactionID", product.transactionID }, { "Payload", payload }
 				});
 				pending.Add(product);
 				if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)

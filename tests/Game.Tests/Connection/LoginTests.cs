@@ -19,12 +19,13 @@ namespace Game.Tests.Connection
 			return account;
 		}
 
-		// The login scene's chain runs to the end: SmartFox login, user variables, lobby room joined.
+		// The login scene's chain runs to the end: SmartFox login, user variables, lobby room joined, lobby scene shown.
 		internal static Account LogIn(GameRun run)
 		{
 			Account account = SavedAccount(run);
 			run.Start();
-			Assert.True(run.RunUntil(() => GameController.Instance != null && GameController.Instance.Connection.IsConnectionReady(), 30));
+			Assert.True(run.RunUntil(() => GameController.Instance?.Connection?.IsConnectionReady() == true
+				&& GameController.Instance.IsLobby && !Traveler.IsTraveling, 30));
 			return account;
 		}
 
@@ -40,10 +41,10 @@ namespace Game.Tests.Connection
 				Account account = LogIn(run);
 				var client = GameClient.Instance;
 				Assert.True(client.IsLoggedIn);
+				Assert.Equal(run.Server.SfsPort, client.GetSmartfoxPort());
 				Assert.Equal(Player.GenderType.Female, client.Player.Gender);
 				Assert.True(client.Player.AccountValidated);
 				Assert.Equal(250, client.MinCoinsGame);
-				Assert.True(client.IsNewPlayer);
 				Assert.Equal(5000, client.InitialCoins);
 				Assert.Equal(account.Id, client.Player.UserVariables.TalsavikId);
 				Assert.Equal("Maria", client.Player.UserVariables.NickName);

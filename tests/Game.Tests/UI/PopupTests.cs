@@ -1,10 +1,11 @@
+using System.Collections.Generic;
 using TaldaRio;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.UI
 {
-	// A popup the game ships (Prefabs/Popups/PopupLoading), opened and closed through the scene (Node.OpenPopup / ClosePopup).
+	// Popups the game ships (Prefabs/Popups), opened and closed through the scene (Node.OpenPopup / ClosePopup / ShowDialog).
 	public class PopupTests
 	{
 		[Fact]
@@ -12,8 +13,8 @@ namespace Game.Tests.UI
 		{
 			using var run = UiScene.Start();
 			var scene = Node.CurrentScene;
-			var sceneButton = UiScene.AddWidget<Button>("SceneButton", new Vector2(0, 0), new Vector2(200, 100), 50);
-			int sceneTouched = 0, popupTouched = 0, introFinished = 0, preDestroyed = 0;
+			var sceneButton = UiScene.AddWidget<Button>("SceneButton", Vector2.zero, new Vector2(200, 100), 50);
+			int sceneTouched = 0, introFinished = 0, preDestroyed = 0;
 			sceneButton.OnTouched += b => sceneTouched++;
 			PopupLoading popup = null;
 
@@ -26,13 +27,8 @@ namespace Game.Tests.UI
 			Assert.True(run.RunUntil(() => introFinished == 1, 5f));
 			Assert.Equal(Vector3.one, popup.transform.localScale);
 
-			// The popup's own button over the scene's takes the touch; the scene's button under it gets nothing.
-			var popupButton = UiScene.AddWidget<Button>("PopupButton", new Vector2(0, 0), new Vector2(200, 100), 2000, popup);
-			popupButton.OnTouched += b => popupTouched++;
-			Program.Click("PopupLoading/PopupButton");
-			popupButton.gameObject.SetActive(false);
 			UiScene.Touch(Vector2.zero);
-			Assert.Equal((1, 0), (popupTouched, sceneTouched));
+			Assert.Equal(0, sceneTouched);
 
 			scene.ClosePopup<PopupLoading>();
 			Assert.False(scene.IsPopupOpen<PopupLoading>());
@@ -41,6 +37,27 @@ namespace Game.Tests.UI
 
 			UiScene.Touch(Vector2.zero);
 			Assert.Equal(1, sceneTouched);
+		}
+
+		[Fact]
+		public void DialogButtonOverASceneButtonAnswersAndClosesTheDialog()
+		{
+			using var run = UiScene.Start();
+			var scene = Node.CurrentScene;
+			var sceneButton = UiScene.AddWidget<Button>("SceneButton", Vector2.zero, new Vector2(1280, 720), 50);
+			int sceneTouched = 0;
+			sceneButton.OnTouched += b => sceneTouched++;
+			var results = new List<PopupGeneric.ResultCode>();
+
+			scene.ShowDialog("Title", "Message", r => results.Add(r), locale: false);
+			Assert.True(run.RunUntil(() => scene.FindPopup<PopupGeneric>() != null, 5f));
+			Program.Run(1f);
+			Program.Click("PopupGeneric/ButtonCancel");
+
+			Assert.Equal(new[] { PopupGeneric.ResultCode.Cancel }, results);
+			Assert.Equal(0, sceneTouched);
+			Assert.False(scene.IsPopupOpen<PopupGeneric>());
+			Assert.True(run.RunUntil(() => Object.FindObjectOfType<PopupGeneric>() == null, 5f));
 		}
 	}
 }

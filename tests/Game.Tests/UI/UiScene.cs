@@ -10,7 +10,9 @@ namespace Game.Tests.UI
 		{
 			var run = new GameRun().Start();
 			var ready = run.RunUntil(() => Node.CurrentScene is LoginScene scene && scene.IsSceneReady && !Traveler.IsTraveling);
-			Xunit.Assert.True(ready, "the login scene did not get ready");
+			var scene = Node.CurrentScene;
+			Xunit.Assert.True(ready, string.Format("the login scene did not get ready: {0} ready {1}, traveling {2}",
+				scene == null ? "no scene" : scene.GetType().Name, scene != null && scene.IsSceneReady, Traveler.IsTraveling));
 			return run;
 		}
 

@@ -68,7 +68,7 @@ public class PopupLogin : Popup
 
 	private bool LooksLikePhone()
 	{
-		return this.emailOrPhone.All(c => Char.IsDigit(c));
+		return this.emailOrPhone.Length > 0 && this.emailOrPhone.All(c => Char.IsDigit(c));
 	}
 
 	private void BeforeLoginPlayer()

@@ -94,7 +94,7 @@ public class PopupSignUp : Popup
 
     private bool LooksLikePhone()
     {
-        return emailOrPhone.All(c => Char.IsDigit(c));
+        return emailOrPhone.Length > 0 && emailOrPhone.All(c => Char.IsDigit(c));
     }
 
     private void BeforeRegisterPlayer()

@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using GameServer;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Bingo
+{
+	public class BingoTests
+	{
+		const string Buttons = "BingoGameScene/BuyWidget/TabContent/Manual/";
+
+		// A logged-in player put in a bingo room by the server; the round's timing made short.
+		static Account EnterRoom(GameRun run, int buySeconds = 2, int ballMillis = 100)
+		{
+			lock (run.Server.State.Sync)
+			{
+				run.Server.State.BingoBuyTime = TimeSpan.FromSeconds(buySeconds);
+				run.Server.State.BingoBallInterval = TimeSpan.FromMilliseconds(ballMillis);
+				run.Server.State.BingoEndTime = TimeSpan.FromMilliseconds(500);
+				run.Server.State.BingoCardPrice = 100;
+			}
+			Account account = Game.Tests.Connection.LoginTests.LogIn(run);
+			lock (run.Server.State.Sync)
+			{
+				Room room = run.Server.State.AddRoom("Madrid", "bingo", true, 50);
+				run.Server.Sfs.Join(run.Server.Sfs.FindSession(account.Id), room);
+			}
+			Assert.True(run.RunUntil(() => GameRun.Find<BingoGameScene>() != null && GameRun.Find<BingoBuyWidget>() != null
+				&& GameRun.Find<BingoBuyWidget>().GetChildLabel("LabelCoins").text != string.Empty && !Traveler.IsTraveling, 30));
+			// A fresh buy phase, so the click lands before the balls.
+			Assert.True(run.RunUntil(() => GameRun.Find<BingoBuyWidget>()?.timerWidget.Seconds >= buySeconds - 1, 30));
+			return account;
+		}
+
+		static BingoGameScene Scene
+		{
+			get { return GameRun.Find<BingoGameScene>(); }
+		}
+
+		[Fact]
+		public void BuyingCardsDealsThemAndChargesCoins()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = EnterRoom(run, 4);
+				Program.Click(Buttons + "ButtonCards2");
+				Assert.True(run.RunUntil(() => Scene.NumBoughtCards == 2, 10));
+				Assert.Equal(2, Scene.GetComponentsInChildren<CardBoardWidget>().Count(c => c.IsBought));
+				Assert.Equal("2", GameRun.Find<BingoBuyWidget>().GetChildLabel("LabelNumCardsBought").text);
+				Assert.True(run.RunUntil(() => GameClient.Instance.Player.UserVariables.Coins == 5000 - 2 * 100, 10));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(5000 - 2 * 100, account.Coins);
+				}
+			}
+		}
+
+		[Fact]
+		public void BuyingWithTooFewCoinsWarnsAndDealsNothing()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = EnterRoom(run, 4);
+				lock (run.Server.State.Sync)
+				{
+					account.Coins = 150;
+				}
+				Program.Click(Buttons + "ButtonCards2");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupGeneric>() != null, 10));
+				Assert.Equal(Locales.Instance.Get("BingoGameScene.BuyError.coins"), GameRun.Find<PopupGeneric>().GetChildLabel("LabelDesc").text);
+				Assert.Equal(0, Scene.NumBoughtCards);
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(150, account.Coins);
+				}
+			}
+		}
+
+		[Fact]
+		public void DrawnBallMarksTheCellsHoldingIt()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run, 2, 300);
+				Program.Click(Buttons + "ButtonCards5");
+				BingoPlayWidget play = null;
+				Assert.True(run.RunUntil(() => (play = GameRun.Find<BingoPlayWidget>()) != null && play.CurrentBall != null
+					&& play.CurrentBall.GetDrum().Length >= 10, 30));
+				var drawn = new HashSet<byte>(play.CurrentBall.GetDrum());
+				var cells = Scene.GetComponentsInChildren<CardCellWidget>().Where(c => c.Value != 0).ToList();
+				Assert.Equal(5 * 15, cells.Count);
+				Assert.Contains(cells, c => drawn.Contains(c.Value));
+				Assert.All(cells, c => Assert.Equal(drawn.Contains(c.Value), c.IsMarked));
+			}
+		}
+
+		[Fact]
+		public void LineOnTheServerReachesTheWinManagerWithWinnerAndPrize()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = EnterRoom(run, 2, 200);
+				Program.Click(Buttons + "ButtonCards1");
+				PopupBingoGameUserWins popup = null;
+				Assert.True(run.RunUntil(() => (popup = GameRun.Find<PopupBingoGameUserWins>()) != null, 40));
+				Assert.Contains(BingoWinners.Type.Line, GameRun.Find<BingoWinManager>().GetPricesAlreadyWon());
+				Assert.Equal(Locales.Instance.Get("PopupBingoGameEnd.Line"), popup.GetChildLabel("LabelInfo").text);
+				// One card of 100 coins: the line pays 15% of the pot.
+				Assert.Equal("15", popup.GetChildLabel("LabelCoins").text);
+				lock (run.Server.State.Sync)
+				{
+					Assert.True(account.Coins >= 5000 - 100 + 15);
+				}
+			}
+		}
+
+		[Fact]
+		public void RoundEndResetsTheBuyWidget()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run, 2, 30);
+				Program.Click(Buttons + "ButtonCards3");
+				Assert.True(run.RunUntil(() => Scene.IsGameStarted(), 20));
+				Assert.Equal(3, Scene.NumBoughtCards);
+				Assert.True(run.RunUntil(() => !Scene.IsGameStarted() && GameRun.Find<BingoBuyWidget>() != null, 60));
+				BingoBuyWidget buy = GameRun.Find<BingoBuyWidget>();
+				Assert.Equal(0, Scene.NumBoughtCards);
+				Assert.Empty(Scene.GetComponentsInChildren<CardBoardWidget>());
+				Assert.Equal("0", buy.GetChildLabel("LabelNumCardsBought").text);
+				Assert.False(buy.GetChildButton("ButtonCards3").Disabled);
+				Assert.False(GameRun.Find<BingoPlayWidget>() != null);
+			}
+		}
+	}
+}

@@ -1,0 +1,146 @@
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using GameServer;
+using Sfs2X.Entities.Data;
+using Sfs2X.Protocol;
+using TaldaRio;
+using Xunit;
+
+namespace Game.Tests.Lobby
+{
+	public class LobbyTests
+	{
+		static LobbyScene LoggedInLobby(GameRun run)
+		{
+			Connection.LoginTests.LogIn(run);
+			return (LobbyScene)GameController.Instance.CurrentScene;
+		}
+
+		static Session SessionOf(GameRun run)
+		{
+			return run.Server.Sfs.Sessions.Single();
+		}
+
+		// The lobby's play now button: room.play, the room joined, the travel to the bingo scene.
+		[Fact]
+		public void PlayNowJoinsABingoRoom()
+		{
+			using (var run = new GameRun())
+			{
+				LoggedInLobby(run).OnPlayNowRequest();
+				Assert.True(run.RunUntil(() => GameController.Instance.CurrentScene is BingoGameScene && !Traveler.IsTraveling, 30));
+				lock (run.Server.State.Sync)
+				{
+					Room room = SessionOf(run).Rooms.Single();
+					Assert.True(room.IsGame);
+					Assert.Equal(room.Id, GameClient.Instance.GetLastJoinedRoom().Id);
+					Assert.Equal(0, Rooms.Settings(room).GetLong("bel"));
+				}
+			}
+		}
+
+		static PopupCreateGame OpenCreateGame(GameRun run, LobbyScene lobby)
+		{
+			lobby.OpenPopupCreateGame();
+			Assert.True(run.RunUntil(() => GameRun.Find<PopupCreateGame>() != null));
+			return GameRun.Find<PopupCreateGame>();
+		}
+
+		// Create game with four players at the bet shown: room.new carries both, the owner waits in the room.
+		[Fact]
+		public void CreateGameSendsTheBetAndModeAndWaitsInTheRoom()
+		{
+			using (var run = new GameRun())
+			{
+				PopupCreateGame popup = OpenCreateGame(run, LoggedInLobby(run));
+				CheckBox four = popup.GetChildCheckBox("CheckBoxPlayers4");
+				four.OnTouched(four);
+				string bet = popup.GetChildLabel("LabelBetPrice").text;
+				Button create = popup.GetChildButton("ButtonCreate");
+				create.OnTouched(create);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupWaitingUsers>() != null, 30));
+				Assert.Equal(bet, GameRun.Find<PopupWaitingUsers>().GetChildLabel("LabelBetValue").text);
+				lock (run.Server.State.Sync)
+				{
+					Room room = SessionOf(run).Rooms.Single();
+					Assert.Equal(4, room.MaxUsers);
+					Assert.Equal(1500, Rooms.Settings(room).GetLong("bel"));
+					Assert.Equal(SessionOf(run).Id, Rooms.Settings(room).GetInt("o"));
+				}
+			}
+		}
+
+		// A bet above the coins held: the server refuses it and the code's not-enough-coins message shows; no room.
+		[Fact]
+		public void TooHighABetGetsTheNotEnoughCoinsWarning()
+		{
+			using (var run = new GameRun())
+			{
+				PopupCreateGame popup = OpenCreateGame(run, LoggedInLobby(run));
+				lock (run.Server.State.Sync)
+				{
+					SessionOf(run).Account.Coins = 1000;
+				}
+				Button create = popup.GetChildButton("ButtonCreate");
+				create.OnTouched(create);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupSystem>() != null, 30));
+				Assert.Equal(Locales.Instance.Get("PopupSystem.ErrorMessage.2"), GameRun.Find<PopupSystem>().GetChildLabel("LabelText").text);
+				lock (run.Server.State.Sync)
+				{
+					Assert.False(SessionOf(run).Rooms.Single().IsGame);
+				}
+			}
+		}
+
+		// A second player on its own connection challenges the logged-in one: the dialog opens, accepting joins the room.
+		[Fact]
+		public void AnInviteReceivedOpensItsDialogAndTheAnswerReachesTheServer()
+		{
+			using (var run = new GameRun())
+			{
+				LoggedInLobby(run);
+				Account inviter;
+				lock (run.Server.State.Sync)
+				{
+					inviter = run.Server.State.CreateAccount("Pedro", "pedro@test", "secret", "MALE", "dev2", false);
+				}
+				using (var tcp = new TcpClient("127.0.0.1", run.Server.SfsPort))
+				{
+					var writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+					var login = SFSObject.NewInstance();
+					login.PutUtfString("zone", run.Server.State.GameName);
+					login.PutUtfString("user", "Pedro");
+					login.PutUtfString("pass", inviter.Token);
+					Send(writer, "login", login);
+					var invite = SFSObject.NewInstance();
+					invite.PutUtfStringArray("invitees", new[] { "Maria" });
+					var ext = SFSObject.NewInstance();
+					ext.PutUtfString("cmd", "room.invite");
+					ext.PutSFSObject("params", invite);
+					Send(writer, "ext", ext);
+
+					Assert.True(run.RunUntil(() => GameRun.Find<PopupGeneric>() != null, 30));
+					PopupGeneric dialog = GameRun.Find<PopupGeneric>();
+					Assert.Equal(Locales.Instance.Get("PopupGeneric.ChallengeReceiveDesc", "Pedro", 2, 100L), dialog.GetChildLabel("LabelDesc").text);
+					dialog.buttonAccept.OnTouched(dialog.buttonAccept);
+					Assert.True(run.RunUntil(() => GameController.Instance.CurrentScene is BingoGameScene && !Traveler.IsTraveling, 30));
+					lock (run.Server.State.Sync)
+					{
+						Room room = run.Server.Sfs.FindSession(inviter.Id).Rooms.Single();
+						Assert.Equal(new[] { "Pedro", "Maria" }, room.Users.Select(u => u.Name));
+					}
+				}
+			}
+		}
+
+		static void Send(StreamWriter writer, string command, ISFSObject p)
+		{
+			var msg = SFSObject.NewInstance();
+			msg.PutUtfString("c", command);
+			msg.PutSFSObject("p", p);
+			writer.WriteLine(WireCodec.Encode(msg));
+		}
+	}
+}

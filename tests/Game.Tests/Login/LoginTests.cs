@@ -1,0 +1,147 @@
+using System.Linq;
+using GameServer;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Login
+{
+	public class LoginTests
+	{
+		static bool Shown(string path)
+		{
+			try
+			{
+				return Program.Find(path) != null;
+			}
+			catch (System.Exception)
+			{
+				return false;
+			}
+		}
+
+		static GameRun StartAtLogin()
+		{
+			var run = new GameRun().Start();
+			// The buttons take touches once the scene's start chain has shown them (the loading label hidden).
+			Assert.True(run.RunUntil(() => Node.CurrentScene is LoginScene && !Shown("LoginScene/LabelLoading") && Shown("LoginScene/LoginButtons/EmailGroup/ButtonLogin"), 30));
+			run.RunUntil(() => false, 1);
+			return run;
+		}
+
+		static bool Ready(GameRun run)
+		{
+			return GameController.Instance?.Connection?.IsConnectionReady() == true && GameRun.Find<LobbyScene>() != null;
+		}
+
+		// Lobby -> settings -> logout: back at the login scene, SmartFox session and platform token gone.
+		static void LogOut(GameRun run)
+		{
+			// The new player's welcome and lobby tutorial come over the lobby: close them first.
+			run.RunUntil(() => Object.FindObjectOfType<PopupLobbyTutorial>() != null, 10);
+			foreach (var popup in Object.FindObjectsOfType<Popup>())
+				popup.Close();
+			run.RunUntil(() => false, 1);
+			Program.Click("LobbyScene/ButtonSettings");
+			Assert.True(run.RunUntil(() => Shown("PopupConfiguration/ButtonLogout"), 5));
+			run.RunUntil(() => false, 1);
+			Program.Click("PopupConfiguration/ButtonLogout");
+			Assert.True(run.RunUntil(() => Node.CurrentScene is LoginScene && !Shown("LoginScene/LabelLoading") && Shown("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin"), 30));
+			run.RunUntil(() => false, 1);
+		}
+
+		[Fact]
+		public void RegisteredAccountLogsInAgainAfterLogout()
+		{
+			using (var run = StartAtLogin())
+			{
+				Program.Click("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin");
+				Assert.True(run.RunUntil(() => Ready(run), 30));
+				Account account;
+				lock (run.Server.State.Sync)
+					account = run.Server.State.Accounts.Single();
+				Assert.Equal(PlayerPrefs.GetString("guest.email"), account.Email);
+				LogOut(run);
+				Program.Click("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin");
+				Assert.True(run.RunUntil(() => Ready(run), 30));
+				Assert.Equal(account.Id, GameClient.Instance.Player.UserVariables.TalsavikId);
+				Assert.Contains(run.Server.Web.Requests, r => r.StartsWith("/api/platform/login/"));
+			}
+		}
+
+		[Fact]
+		public void LogoutEndsTheSessionAndTheToken()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = Connection.LoginTests.LogIn(run);
+				Assert.True(run.RunUntil(() => Ready(run), 30));
+				LogOut(run);
+				Assert.False(GameClient.Instance.IsConnected);
+				Assert.Equal(string.Empty, PlayerPrefs.GetString("talsavikToken"));
+				lock (run.Server.State.Sync)
+					Assert.Null(account.Token);
+			}
+		}
+
+		[Fact]
+		public void WrongPasswordKeepsThePlayerAtLogin()
+		{
+			using (var run = StartAtLogin())
+			{
+				Account account;
+				lock (run.Server.State.Sync)
+					account = run.Server.State.CreateAccount("guest1", "guest.1234@yopmail.com", "other", "MALE", "dev", false);
+				PlayerPrefs.SetString("guest.email", account.Email);
+				PlayerPrefs.SetString("guest.pass", "wrong");
+				Program.Click("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin");
+				Assert.True(run.RunUntil(() => Shown("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin"), 10));
+				run.RunUntil(() => false, 1);
+				run.RunUntil(() => false, 1);
+				Assert.False(GameClient.Instance.IsConnected);
+				Assert.Equal(string.Empty, PlayerPrefs.GetString("talsavikToken", string.Empty));
+			}
+		}
+
+		[Fact]
+		public void RecoveryChecksTheFieldAndShowsTheServerError()
+		{
+			using (var run = StartAtLogin())
+			{
+				Node.CurrentScene.OpenPopup<PopupPassRecover>();
+				Assert.True(run.RunUntil(() => Shown("PopupPassRecover/ButtonSend"), 5));
+				run.RunUntil(() => false, 1);
+				Program.Click("PopupPassRecover/ButtonSend");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupError>() != null, 5));
+				Assert.Equal(Locales.Instance.Get("SignUpErrors.mail"), GameRun.Find<PopupError>().GetChildLabel("LabelText").text);
+				Program.Click("PopupError/ButtonAccept");
+				run.RunUntil(() => GameRun.Find<PopupError>() == null, 5);
+				run.RunUntil(() => false, 1);
+				Program.Type("PopupPassRecover/TextFieldEmail", "nobody@test.com");
+				Program.Click("PopupPassRecover/ButtonSend");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupPassRecover>() == null && GameRun.Find<PopupError>() != null, 10));
+				Assert.Equal(Locales.Instance.Get("Login.Error.user_not_found"), GameRun.Find<PopupError>().GetChildLabel("LabelText").text);
+				lock (run.Server.State.Sync)
+					Assert.Empty(run.Server.State.RecoveryMails);
+			}
+		}
+
+		[Fact]
+		public void MaintenanceOpensItsPopupAndRetryConnects()
+		{
+			using (var run = new GameRun())
+			{
+				Connection.LoginTests.SavedAccount(run);
+				lock (run.Server.State.Sync)
+					run.Server.State.Maintenance = true;
+				run.Start();
+				Assert.True(run.RunUntil(() => Shown("PopupMaintenance/ButtonRetry"), 30));
+				run.RunUntil(() => false, 1);
+				lock (run.Server.State.Sync)
+					run.Server.State.Maintenance = false;
+				Program.Click("PopupMaintenance/ButtonRetry");
+				Assert.True(run.RunUntil(() => Ready(run), 30));
+			}
+		}
+	}
+}

@@ -1,0 +1,115 @@
+using System.Linq;
+using System.Net.Http;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using TaldaRio;
+using Xunit;
+
+namespace Game.Tests.Social
+{
+	// The game logged in as one player; the other player acts through the web API, as its own client's FriendsApiRequests does.
+	public class FriendsTests
+	{
+		static Account Other(GameRun run)
+		{
+			lock (run.Server.State.Sync)
+			{
+				return run.Server.State.CreateAccount("Pedro", "pedro@test", "secret", "MALE", "dev2", false);
+			}
+		}
+
+		static JObject Call(GameRun run, Account who, string method, string path)
+		{
+			using (var http = new HttpClient())
+			{
+				var request = new HttpRequestMessage(HttpMethod.Post, run.Server.WebUrl + "/api" + path + (path.Contains('?') ? "&" : "?") + "talsavikToken=" + who.Token);
+				request.Headers.Add("X-HTTP-Method-Override", method);
+				if (method == "GET")
+				{
+					request.Method = HttpMethod.Get;
+				}
+				return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+			}
+		}
+
+		static bool Lists(GameRun run, Account who, long friend)
+		{
+			return Call(run, who, "GET", "/friends").Value<JArray>("values").Any(f => f["relationship"]["friend"].Value<long>("id") == friend);
+		}
+
+		static bool InFriendList(long id)
+		{
+			return FriendListManager.Instance.FriendList.GetListData().Any(f => f.Relationship.Friend.Id == id);
+		}
+
+		[Fact]
+		public void RequestAndAcceptMakesBothFriends()
+		{
+			using (var run = new GameRun())
+			{
+				Account me = Connection.LoginTests.LogIn(run), other = Other(run);
+				FriendListManager.SendFriendRequest(other.Id);
+				Assert.True(run.RunUntil(() => FriendListManager.Instance.SentRequestList.GetListData().Any(r => r.User.Id == other.Id)));
+				Assert.Equal(1, Call(run, other, "GET", "/friends/requests?start=-1&max=0&status=0&type=All").Value<int>("totalAmount"));
+				Call(run, other, "PUT", "/friends/requests/" + me.Id + "?accept=true");
+				// friend.accept reaches the sender, whose list then holds the other player.
+				Assert.True(run.RunUntil(() => InFriendList(other.Id)));
+				Assert.True(Lists(run, other, me.Id));
+				Assert.Empty(FriendListManager.Instance.SentRequestList.GetListData());
+			}
+		}
+
+		[Fact]
+		public void RejectLeavesNeitherFriend()
+		{
+			using (var run = new GameRun())
+			{
+				Account me = Connection.LoginTests.LogIn(run), other = Other(run);
+				Call(run, other, "POST", "/friends/requests/" + me.Id);
+				FriendListManager.Instance.RequestFriendRequests();
+				Assert.True(run.RunUntil(() => FriendListManager.Instance.ReceivedRequestList.Count() == 1));
+				FriendListManager.RejectFriendRequest(other.Id);
+				Assert.True(run.RunUntil(() => Call(run, other, "GET", "/friends/requests").Value<JArray>("values").Count == 0));
+				FriendListManager.Instance.RequestFriendList();
+				run.RunUntil(() => false, 1);
+				Assert.False(InFriendList(other.Id));
+				Assert.False(Lists(run, other, me.Id));
+			}
+		}
+
+		[Fact]
+		public void BlockHidesTheUser()
+		{
+			using (var run = new GameRun())
+			{
+				Account me = Connection.LoginTests.LogIn(run), other = Other(run);
+				Call(run, other, "POST", "/friends/requests/" + me.Id);
+				Call(run, me, "PUT", "/friends/requests/" + other.Id + "?accept=true");
+				FriendListManager.Instance.RequestFriendList();
+				Assert.True(run.RunUntil(() => InFriendList(other.Id)));
+				FriendListManager.BlockFriend(other.Id);
+				Assert.True(run.RunUntil(() => FriendListManager.Instance.BlockedList.GetListData().Any(b => b.User.Id == other.Id)));
+				Assert.False(InFriendList(other.Id));
+				Assert.False(Lists(run, other, me.Id));
+				// The blocked player can ask no more.
+				Assert.Equal("blocked", Call(run, other, "POST", "/friends/requests/" + me.Id).Value<string>("error"));
+			}
+		}
+
+		[Fact]
+		public void NicknameChangeReachesTheProfile()
+		{
+			using (var run = new GameRun())
+			{
+				Account me = Connection.LoginTests.LogIn(run);
+				GameClient.Instance.RequestChangeNickName("M");
+				GameClient.Instance.RequestChangeNickName("Mariela");
+				Assert.True(run.RunUntil(() => GameClient.Instance.Player.UserVariables.NickName == "Mariela"));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal("Mariela", me.Nick);
+				}
+			}
+		}
+	}
+}
