@@ -22,7 +22,7 @@ public static class Program
 			UnityEngine.Purchasing.UnityPurchasing.SetTestPrice(kv[0], decimal.Parse(kv[1], CultureInfo.InvariantCulture), kv[2]);
 		}
 		var scene = args.Length > 0 ? args[0] : "StartupScene";
-		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH, type PATH TEXT, back, quit");
+		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH|LABEL, type PATH TEXT, back, quit");
 		EngineLoop.Start(scene);
 		Run(0.1f);
 		string line;
@@ -37,7 +37,7 @@ public static class Program
 				{
 					case "wait": Run(float.Parse(parts[1], CultureInfo.InvariantCulture)); break;
 					case "tree": PrintTree(parts.Length > 1 ? parts[1] : null); break;
-					case "click": Click(parts[1]); break;
+					case "click": Click(string.Join(" ", parts.Skip(1))); break;
 					case "type": Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty); break;
 					case "back": Input.SimulateKey(KeyCode.Escape); Run(0.1f); break;
 					case "quit": EngineLoop.Quit(); return;
@@ -76,6 +76,12 @@ public static class Program
 			foreach (var t in root.GetComponentsInChildren<Transform>())
 				if (PathOf(t).EndsWith("/" + path.Trim('/')) || t.name == path)
 					return t.gameObject;
+		// A uGUI control by the text of its label (rich-text tags left out), e.g. an admin menu's category button.
+		foreach (var root in EngineLoop.RootObjects.Where(r => r && r.activeInHierarchy))
+			foreach (var c in root.GetComponentsInChildren<UnityEngine.UI.Selectable>())
+				if (c.gameObject.activeInHierarchy && c.GetComponentInChildren<UnityEngine.UI.Text>() is UnityEngine.UI.Text label
+					&& System.Text.RegularExpressions.Regex.Replace(label.text, "<[^>]+>", "") == path)
+					return c.gameObject;
 		throw new Exception("no active object at " + path);
 	}
 
@@ -99,6 +105,12 @@ public static class Program
 		foreach (var c in t.GetComponents<Component>())
 		{
 			var type = c.GetType();
+			if (c is AudioSource audio)
+				line += " (audio " + (audio.clip ? audio.clip.name : "-") + (audio.isPlaying ? " playing" : " stopped") + " vol " + audio.volume.ToString("0.##", CultureInfo.InvariantCulture) + ")";
+			if (c is UnityEngine.UI.Toggle toggle)
+				line += toggle.isOn ? " [on]" : " [off]";
+			if (c is UnityEngine.UI.InputField input)
+				line += " [" + input.text + "]";
 			if (type.Name == "tk2dTextMesh" || type.FullName == "UnityEngine.UI.Text")
 				line += " \"" + (type.GetProperty("text")?.GetValue(c) ?? type.GetField("text")?.GetValue(c)) + "\"";
 			for (var b = type; b != null; b = b.BaseType)
@@ -117,6 +129,13 @@ public static class Program
 	public static void Click(string path)
 	{
 		var go = Find(path);
+		// A uGUI control (the admin menus) takes the click through the UI event system.
+		if (go.GetComponent<UnityEngine.UI.Selectable>() is UnityEngine.UI.Selectable selectable && go.GetComponent<Renderer>() == null)
+		{
+			selectable.OnPointerClick();
+			Run(0.2f);
+			return;
+		}
 		var renderer = go.GetComponent<Renderer>();
 		var centre = renderer != null ? renderer.bounds.center : go.transform.position;
 		Vector2 screen = Camera.main.WorldToScreenPoint(centre);
@@ -128,6 +147,13 @@ public static class Program
 	// Text into the input field at PATH, as the device keyboard would: the field opens the keyboard, the text is typed and done.
 	public static void Type(string path, string text)
 	{
+		if (Find(path).GetComponent<UnityEngine.UI.InputField>() is UnityEngine.UI.InputField field)
+		{
+			field.text = text;
+			field.onEndEdit.Invoke(text);
+			Run(0.2f);
+			return;
+		}
 		Click(path);
 		TouchScreenKeyboard.SimulateInput(text);
 		Run(0.2f);

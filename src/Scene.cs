@@ -1141,6 +1141,7 @@ namespace TaldaRio
 		private void OnUserVariablesInitialized(ServerCommand command)
 		{
 			this.gameClient.RequestLobbyListFriends();
+			this.gameClient.RequestMiniGameQuiz();
 			this.gameClient.RequestRanges();
 			this.gameClient.RequestTimeServer();
 			this.gameClient.RequestCampaignList();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TaldaRio;
+using TaldaRio.Extensions;
 
 // The seats of a game room while it fills: one WaitingUsersPlayerBoxWidget a player, in player order.
 public class WaitingUsersPlayerWidget : Node
@@ -43,10 +44,14 @@ public class WaitingUsersPlayerWidget : Node
 		}
 	}
 
-	// Pairs: the host's partner sits across (two seats on); the host may pick another player.
+	// Pairs: the host's partner sits across (two seats on) unless the host picked another player (game.partner: "pa" of the room).
 	public void UpdatePartner()
 	{
 		int partner = hostIndex < 0 || boxes.Length == 0 ? -1 : (hostIndex + 2) % boxes.Length;
+		long picked = gameClient.GetRoomVariables("r").GetLong("pa", 0L);
+		for (int i = 0; i < boxes.Length; i++)
+			if (picked != 0 && IsTaken(i) && boxes[i].GetTalsavikId() == picked)
+				partner = i;
 		for (int i = 0; i < boxes.Length; i++)
 		{
 			boxes[i].ShowSelect(IsTaken(i) && i != hostIndex);

@@ -1,4 +1,5 @@
 using System;
+using TaldaRio.Events;
 
 namespace TaldaRio
 {
@@ -32,6 +33,7 @@ namespace TaldaRio
 		public virtual void NotifyAdFinished(bool success)
 		{
 			LogD("ad finished (success: {0})", success);
+			GlobalEventManager.TriggerEvent(new AdFinishedEvent(success));
 		}
 
 		protected void LogI(string format, params object[] args)

@@ -8,10 +8,10 @@ namespace TaldaRio
 	// The "payment.pack" and "minigame" campaign commands.
 	public static partial class CampaignCommandProcessor
 	{
-		// Buys the platform product "sku" of the campaign (a starter pack).
+		// Buys the campaign's pack (its platform product "paymentUid", as the campaign packs name it).
 		private static void ProcessPayment(Hashtable content, Hashtable data)
 		{
-			string sku = content.GetString("sku", string.Empty);
+			string sku = content.GetString("paymentUid", string.Empty);
 			if (string.IsNullOrEmpty(sku))
 				return;
 			if (_onStarterpackPurchased == null)

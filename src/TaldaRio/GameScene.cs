@@ -28,6 +28,8 @@ namespace TaldaRio
 
 		public int[] FinalPoints { get; protected set; }
 
+		private WidgetPlayerBox[] playerBoxes;
+
 		public bool DuelPopupFinished { get; private set; }
 
 		protected override void RegisterServerCommands()
@@ -67,6 +69,8 @@ namespace TaldaRio
 			base.OnRoomChangedVariable(var, varName);
 			if (varName == "$GS")
 				ClosePopup<PopupWaitingUsers>();
+			else if (varName == "r")
+				RefreshPlayerList();
 		}
 
 		protected override void OnUserChangedVariable(Sfs2X.Entities.Variables.UserVariable var, string varName)
@@ -98,8 +102,27 @@ namespace TaldaRio
 				}
 			}
 			numPlayersGame = PlayerList.Count;
+			SeatPlayerBoxes();
 			if (OnPlayerListUpdated != null)
 				OnPlayerListUpdated(PlayerList);
+		}
+
+		// Puts the first players in the scene's player boxes (PlayerBox0..), shown only when seated.
+		private void SeatPlayerBoxes()
+		{
+			if (playerBoxes == null)
+			{
+				playerBoxes = GetComponentsInChildren<WidgetPlayerBox>(true);
+				foreach (WidgetPlayerBox box in playerBoxes)
+					box.Init(this);
+			}
+			bool pairs = gameClient.GetRoomVariables("r") != null && gameClient.GetRoomPairs();
+			for (int i = 0; i < playerBoxes.Length; i++)
+			{
+				if (i < PlayerList.Count)
+					playerBoxes[i].UpdateUserVariables(PlayerList[i], pairs);
+				playerBoxes[i].gameObject.SetActive(i < PlayerList.Count);
+			}
 		}
 
 		// The versus intro has ended: the game goes on.

@@ -56,6 +56,8 @@ namespace TaldaRio
 		{
 			public List<AdminMenu.Category> Categories = new List<AdminMenu.Category>();
 			public bool OpenOnStartup;
+			// The address NetUtils.GetPrivateIp probes to find this machine's address (the admin server listens there).
+			public string PrivateIpProbeHost;
 		}
 
 		[Serializable]

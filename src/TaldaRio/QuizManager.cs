@@ -30,7 +30,7 @@ namespace TaldaRio
 			if (!subscribed)
 			{
 				subscribed = true;
-				Client.SubscribeToServerExtension(this, "minigame.quiz", obj => NextQuizInfo = new NextQuizInfo(obj));
+				Client.SubscribeToServerExtension(this, "minigame.quiz", OnReceivedQuizInfo);
 				Client.SubscribeToServerExtension(this, "minigame.quizStart", OnReceivedQuestion);
 				Client.SubscribeToServerExtension(this, "minigame.answer", OnReceivedAnswer);
 			}
@@ -49,6 +49,16 @@ namespace TaldaRio
 			SFSObject parameters = SFSObject.NewInstance();
 			parameters.PutInt("position", position);
 			Client.SendExtensionRequest(GameClient.CreateExtensionRequest("minigame.answer", parameters));
+		}
+
+		private void OnReceivedQuizInfo(ISFSObject obj)
+		{
+			NextQuizInfo = new NextQuizInfo(obj);
+			Scene scene = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.CurrentScene;
+			if (scene != null)
+			{
+				scene.OnQuizzUpdated();
+			}
 		}
 
 		private void OnReceivedQuestion(ISFSObject obj)

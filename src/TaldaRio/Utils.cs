@@ -117,9 +117,11 @@ namespace TaldaRio
 
 		#region Numbers, enums, types
 
-		// Modulo that is never negative (-1 mod 3 = 2).
+		// Modulo that is never negative (-1 mod 3 = 2); a modulus of 0 (nothing to wrap over) leaves the value.
 		public static int Mod(int value, int modulus)
 		{
+			if (modulus == 0)
+				return value;
 			int r = value % modulus;
 			return r < 0 ? r + modulus : r;
 		}

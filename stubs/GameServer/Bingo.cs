@@ -20,6 +20,9 @@ namespace GameServer
 			public int FreeUsed;
 			public int AutoCards;
 			public int AutoGames;
+			// This round: coins paid for cards, coins won, points won.
+			public long Paid, Won;
+			public int Points;
 		}
 
 		class Round
@@ -51,6 +54,9 @@ namespace GameServer
 		readonly Random random = new Random();
 		readonly Timer timer;
 		readonly StoreItem luckyBallItem;
+
+		// Keeps each played round as a match of its players (set by the server).
+		public Social Social;
 
 		// Told when a room's round ends, with the ids of its bingo winners (a room no longer listed is then closed, not replayed).
 		public event Action<Room, long[]> RoundOver;
@@ -131,6 +137,7 @@ namespace GameServer
 				p.Pool.Clear();
 				p.Bought.Clear();
 				p.FreeUsed = 0;
+				p.Paid = p.Won = p.Points = 0;
 			}
 			StartVoting(round);
 			SetRoundVariable(round);
@@ -225,7 +232,17 @@ namespace GameServer
 			foreach (Session s in round.Room.Users)
 			{
 				sfs.Reply(s, "bingo.status", Status(round, s), round.Room);
+				sfs.Reply(s, "game.points", Points(round), round.Room);
 			}
+		}
+
+		// game.points: the points each player of the room won this round, players in join (session id) order.
+		ISFSObject Points(Round round)
+		{
+			Player p;
+			var res = SFSObject.NewInstance();
+			res.PutIntArray("points", round.Room.Users.OrderBy(s => s.Id).Select(s => s.Account != null && round.Players.TryGetValue(s.Account.Id, out p) ? p.Points : 0).ToArray());
+			return res;
 		}
 
 		// Buys the asked cards (coins at the room's card price) or takes them as gifts; answers what was dealt.
@@ -286,6 +303,7 @@ namespace GameServer
 					return "coins";
 				}
 				p.Account.Coins -= cost;
+				p.Paid += cost;
 			}
 			round.Pot += cost;
 			p.Bought.AddRange(ids.Select(id => (byte)id));
@@ -337,6 +355,7 @@ namespace GameServer
 					{
 						round.ToTell.Remove(s);
 						sfs.Reply(s, "bingo.status", Status(round, s), round.Room);
+						sfs.Reply(s, "game.points", Points(round), round.Room);
 						if (round.VotingOpen)
 						{
 							sfs.Reply(s, "utils.nominations", Voting(round, false), round.Room);
@@ -470,10 +489,16 @@ namespace GameServer
 			foreach (Session s in round.Room.Users)
 			{
 				sfs.Reply(s, "bingo.ball", res, round.Room);
+				if (won)
+				{
+					sfs.Reply(s, "game.points", Points(round), round.Room);
+				}
 			}
 			if (over)
 			{
 				round.NextRound = DateTime.UtcNow + state.BingoEndTime;
+				ISFSObject r = Config(round);
+				Social?.RecordMatch(round.Room, round.Pot, playing.Select(p => Tuple.Create(p.Account.Id, p.Paid, p.Won)), r.GetBool("pairs"), r.GetBool("fast"), Math.Max(1, r.GetInt("ro")));
 				RoundOver?.Invoke(round.Room, round.Winners.Size() < Prizes ? new long[0] : round.Winners.GetSFSObject(round.Winners.Size() - 1).GetLongArray("playersIds"));
 			}
 		}
@@ -500,6 +525,8 @@ namespace GameServer
 			foreach (var w in winners)
 			{
 				w.Item1.Account.Coins += perCard * w.Item2;
+				w.Item1.Won += perCard * w.Item2;
+				w.Item1.Points += (int)points;
 				w.Item1.Account.Experience += points;
 				w.Item1.Account.WeekPoints += points;
 				if (prize == Prizes - 1)

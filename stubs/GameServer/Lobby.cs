@@ -1,5 +1,5 @@
 // Stand-in for the game's SmartFox extension, lobby area: client ready (lobby join), ping, server time, ranges,
-// campaigns, daily bonus, reward actions and user variables.
+// daily bonus, reward actions and user variables.
 using System;
 using System.Linq;
 using Sfs2X.Entities.Data;
@@ -19,12 +19,12 @@ namespace GameServer
 			sfs.On("lobby.ping", Ping);
 			sfs.On("lobby.timeserver", TimeServer);
 			sfs.On("lobby.listRanges", ListRanges);
-			sfs.On("campaign.list", CampaignList);
 			sfs.On("lobby.dailybonus", DailyBonus);
 			sfs.On("lobby.collectbonus", CollectBonus);
 			sfs.On("lobby.haveRewardAction", HaveRewardAction);
 			sfs.On("lobby.action", Action);
 			sfs.On("lobby.userVariables", UserVariables);
+			sfs.On("lobby.listUsers", ListUsers);
 		}
 
 		static long Millis(DateTime time)
@@ -43,6 +43,60 @@ namespace GameServer
 			var hosts = SFSArray.NewInstance();
 			hosts.AddSFSArray(host);
 			state.Lobby.Vars.PutSFSArray("s", hosts);
+		}
+
+		// The others in the lobby, "ud": each [u, nick, country, platform id, coins, credits, id, experience, level] (Friend(ISFSArray) reads 1, 3, 6, 8).
+		void ListUsers(Session s, ISFSObject p, Room room)
+		{
+			var ud = SFSArray.NewInstance();
+			foreach (Session u in state.Lobby.Users.Where(u => u != s))
+			{
+				var row = SFSArray.NewInstance();
+				row.AddInt(u.Id);
+				row.AddUtfString(u.Name);
+				row.AddUtfString(u.Account.Country);
+				row.AddLong(u.Account.Id);
+				row.AddLong(u.Account.Coins);
+				row.AddLong(u.Account.Credits);
+				row.AddLong(u.Account.Id);
+				row.AddLong(u.Account.Experience);
+				row.AddInt(u.Account.Level);
+				ud.AddSFSArray(row);
+			}
+			var res = SFSObject.NewInstance();
+			res.PutSFSArray("ud", ud);
+			sfs.Reply(s, "lobby.listUsers", res);
+		}
+
+		// An admin's message to a player (lobby.window): t its type, x [message, value].
+		public void Window(Session s, string type, string message)
+		{
+			var res = SFSObject.NewInstance();
+			res.PutUtfString("t", type);
+			res.PutUtfStringArray("x", new[] { message, string.Empty });
+			sfs.Reply(s, "lobby.window", res);
+		}
+
+		// Host migration (lobby.changeServer): the player is sent to the lobby host with that id (host, port, id of "s").
+		public bool ChangeServer(Session s, short id)
+		{
+			ISFSArray hosts = state.Lobby.Vars.GetSFSArray("s");
+			for (int i = 0; i < hosts.Size(); i++)
+			{
+				ISFSArray host = hosts.GetSFSArray(i);
+				if (host.GetShort(3) == id)
+				{
+					var server = SFSObject.NewInstance();
+					server.PutUtfString("host", host.GetUtfString(1));
+					server.PutInt("port", host.GetInt(2));
+					server.PutShort("id", id);
+					var res = SFSObject.NewInstance();
+					res.PutSFSObject("server", server);
+					sfs.Reply(s, "lobby.changeServer", res);
+					return true;
+				}
+			}
+			return false;
 		}
 
 		// After the user variables: the client is put in the lobby room (TalsavikConnection waits for that room join).
@@ -85,21 +139,6 @@ namespace GameServer
 			res.PutSFSArray("loyalty", loyalty);
 			res.PutSFSArray("status", SFSArray.NewInstance());
 			sfs.Reply(s, "lobby.listRanges", res);
-		}
-
-		// c: the campaigns; a: their ad groups; pk: their packs (the stand-in keeps campaigns only).
-		void CampaignList(Session s, ISFSObject p, Room room)
-		{
-			var campaigns = SFSArray.NewInstance();
-			foreach (ISFSObject c in state.Campaigns)
-			{
-				campaigns.AddSFSObject(c);
-			}
-			var res = SFSObject.NewInstance();
-			res.PutSFSArray("c", campaigns);
-			res.PutSFSArray("a", SFSArray.NewInstance());
-			res.PutSFSArray("pk", SFSArray.NewInstance());
-			sfs.Reply(s, "campaign.list", res);
 		}
 
 		bool BonusAvailable(Account a, DateTime now)

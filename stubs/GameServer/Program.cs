@@ -29,17 +29,70 @@ namespace GameServer
 			var server = new Server(http, sfs);
 			server.Start();
 			Console.WriteLine("GameServer: web API on http://127.0.0.1:{0}/, SmartFox on 127.0.0.1:{1}", server.HttpPort, server.SfsPort);
-			// Typed commands: "gift NICK CARDS" holds a gift of bingo cards for that player (as the admin would).
+			// Typed commands: "campaigns v1|v2" (below); "gift NICK|ACCOUNTID CARDS" holds a gift of bingo cards for that player (as the admin would).
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
 				string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 				int cards;
-				if (parts.Length == 3 && parts[0] == "gift" && int.TryParse(parts[2], out cards))
+				// "campaigns v2" / "campaigns v1": games started after it use decision-point campaigns, or the lobby's list.
+				if (parts.Length == 2 && parts[0] == "campaigns" && (parts[1] == "v1" || parts[1] == "v2"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.CampaignsV2 = parts[1] == "v2";
+					}
+					Console.WriteLine("GameServer: campaigns " + parts[1]);
+				}
+				// "admin NICK": that player logs in from now on as a SmartFox admin (privilege 3).
+				if (parts.Length == 2 && parts[0] == "admin")
 				{
 					lock (server.State.Sync)
 					{
 						Account a = server.State.Accounts.Find(x => x.Nick == parts[1]);
+						if (a != null)
+							a.Admin = true;
+						Console.WriteLine(a == null ? "GameServer: no player " + parts[1] : "GameServer: " + a.Nick + " is an admin from the next login");
+					}
+				}
+				// "window NICK TEXT...": an admin's message shown to that player (lobby.window); "move NICK HOSTID": host migration (lobby.changeServer).
+				if (parts.Length >= 3 && (parts[0] == "window" || parts[0] == "move"))
+				{
+					lock (server.State.Sync)
+					{
+						Session s = server.Sfs.Sessions.Find(x => x.Name == parts[1]);
+						short host;
+						if (s == null)
+							Console.WriteLine("GameServer: " + parts[1] + " is not online");
+						else if (parts[0] == "window")
+							server.Lobby.Window(s, "message", string.Join(" ", parts, 2, parts.Length - 2));
+						else if (!short.TryParse(parts[2], out host) || !server.Lobby.ChangeServer(s, host))
+							Console.WriteLine("GameServer: no host " + parts[2]);
+					}
+				}
+				// "theme NAME": the global properties give that theme (game.theme) from the next start of a client.
+				if (parts.Length == 2 && parts[0] == "theme")
+				{
+					lock (server.State.Sync)
+					{
+						server.State.Theme = parts[1];
+					}
+					Console.WriteLine("GameServer: theme " + parts[1]);
+				}
+				// "webview on|off": from the next start of a client, the lobby shows (or not) the minigame web view in its box.
+				if (parts.Length == 2 && parts[0] == "webview" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.LobbyWebview = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: lobby web view " + parts[1]);
+				}
+				if (parts.Length == 3 && parts[0] == "gift" && int.TryParse(parts[2], out cards))
+				{
+					lock (server.State.Sync)
+					{
+						Account a = server.State.Accounts.Find(x => x.Nick == parts[1] || x.Id.ToString() == parts[1]);
 						Console.WriteLine(a == null ? "GameServer: no player " + parts[1]
 							: "GameServer: gift " + Store.Give(server.State, a, "bingo.card.gift", cards, null).Id + " held for " + a.Nick);
 					}

@@ -21,10 +21,13 @@ namespace GameServer
 
 		public int PlayNowSeats = 50;
 
-		public Rooms(State state, SfsServer sfs)
+		public Rooms(State state, SfsServer sfs, WebApi web)
 		{
 			this.state = state;
 			this.sfs = sfs;
+			web.Routes.Add((method, seg, args) => seg.Length == 6 && seg[0] == "api" && seg[1] == "user" && seg[2] == "match" && seg[5] == "link"
+				? ShareLink(web.Port, seg[3], seg[4], args) : null);
+			sfs.On("game.partner", Partner);
 			sfs.On("room.play", Play);
 			sfs.On("room.new", New);
 			sfs.On("room.join", JoinByName);
@@ -253,6 +256,36 @@ namespace GameServer
 			{
 				StartGame(room);
 			}
+		}
+
+		// A pairs game's owner picks the partner (id: account id of a player in the room) before it starts: "r".pa.
+		void Partner(Session s, ISFSObject p, Room room)
+		{
+			room = room ?? s.Rooms.FirstOrDefault(r => r.IsGame);
+			long id = p.GetLong("id");
+			if (room == null || !Settings(room).GetBool("pairs") || Settings(room).GetInt("o") != s.Id || !room.Vars.IsNull("$GS")
+				|| id == s.Account.Id || !room.Users.Any(u => u.Account.Id == id))
+			{
+				return;
+			}
+			ISFSObject r = Settings(room);
+			r.PutLong("pa", id);
+			sfs.SetRoomVariable(room, "r", new SFSDataWrapper(SFSDataType.SFS_OBJECT, r));
+		}
+
+		// The share link of a game to create (web API /api/user/match/{game}/{platform}/link?coins=&players=): {url} to open it.
+		Tuple<int, object> ShareLink(int port, string game, string platform, Dictionary<string, string> args)
+		{
+			long coins;
+			int players;
+			string value;
+			if (game != state.GameName || !args.TryGetValue("coins", out value) || !long.TryParse(value, out coins) || coins < state.MinCoinsGame
+				|| !args.TryGetValue("players", out value) || !int.TryParse(value, out players) || players < 2 || players > 4)
+			{
+				return Tuple.Create(400, (object)"{\"error\":\"invalid match\"}");
+			}
+			string url = string.Format("http://127.0.0.1:{0}/home/game/{1}/match?platform={2}&coins={3}&players={4}", port, game, Uri.EscapeDataString(platform), coins, players);
+			return Tuple.Create(200, (object)("{\"url\":\"" + url + "\"}"));
 		}
 
 		void CancelStart(Room room)

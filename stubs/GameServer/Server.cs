@@ -17,6 +17,10 @@ namespace GameServer
 		public Social Social { get; private set; }
 		public Chat Chat { get; private set; }
 		public Tournaments Tournaments { get; private set; }
+		public Campaigns Campaigns { get; private set; }
+		public Push Push { get; private set; }
+		public MiniGames MiniGames { get; private set; }
+		public Tracking Tracking { get; private set; }
 		public int HttpPort { get { return Web.Port; } }
 		public int SfsPort { get { return Sfs.Port; } }
 		public string WebUrl { get { return "http://127.0.0.1:" + HttpPort; } }
@@ -32,12 +36,17 @@ namespace GameServer
 			Lobby = new Lobby(State, Sfs);
 			Store = new Store(State, Sfs);
 			Web.AccountChanged = Sfs.PushUserVars;
-			Rooms = new Rooms(State, Sfs);
+			Rooms = new Rooms(State, Sfs, Web);
 			Bingo = new Bingo(State, Sfs);
 			Bonus = new Bonus(State, Sfs);
 			Social = new Social(State, Sfs, Web);
+			Bingo.Social = Social;
 			Chat = new Chat(State, Sfs);
 			Tournaments = new Tournaments(State, Sfs, Bingo);
+			Campaigns = new Campaigns(State, Sfs, Web);
+			MiniGames = new MiniGames(State, Sfs, Web);
+			Push = new Push(Web);
+			Tracking = new Tracking(Web);
 		}
 
 		public void Start()

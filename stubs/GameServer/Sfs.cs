@@ -199,6 +199,10 @@ namespace GameServer
 				Leave(session, room, false);
 			}
 			sessions.Remove(session);
+			if (session.Account != null && Presence != null)
+			{
+				Presence(session.Account, false);
+			}
 		}
 
 		Session Handle(Session s, string command, ISFSObject p)
@@ -280,6 +284,10 @@ namespace GameServer
 			account.IsNew = false;
 			s.Send("login", res);
 			PushUserVars(s);
+			if (Presence != null)
+			{
+				Presence(account, true);
+			}
 		}
 
 		void LoginError(Session s, short code, string message)
@@ -434,7 +442,7 @@ namespace GameServer
 			var user = SFSObject.NewInstance();
 			user.PutInt("id", s.Id);
 			user.PutUtfString("name", s.Name);
-			user.PutShort("privilegeId", 1);
+			user.PutShort("privilegeId", (short)(s.Account != null && s.Account.Admin ? 3 : 1));
 			if (withVars)
 			{
 				user.PutSFSObject("vars", UserVars(s.Account));
@@ -498,6 +506,9 @@ namespace GameServer
 				u.Send("roomVariablesUpdate", res);
 			}
 		}
+
+		// Told when a user logs in (true) or its session ends (false).
+		public event Action<Account, bool> Presence;
 
 		// Told before a client enters a room (its variables may still be set for the roomJoin).
 		public event Action<Session, Room> Joining;

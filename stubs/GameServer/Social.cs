@@ -62,6 +62,13 @@ namespace GameServer
 			sfs.On("lobby.profile", Profile);
 			sfs.On("lobby.achievedAchievements", Achievements);
 			sfs.On("lobby.changeNickname", ChangeNickname);
+			sfs.Presence += (a, online) =>
+			{
+				foreach (long friend in FriendsOf(a.Id).ToList())
+				{
+					Tell(friend, online ? "friend.online" : "friend.offline", a.Id);
+				}
+			};
 			goals = new List<Goal>
 			{
 				new Goal { Id = "play1", Category = "Games", Subcategory = "Played", CategoryOrder = 1, Order = 1, Points = 10, Coins = 100, Target = 1, Value = (a, s) => a.GamesPlayed },
@@ -333,7 +340,7 @@ namespace GameServer
 		}
 
 		// A transparent PNG of the asked size (the stand-in has no pictures).
-		static byte[] BlankPng(int width, int height)
+		internal static byte[] BlankPng(int width, int height)
 		{
 			var raw = new byte[height * (width * 4 + 1)];
 			var data = new MemoryStream();

@@ -18,6 +18,8 @@ namespace GameServer
 		public string Country = "GB";
 		public bool Guest;
 		public bool Validated = true;
+		// A SmartFox admin (privilege 3): set by a test through State or the console's "admin NICK".
+		public bool Admin;
 		public bool IsNew = true;
 		public long Coins;
 		public long Credits;
@@ -92,6 +94,8 @@ namespace GameServer
 		public readonly object Sync = new object();
 
 		public string GameName = "bingo";
+		// The theme of the global properties (game.theme): the lobby and login backgrounds and logo.
+		public string Theme = "default";
 		public int GameId = 1;
 		public string Environment = "dev";
 		public int MinGameVersion = 0;
@@ -137,8 +141,11 @@ namespace GameServer
 		public long NextGiftId = 1;
 		// Password recovery mails "sent", by e-mail address.
 		public readonly List<string> RecoveryMails = new List<string>();
-		// Campaigns shown in the lobby, as campaign.list sends them ({id, ord, ...}).
-		public readonly List<ISFSObject> Campaigns = new List<ISFSObject>();
+		// Campaigns (Campaigns.cs); CampaignsV2: the game uses decision-point campaigns (global property) instead of the lobby's list.
+		public readonly List<Campaign> Campaigns = new List<Campaign>();
+		public bool CampaignsV2;
+		// The lobby shows the minigame web view in its box (global property game.conf.lobby_webview_show).
+		public bool LobbyWebview;
 		// Loyalty ranges by level: the client shows the one at index "lr" of the user values.
 		public readonly List<LevelRange> LoyaltyRanges = new List<LevelRange>
 		{

@@ -225,7 +225,8 @@ namespace GameServer
 					["conf"] = new JObject
 					{
 						["hostroutes"] = new JObject { ["localhost"] = "127.0.0.1" },
-						["lobby_webview_show"] = false,
+						["lobby_webview_show"] = state.LobbyWebview,
+						["uses_campaigns_v2"] = state.CampaignsV2,
 					},
 					["support"] = new JObject { ["email"] = "support@127.0.0.1" },
 					["enable_lag_disconnect"] = true,
@@ -234,23 +235,77 @@ namespace GameServer
 					["reporter"] = new JObject { ["enable"] = false, ["log_lines"] = 100 },
 					["notifications"] = new JObject { ["inappenabled"] = true, ["alwaysenabled"] = true },
 					["defaultgamemodeindex"] = 0,
+					["theme"] = state.Theme,
+					["thememusic"] = "Common/Audio/background-" + state.Theme,
 				},
-				["ad_service"] = new JObject { ["providers"] = new JArray() },
+				["ad_service"] = AdService(),
 				["tracking"] = new JObject
 				{
-					["appsflyer"] = new JObject { ["enabled"] = false },
-					["deltadna"] = new JObject { ["enabled"] = false },
+					["appsflyer"] = new JObject { ["enabled"] = true, ["android"] = new JObject { ["app_id"] = "com.talsavik.bingo" } },
+					["deltadna"] = new JObject
+					{
+						["enabled"] = true,
+						["key_dev"] = "dev-" + state.GameId,
+						["key_pro"] = "pro-" + state.GameId,
+						["collect_url"] = host + "/deltadna/collect",
+						["engage_url"] = host + "/deltadna/engage",
+					},
+					["flurry"] = new JObject { ["android"] = new JObject { ["app_id"] = "flurry-" + state.GameId } },
 				},
 				["payment"] = new JObject { ["fortumo"] = new JObject { ["enable"] = false } },
 				["gplus_login_enabled"] = false,
+				["change_nick_for_all"] = true,
 			};
 			var list = new JArray
 			{
 				new JObject { ["code"] = "global_properties", ["value"] = global.ToString(Formatting.None) },
 				new JObject { ["code"] = "metro_properties", ["value"] = new JObject().ToString(Formatting.None) },
+				new JObject { ["code"] = "metro_properties_v2", ["value"] = MetroMenu().ToString(Formatting.None) },
 				new JObject { ["code"] = "bundle_properties", ["value"] = new JObject { ["bundle_config"] = new JObject() }.ToString(Formatting.None) },
 			};
 			return list.ToString(Formatting.None);
+		}
+
+		// The ad networks the game is set up with, each zone's (login, back from a game, idle, rewarded video) in order of
+		// preference, and each network's ids; the offer wall (trialpay) only for the coins touchpoint.
+		static JObject AdService()
+		{
+			Func<string, bool, JObject> location = (name, reward) => new JObject { ["location"] = name, ["is_reward"] = reward };
+			return new JObject
+			{
+				["providers"] = new JArray("chartboost", "sponsorpay", "vidcoin", "admob.default", "trialpay"),
+				["zones"] = new JObject
+				{
+					["login"] = new JObject { ["providers"] = new JArray("chartboost", "admob.default") },
+					["back"] = new JObject { ["providers"] = new JArray("chartboost", "admob.default") },
+					["idle"] = new JObject { ["providers"] = new JArray("admob.default", "chartboost") },
+					["reward"] = new JObject { ["providers"] = new JArray("vidcoin", "sponsorpay", "chartboost") },
+				},
+				["chartboost"] = new JObject
+				{
+					["zones"] = new JObject { ["login"] = location("Startup", false), ["back"] = location("Game Over", false), ["idle"] = location("Home Screen", false), ["reward"] = location("Default", true) },
+				},
+				["sponsorpay"] = new JObject { ["android"] = new JObject { ["app_id"] = "bingo-android", ["security_token"] = "bingo-token" } },
+				["vidcoin"] = new JObject { ["android"] = new JObject { ["gameID"] = "bingo-android", ["def_placement"] = "reward" } },
+				["admob"] = new JObject
+				{
+					["banks"] = new JObject { ["default"] = new JObject { ["zones"] = new JObject { ["default"] = new JObject { ["unit_ad"] = "bingo/interstitial", ["is_interstitial"] = true } } } },
+				},
+				["trialpay"] = new JObject { ["zones"] = new JObject { ["coins"] = new JObject { ["touchpoint"] = "freeCoinsButton", ["vic"] = "bingo-coins" } } },
+			};
+		}
+
+		// The options menu of the lobby and the game: one tile a campaign command.
+		static JObject MetroMenu()
+		{
+			Func<string, string, JObject> tile = (name, command) => new JObject { ["name"] = name, ["command"] = command, ["platform"] = "all", ["scene"] = "all" };
+			return new JObject
+			{
+				["version"] = 1,
+				["height"] = 2,
+				["elements"] = new JArray(tile("PopupMenuOptions.FreeCoins", "open.freecoins"), tile("PopupMenuOptions.Store", "open.store"),
+					tile("PopupMenuOptions.Profile", "open.profile"), tile("PopupMenuOptions.Ranking", "open.ranking")),
+			};
 		}
 
 		// Where the SmartFox server is: this machine, the stand-in's own port, the game's zone.

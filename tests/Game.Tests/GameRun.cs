@@ -76,12 +76,19 @@ namespace Game.Tests
 				}
 			}
 			PersistentSingletonStatics.Container = null;
+			// The last run's event listeners (its settings manager would sync its stale settings again).
+			((System.Collections.IDictionary)typeof(TaldaRio.Events.GlobalEventManager).GetField("listeners", flags).GetValue(null)).Clear();
+			// The store's billing is set up once a process, at the first login.
+			typeof(StoreController).GetProperty("IsInitialized", flags).SetValue(null, false);
 			// A travel cut off by the last run's end, and the last run's settings manager blocking travels.
 			foreach (var name in new[] { "interrupt", "OnPreTravelBlocked", "<IsTraveling>k__BackingField", "<IsPreparingScene>k__BackingField" })
 			{
 				var field = typeof(Traveler).GetField(name, flags);
 				field.SetValue(null, field.FieldType == typeof(bool) ? (object)false : null);
 			}
+			// The popups the last run left open (a stackable popup waits while any is visible).
+			Popup.popusVisibleCount = 0;
+			Popup.popusCount = 0;
 			// A retry dialog the last run left unanswered.
 			typeof(ConnectionUI).GetProperty("IsReconnectPending").SetValue(null, false);
 		}

@@ -12,14 +12,15 @@ namespace TaldaRio.Extensions
 	{
 		#region Active, visible, valid
 
+		// Its own active flag (callers set it with SetActive and read it back, also inside a hidden parent).
 		public static bool IsActive(this Component c)
 		{
-			return !c.IsNull() && c.gameObject.activeInHierarchy;
+			return !c.IsNull() && c.gameObject.activeSelf;
 		}
 
 		public static bool IsActive(this GameObject go)
 		{
-			return !go.IsNull() && go.activeInHierarchy;
+			return !go.IsNull() && go.activeSelf;
 		}
 
 		public static void SetActive(this Component c, bool active)

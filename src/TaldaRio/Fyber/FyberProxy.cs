@@ -32,6 +32,8 @@ namespace TaldaRio.Fyber
 			UserId = userId;
 			handler = eventHandler;
 			Initialized = !string.IsNullOrEmpty(appId) && !string.IsNullOrEmpty(securityToken);
+			if (Initialized)
+				FyberPlugin.Fyber.With(appId).WithUserId(userId).WithSecurityToken(securityToken).Start();
 			PSLog.L(LOG_CATEGORY).Invoke(PSLog.Format(LOG_CATEGORY, "[Fyber] init app {0} user {1}", appId, userId));
 		}
 

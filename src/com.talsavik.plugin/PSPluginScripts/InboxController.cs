@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using TaldaRio;
 using static TaldaRio.UI.UITypes;
 
@@ -86,7 +87,7 @@ namespace PriroVio{
                                 {
                                     Hashtable messages = hash["messages"] as Hashtable;
                                     MessageList.Clear();
-                                    foreach (DictionaryEntry de in messages)
+                                    foreach (DictionaryEntry de in messages.Cast<DictionaryEntry>().OrderBy(e => Convert.ToInt32(e.Key)))
                                     {
                                         InboxMessage msg = new InboxMessage(de.Value as Hashtable);
                                         if (msg != null && msg.MessageData != null && msg.MessageData.Expired() == false)

@@ -235,6 +235,7 @@ namespace PriroVio{
         public void OnPlayerReady(Player player)
         {
 			GCMWrapper.SetLastIDUser(GameController.GetInstance().Client.IdUser.ToString());
+			PushController.CreateEndPoint(true);
         }
 
         public void OnPlayerLogout()

@@ -109,6 +109,13 @@ namespace UnityEngine
 					if (spec["fields"] is JObject fields) pending.Add(new PendingFields { Target = c, Fields = fields, Root = root });
 				}
 
+			// A RectTransform component replaced the transform: the children and the view's references go to the new one.
+			if (t != go.m_Transform)
+			{
+				if (root == t) root = go.m_Transform;
+				foreach (PendingFields p in pending) if (p.Root == t) p.Root = go.m_Transform;
+				t = go.m_Transform;
+			}
 			if (node["children"] is JArray children)
 				foreach (JObject child in children.OfType<JObject>()) BuildNode(child, t, template, pending, root);
 			return go;

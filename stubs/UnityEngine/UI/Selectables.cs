@@ -24,18 +24,32 @@ namespace UnityEngine.UI
 	{
 		public bool interactable = true;
 		public ColorBlock colors = ColorBlock.defaultColorBlock;
+
+		// A pointer click delivered by the event system (the host's click on a uGUI object); only an active, interactable control takes it.
+		public void OnPointerClick()
+		{
+			if (isActiveAndEnabled && interactable)
+				Press();
+		}
+
+		protected virtual void Press() { }
 	}
 
 	public class Button : Selectable
 	{
+		[System.Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
 
 		public ButtonClickedEvent onClick = new ButtonClickedEvent();
+
+		protected override void Press() => onClick.Invoke();
 	}
 
 	public class InputField : Selectable
 	{
+		[System.Serializable]
 		public class SubmitEvent : UnityEvent<string> { }
+		[System.Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
 
 		string m_Text = "";
@@ -59,11 +73,14 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable
 	{
+		[System.Serializable]
 		public class ToggleEvent : UnityEvent<bool> { }
 
 		bool m_IsOn;
 
 		public ToggleEvent onValueChanged = new ToggleEvent();
+
+		protected override void Press() => isOn = !isOn;
 
 		public bool isOn
 		{
@@ -88,6 +105,7 @@ namespace UnityEngine.UI
 			public OptionData(string text) { this.text = text; }
 		}
 
+		[System.Serializable]
 		public class DropdownEvent : UnityEvent<int> { }
 
 		int m_Value;

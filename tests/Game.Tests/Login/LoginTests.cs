@@ -22,7 +22,11 @@ namespace Game.Tests.Login
 
 		static GameRun StartAtLogin()
 		{
-			var run = new GameRun().Start();
+			var run = new GameRun();
+			// No campaign popup over the lobby for these runs.
+			lock (run.Server.State.Sync)
+				run.Server.State.Campaigns.Clear();
+			run.Start();
 			// The buttons take touches once the scene's start chain has shown them (the loading label hidden).
 			Assert.True(run.RunUntil(() => Node.CurrentScene is LoginScene && !Shown("LoginScene/LabelLoading") && Shown("LoginScene/LoginButtons/EmailGroup/ButtonLogin"), 30));
 			run.RunUntil(() => false, 1);
@@ -74,6 +78,8 @@ namespace Game.Tests.Login
 		{
 			using (var run = new GameRun())
 			{
+				lock (run.Server.State.Sync)
+					run.Server.State.Campaigns.Clear();
 				Account account = Connection.LoginTests.LogIn(run);
 				Assert.True(run.RunUntil(() => Ready(run), 30));
 				LogOut(run);

@@ -9,18 +9,18 @@ namespace Game.Tests.UI
 		public static GameRun Start()
 		{
 			var run = new GameRun().Start();
-			var ready = run.RunUntil(() => Node.CurrentScene is LoginScene scene && scene.IsSceneReady && !Traveler.IsTraveling);
+			var ready = run.RunUntil(() => Node.CurrentScene is LoginScene login && login.IsSceneReady && !Traveler.IsTraveling);
 			var scene = Node.CurrentScene;
 			Xunit.Assert.True(ready, string.Format("the login scene did not get ready: {0} ready {1}, traveling {2}",
 				scene == null ? "no scene" : scene.GetType().Name, scene != null && scene.IsSceneReady, Traveler.IsTraveling));
 			return run;
 		}
 
-		// A sprite of that size at that position under the scene (or the parent), drawn at that sorting order, with the widget on it.
-		public static T AddWidget<T>(string name, Vector2 position, Vector2 size, int sortingOrder, Component parent = null) where T : Component
+		// A sprite of that size at that position under the scene, drawn at that sorting order, with the widget on it.
+		public static T AddWidget<T>(string name, Vector2 position, Vector2 size, int sortingOrder) where T : Component
 		{
 			var go = new GameObject(name);
-			go.transform.SetParent((parent ?? Node.CurrentScene).transform, false);
+			go.transform.SetParent(Node.CurrentScene.transform, false);
 			go.transform.localPosition = position;
 			go.transform.viewSize = size;
 			go.AddComponent<tk2dSprite>();

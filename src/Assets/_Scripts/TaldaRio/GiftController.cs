@@ -27,7 +27,7 @@ namespace TaldaRio {
 
         private void Start() {
             gameClient = GameClient.Get();
-            GameController.RegisterUpdateCallback(this);
+            GameController.RegisterUpdateCallback(this, true);
         }
 
         private void OnDestroy() {

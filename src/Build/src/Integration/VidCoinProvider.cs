@@ -74,7 +74,7 @@ namespace TaldaRio
                 VidCoin.UpdateUserDictionary(dict);
                 isConfigured = true;
 
-                OnProviderReady();
+                OnProviderReady?.Invoke();
             }
         }
 

@@ -39,7 +39,7 @@ namespace TaldaRio
             {
                 using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, 0))
                 {
-                    socket.Connect("10.0.2.4", 65530);
+                    socket.Connect(ProjectSettings.GetInstance().GameSettings.AdminMenuSettings.PrivateIpProbeHost, 65530);
                     var endPoint = socket.LocalEndPoint as IPEndPoint;
                     if (endPoint != null)
                     {

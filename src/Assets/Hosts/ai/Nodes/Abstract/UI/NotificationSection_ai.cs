@@ -37,7 +37,7 @@ namespace TaldaRio.UI {
       //Reset Layouts
       headerLayoutCounter = 2;
 
-      GameController.RegisterUpdateCallback(this);
+      GameController.RegisterUpdateCallback(this, true);
     }
 
     public virtual void InitializeElementTemplate() {

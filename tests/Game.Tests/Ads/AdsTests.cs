@@ -1,0 +1,63 @@
+using System.Linq;
+using DeltaDNA;
+using GameServer;
+using TaldaRio;
+using Xunit;
+
+namespace Game.Tests.Ads
+{
+	public class AdsTests
+	{
+		// The lobby with nothing over it, as the player reaches it after the first popups.
+		static Scene FreeLobby(GameRun run, out Account account)
+		{
+			account = Connection.LoginTests.LogIn(run);
+			for (int i = 0; i < 4 && UnityEngine.Object.FindObjectsOfType<Popup>().Any(); i++)
+			{
+				foreach (Popup popup in UnityEngine.Object.FindObjectsOfType<Popup>())
+					popup.Close();
+				run.RunUntil(() => false, 1);
+			}
+			return GameController.Instance.CurrentScene;
+		}
+
+		// Free coins' video with no ad to be had (every network answers no fill): the code's no-video message, no coins.
+		[Fact]
+		public void VideoWithNoFillShowsTheNoVideoMessageAndGivesNoCoins()
+		{
+			using (var run = new GameRun())
+			{
+				Scene lobby = FreeLobby(run, out Account account);
+				long coins = GameClient.Instance.Player.UserVariables.Coins;
+				lobby.OpenPopup<PopupFreeCoins>();
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupFreeCoins>() != null));
+				Button video = GameRun.Find<PopupFreeCoins>().GetChildButton("ButtonVideo");
+				video.OnTouched(video);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupError>() != null));
+				Assert.Equal(Locales.Instance.Get("PopupError.NoVideosAvailable"), GameRun.Find<PopupError>().GetChildLabel("LabelText").text);
+				run.RunUntil(() => false, 1);
+				Assert.Equal(coins, GameClient.Instance.Player.UserVariables.Coins);
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(coins, account.Coins);
+				}
+			}
+		}
+
+		// At login the tracking SDK is started for the player the server logged in (not the first account made).
+		[Fact]
+		public void AnalyticsLoginCarriesTheServersUserId()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.CreateAccount("Other", "other@test", "secret", "MALE", "dev0", false);
+				}
+				Account account = Connection.LoginTests.LogIn(run);
+				Assert.True(run.RunUntil(() => DDNA.Instance.UserID == account.Id.ToString()));
+				Assert.True(DDNA.Instance.HasStarted);
+			}
+		}
+	}
+}

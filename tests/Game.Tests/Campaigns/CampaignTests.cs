@@ -1,0 +1,78 @@
+using System.Linq;
+using GameServer;
+using TaldaRio;
+using Xunit;
+
+namespace Game.Tests.Campaigns
+{
+	public class CampaignTests
+	{
+		static int RecordsOf(GameRun run, long account, int campaign, int? decision)
+		{
+			lock (run.Server.State.Sync)
+			{
+				return run.Server.Campaigns.Records.Count(r => r.AccountId == account && r.CampaignId == campaign && r.Decision == decision);
+			}
+		}
+
+		// After login the lobby's login campaign (campaign.list) opens in its popup and the server records the show.
+		[Fact]
+		public void LoginCampaignOpensAndRecordsTheShow()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = Connection.LoginTests.LogIn(run);
+				// The campaign waits for the popups open before it (the lobby's welcome and tutorial): the player closes them.
+				Assert.True(run.RunUntil(() =>
+				{
+					GameRun.Find<PopupWelcome>()?.Close();
+					GameRun.Find<PopupLobbyTutorial>()?.Close();
+					return GameRun.Find<PopupCampaignSingle>() != null;
+				}, 30));
+				Assert.Equal("More coins", GameRun.Find<PopupCampaignSingle>().GetChildLabel("LabelTitle").text);
+				Assert.True(run.RunUntil(() => RecordsOf(run, account.Id, 1, null) == 1));
+			}
+		}
+
+		// Decision points (campaigns v2): the login point's command campaign is accepted, the server records the action
+		// and its command open.friends opens the friends popup.
+		[Fact]
+		public void CommandCampaignRecordsTheActionAndRunsItsCommand()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.CampaignsV2 = true;
+				}
+				Account account = Connection.LoginTests.LogIn(run);
+				Assert.True(run.RunUntil(() => RecordsOf(run, account.Id, 4, 0) == 1, 30));
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupInviteFriends>() != null));
+			}
+		}
+
+		// A decision point with no campaign: the server answers {} and nothing opens or is recorded.
+		[Fact]
+		public void PointWithNoCampaignOpensNothing()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.CampaignsV2 = true;
+					run.Server.State.Campaigns.RemoveAll(c => c.Point == "LOGIN");
+				}
+				Connection.LoginTests.LogIn(run);
+				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return run.Server.Web.Requests.Any(p => p.StartsWith("/api/campaign/")); } }, 30));
+				run.RunUntil(() => false, 2);
+				Assert.Null(GameRun.Find<PopupInviteFriends>());
+				Assert.Null(GameRun.Find<PopupCampaignWebview>());
+				Assert.Null(GameRun.Find<PopupCampaign>());
+				lock (run.Server.State.Sync)
+				{
+					Assert.Empty(run.Server.Campaigns.Records);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.Reflection;
+using GameServer;
+using TaldaRio;
+using TaldaRio.Settings;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Settings
+{
+	public class AudioAdminTests
+	{
+		// A returning player past the lobby tutorial (kept in the account's settings on the server), no campaign popup in the way.
+		static Account NewPlayer(GameRun run)
+		{
+			Account account = Connection.LoginTests.SavedAccount(run);
+			lock (run.Server.State.Sync)
+			{
+				account.IsNew = false;
+				run.Server.State.Campaigns.Clear();
+				account.Configs[run.Server.State.GameId + "/" + run.Server.State.GameName + "/prefs"] =
+					"{\"metadata\":{\"nounce\":5},\"tutorial\":{\"step\":3,\"stepInGame\":0}}";
+			}
+			return account;
+		}
+
+		static string ServerConfig(GameRun run, Account account)
+		{
+			lock (run.Server.State.Sync)
+				return account.Configs[run.Server.State.GameId + "/" + run.Server.State.GameName + "/prefs"];
+		}
+
+		static void EnterLobby(GameRun run)
+		{
+			run.Start();
+			Assert.True(run.RunUntil(() => GameController.Instance?.Connection?.IsConnectionReady() == true
+				&& GameController.Instance.IsLobby && !Traveler.IsTraveling && GameRun.Find<PopupLoading>() == null, 40));
+			run.RunUntil(() => false, 1);
+		}
+
+		// The sound box of the configuration switches effects off, saved and synced on resume; the next start (same device,
+		// same account) keeps them off.
+		[Fact]
+		public void SoundToggleSurvivesARestart()
+		{
+			Account account;
+			string dataDir;
+			using (var run = new GameRun())
+			{
+				account = NewPlayer(run);
+				EnterLobby(run);
+				dataDir = run.DataDir;
+				Program.Click("LobbyScene/ButtonSettings");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupConfiguration>() != null, 5));
+				Assert.True(AudioManager.Instance.IsSfxEnabled());
+				Program.Click("PopupConfiguration/ButtonSound");
+				Assert.False(AudioManager.Instance.IsSfxEnabled());
+				Assert.False(AudioUserSettings.IsSfxEnabled);
+				// The game saves and syncs a changed setting when it comes back from the background (or travels).
+				EngineLoop.Pause(true);
+				EngineLoop.Pause(false);
+				Assert.True(run.RunUntil(() => ServerConfig(run, account).Contains("\"fx\":false"), 10));
+			}
+			using (var run = new GameRun(dataDir: dataDir))
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.Accounts.Add(account);
+					run.Server.State.Campaigns.Clear();
+				}
+				PlayerPrefs.SetString("talsavikToken", account.Token);
+				EnterLobby(run);
+				Assert.False(AudioManager.Instance.IsSfxEnabled());
+				Assert.True(AudioManager.Instance.IsMusicEnabled());
+			}
+		}
+
+		// An admin opens the admin menu from the configuration, starts the admin server and connects the remote client to it
+		// over loopback; once the server subscribes the client, the client's log lines reach the server and are answered.
+		[Fact]
+		public void RemoteAdminClientStreamsALogLineThroughTheServer()
+		{
+			using (var run = new GameRun())
+			{
+				NewPlayer(run).Admin = true;
+				EnterLobby(run);
+				try
+				{
+					Program.Click("LobbyScene/ButtonSettings");
+					Assert.True(run.RunUntil(() => GameRun.Find<PopupConfiguration>() != null, 5));
+					Program.Click("PopupConfiguration/ButtonAdminMenu");
+					Assert.True(AdminMenu.IsOpen());
+					Program.Click("Start admin server");
+					Assert.True(GameClient.Instance.IsAdminServerActive());
+					Program.Click("Remote admin client (A)");
+					Program.Type("IpInput", "127.0.0.1");
+					Program.Type("PortInput", NetAdminServer.ADMIN_SERVER_PORT.ToString());
+					Program.Click("Connect");
+					var server = (NetAdminServer)typeof(GameClient).GetField("adminServer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameClient.Instance);
+					Assert.True(run.RunUntil(() => server.ConnectedClients == 1, 10));
+
+					var atServer = new List<string>();
+					var atClient = new List<NetAdminServer.AdminServerMessageType>();
+					server.OnClientReceiveData += (c, m) => atServer.Add((string)((NetAdminServer.NetAdminMessage)m).Data["message"]);
+					AdminRemoteClientMenu.Client.OnReceiveData += m => atClient.Add(((NetAdminServer.NetAdminMessage)m).MessageType);
+					server.Broadcast(new NetAdminServer.NetAdminMessage(NetAdminServer.AdminServerMessageType.RemoteLog_Subscribe));
+					Assert.True(run.RunUntil(() => atClient.Contains(NetAdminServer.AdminServerMessageType.RemoteLog_Subscribe), 10));
+					Debug.Log("remote line 42");
+					Assert.True(run.RunUntil(() => atServer.Contains("remote line 42") && atClient.Contains(NetAdminServer.AdminServerMessageType.Success), 10));
+				}
+				finally
+				{
+					CloseRemoteAdmin();
+				}
+			}
+		}
+
+		static void CloseRemoteAdmin()
+		{
+			if (GameRun.Find<AdminRemoteClientMenu>() != null)
+				Program.Click("Disconnect");
+			GameClient.Instance?.StopAdminServer();
+		}
+	}
+}

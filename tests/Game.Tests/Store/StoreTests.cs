@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using GameServer;
+using TaldaRio;
+using UnityEngine.Purchasing;
+using UnityEngine.Purchasing.Security;
+using Xunit;
+
+namespace Game.Tests.Store
+{
+	public class StoreTests
+	{
+		const string Sku = "bingo.coins.1";
+
+		// Logged in with the store's billing ready (its products from devicePayments, a price listed for Sku).
+		static Account LogInWithStore(GameRun run)
+		{
+			UnityPurchasing.SetTestPrice(Sku, 0.99m, "GBP");
+			Account account = Connection.LoginTests.LogIn(run);
+			Assert.True(run.RunUntil(() => StoreController.IsInitialized));
+			return account;
+		}
+
+		// The coins store opened as the lobby's buy button opens it; the band of Sku bought with a touch.
+		static void BuyFromStore(GameRun run)
+		{
+			GameClient.Instance.RequestCurrencyPacks(CurrencyType.Coins);
+			Assert.True(run.RunUntil(() => GameRun.Find<StoreBandWidget>() != null));
+			var band = UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Single(b => b.GetChildLabel("LabelPrice").text == "0.99 GBP");
+			var button = band.GetComponent<Button>();
+			button.OnTouched(button);
+		}
+
+		static string PopupErrorText()
+		{
+			return GameRun.Find<PopupError>()?.GetChildLabel("LabelText").text;
+		}
+
+		[Fact]
+		public void DeclinedPurchaseShowsTheFailureAndCreditsNothing()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = LogInWithStore(run);
+				BuyFromStore(run);
+				string failed = Locales.Instance.Get("PopupError.PurchaseGenericFailed");
+				Assert.True(run.RunUntil(() => PopupErrorText() == failed));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(5000, account.Coins);
+					Assert.DoesNotContain(run.Server.Web.Requests, r => r == "/api/payment/google/bingo/");
+				}
+			}
+		}
+
+		// Paid by the test's own store key: the receipt passes the app's check and the server's, the pack is credited once.
+		[Fact]
+		public void PaidPurchaseIsVerifiedAndCreditedOnce()
+		{
+			using (var rsa = RSA.Create(2048))
+			using (var run = new GameRun())
+			{
+				try
+				{
+					UnityPurchasing.TestPaysPurchases = true;
+					UnityPurchasing.TestStoreKey = rsa;
+					GooglePlayTangle.TestKey = rsa.ExportSubjectPublicKeyInfo();
+					lock (run.Server.State.Sync)
+					{
+						run.Server.State.StoreKeys["google"] = rsa.ExportSubjectPublicKeyInfo();
+					}
+					Account account = LogInWithStore(run);
+					var receipts = new List<PaymentReceipt>();
+					StoreController.Instance.OnStorePurchase += (result, receipt) => receipts.Add(receipt);
+					BuyFromStore(run);
+					string completed = Locales.Instance.Get("PopupError.PurchaseGenericCompleted");
+					Assert.True(run.RunUntil(() => PopupErrorText() == completed && GameClient.Instance.Player.UserVariables.Coins == 15000));
+
+					// The same receipt sent again is not credited again.
+					PaymentReceipt paid = receipts.Single();
+					var form = new FormUrlEncodedContent(new Dictionary<string, string>
+					{
+						{ "data", paid.Receipt }, { "idUser", account.Id.ToString() }, { "transactionId", paid.TransactionID }
+					});
+					string again = new HttpClient().PostAsync(run.Server.WebUrl + "/api/payment/google/bingo/", form).Result.Content.ReadAsStringAsync().Result;
+					Assert.Contains("\"credited\":false", again);
+					lock (run.Server.State.Sync)
+					{
+						Assert.Equal(15000, account.Coins);
+					}
+				}
+				finally
+				{
+					UnityPurchasing.TestPaysPurchases = false;
+					UnityPurchasing.TestStoreKey = null;
+					GooglePlayTangle.TestKey = null;
+				}
+			}
+		}
+
+		// The power-ups popup as its lobby button opens it: buying Coins x2 with coins charges it and adds it; using it puts it in use.
+		[Fact]
+		public void BuyingAPowerUpChargesItsPriceAndAddsIt()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = Connection.LoginTests.LogIn(run);
+				GameController.Instance.CurrentScene.RequestPowerUpItems();
+				Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<PowerUpWidget>().Length == 2));
+				var card = UnityEngine.Object.FindObjectsOfType<PowerUpWidget>().Single(w => w.GetChildLabel("LabelTitle").text == "Coins x2");
+				var buy = card.GetChildButton("ButtonCoins");
+				buy.OnTouched(buy);
+				Assert.True(run.RunUntil(() => card.GetChildLabel("LabelAmount").text == "1" && GameClient.Instance.Player.UserVariables.Coins == 4000));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal("Coins x2", account.Inventory.Single().Item.Title);
+				}
+
+				var use = card.GetChildButton("ButtonUse");
+				use.OnTouched(use);
+				Assert.True(run.RunUntil(() => GameClient.Instance.Player.FindBenefit(Benefit.BenefitDesc.LobbyMultiplicatorCoins) != null));
+				lock (run.Server.State.Sync)
+				{
+					Assert.True(account.Inventory.Single().InUse);
+				}
+			}
+		}
+
+		// A gift the server holds: the lobby ping tells its count, store.gifts brings it, its dialog accepts it.
+		[Fact]
+		public void GiftAcceptedAddsItsContentAndLeavesTheList()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = Connection.LoginTests.LogIn(run);
+				lock (run.Server.State.Sync)
+				{
+					GameServer.Store.Give(run.Server.State, account, "bingo.card.gift", 3, null);
+				}
+				GameClient.Instance.SendLobbyPing();
+				string title = Locales.Instance.Get("Gifts.Title.bingo.card.gift") + " (x3)";
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupSystem>()?.GetChildLabel("LabelTitle").text == title));
+				var accept = GameRun.Find<PopupSystem>().GetChildButton("ButtonBuy");
+				accept.OnTouched(accept);
+				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return account.Gifts.Count == 0; } }));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(3, account.GiftCards);
+				}
+				Assert.Empty(GameController.Instance.GiftController.PendingGifts);
+			}
+		}
+	}
+}
