@@ -1526,7 +1526,7 @@ namespace TaldaRio
 
 		public bool CheckFacebookLoginOrError(string localKey = "PopupSystem.FacebookLoginReminder", Action<bool> onAccept = null)
 		{
-			if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType == TalsavikConnection.LoginType.Facebook)
+			if (PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.CurrentLoginType != TalsavikConnection.LoginType.Facebook)
 			{
 				this.ClosePopup<PopupSystem>("FacebookLoginReminer");
 				this.OpenPopup<PopupSystem>(delegate(PopupSystem p)

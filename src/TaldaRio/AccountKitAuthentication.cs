@@ -22,9 +22,7 @@ namespace TaldaRio
 		{
 			if (Bridge == null)
 			{
-				// As a native login would, the answer comes on a later frame.
-				PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.WaitForFramesAndExec(2, () =>
-					onError(TalsavikCredentials.Error.PlatformError("AccountKit is not available on this platform")));
+				onError(TalsavikCredentials.Error.PlatformError("AccountKit is not available on this platform"));
 				return;
 			}
 			Bridge.Init(ok =>

@@ -235,6 +235,10 @@ namespace GameServer
 			{
 				benefits.AddSFSObject(State.Benefit(1, 2, "lobby.coins", state.DailyGiftCoins));
 			}
+			else if (action == "social.share")
+			{
+				benefits.AddSFSObject(State.Benefit(2, 2, "lobby.coins", state.ShareCoins));
+			}
 			return benefits;
 		}
 

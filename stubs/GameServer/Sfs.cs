@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Sfs2X.Entities.Data;
 using Sfs2X.Protocol;
 
@@ -180,7 +181,8 @@ namespace GameServer
 				}
 				session.DroppedAt = DateTime.UtcNow;
 			}
-			new Timer(_ =>
+			// A task (not an unreferenced Timer, which the GC may collect before it fires) removes the session later.
+			Task.Delay(ReconnectionSeconds * 1000).ContinueWith(_ =>
 			{
 				lock (state.Sync)
 				{
@@ -189,7 +191,7 @@ namespace GameServer
 						Remove(session);
 					}
 				}
-			}, null, ReconnectionSeconds * 1000, Timeout.Infinite);
+			});
 		}
 
 		void Remove(Session session)

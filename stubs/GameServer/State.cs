@@ -109,6 +109,8 @@ namespace GameServer
 		public long[] DailyBonusCoins = { 500, 750, 1000, 1500, 2500 };
 		public int DailyBonusCoinsPerFriend = 100;
 		public long DailyGiftCoins = 300;
+		// A Facebook share (social.share, free coins) once a period.
+		public long ShareCoins = 200;
 		public TimeSpan DailyPeriod = TimeSpan.FromHours(24);
 		// Bingo rounds (Bingo.cs): buy phase, time between balls, pause after the last prize; the room defaults.
 		public TimeSpan BingoBuyTime = TimeSpan.FromSeconds(30);

@@ -800,6 +800,9 @@ namespace TaldaRio
 			{
 				ResourceRequest request = Resources.LoadAsync (Utils.CombinePaths (root, popupType.Name));
 				yield return request;
+				// Closed while it was loading (ClosePopup dropped its loading tag): it is not shown.
+				if ( !_loadingPopups.Contains (loadingTag) )
+					yield break;
 
 				T popup = InstantiatePopup <T> (request.asset);
 				if ( popup == null )
@@ -807,16 +810,21 @@ namespace TaldaRio
 					yield break;
 				}
 
-				popup.transform.localPosition = position; popup.OnPreDestroy += onPreDestroy; if ( !popup.DelayedPreInit () ) popup.PreInit ();
+				popup.Tag = popupTag;
+				popup.transform.localPosition = position;
+				popup.OnPreDestroy += onPreDestroy;
+				if ( !popup.DelayedPreInit () ) popup.PreInit ();
 
 				popup.OnOpen += p =>
 				{
 					OnPopupVisibilityChanged?.Invoke (p, true);
 					popup.IntroTween ();
-				}; popup.OnClosed += p =>
+				};
+				popup.OnClosed += p =>
 				{
 					if ( p.isActiveAndEnabled ) popup.OutroTween ();
-				}; popup.OnPreDestroy += p =>
+				};
+				popup.OnPreDestroy += p =>
 				{
 					OnPopupVisibilityChanged?.Invoke (popup, false);
 				};

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -132,6 +133,56 @@ namespace Game.Tests.Lobby
 						Assert.Equal(new[] { "Pedro", "Maria" }, room.Users.Select(u => u.Name));
 					}
 				}
+			}
+		}
+
+		// A pairs game's owner picks a player who is not across as partner: game.partner reaches the server and that seat shows it.
+		[Fact]
+		public void PickingAPartnerInAPairsGameShowsItOnThatSeat()
+		{
+			using (var run = new GameRun())
+			{
+				LoggedInLobby(run);
+				GameClient.Instance.RequestNewRoom(4, 1500, false, false, true, false, new string[0], null);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupWaitingUsers>() != null, 30));
+				var tcps = new List<TcpClient>();
+				Account ana = null;
+				foreach (string nick in new[] { "Ana", "Luis" })
+				{
+					Account a;
+					lock (run.Server.State.Sync)
+					{
+						a = run.Server.State.CreateAccount(nick, nick + "@test", "secret", "FEMALE", "dev-" + nick, false);
+					}
+					ana = ana ?? a;
+					var tcp = new TcpClient("127.0.0.1", run.Server.SfsPort);
+					var writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+					tcps.Add(tcp);
+					var login = SFSObject.NewInstance();
+					login.PutUtfString("zone", run.Server.State.GameName);
+					login.PutUtfString("user", nick);
+					login.PutUtfString("pass", a.Token);
+					Send(writer, "login", login);
+					var join = SFSObject.NewInstance();
+					join.PutUtfString("nameRoom", GameClient.Instance.GetLastJoinedRoom().Name);
+					var ext = SFSObject.NewInstance();
+					ext.PutUtfString("cmd", "room.join");
+					ext.PutSFSObject("params", join);
+					Send(writer, "ext", ext);
+					Assert.True(run.RunUntil(() => GameRun.Find<PopupWaitingUsers>().GetComponentsInChildren<WaitingUsersPlayerBoxWidget>().Any(b => b.GetTalsavikId() == a.Id), 30));
+				}
+				WaitingUsersPlayerBoxWidget[] seats = GameRun.Find<PopupWaitingUsers>().GetComponentsInChildren<WaitingUsersPlayerBoxWidget>();
+				CheckBox across = seats[2].GetChildCheckBox("CheckboxSelect"), seat1 = seats[1].GetChildCheckBox("CheckboxSelect");
+				Assert.True(across.IsChecked());
+				Assert.Equal(ana.Id, seats[1].GetTalsavikId());
+				run.RunUntil(() => false, 2);
+				Program.Click("PopupWaitingUsers/WidgetWaitingUsersPairs(Clone)/Seat1/CheckboxSelect");
+				Assert.True(run.RunUntil(() => seat1.IsChecked() && !across.IsChecked(), 30));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(ana.Id, Rooms.Settings(run.Server.State.Rooms.Single(r => r.Name == GameClient.Instance.GetLastJoinedRoom().Name)).GetLong("pa"));
+				}
+				tcps.ForEach(t => t.Close());
 			}
 		}
 

@@ -128,7 +128,7 @@ public class WaitingUsersPlayerBoxWidget : Node
 
     private void RequestPartner ()
     {
-        if (checkBoxSelect.gameObject.activeSelf && !checkBoxSelect.Checked) {
+        if (checkBoxSelect.gameObject.activeSelf && checkBoxSelect.Checked) {
             gameClient.RequestGamePartner (user.TalsavikId);
         }
 
