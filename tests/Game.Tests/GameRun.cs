@@ -48,7 +48,8 @@ namespace Game.Tests
 				EngineLoop.Frame();
 				if (done())
 					return true;
-				Thread.Sleep(2);
+				// Game time runs about three times faster than real time: the servers and sockets keep up.
+				Thread.Sleep(10);
 			}
 			return false;
 		}

@@ -46,6 +46,36 @@ namespace Game.Tests.Bonus
 			}
 		}
 
+		// The daily gift as a guest, after another reward action's answer (free coins asks social.share): its button opens
+		// the Facebook-login gift with the daily gift's coins; choosing it grants them once and the button waits a day.
+		[Fact]
+		public void DailyGiftGrantsItsCoinsOnce()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = LoginTests.LogIn(run);
+				NewLobbyWidget lobby = null;
+				Assert.True(run.RunUntil(() => (lobby = GameRun.Find<NewLobbyWidget>()) != null && !lobby.GetChildButton("ButtonDailyGift").Disabled));
+				GameClient.Instance.RequestHaveRewardAction("social.share", 0);
+				run.RunUntil(() => false, 1);
+				Touch(lobby, "ButtonDailyGift");
+				PopupDailyGift popup = null;
+				Assert.True(run.RunUntil(() => (popup = GameRun.Find<PopupDailyGift>()) != null));
+				Assert.Equal(Locales.Instance.Get("PopupDailyGift.FbLogin"), popup.GetChildLabel("LabelTitle").text);
+				Assert.Equal(Locales.Instance.Get("Generic.Currency.Coins") + "\n300", popup.GetChildLabel("LabelDescription").text);
+				Touch(popup.GetChildWidget<DailyGiftWidget>("Gift1"), "ButtonChoose");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupDailyGiftReceived>() != null));
+				Touch(GameRun.Find<PopupDailyGiftReceived>(), "ButtonAccept");
+				Assert.True(run.RunUntil(() => Coins() == 5300 && lobby.GetChildButton("ButtonDailyGift").Disabled));
+				GameClient.Instance.RequestLobbyAction("social.dailyGift", 10, 1);
+				run.RunUntil(() => false, 2);
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(5300, account.Coins);
+				}
+			}
+		}
+
 		// Played once on a prize won in a game: the coins and the wheel's side follow the server's draw.
 		[Fact]
 		public void DoubleOrNothingPaysDoubleOrZeroAsTheServerDrew()

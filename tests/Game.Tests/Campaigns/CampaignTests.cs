@@ -22,11 +22,12 @@ namespace Game.Tests.Campaigns
 			using (var run = new GameRun())
 			{
 				Account account = Connection.LoginTests.LogIn(run);
-				// The campaign waits for the popups open before it (the lobby's welcome and tutorial): the player closes them.
+				// The campaign waits for the popups open before it (the lobby's welcome and tutorial ...): the player closes them.
 				Assert.True(run.RunUntil(() =>
 				{
-					GameRun.Find<PopupWelcome>()?.Close();
-					GameRun.Find<PopupLobbyTutorial>()?.Close();
+					foreach (var popup in UnityEngine.Object.FindObjectsOfType<Popup>())
+						if (!(popup is PopupCampaignSingle) && !popup.IsClosing)
+							popup.Close();
 					return GameRun.Find<PopupCampaignSingle>() != null;
 				}, 30));
 				Assert.Equal("More coins", GameRun.Find<PopupCampaignSingle>().GetChildLabel("LabelTitle").text);

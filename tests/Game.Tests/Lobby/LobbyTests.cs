@@ -46,6 +46,10 @@ namespace Game.Tests.Lobby
 		{
 			lobby.OpenPopupCreateGame();
 			Assert.True(run.RunUntil(() => GameRun.Find<PopupCreateGame>() != null));
+			// A player not on Facebook is reminded to log in with it: close the reminder.
+			Assert.True(run.RunUntil(() => GameRun.Find<PopupSystem>() != null));
+			GameRun.Find<PopupSystem>().Close();
+			Assert.True(run.RunUntil(() => GameRun.Find<PopupSystem>() == null));
 			return GameRun.Find<PopupCreateGame>();
 		}
 

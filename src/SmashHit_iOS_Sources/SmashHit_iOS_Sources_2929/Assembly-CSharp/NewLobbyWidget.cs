@@ -384,6 +384,7 @@ public class NewLobbyWidget : Node
 
 	private void OnReceivedHaveRewardAction(ISFSObject obj)
 	{
+		if (!obj.GetString("d", string.Empty).Equals("social.dailyGift")) return;
 		ISFSArray benefits = obj.GetSFSArray("benefits");
 		bool giveUniqueBenefit = obj.GetBool("giveUniqueBenefit", false);
 		long remainingTime = obj.GetLong("time");
