@@ -57,6 +57,8 @@ namespace GameServer
 
 		// Keeps each played round as a match of its players (set by the server).
 		public Social Social;
+		// Offers double or nothing on a bingo prize.
+		public Bonus Bonus;
 
 		// Told when a room's round ends, with the ids of its bingo winners (a room no longer listed is then closed, not replayed).
 		public event Action<Room, long[]> RoundOver;
@@ -534,6 +536,10 @@ namespace GameServer
 					w.Item1.Account.GamesWon++;
 				}
 				sfs.PushUserVars(w.Item1.Account);
+				if (prize == Prizes - 1 && Bonus != null)
+				{
+					Bonus.Offer(w.Item1.Account, perCard * w.Item2, round.Room);
+				}
 			}
 			var wn = SFSObject.NewInstance();
 			wn.PutInt("prize", prize);

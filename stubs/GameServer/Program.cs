@@ -88,6 +88,60 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: lobby web view " + parts[1]);
 				}
+				// "bingo BUYSECONDS BALLSECONDS": the buy phase and the time between balls of the rounds started after it.
+				double buy, ball;
+				if (parts.Length == 3 && parts[0] == "bingo" && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out buy)
+					&& double.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ball))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.BingoBuyTime = TimeSpan.FromSeconds(buy);
+						server.State.BingoBallInterval = TimeSpan.FromSeconds(ball);
+					}
+					Console.WriteLine("GameServer: bingo buy " + buy + " s, ball every " + ball + " s");
+				}
+				// "coins NICK N": that player's coins become N (as the admin would), pushed to the client.
+				long coins;
+				if (parts.Length == 3 && parts[0] == "coins" && long.TryParse(parts[2], out coins))
+				{
+					lock (server.State.Sync)
+					{
+						Account a = server.State.Accounts.Find(x => x.Nick == parts[1] || x.Id.ToString() == parts[1]);
+						if (a != null)
+						{
+							a.Coins = coins;
+							server.Sfs.PushUserVars(a);
+						}
+						Console.WriteLine(a == null ? "GameServer: no player " + parts[1] : "GameServer: " + a.Nick + " has " + coins + " coins");
+					}
+				}
+				// "minversion N": clients older than game version N are told to update at their next login (minDeviceGameVersion).
+				int version;
+				if (parts.Length == 2 && parts[0] == "minversion" && int.TryParse(parts[1], out version))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.MinGameVersion = version;
+					}
+					Console.WriteLine("GameServer: minimum game version " + version);
+				}
+				// "drop NICK": closes that player's socket; the session waits for a reconnection (reconnectionSeconds).
+				if (parts.Length == 2 && parts[0] == "drop")
+				{
+					Session s = server.Sfs.Sessions.Find(x => x.Name == parts[1]);
+					if (s != null)
+						s.Close();
+					Console.WriteLine(s == null ? "GameServer: " + parts[1] + " is not online" : "GameServer: dropped " + parts[1]);
+				}
+				// "bundle NAME|none": from the next start of a client, the global properties list NAME as the initial master bundle.
+				if (parts.Length == 2 && parts[0] == "bundle")
+				{
+					lock (server.State.Sync)
+					{
+						server.State.InitialBundle = parts[1] == "none" ? null : parts[1];
+					}
+					Console.WriteLine("GameServer: initial master bundle " + parts[1]);
+				}
 				if (parts.Length == 3 && parts[0] == "gift" && int.TryParse(parts[2], out cards))
 				{
 					lock (server.State.Sync)

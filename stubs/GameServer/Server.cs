@@ -41,6 +41,7 @@ namespace GameServer
 			Bonus = new Bonus(State, Sfs);
 			Social = new Social(State, Sfs, Web);
 			Bingo.Social = Social;
+			Bingo.Bonus = Bonus;
 			Chat = new Chat(State, Sfs);
 			Tournaments = new Tournaments(State, Sfs, Bingo);
 			Campaigns = new Campaigns(State, Sfs, Web);

@@ -99,6 +99,8 @@ namespace GameServer
 		public int GameId = 1;
 		public string Environment = "dev";
 		public int MinGameVersion = 0;
+		// A master bundle listed as the global properties' bundle_config.initial (server console `bundle NAME`); null = none.
+		public string InitialBundle;
 		public int MaxRounds = 3;
 		public int MaxPointsRounds = 5;
 		public int MinCoinsGame = 100;

@@ -261,9 +261,22 @@ namespace GameServer
 				new JObject { ["code"] = "global_properties", ["value"] = global.ToString(Formatting.None) },
 				new JObject { ["code"] = "metro_properties", ["value"] = new JObject().ToString(Formatting.None) },
 				new JObject { ["code"] = "metro_properties_v2", ["value"] = MetroMenu().ToString(Formatting.None) },
-				new JObject { ["code"] = "bundle_properties", ["value"] = new JObject { ["bundle_config"] = new JObject() }.ToString(Formatting.None) },
+				new JObject { ["code"] = "bundle_properties", ["value"] = new JObject { ["bundle_config"] = BundleConfig(state) }.ToString(Formatting.None) },
 			};
 			return list.ToString(Formatting.None);
+		}
+
+		// The master bundles (AssetBundleManager.MasterBundleConfig): "initial" when one is set; this server serves no bundle files.
+		static JObject BundleConfig(State state)
+		{
+			var config = new JObject();
+			if (state.InitialBundle != null)
+				config["initial"] = new JObject
+				{
+					["config"] = new JObject { ["name"] = state.InitialBundle, ["version"] = 1 },
+					["bundles"] = new JArray(new JObject { ["name"] = state.InitialBundle, ["isrequired"] = true }),
+				};
+			return config;
 		}
 
 		// The ad networks the game is set up with, each zone's (login, back from a game, idle, rewarded video) in order of

@@ -94,6 +94,22 @@ namespace Game.Tests
 			typeof(ConnectionUI).GetProperty("IsReconnectPending").SetValue(null, false);
 		}
 
+		// Runs frames until a popup of type T that matches is shown, closing the other popups over it (welcome, tutorial,
+		// campaigns) as the player would; null when none comes.
+		public T WaitForPopup<T>(Func<T, bool> match = null, float seconds = 20f) where T : Popup
+		{
+			T found = null;
+			RunUntil(() =>
+			{
+				foreach (var popup in UnityEngine.Object.FindObjectsOfType<Popup>())
+					if (!(popup is T) && !popup.IsClosing)
+						popup.Close();
+				found = System.Linq.Enumerable.FirstOrDefault(UnityEngine.Object.FindObjectsOfType<T>(), p => !p.IsClosing && (match == null || match(p)));
+				return found != null;
+			}, seconds);
+			return found;
+		}
+
 		public static T Find<T>() where T : UnityEngine.Object
 		{
 			return UnityEngine.Object.FindObjectOfType<T>();

@@ -23,13 +23,7 @@ namespace Game.Tests.Campaigns
 			{
 				Account account = Connection.LoginTests.LogIn(run);
 				// The campaign waits for the popups open before it (the lobby's welcome and tutorial ...): the player closes them.
-				Assert.True(run.RunUntil(() =>
-				{
-					foreach (var popup in UnityEngine.Object.FindObjectsOfType<Popup>())
-						if (!(popup is PopupCampaignSingle) && !popup.IsClosing)
-							popup.Close();
-					return GameRun.Find<PopupCampaignSingle>() != null;
-				}, 30));
+				Assert.NotNull(run.WaitForPopup<PopupCampaignSingle>(null, 30));
 				Assert.Equal("More coins", GameRun.Find<PopupCampaignSingle>().GetChildLabel("LabelTitle").text);
 				Assert.True(run.RunUntil(() => RecordsOf(run, account.Id, 1, null) == 1));
 			}

@@ -43,11 +43,15 @@ namespace Game.Tests.Login
 		{
 			// The new player's welcome and lobby tutorial come over the lobby: close them first.
 			run.RunUntil(() => Object.FindObjectOfType<PopupLobbyTutorial>() != null, 10);
-			foreach (var popup in Object.FindObjectsOfType<Popup>())
-				popup.Close();
-			run.RunUntil(() => false, 1);
-			Program.Click("LobbyScene/ButtonSettings");
-			Assert.True(run.RunUntil(() => Shown("PopupConfiguration/ButtonLogout"), 5));
+			for (int i = 0; i < 3 && !Shown("PopupConfiguration/ButtonLogout"); i++)
+			{
+				foreach (var popup in Object.FindObjectsOfType<Popup>())
+					popup.Close();
+				run.RunUntil(() => false, 1);
+				Program.Click("LobbyScene/ButtonSettings");
+				run.RunUntil(() => Shown("PopupConfiguration/ButtonLogout"), 5);
+			}
+			Assert.True(Shown("PopupConfiguration/ButtonLogout"));
 			run.RunUntil(() => false, 1);
 			Program.Click("PopupConfiguration/ButtonLogout");
 			Assert.True(run.RunUntil(() => Node.CurrentScene is LoginScene && !Shown("LoginScene/LabelLoading") && Shown("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin"), 30));

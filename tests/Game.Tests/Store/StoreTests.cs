@@ -141,8 +141,9 @@ namespace Game.Tests.Store
 				}
 				GameClient.Instance.SendLobbyPing();
 				string title = Locales.Instance.Get("Gifts.Title.bingo.card.gift") + " (x3)";
-				Assert.True(run.RunUntil(() => GameRun.Find<PopupSystem>()?.GetChildLabel("LabelTitle").text == title));
-				var accept = GameRun.Find<PopupSystem>().GetChildButton("ButtonBuy");
+				var gift = run.WaitForPopup<PopupSystem>(p => p.GetChildLabel("LabelTitle").text == title);
+				Assert.NotNull(gift);
+				var accept = gift.GetChildButton("ButtonBuy");
 				accept.OnTouched(accept);
 				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return account.Gifts.Count == 0; } }));
 				lock (run.Server.State.Sync)
