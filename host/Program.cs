@@ -82,7 +82,21 @@ public static class Program
 				if (c.gameObject.activeInHierarchy && c.GetComponentInChildren<UnityEngine.UI.Text>() is UnityEngine.UI.Text label
 					&& System.Text.RegularExpressions.Regex.Replace(label.text, "<[^>]+>", "") == path)
 					return c.gameObject;
+		// A widget (e.g. a menu tile) by the text of a tk2d label under it.
+		foreach (var root in EngineLoop.RootObjects.Where(r => r && r.activeInHierarchy))
+			foreach (var t in root.GetComponentsInChildren<Transform>())
+				if (t.gameObject.activeInHierarchy && IsWidget(t) && t.GetComponentsInChildren<tk2dTextMesh>().Any(l => l.gameObject.activeInHierarchy && l.text == path))
+					return t.gameObject;
 		throw new Exception("no active object at " + path);
+	}
+
+	static bool IsWidget(Transform t)
+	{
+		foreach (var c in t.GetComponents<Component>())
+			for (var b = c.GetType(); b != null; b = b.BaseType)
+				if (b.FullName == "TaldaRio.Widget" || b.FullName == "TaldaRio.Button")
+					return true;
+		return false;
 	}
 
 	static string PathOf(Transform t)

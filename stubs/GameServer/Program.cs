@@ -128,10 +128,29 @@ namespace GameServer
 				// "drop NICK": closes that player's socket; the session waits for a reconnection (reconnectionSeconds).
 				if (parts.Length == 2 && parts[0] == "drop")
 				{
-					Session s = server.Sfs.Sessions.Find(x => x.Name == parts[1]);
+					Session s = server.Sfs.Sessions.Find(x => x.Name == parts[1] || x.Account.Id.ToString() == parts[1]);
 					if (s != null)
 						s.Close();
 					Console.WriteLine(s == null ? "GameServer: " + parts[1] + " is not online" : "GameServer: dropped " + parts[1]);
+				}
+				// "points NICK|ACCOUNTID N": adds N points to that player's week (as a won bingo round does), for the weekly ranking.
+				int points;
+				if (parts.Length == 3 && parts[0] == "points" && int.TryParse(parts[2], out points))
+				{
+					lock (server.State.Sync)
+					{
+						Account a = server.State.Accounts.Find(x => x.Nick == parts[1] || x.Id.ToString() == parts[1]);
+						if (a != null)
+							a.WeekPoints += points;
+						Console.WriteLine(a == null ? "GameServer: no player " + parts[1] : "GameServer: " + a.Nick + " has " + a.WeekPoints + " week points");
+					}
+				}
+				// "reconnect SECONDS": the reconnection time told to clients at their next login (0: a dropped client is lost).
+				int seconds;
+				if (parts.Length == 2 && parts[0] == "reconnect" && int.TryParse(parts[1], out seconds))
+				{
+					server.Sfs.ReconnectionSeconds = seconds;
+					Console.WriteLine("GameServer: reconnection seconds " + seconds);
 				}
 				// "bundle NAME|none": from the next start of a client, the global properties list NAME as the initial master bundle.
 				if (parts.Length == 2 && parts[0] == "bundle")

@@ -333,6 +333,7 @@ namespace GameServer
 				old.Writer = s.Writer;
 			}
 			old.DroppedAt = null;
+			Console.WriteLine("GameServer: " + name + " reconnected");
 			return old;
 		}
 

@@ -102,7 +102,7 @@ namespace Game.Tests
 			RunUntil(() =>
 			{
 				foreach (var popup in UnityEngine.Object.FindObjectsOfType<Popup>())
-					if (!(popup is T) && !popup.IsClosing)
+					if (!(popup is T t && (match == null || match(t))) && !popup.IsClosing)
 						popup.Close();
 				found = System.Linq.Enumerable.FirstOrDefault(UnityEngine.Object.FindObjectsOfType<T>(), p => !p.IsClosing && (match == null || match(p)));
 				return found != null;
