@@ -90,6 +90,9 @@ namespace Game.Tests
 			// The popups the last run left open (a stackable popup waits while any is visible).
 			Popup.popusVisibleCount = 0;
 			Popup.popusCount = 0;
+			// And those it left loading (their coroutines ended with it).
+			((System.Collections.IList)typeof(Node).GetField("_loadingPopups", flags).GetValue(null)).Clear();
+			typeof(Node).GetField("numLoadingPopups", flags).SetValue(null, 0);
 			// A retry dialog the last run left unanswered.
 			typeof(ConnectionUI).GetProperty("IsReconnectPending").SetValue(null, false);
 		}
