@@ -30,6 +30,20 @@ namespace Game.Tests.Settings
 				return account.Configs[run.Server.State.GameId + "/" + run.Server.State.GameName + "/prefs"];
 		}
 
+		// The lobby's settings button, clicked once nothing is over the lobby (a popup that opens late takes the touch).
+		static void OpenSettings(GameRun run)
+		{
+			for (int i = 0; i < 3 && GameRun.Find<PopupConfiguration>() == null; i++)
+			{
+				foreach (var popup in UnityEngine.Object.FindObjectsOfType<Popup>())
+					popup.Close();
+				run.RunUntil(() => false, 1);
+				Program.Click("LobbyScene/ButtonSettings");
+				run.RunUntil(() => GameRun.Find<PopupConfiguration>() != null, 5);
+			}
+			Assert.NotNull(GameRun.Find<PopupConfiguration>());
+		}
+
 		static void EnterLobby(GameRun run)
 		{
 			run.Start();
@@ -50,8 +64,7 @@ namespace Game.Tests.Settings
 				account = NewPlayer(run);
 				EnterLobby(run);
 				dataDir = run.DataDir;
-				Program.Click("LobbyScene/ButtonSettings");
-				Assert.True(run.RunUntil(() => GameRun.Find<PopupConfiguration>() != null, 5));
+				OpenSettings(run);
 				Assert.True(AudioManager.Instance.IsSfxEnabled());
 				Program.Click("PopupConfiguration/ButtonSound");
 				Assert.False(AudioManager.Instance.IsSfxEnabled());
@@ -86,8 +99,7 @@ namespace Game.Tests.Settings
 				EnterLobby(run);
 				try
 				{
-					Program.Click("LobbyScene/ButtonSettings");
-					Assert.True(run.RunUntil(() => GameRun.Find<PopupConfiguration>() != null, 5));
+					OpenSettings(run);
 					Program.Click("PopupConfiguration/ButtonAdminMenu");
 					Assert.True(AdminMenu.IsOpen());
 					Program.Click("Start admin server");
