@@ -42,6 +42,10 @@ namespace GameServer
 		// Lobby zones (Scene.CampaignZone) and destinations (CampaignGenericWidget) the stand-in's campaigns use.
 		public const int ZoneLogin = 0, ZoneNoCoins = 8;
 		public const byte DestinationCoins = 3;
+		// The Christmas lottery (CampaignGenericWidget): its reward action, tickets 0..LotteryTickets - 1 and their price in coins.
+		public const string LotteryAction = "campaign.christmasLottery";
+		public const int LotteryTickets = 100000;
+		public const long LotteryPrice = 20000;
 
 		readonly State state;
 		readonly SfsServer sfs;
@@ -64,6 +68,15 @@ namespace GameServer
 			state.Campaigns.Add(new Campaign { Id = 2, Order = 2, Zone = ZoneNoCoins, Point = "NO_COINS", Title = "Starter pack", Message = "Coins at a better price", Pack = state.Packs[1], Command = "payment.pack" });
 			state.Campaigns.Add(new Campaign { Id = 3, Order = 3, Point = "OPEN_COINS_STORE", Kind = 1, Title = "Weekend offer", Message = "Double coins this weekend", Url = "/campaign/{gameName}/{environment}", Command = "open.store", Content = new JObject { ["type"] = "coins" } });
 			state.Campaigns.Add(new Campaign { Id = 4, Order = 4, Point = "LOGIN", Kind = 2, Title = "Invite your friends", Command = "open.friends" });
+		}
+
+		// Switches the Christmas lottery campaign on (shown first at login), once.
+		public void AddLottery()
+		{
+			if (!state.Campaigns.Any(c => c.ExtraInfo == LotteryAction))
+			{
+				state.Campaigns.Insert(0, new Campaign { Id = 5, Order = 0, Zone = ZoneLogin, Title = "Christmas lottery", Message = "Pick your number for the Christmas draw", ExtraInfo = LotteryAction });
+			}
 		}
 
 		static long Millis(DateTime time)

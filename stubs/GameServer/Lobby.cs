@@ -23,6 +23,7 @@ namespace GameServer
 			sfs.On("lobby.collectbonus", CollectBonus);
 			sfs.On("lobby.haveRewardAction", HaveRewardAction);
 			sfs.On("lobby.action", Action);
+			sfs.On("lobby.deleteCurrency", DeleteCurrency);
 			sfs.On("lobby.userVariables", UserVariables);
 			sfs.On("lobby.listUsers", ListUsers);
 		}
@@ -252,6 +253,11 @@ namespace GameServer
 			res.PutSFSArray("benefits", benefits);
 			res.PutBool("giveUniqueBenefit", benefits.Size() > 0);
 			res.PutLong("time", (long)RewardWait(s.Account, action, DateTime.UtcNow).TotalMilliseconds);
+			if (action == Campaigns.LotteryAction)
+			{
+				// required: the highest ticket + 1 while the player has none, else the player's ticket + 1.
+				res.PutInt("required", s.Account.LotteryTicket < 0 ? Campaigns.LotteryTickets + 1 : s.Account.LotteryTicket + 1);
+			}
 			sfs.Reply(s, "lobby.haveRewardAction", res);
 		}
 
@@ -261,6 +267,11 @@ namespace GameServer
 			Account a = s.Account;
 			string action = p.GetUtfString("d");
 			DateTime now = DateTime.UtcNow;
+			if (action == Campaigns.LotteryAction)
+			{
+				Lottery(s, p.GetInt("u"));
+				return;
+			}
 			ISFSArray benefits = RewardBenefits(action);
 			bool granted = benefits.Size() > 0 && RewardWait(a, action, now) == TimeSpan.Zero;
 			if (granted)
@@ -285,6 +296,48 @@ namespace GameServer
 			res.PutBool("granted", granted);
 			res.PutSFSArray("benefits", granted ? benefits : SFSArray.NewInstance());
 			sfs.Reply(s, "lobby.onRewardAction", res);
+		}
+
+		// The Christmas lottery's ticket u - 1 (1..LotteryTickets): recorded once a player, when its price was paid.
+		void Lottery(Session s, int u)
+		{
+			Account a = s.Account;
+			bool granted = a.LotteryTicket < 0 && a.LotteryPaid >= Campaigns.LotteryPrice && u >= 1 && u <= Campaigns.LotteryTickets;
+			if (granted)
+			{
+				a.LotteryTicket = u - 1;
+				a.LotteryPaid -= Campaigns.LotteryPrice;
+			}
+			var res = SFSObject.NewInstance();
+			res.PutUtfString("d", Campaigns.LotteryAction);
+			res.PutBool("granted", granted);
+			res.PutSFSArray("benefits", SFSArray.NewInstance());
+			sfs.Reply(s, "lobby.onRewardAction", res);
+		}
+
+		// Takes amount of currencyType (0 coins, 1 credits) for reason; valid when the player has it. amount is sent back as the change.
+		void DeleteCurrency(Session s, ISFSObject p, Room room)
+		{
+			Account a = s.Account;
+			string reason = p.GetUtfString("reason") ?? string.Empty;
+			long amount = p.GetLong("amount");
+			bool credits = p.GetInt("currencyType") == 1;
+			bool valid = amount > 0 && (credits ? a.Credits : a.Coins) >= amount;
+			if (valid)
+			{
+				if (credits)
+					a.Credits -= amount;
+				else
+					a.Coins -= amount;
+				if (reason == Campaigns.LotteryAction && !credits)
+					a.LotteryPaid += amount;
+				sfs.PushUserVars(s);
+			}
+			var res = SFSObject.NewInstance();
+			res.PutUtfString("reason", reason);
+			res.PutLong("amount", valid ? -amount : 0);
+			res.PutBool("valid", valid);
+			sfs.Reply(s, "lobby.deleteCurrency", res);
 		}
 
 		// A player's values: id, u (SmartFox id, -1 offline), n, country and the user values (p, cl, cr, mc, g, a, lr), b.

@@ -29,7 +29,7 @@ namespace GameServer
 			var server = new Server(http, sfs);
 			server.Start();
 			Console.WriteLine("GameServer: web API on http://127.0.0.1:{0}/, SmartFox on 127.0.0.1:{1}", server.HttpPort, server.SfsPort);
-			// Typed commands: "campaigns v1|v2" (below); "gift NICK|ACCOUNTID CARDS" holds a gift of bingo cards for that player (as the admin would).
+			// Typed commands: "campaigns v1|v2|lottery" (below); "gift NICK|ACCOUNTID CARDS" holds a gift of bingo cards for that player (as the admin would).
 			string line;
 			while ((line = Console.ReadLine()) != null)
 			{
@@ -43,6 +43,15 @@ namespace GameServer
 						server.State.CampaignsV2 = parts[1] == "v2";
 					}
 					Console.WriteLine("GameServer: campaigns " + parts[1]);
+				}
+				// "campaigns lottery": the Christmas lottery campaign is shown at login from the next start of a client.
+				if (parts.Length == 2 && parts[0] == "campaigns" && parts[1] == "lottery")
+				{
+					lock (server.State.Sync)
+					{
+						server.Campaigns.AddLottery();
+					}
+					Console.WriteLine("GameServer: campaigns lottery");
 				}
 				// "admin NICK": that player logs in from now on as a SmartFox admin (privilege 3).
 				if (parts.Length == 2 && parts[0] == "admin")

@@ -38,6 +38,9 @@ namespace GameServer
 		public long DoubleStake;
 		// Reward actions (e.g. social.dailyGift): when each was last granted.
 		public readonly Dictionary<string, DateTime> RewardActions = new Dictionary<string, DateTime>();
+		// Christmas lottery (Campaigns.LotteryAction): coins paid for a ticket (lobby.deleteCurrency), the number chosen once (-1 none).
+		public long LotteryPaid;
+		public int LotteryTicket = -1;
 		// Store (Store.cs): items owned, gifts held for the user, benefits of the items in use.
 		public readonly List<OwnedItem> Inventory = new List<OwnedItem>();
 		public readonly List<HeldGift> Gifts = new List<HeldGift>();

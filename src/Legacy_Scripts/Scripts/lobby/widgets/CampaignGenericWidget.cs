@@ -296,6 +296,7 @@ public class CampaignGenericWidget : TaldaRio.Node {
 
     private void OnReceivedHaveRewardAction(ISFSObject obj) {
         string action = obj.GetString("d", string.Empty);
+        if (!action.Equals(INVITE_ALL_REWARD_ACTION) && !action.Equals(CHRISTMAS_REWARD_ACTION)) return;
         if (action.Equals(INVITE_ALL_REWARD_ACTION)) {
             ISFSArray benefits = obj.GetArray("benefits", null);
             if (benefits != null) {
