@@ -46,6 +46,33 @@ namespace Game.Tests.Campaigns
 			}
 		}
 
+		// The Christmas lottery: a digit arrow changes the ticket, accept asks to pay its price, and the server draws that ticket.
+		[Fact]
+		public void LotteryTicketIsPickedWithTheArrowsAndBought()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.Campaigns.AddLottery();
+					run.Server.State.InitialCoins = 30000;
+				}
+				Account account = Connection.LoginTests.LogIn(run);
+				Assert.NotNull(run.WaitForPopup<PopupCampaignSingle>(null, 30));
+				const string digits = "PopupCampaignSingle/WidgetCampaignGeneric/LotteryNumberSelectorWidget(Clone)/Content/";
+				Assert.True(run.RunUntil(() => Program.Find(digits + "number_4") != null));
+				run.RunUntil(() => false, 1);
+				Program.Click(digits + "number_0/ButtonRight");
+				Program.Click(digits + "number_4/ButtonLeft");
+				Program.Click("PopupCampaignSingle/WidgetCampaignGeneric/ButtonAccept");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupGeneric>() != null));
+				Assert.Equal("Buy ticket 22344 for 20,000 Coins?", GameRun.Find<PopupGeneric>().GetChildLabel("LabelDesc").text);
+				Program.Click("PopupGeneric/ButtonAccept");
+				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return account.LotteryTicket == 22344; } }));
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupError>()?.GetChildLabel("LabelText").text == "Your ticket 22344 is in the draw. Good luck!"));
+			}
+		}
+
 		// A decision point with no campaign: the server answers {} and nothing opens or is recorded.
 		[Fact]
 		public void PointWithNoCampaignOpensNothing()

@@ -97,7 +97,7 @@ public class CampaignGenericWidget : TaldaRio.Node {
 			if (lotteryPrice.Second == System.Math.Abs(amount)) {
 				gameClient.RequestLobbyAction(CHRISTMAS_REWARD_ACTION, cachedLlotteryTicket + 1);
 				Close();
-				ShowErrorMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupCampaign.ChristmasLottery.Confirmed", cachedLlotteryTicket), PopupError.FeedbackType.Success);
+				ShowErrorMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupCampaign.ChristmasLottery.Confirmed", cachedLlotteryTicket), PopupError.FeedbackType.Success, false);
 			} else {
 				gameClient.RequestCurrencyPacks(lotteryPrice.First);
 			}
@@ -334,11 +334,11 @@ public class CampaignGenericWidget : TaldaRio.Node {
 											if(res == PopupGeneric.ResultCode.Accept) {
 												RequestLotteryTicket(christmasSelector.Value);
 											}
-										}, hasCancel: true);
+										}, hasCancel: true, locale: false);
 								}
 							} else
 							{
-								ShowErrorMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupCampaign.ChristmasLottery.Errors.InvalidTicket", 1, 99999), PopupError.FeedbackType.Error);
+								ShowErrorMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupCampaign.ChristmasLottery.Errors.InvalidTicket", 1, 99999), PopupError.FeedbackType.Error, false);
 							}
 						}
 					};
