@@ -123,6 +123,8 @@ public static class Program
 				line += " (audio " + (audio.clip ? audio.clip.name : "-") + (audio.isPlaying ? " playing" : " stopped") + " vol " + audio.volume.ToString("0.##", CultureInfo.InvariantCulture) + ")";
 			if (c is UnityEngine.UI.Toggle toggle)
 				line += toggle.isOn ? " [on]" : " [off]";
+			if (c is UnityEngine.UI.Dropdown dropdown && dropdown.options.Count > 0)
+				line += " [" + dropdown.options[dropdown.value].text + "]";
 			if (c is UnityEngine.UI.InputField input)
 				line += " [" + input.text + "]";
 			if (type.Name == "tk2dTextMesh" || type.FullName == "UnityEngine.UI.Text")
@@ -159,8 +161,15 @@ public static class Program
 	}
 
 	// Text into the input field at PATH, as the device keyboard would: the field opens the keyboard, the text is typed and done.
+	// On a dropdown, the option with that text is picked.
 	public static void Type(string path, string text)
 	{
+		if (Find(path).GetComponent<UnityEngine.UI.Dropdown>() is UnityEngine.UI.Dropdown dropdown)
+		{
+			dropdown.value = dropdown.options.FindIndex(o => o.text == text);
+			Run(0.2f);
+			return;
+		}
 		if (Find(path).GetComponent<UnityEngine.UI.InputField>() is UnityEngine.UI.InputField field)
 		{
 			field.text = text;

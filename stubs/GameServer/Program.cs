@@ -53,12 +53,12 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: campaigns lottery");
 				}
-				// "admin NICK": that player logs in from now on as a SmartFox admin (privilege 3).
+				// "admin NICK|ACCOUNTID": that player logs in from now on as a SmartFox admin (privilege 3).
 				if (parts.Length == 2 && parts[0] == "admin")
 				{
 					lock (server.State.Sync)
 					{
-						Account a = server.State.Accounts.Find(x => x.Nick == parts[1]);
+						Account a = server.State.Accounts.Find(x => x.Nick == parts[1] || x.Id.ToString() == parts[1]);
 						if (a != null)
 							a.Admin = true;
 						Console.WriteLine(a == null ? "GameServer: no player " + parts[1] : "GameServer: " + a.Nick + " is an admin from the next login");

@@ -31,6 +31,7 @@ namespace GameServer
 			sfs.On("room.play", Play);
 			sfs.On("room.new", New);
 			sfs.On("room.join", JoinByName);
+			sfs.On("room.match", Match);
 			sfs.On("room.invite", Invite);
 			sfs.On("room.inviteresponse", InviteResponse);
 			sfs.On("room.lobby", BackToLobby);
@@ -123,6 +124,13 @@ namespace GameServer
 				return;
 			}
 			Enter(s, room);
+		}
+
+		// A match (the admin's Match page, a push or a deep link's psMatch) names the waiting room to join.
+		void Match(Session s, ISFSObject p, Room ignored)
+		{
+			p.PutUtfString("nameRoom", p.GetUtfString("psMatch"));
+			JoinByName(s, p, ignored);
 		}
 
 		// room.invite to each invitee online: who invites, the bet, the seats and this server.

@@ -107,18 +107,9 @@ namespace Game.Tests.Lobby
 			{
 				LoggedInLobby(run);
 				Account inviter;
-				lock (run.Server.State.Sync)
-				{
-					inviter = run.Server.State.CreateAccount("Pedro", "pedro@test", "secret", "MALE", "dev2", false);
-				}
 				using (var tcp = new TcpClient("127.0.0.1", run.Server.SfsPort))
 				{
-					var writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
-					var login = SFSObject.NewInstance();
-					login.PutUtfString("zone", run.Server.State.GameName);
-					login.PutUtfString("user", "Pedro");
-					login.PutUtfString("pass", inviter.Token);
-					Send(writer, "login", login);
+					StreamWriter writer = LogInOther(run, tcp, "Pedro", out inviter);
 					var invite = SFSObject.NewInstance();
 					invite.PutUtfStringArray("invitees", new[] { "Maria" });
 					var ext = SFSObject.NewInstance();
@@ -154,19 +145,10 @@ namespace Game.Tests.Lobby
 				foreach (string nick in new[] { "Ana", "Luis" })
 				{
 					Account a;
-					lock (run.Server.State.Sync)
-					{
-						a = run.Server.State.CreateAccount(nick, nick + "@test", "secret", "FEMALE", "dev-" + nick, false);
-					}
-					ana = ana ?? a;
 					var tcp = new TcpClient("127.0.0.1", run.Server.SfsPort);
-					var writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
 					tcps.Add(tcp);
-					var login = SFSObject.NewInstance();
-					login.PutUtfString("zone", run.Server.State.GameName);
-					login.PutUtfString("user", nick);
-					login.PutUtfString("pass", a.Token);
-					Send(writer, "login", login);
+					StreamWriter writer = LogInOther(run, tcp, nick, out a);
+					ana = ana ?? a;
 					var join = SFSObject.NewInstance();
 					join.PutUtfString("nameRoom", GameClient.Instance.GetLastJoinedRoom().Name);
 					var ext = SFSObject.NewInstance();
@@ -190,7 +172,23 @@ namespace Game.Tests.Lobby
 			}
 		}
 
-		static void Send(StreamWriter writer, string command, ISFSObject p)
+		// Another player, with an account made for it, logged in on its own SmartFox connection; its requests go through the writer.
+		internal static StreamWriter LogInOther(GameRun run, TcpClient tcp, string nick, out Account account)
+		{
+			lock (run.Server.State.Sync)
+			{
+				account = run.Server.State.CreateAccount(nick, nick + "@test", "secret", "MALE", "dev-" + nick, false);
+			}
+			var writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+			var login = SFSObject.NewInstance();
+			login.PutUtfString("zone", run.Server.State.GameName);
+			login.PutUtfString("user", nick);
+			login.PutUtfString("pass", account.Token);
+			Send(writer, "login", login);
+			return writer;
+		}
+
+		internal static void Send(StreamWriter writer, string command, ISFSObject p)
 		{
 			var msg = SFSObject.NewInstance();
 			msg.PutUtfString("c", command);

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
 using GameServer;
+using Sfs2X.Entities.Data;
 using TaldaRio;
 using TaldaRio.Settings;
 using UnityEngine;
@@ -123,6 +127,64 @@ namespace Game.Tests.Settings
 				finally
 				{
 					CloseRemoteAdmin();
+				}
+			}
+		}
+
+		// A page of the admin menu, opened from the configuration as an admin does.
+		static void OpenAdminPage(GameRun run, string title)
+		{
+			OpenSettings(run);
+			Program.Click("PopupConfiguration/ButtonAdminMenu");
+			Program.Click(title);
+		}
+
+		// The campaign tester knocks the decision point picked in its list: the server's campaign there is decided (the
+		// client declines a native one at once).
+		[Fact]
+		public void CampaignTesterKnocksThePickedPoint()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = NewPlayer(run);
+				lock (run.Server.State.Sync)
+				{
+					account.Admin = true;
+					run.Server.State.CampaignsV2 = true;
+					run.Server.State.Campaigns.Add(new Campaign { Id = 2, Point = "NO_COINS", Title = "Starter pack", Pack = run.Server.State.Packs[1] });
+				}
+				EnterLobby(run);
+				OpenAdminPage(run, "Campaign Tester");
+				Program.Type("DecisionPointDropdown", "NO_COINS");
+				Program.Click("Knock decision point");
+				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return run.Server.Campaigns.Records.Any(r => r.CampaignId == 2 && r.Decision == 1); } }));
+			}
+		}
+
+		// The match page joins the waiting room it names (room.match), here the one a second player created.
+		[Fact]
+		public void MatchPageJoinsTheNamedRoom()
+		{
+			using (var run = new GameRun())
+			{
+				NewPlayer(run).Admin = true;
+				EnterLobby(run);
+				Account owner;
+				using (var tcp = new TcpClient("127.0.0.1", run.Server.SfsPort))
+				{
+					StreamWriter writer = Lobby.LobbyTests.LogInOther(run, tcp, "Pedro", out owner);
+					var game = SFSObject.NewInstance();
+					game.PutInt("numUsers", 4);
+					var ext = SFSObject.NewInstance();
+					ext.PutUtfString("cmd", "room.new");
+					ext.PutSFSObject("params", game);
+					Lobby.LobbyTests.Send(writer, "ext", ext);
+					string room = null;
+					Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { room = run.Server.Sfs.FindSession(owner.Id)?.Rooms.SingleOrDefault()?.Name; } return room != null; }));
+					OpenAdminPage(run, "Match");
+					Program.Type("InputMatch", room);
+					Program.Click("ButtonMatch");
+					Assert.True(run.RunUntil(() => GameRun.Find<PopupWaitingUsers>() != null, 30));
 				}
 			}
 		}
