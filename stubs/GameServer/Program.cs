@@ -161,7 +161,7 @@ namespace GameServer
 					server.Sfs.ReconnectionSeconds = seconds;
 					Console.WriteLine("GameServer: reconnection seconds " + seconds);
 				}
-				// "bundle NAME|none": from the next start of a client, the global properties list NAME as the initial master bundle.
+				// "bundle NAME|none": from the next start of a client, the global properties list NAME (common_audio at start) as the initial master bundle.
 				if (parts.Length == 2 && parts[0] == "bundle")
 				{
 					lock (server.State.Sync)

@@ -103,7 +103,12 @@ namespace GameServer
 		public string Environment = "dev";
 		public int MinGameVersion = 0;
 		// A master bundle listed as the global properties' bundle_config.initial (server console `bundle NAME`); null = none.
-		public string InitialBundle;
+		public string InitialBundle = "common_audio";
+		// The asset bundles the server holds, by name: their bytes as the engine stand-in reads a bundle (its assets' resource paths).
+		public Dictionary<string, string> Bundles = new Dictionary<string, string>
+		{
+			["common_audio"] = "{\"main\":\"common_audio\",\"assets\":{\"common_audio\":\"AssetBundles/CommonAudio\"}}",
+		};
 		public int MaxRounds = 3;
 		public int MaxPointsRounds = 5;
 		public int MinCoinsGame = 100;

@@ -195,6 +195,12 @@ namespace GameServer
 				{
 					return UserConfig(method == "POST", seg[3] + "/" + seg[4], args, body, out status);
 				}
+				// An asset bundle file: unity/assetBundles/{game}/{platform}/[{prefix}/][{version}/]{name}.bundle.
+				string bundle;
+				if (seg.Length >= 3 && seg[0] == "unity" && seg[1] == "assetBundles" && state.Bundles.TryGetValue(Path.GetFileNameWithoutExtension(seg[seg.Length - 1]), out bundle))
+				{
+					return Encoding.UTF8.GetBytes(bundle);
+				}
 				foreach (var group in Routes)
 				{
 					Tuple<int, object> answer = group(method, seg, args);
@@ -266,7 +272,7 @@ namespace GameServer
 			return list.ToString(Formatting.None);
 		}
 
-		// The master bundles (AssetBundleManager.MasterBundleConfig): "initial" when one is set; this server serves no bundle files.
+		// The master bundles (AssetBundleManager.MasterBundleConfig): "initial" when one is set, its bundle the scenes' common audio.
 		static JObject BundleConfig(State state)
 		{
 			var config = new JObject();
@@ -275,6 +281,7 @@ namespace GameServer
 				{
 					["config"] = new JObject { ["name"] = state.InitialBundle, ["version"] = 1 },
 					["bundles"] = new JArray(new JObject { ["name"] = state.InitialBundle, ["isrequired"] = true }),
+					["collection"] = new JObject { ["CommonAudio"] = new JArray(state.InitialBundle) },
 				};
 			return config;
 		}

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -89,6 +90,22 @@ namespace Game.Tests.Settings
 				EnterLobby(run);
 				Assert.False(AudioManager.Instance.IsSfxEnabled());
 				Assert.True(AudioManager.Instance.IsMusicEnabled());
+			}
+		}
+
+		// The lobby's music comes from the common audio bundle the server lists; the configuration's music box mutes it.
+		[Fact]
+		public void MusicToggleMutesTheLobbyMusic()
+		{
+			using (var run = new GameRun())
+			{
+				NewPlayer(run);
+				EnterLobby(run);
+				Func<AudioSource> music = () => UnityEngine.Object.FindObjectsOfType<AudioSource>().FirstOrDefault(a => a.clip != null && a.clip.name == "MusicLobby");
+				Assert.True(run.RunUntil(() => music()?.isPlaying == true && music().volume > 0f));
+				OpenSettings(run);
+				Program.Click("PopupConfiguration/ButtonMusic");
+				Assert.True(run.RunUntil(() => music().volume == 0f, 5));
 			}
 		}
 

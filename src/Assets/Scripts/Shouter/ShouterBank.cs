@@ -160,7 +160,7 @@ namespace TaldaRio
 
         public AudioSource LoadShout(string shout, bool loop)
         {
-            return this.BankLoadShout(shout, loop);
+            return this.BankLoadShout(shout.ToLowerInvariant(), loop);
         }
 
         protected abstract AudioSource BankLoadShout(string shout, bool loop);

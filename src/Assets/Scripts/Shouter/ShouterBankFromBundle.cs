@@ -179,7 +179,7 @@ namespace TaldaRio
             {
                 try
                 {
-                    return (T)Activator.CreateInstance(typeof(T), comp);
+                    return (T)Activator.CreateInstance(typeof(T), new object[] { comp });
                 }
                 catch (Exception e)
                 {
