@@ -106,6 +106,7 @@ namespace GameServer
 			}
 			int seats = Math.Clamp(p.GetInt("numUsers"), 2, 4);
 			Room room = Create(s, p, seats, bet);
+			Console.WriteLine("GameServer: " + s.Name + " waits in " + room.Name);
 			Enter(s, room);
 			SendInvites(s, room, p.GetUtfStringArray("invitees"));
 		}
