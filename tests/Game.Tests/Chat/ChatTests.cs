@@ -22,18 +22,9 @@ namespace Game.Tests.Chat
 
 			public OtherPlayer(GameRun run, string nick)
 			{
-				lock (run.Server.State.Sync)
-				{
-					Account = run.Server.State.CreateAccount(nick, nick + "@test", "secret", "MALE", "dev-" + nick, false);
-				}
 				tcp = new TcpClient("127.0.0.1", run.Server.SfsPort) { ReceiveTimeout = 10000 };
-				writer = new StreamWriter(tcp.GetStream(), new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+				writer = Lobby.LobbyTests.LogInOther(run, tcp, nick, out Account);
 				reader = new StreamReader(tcp.GetStream(), new UTF8Encoding(false));
-				var login = SFSObject.NewInstance();
-				login.PutUtfString("zone", run.Server.State.GameName);
-				login.PutUtfString("user", nick);
-				login.PutUtfString("pass", Account.Token);
-				Send("login", login);
 				var group = SFSObject.NewInstance();
 				group.PutUtfString("groupId", "chats");
 				Send("subscribeRoomGroup", group);
@@ -64,10 +55,7 @@ namespace Game.Tests.Chat
 
 			void Send(string command, ISFSObject p)
 			{
-				var msg = SFSObject.NewInstance();
-				msg.PutUtfString("c", command);
-				msg.PutSFSObject("p", p);
-				writer.WriteLine(WireCodec.Encode(msg));
+				Lobby.LobbyTests.Send(writer, command, p);
 			}
 
 			public void Dispose()

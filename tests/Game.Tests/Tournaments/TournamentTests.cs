@@ -55,10 +55,7 @@ namespace Game.Tests.Tournaments
 
 			void Send(string command, ISFSObject p)
 			{
-				var msg = SFSObject.NewInstance();
-				msg.PutUtfString("c", command);
-				msg.PutSFSObject("p", p);
-				writer.WriteLine(WireCodec.Encode(msg));
+				Lobby.LobbyTests.Send(writer, command, p);
 			}
 
 			public void Dispose()
