@@ -116,6 +116,8 @@ namespace GameServer
 		public long InitialCoins = 5000;
 		public long InitialCredits = 10;
 		public bool Maintenance;
+		// The calling code of the country the web API places its callers in (/api/platform/phoneCountryCode): GB's, as the accounts'.
+		public string PhoneCountryCode = "44";
 		public long[] DailyBonusCoins = { 500, 750, 1000, 1500, 2500 };
 		public int DailyBonusCoinsPerFriend = 100;
 		public long DailyGiftCoins = 300;

@@ -189,6 +189,7 @@ namespace GameServer
 						case "status": return Status(args);
 						case "logout": return Logout(args);
 						case "recover": return Recover(args);
+						case "phoneCountryCode": contentType = "text/plain"; return state.PhoneCountryCode;
 					}
 				}
 				if (seg.Length == 5 && seg[0] == "api" && seg[1] == "user" && seg[2] == "config")

@@ -113,6 +113,23 @@ namespace Game.Tests.Login
 			}
 		}
 
+		// A phone number gets the calling code that the web API gives, then signs in through AccountKit as an e-mail does.
+		[Fact]
+		public void PhoneNumberEndsAtTheLoginServiceLikeAnEmail()
+		{
+			using (var run = StartAtLogin())
+			{
+				Program.Click("LoginScene/LoginButtons/EmailGroup/ButtonLogin");
+				Assert.True(run.RunUntil(() => Shown("PopupLogin/ButtonLogin"), 5));
+				run.RunUntil(() => false, 1);
+				Program.Type("PopupLogin/TextFieldMail", "600111222");
+				Program.Click("PopupLogin/ButtonLogin");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupGeneric>() != null && GameRun.Find<PopupLoading>() == null, 15));
+				Assert.Equal(Locales.Instance.Get("Login.Error.platform"), GameRun.Find<PopupGeneric>().GetChildLabel("LabelDesc").text);
+				Assert.Equal("44-600111222", PlayerPrefs.GetString("savedEmailOrPhone"));
+			}
+		}
+
 		[Fact]
 		public void RecoveryChecksTheFieldAndShowsTheServerError()
 		{

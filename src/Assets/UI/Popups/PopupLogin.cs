@@ -84,7 +84,7 @@ public class PopupLogin : Popup
 				if (!string.IsNullOrEmpty(error))
 				{
 					this.OpenErrorPopup(Locales.GetInstance().Get("PopupLoading.connecting"));
-
+					this.CloseLoadingPopup();
 				}
 				else
 				{

@@ -112,6 +112,7 @@ public class PopupSignUp : Popup
                 if (!String.IsNullOrEmpty(error))
                 {
                     OpenErrorPopup(Locales.Instance.Get("PopupLoading.connecting"));
+                    CloseLoadingPopup();
                     return;
                 }
 
