@@ -97,6 +97,15 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: lobby web view " + parts[1]);
 				}
+				// "maintenance on|off": the web API tells starting (or retrying) clients that the game is in maintenance, or not.
+				if (parts.Length == 2 && parts[0] == "maintenance" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.Maintenance = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: maintenance " + parts[1]);
+				}
 				// "bingo BUYSECONDS BALLSECONDS": the buy phase and the time between balls of the rounds started after it.
 				double buy, ball;
 				if (parts.Length == 3 && parts[0] == "bingo" && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out buy)
