@@ -320,9 +320,11 @@ namespace GameServer
 		Session Reconnect(Session s, string name, int id)
 		{
 			Session old = sessions.FirstOrDefault(o => o != s && o.LoggedIn && o.Id == id && o.Name == name);
-			if (old == null)
+			if (old == null || ReconnectionSeconds <= 0)
 			{
+				// Refused (unknown session, or no reconnection allowed now): the socket is closed and the client's connection is lost.
 				Console.WriteLine("GameServer: reconnection of unknown user " + name);
+				s.Close();
 				return s;
 			}
 			sessions.Remove(s);
@@ -333,6 +335,7 @@ namespace GameServer
 				old.Writer = s.Writer;
 			}
 			old.DroppedAt = null;
+			old.Send("reconnect", null);
 			Console.WriteLine("GameServer: " + name + " reconnected");
 			return old;
 		}

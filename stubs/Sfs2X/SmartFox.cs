@@ -254,6 +254,13 @@ namespace Sfs2X
 					msg.PutSFSObject("p", p);
 					Write(msg);
 					SocketClient.IsReconnecting = false;
+					// The server answers "reconnect" when it still holds the session; one it refuses closes the socket: the connection is lost.
+					if (Answer(c) != "reconnect")
+					{
+						c.Close();
+						Lost("unknown");
+						return null;
+					}
 					Fire(SFSEvent.CONNECTION_RESUME, new Hashtable());
 					return c;
 				}
@@ -262,6 +269,20 @@ namespace Sfs2X
 			SocketClient.IsReconnecting = false;
 			Lost("unknown");
 			return null;
+		}
+
+		// The command of the first message that arrives on the connection; null when it closes first.
+		static string Answer(Connection c)
+		{
+			try
+			{
+				string line = c.Reader.ReadLine();
+				return line == null ? null : WireCodec.Decode(line).GetUtfString("c");
+			}
+			catch (Exception)
+			{
+				return null;
+			}
 		}
 
 		void Lost(string reason)

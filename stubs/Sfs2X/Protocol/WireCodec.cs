@@ -13,7 +13,8 @@
 //   unsubscribeRoomGroup {groupId: UTF_STRING}
 //   ping                 {}   (lag monitor, every few seconds once the game enables it; answer with c=pingPong)
 //   reconnect            {user: UTF_STRING name, id: INT}   (after a dropped socket, only if login gave reconnectionSeconds > 0;
-//                                                            the server restores that user's session, nothing is answered)
+//                                                            the server restores that user's session and answers c=reconnect {},
+//                                                            or refuses an unknown one by closing the socket)
 // Server -> client: c is the SFSEvent name, p its fields:
 //   login                {user: USER; zone: UTF_STRING; data: SFS_OBJECT; reconnectionSeconds: INT (optional, 0 = none)}
 //   loginError           {errorMessage: UTF_STRING; errorCode: SHORT}

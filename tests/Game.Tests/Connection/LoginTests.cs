@@ -52,6 +52,52 @@ namespace Game.Tests.Connection
 			}
 		}
 
+		// The socket drops as on a network failure (the game's own KillConnection); the client reconnects on its own.
+		static void KillConnection()
+		{
+			typeof(GameClient).GetMethod("KillConnection", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(GameClient.Instance, null);
+		}
+
+		[Fact]
+		public void DroppedConnectionResumesTheSameSession()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = LogIn(run);
+				int id = run.Server.Sfs.FindSession(account.Id).Id;
+				KillConnection();
+				run.RunUntil(() => false, 3);
+				Assert.True(GameController.Instance.Connection.IsConnectionReady());
+				Assert.Equal(id, run.Server.Sfs.FindSession(account.Id).Id);
+				lock (run.Server.State.Sync)
+				{
+					account.Coins = 1234;
+					run.Server.Sfs.PushUserVars(account);
+				}
+				Assert.True(run.RunUntil(() => GameClient.Instance.Player.UserVariables.Coins == 1234, 10));
+			}
+		}
+
+		// A reconnection that the server refuses is a lost connection: the player is told, and Retry logs in again.
+		[Fact]
+		public void RefusedReconnectionIsALostConnectionAndRetryLogsIn()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = LogIn(run);
+				int id = run.Server.Sfs.FindSession(account.Id).Id;
+				run.Server.Sfs.ReconnectionSeconds = 0;
+				KillConnection();
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupGeneric>() != null, 20));
+				Assert.Equal(Locales.Instance.Get("ConnectionUI.ConnectionLost"), GameRun.Find<PopupGeneric>().GetChildLabel("LabelDesc").text);
+				Assert.False(GameClient.Instance.IsLoggedIn);
+				run.RunUntil(() => false, 1);
+				Program.Click("PopupGeneric/ButtonAccept");
+				Assert.True(run.RunUntil(() => GameController.Instance.Connection.IsConnectionReady(), 30));
+				Assert.NotEqual(id, run.Server.Sfs.FindSession(account.Id).Id);
+			}
+		}
+
 		[Fact]
 		public void RefusedLoginDisconnectsAndTellsThePlayer()
 		{
