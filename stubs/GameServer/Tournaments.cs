@@ -109,13 +109,21 @@ namespace GameServer
 			return Current.Rounds.FirstOrDefault(r => now >= r.Start && now < r.End && !r.Over);
 		}
 
+		// The player's game of the round, once played.
+		static TournamentGame Played(TournamentRound r, Account a)
+		{
+			return r.Games.FirstOrDefault(g => g.Finish != null && g.Players.Contains(a));
+		}
+
+		// Still in: joined, no winner yet, and among the winners of the last round that ended or that it played.
 		bool Playing(Account a)
 		{
-			TournamentRound last = Current.Rounds.LastOrDefault(r => r.Over);
+			TournamentRound last = Current.Rounds.LastOrDefault(r => r.Over || Played(r, a) != null);
 			return Current.Players.Contains(a) && Current.Winners.Count == 0 && (last == null || last.Winners.Contains(a));
 		}
 
-		ISFSObject TournamentObject(Tournament t)
+		// A round whose game the player has played ends for it when that game finished.
+		ISFSObject TournamentObject(Tournament t, Account a)
 		{
 			DateTime now = DateTime.UtcNow;
 			var obj = SFSObject.NewInstance();
@@ -135,8 +143,10 @@ namespace GameServer
 				var ro = SFSObject.NewInstance();
 				ro.PutInt("id", r.Id);
 				ro.PutLong("start", Millis(r.Start));
-				ro.PutLong("end", Millis(r.End));
-				ro.PutBool("active", now >= r.Start && now < r.End && !r.Over);
+				TournamentGame played = Played(r, a);
+				DateTime end = played == null ? r.End : played.Finish.Value;
+				ro.PutLong("end", Millis(end));
+				ro.PutBool("active", now >= r.Start && now < end && !r.Over);
 				rounds.AddSFSObject(ro);
 			}
 			obj.PutSFSArray("rounds", rounds);
@@ -147,7 +157,7 @@ namespace GameServer
 		void Next(Session s, ISFSObject p, Room room)
 		{
 			var res = SFSObject.NewInstance();
-			res.PutSFSObject("tournament", TournamentObject(Current));
+			res.PutSFSObject("tournament", TournamentObject(Current, s.Account));
 			res.PutBool("joined", Current.Players.Contains(s.Account));
 			res.PutBool("playing", Playing(s.Account));
 			res.PutBool("winner", Current.Winners.Contains(s.Account));
@@ -164,7 +174,7 @@ namespace GameServer
 		void Info(Session s, ISFSObject p, Room room)
 		{
 			var res = SFSObject.NewInstance();
-			res.PutSFSObject("tournament", TournamentObject(Current));
+			res.PutSFSObject("tournament", TournamentObject(Current, s.Account));
 			if (p.ContainsKey("idRound"))
 			{
 				int id = p.GetInt("idRound");
@@ -211,7 +221,7 @@ namespace GameServer
 				sfs.PushUserVars(s);
 			}
 			var res = SFSObject.NewInstance();
-			res.PutSFSObject("tournament", TournamentObject(Current));
+			res.PutSFSObject("tournament", TournamentObject(Current, s.Account));
 			res.PutBool("joined", Current.Players.Contains(a));
 			res.PutBool("playing", Playing(a));
 			sfs.Reply(s, "tournament.join", res);
@@ -221,7 +231,7 @@ namespace GameServer
 		void Play(Session s, ISFSObject p, Room ignored)
 		{
 			TournamentRound round = ActiveRound(DateTime.UtcNow);
-			if (round == null || !round.Players.Contains(s.Account))
+			if (round == null || !round.Players.Contains(s.Account) || Played(round, s.Account) != null)
 			{
 				var err = SFSObject.NewInstance();
 				err.PutInt("idMessage", Rooms.ErrorRoom);
@@ -246,10 +256,7 @@ namespace GameServer
 				}
 				game.Players.Add(s.Account);
 			}
-			if (game.Finish == null)
-			{
-				sfs.Join(s, game.Room);
-			}
+			sfs.Join(s, game.Room);
 		}
 
 		// A bingo room's round ended: in a tournament game, the first of its players with the bingo wins the game.

@@ -96,7 +96,7 @@ namespace Game.Tests.Tournaments
 		}
 
 		// Both players of a round's game play it as a bingo room; the bingo's winner is told it won the round, the other
-		// that it lost, each back in the lobby.
+		// that it lost, each back in the lobby; the winner's tournament popup then offers training for the second round.
 		[Fact]
 		public void RoundEndSendsWinToTheWinnerAndLoseToTheOther()
 		{
@@ -128,6 +128,11 @@ namespace Game.Tests.Tournaments
 					PopupTournamentResult result = null;
 					Assert.True(run.RunUntil(() => GameController.Instance.IsLobby && (result = GameRun.Find<PopupTournamentResult>()) != null, 60));
 					Assert.Equal(Locales.Instance.Get("PopupTournamentResult.TitleWinRound"), result.GetChildLabel("LabelTitle").text);
+					Assert.True(run.RunUntil(() => GameController.Instance.CurrentScene.HasTournamentNext, 20));
+					Touch(GameRun.Find<WidgetTournamentButton>());
+					PopupTournamentInfo info = null;
+					Assert.True(run.RunUntil(() => (info = GameRun.Find<PopupTournamentInfo>()) != null, 20));
+					Assert.Equal(Locales.Instance.Get("PopupTournamentInfo.ToNextRound", Locales.Instance.Get("Generic.Ordinal.2")), info.GetChildLabel("LabelTrainNumRound").text);
 					pedro.Ext("tournament.next");
 					Assert.Equal("tournament.loseRound", pedro.NextOf("tournament.loseRound", "tournament.winRound"));
 					lock (run.Server.State.Sync)
