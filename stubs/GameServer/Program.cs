@@ -109,6 +109,19 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: bingo buy " + buy + " s, ball every " + ball + " s");
 				}
+				// "tournament SEATS MINUTES": tournaments scheduled after it have SEATS seats (and the rounds that halve them to one winner), rounds
+				// starting MINUTES apart (more than the one-minute pause); one that nobody has joined yet is scheduled again at once.
+				int seats;
+				double minutes;
+				if (parts.Length == 3 && parts[0] == "tournament" && int.TryParse(parts[1], out seats) && seats >= 2
+					&& double.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minutes) && minutes > 1)
+				{
+					lock (server.State.Sync)
+					{
+						Tournament t = server.Tournaments.Reshape(seats, TimeSpan.FromMinutes(minutes));
+						Console.WriteLine("GameServer: tournaments of " + seats + " seats, rounds " + minutes + " min apart; " + t.Title + " starts at " + t.Rounds[0].Start.ToString("HH:mm:ss") + " UTC");
+					}
+				}
 				// "coins NICK N": that player's coins become N (as the admin would), pushed to the client.
 				long coins;
 				if (parts.Length == 3 && parts[0] == "coins" && long.TryParse(parts[2], out coins))

@@ -104,6 +104,16 @@ namespace GameServer
 			return t;
 		}
 
+		// The shape of the tournaments scheduled from now: seats, as many rounds as halve them to one winner, round starts that far
+		// apart (the pause between rounds included). The current tournament is scheduled again in that shape while nobody has joined it.
+		public Tournament Reshape(int seats, TimeSpan apart)
+		{
+			MaxPlayers = seats;
+			NumRounds = (int)Math.Ceiling(Math.Log2(seats));
+			RoundTime = apart - RoundGap;
+			return Current.Players.Count == 0 ? Schedule(DateTime.UtcNow + StartDelay) : Current;
+		}
+
 		TournamentRound ActiveRound(DateTime now)
 		{
 			return Current.Rounds.FirstOrDefault(r => now >= r.Start && now < r.End && !r.Over);
