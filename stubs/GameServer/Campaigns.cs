@@ -79,6 +79,14 @@ namespace GameServer
 			}
 		}
 
+		// A command campaign carrying that command and content, put first on the decision point so that its next knock runs it.
+		public Campaign AddCommand(string point, string command, JObject content)
+		{
+			var c = new Campaign { Id = state.Campaigns.Max(x => x.Id) + 1, Point = point, Kind = 2, Title = command, Command = command, Content = content };
+			state.Campaigns.Insert(0, c);
+			return c;
+		}
+
 		static long Millis(DateTime time)
 		{
 			return (long)(time - DateTime.UnixEpoch).TotalMilliseconds;

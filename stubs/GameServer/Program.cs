@@ -53,6 +53,24 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: campaigns lottery");
 				}
+				// "campaign POINT COMMAND [CONTENT]": from the next start of a client, decision point POINT (e.g. LOGIN) gives a campaign that runs
+				// COMMAND with that JSON content, e.g. campaign LOGIN open.store {"type":"coins"} (it switches to campaigns v2).
+				if (parts.Length >= 3 && parts[0] == "campaign")
+				{
+					try
+					{
+						var content = parts.Length > 3 ? Newtonsoft.Json.Linq.JObject.Parse(string.Join(" ", parts, 3, parts.Length - 3)) : new Newtonsoft.Json.Linq.JObject();
+						lock (server.State.Sync)
+						{
+							server.State.CampaignsV2 = true;
+							Console.WriteLine("GameServer: campaign " + server.Campaigns.AddCommand(parts[1], parts[2], content).Id + " at " + parts[1] + " runs " + parts[2] + " " + content.ToString(Newtonsoft.Json.Formatting.None));
+						}
+					}
+					catch (Newtonsoft.Json.JsonException e)
+					{
+						Console.WriteLine("GameServer: " + e.Message);
+					}
+				}
 				// "admin NICK|ACCOUNTID": that player logs in from now on as a SmartFox admin (privilege 3).
 				if (parts.Length == 2 && parts[0] == "admin")
 				{
