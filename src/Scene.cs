@@ -1652,7 +1652,7 @@ namespace TaldaRio
 				SFSObject sfsobject = (SFSObject)e.SmartFoxEvent.Params["params"];
 				UnityEngine.Debug.LogError(sfsobject.GetDump());
 				ISFSObject sfsobject2 = sfsobject.GetSFSObject("tournament");
-				if (sfsobject2 == null || !this.IsPopupOpen<PopupTournamentInfo>(null))
+				if (sfsobject2 == null || this.IsPopupOpen<PopupTournamentInfo>(null))
 				{
 					UnityEngine.Debug.Log("RequestTournamentNext arrived but no tournament available or popup already open.");
 					return;

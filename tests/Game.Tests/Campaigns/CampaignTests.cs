@@ -46,6 +46,22 @@ namespace Game.Tests.Campaigns
 			}
 		}
 
+		// The open.tournament command asks for the next tournament and opens its popup.
+		[Fact]
+		public void OpenTournamentCommandOpensTheTournamentPopup()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.CampaignsV2 = true;
+					run.Server.Campaigns.AddCommand("LOGIN", "open.tournament", new Newtonsoft.Json.Linq.JObject());
+				}
+				Connection.LoginTests.LogIn(run);
+				Assert.NotNull(run.WaitForPopup<TaldaRio.Tournaments.PopupTournamentInfo>(null, 30));
+			}
+		}
+
 		// The Christmas lottery: a digit arrow changes the ticket, accept asks to pay its price, and the server draws that ticket.
 		[Fact]
 		public void LotteryTicketIsPickedWithTheArrowsAndBought()
