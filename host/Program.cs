@@ -22,7 +22,7 @@ public static class Program
 			UnityEngine.Purchasing.UnityPurchasing.SetTestPrice(kv[0], decimal.Parse(kv[1], CultureInfo.InvariantCulture), kv[2]);
 		}
 		var scene = args.Length > 0 ? args[0] : "StartupScene";
-		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH|LABEL, type PATH TEXT, back, quit");
+		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH|LABEL, type PATH TEXT, back, push [open] JSON, quit");
 		EngineLoop.Start(scene);
 		Run(0.1f);
 		string line;
@@ -40,6 +40,7 @@ public static class Program
 					case "click": Click(string.Join(" ", parts.Skip(1))); break;
 					case "type": Type(parts[1], parts.Length > 2 ? parts[2] : string.Empty); break;
 					case "back": Input.SimulateKey(KeyCode.Escape); Run(0.1f); break;
+					case "push": Push(line.Trim().Substring(4).Trim()); break;
 					case "quit": EngineLoop.Quit(); return;
 					default: Console.WriteLine("host: unknown command " + parts[0]); break;
 				}
@@ -139,6 +140,17 @@ public static class Program
 		Console.WriteLine(line);
 		foreach (Transform child in t)
 			Print(child, depth + 1);
+	}
+
+	// "push [open] JSON": a push message handed to the game as the device's native plug-in does: received while the game runs
+	// (OnPushMessage), or, with "open", opened by the player from the notification (OnPushMessageProcessed).
+	public static void Push(string arg)
+	{
+		if (arg.StartsWith("open "))
+			PriroVio.PSPluginController.Instance.OnPushMessageProcessed(arg.Substring(5).Trim());
+		else
+			PriroVio.PSPluginController.Instance.OnPushMessage(arg);
+		Run(0.2f);
 	}
 
 	// A touch (down, then up) at the centre of the object's bounds, through Input, so the scene's own routing takes it.
