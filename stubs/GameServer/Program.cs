@@ -53,6 +53,24 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: campaigns lottery");
 				}
+				// "campaign POINT COMMAND [CONTENT]": from the next start of a client, decision point POINT (e.g. LOGIN) gives a campaign that runs
+				// COMMAND with that JSON content, e.g. campaign LOGIN open.store {"type":"coins"} (it switches to campaigns v2).
+				if (parts.Length >= 3 && parts[0] == "campaign")
+				{
+					try
+					{
+						var content = parts.Length > 3 ? Newtonsoft.Json.Linq.JObject.Parse(string.Join(" ", parts, 3, parts.Length - 3)) : new Newtonsoft.Json.Linq.JObject();
+						lock (server.State.Sync)
+						{
+							server.State.CampaignsV2 = true;
+							Console.WriteLine("GameServer: campaign " + server.Campaigns.AddCommand(parts[1], parts[2], content).Id + " at " + parts[1] + " runs " + parts[2] + " " + content.ToString(Newtonsoft.Json.Formatting.None));
+						}
+					}
+					catch (Newtonsoft.Json.JsonException e)
+					{
+						Console.WriteLine("GameServer: " + e.Message);
+					}
+				}
 				// "admin NICK|ACCOUNTID": that player logs in from now on as a SmartFox admin (privilege 3).
 				if (parts.Length == 2 && parts[0] == "admin")
 				{
@@ -117,6 +135,19 @@ namespace GameServer
 						server.State.BingoBallInterval = TimeSpan.FromSeconds(ball);
 					}
 					Console.WriteLine("GameServer: bingo buy " + buy + " s, ball every " + ball + " s");
+				}
+				// "tournament SEATS MINUTES": tournaments scheduled after it have SEATS seats (and the rounds that halve them to one winner), rounds
+				// starting MINUTES apart (more than the one-minute pause); one that nobody has joined yet is scheduled again at once.
+				int seats;
+				double minutes;
+				if (parts.Length == 3 && parts[0] == "tournament" && int.TryParse(parts[1], out seats) && seats >= 2
+					&& double.TryParse(parts[2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out minutes) && minutes > 1)
+				{
+					lock (server.State.Sync)
+					{
+						Tournament t = server.Tournaments.Reshape(seats, TimeSpan.FromMinutes(minutes));
+						Console.WriteLine("GameServer: tournaments of " + seats + " seats, rounds " + minutes + " min apart; " + t.Title + " starts at " + t.Rounds[0].Start.ToString("HH:mm:ss") + " UTC");
+					}
 				}
 				// "coins NICK N": that player's coins become N (as the admin would), pushed to the client.
 				long coins;
