@@ -3,6 +3,7 @@ using System.Net.Http;
 using GameServer;
 using Newtonsoft.Json.Linq;
 using TaldaRio;
+using TaldaRio.UI.Friends;
 using Xunit;
 
 namespace Game.Tests.Social
@@ -42,6 +43,23 @@ namespace Game.Tests.Social
 			return FriendListManager.Instance.FriendList.GetListData().Any(f => f.Relationship.Friend.Id == id);
 		}
 
+		// The requests the friends panel's Requests tab shows.
+		static int ReceivedShown()
+		{
+			return FriendListManager.Instance.WidgetFriendList.ContentNotifications.GetComponentsInChildren<FriendsNotificationElement>(true).Length;
+		}
+
+		// The other player asks; the friends panel opened on its Requests tab (as its tab button does) lists that request.
+		static void OpenRequestsTab(GameRun run, Account me, Account other)
+		{
+			Call(run, other, "POST", "/friends/requests/" + me.Id);
+			WidgetFriendList panel = FriendListManager.Instance.WidgetFriendList;
+			panel.ShowWidget();
+			run.RunUntil(() => false, 1);
+			panel.GetComponentInChildren<TabWidget>().OnTabButtonSelected(panel.GetChildWidget<TabButton>("TabRequests"));
+			Assert.True(run.RunUntil(() => ReceivedShown() == 1));
+		}
+
 		[Fact]
 		public void RequestAndAcceptMakesBothFriends()
 		{
@@ -65,15 +83,29 @@ namespace Game.Tests.Social
 			using (var run = new GameRun())
 			{
 				Account me = Connection.LoginTests.LogIn(run), other = Other(run);
-				Call(run, other, "POST", "/friends/requests/" + me.Id);
-				FriendListManager.Instance.RequestFriendRequests();
-				Assert.True(run.RunUntil(() => FriendListManager.Instance.ReceivedRequestList.Count() == 1));
+				OpenRequestsTab(run, me, other);
 				FriendListManager.RejectFriendRequest(other.Id);
 				Assert.True(run.RunUntil(() => Call(run, other, "GET", "/friends/requests").Value<JArray>("values").Count == 0));
+				// The Requests tab drops the answered request, and its count follows.
+				Assert.True(run.RunUntil(() => ReceivedShown() == 0 && FriendListManager.Instance.ReceivedNotificationsCount == 0));
 				FriendListManager.Instance.RequestFriendList();
 				run.RunUntil(() => false, 1);
 				Assert.False(InFriendList(other.Id));
 				Assert.False(Lists(run, other, me.Id));
+			}
+		}
+
+		// Accepted on the Requests tab: the tab drops it at once, and the other player is a friend.
+		[Fact]
+		public void AcceptLeavesTheRequestsTab()
+		{
+			using (var run = new GameRun())
+			{
+				Account me = Connection.LoginTests.LogIn(run), other = Other(run);
+				OpenRequestsTab(run, me, other);
+				FriendListManager.AcceptFriendRequest(other.Id);
+				Assert.True(run.RunUntil(() => ReceivedShown() == 0, 0.5f));
+				Assert.True(run.RunUntil(() => InFriendList(other.Id)));
 			}
 		}
 

@@ -12,7 +12,13 @@ namespace TaldaRio.Model.Friend
 
 		public bool RemoveWithId(long id)
 		{
-			return RemoveAll(f => f.Relationship != null && f.Relationship.Friend != null && f.Relationship.Friend.Id == id);
+			// Its listeners (the friends panel and its counts) redraw on NotifyChanged, not on the dirty mark alone.
+			if (!RemoveAll(f => f.Relationship != null && f.Relationship.Friend != null && f.Relationship.Friend.Id == id))
+			{
+				return false;
+			}
+			NotifyChanged();
+			return true;
 		}
 	}
 }

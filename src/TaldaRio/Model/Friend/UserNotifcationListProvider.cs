@@ -12,7 +12,13 @@ namespace TaldaRio.Model.Friend
 
 		public bool RemoveWithId(long id)
 		{
-			return RemoveAll(n => n.User != null && n.User.Id == id);
+			// Its listeners (the friends panel and its counts) redraw on NotifyChanged, not on the dirty mark alone.
+			if (!RemoveAll(n => n.User != null && n.User.Id == id))
+			{
+				return false;
+			}
+			NotifyChanged();
+			return true;
 		}
 	}
 }

@@ -199,6 +199,9 @@ namespace TaldaRio
         public static void RejectFriendRequest(long friendId)
         {
             HandleFriendRequest(friendId, false);
+
+            // requesting the requests to get the updated count (accepting gets it with the friend's info)
+            PersistentSingleton<FriendListManager, ShowInHierarchy>.Instance.RequestFriendRequestsLater(1f);
         }
 
         /// <summary>
