@@ -390,7 +390,7 @@ namespace GameServer
 			s.Write(tail, 0, 4);
 		}
 
-		// lobby.profile {id}: id, n, p (points, level, next level %), cl (coins), wg (games played, won).
+		// lobby.profile {id}: id, n and realName (the player's name), p (points, level, next level %), cl (coins), wg (games played, won).
 		void Profile(Session s, ISFSObject p, Room room)
 		{
 			Account a = state.FindById(p.GetLong("id"));
@@ -404,6 +404,7 @@ namespace GameServer
 			ISFSObject res = sfs.UserValues(a);
 			res.PutLong("id", a.Id);
 			res.PutUtfString("n", a.Nick);
+			res.PutUtfString("realName", a.Nick);
 			res.PutIntArray("wg", new[] { a.GamesPlayed, a.GamesWon });
 			sfs.Reply(s, "lobby.profile", res);
 		}

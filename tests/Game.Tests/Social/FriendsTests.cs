@@ -141,6 +141,11 @@ namespace Game.Tests.Social
 				{
 					Assert.Equal("Mariela", me.Nick);
 				}
+				// The own profile shows the player's name (not the placeholder) with the nick beside it.
+				GameClient.Instance.RequestUserProfile(me.Id);
+				PopupUserProfile profile = run.WaitForPopup<PopupUserProfile>();
+				Assert.True(run.RunUntil(() => profile.GetChildLabel("LabelUserName").text == "Mariela"));
+				Assert.Equal("(Mariela)", profile.GetChildLabel("LabelNickName").text);
 			}
 		}
 	}
