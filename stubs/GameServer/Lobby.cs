@@ -33,16 +33,19 @@ namespace GameServer
 			return (long)(time - DateTime.UnixEpoch).TotalMilliseconds;
 		}
 
-		// The lobby's hosts ("s": [name, ip, port, id] each, read by GameClient.GetAvailableHosts): this server only.
-		public void SetHosts(int port)
+		// The lobby's hosts ("s": [name, ip, port, id] each, read by GameClient.GetAvailableHosts): this server's ports, ids 1, 2 ...
+		public void SetHosts(params int[] ports)
 		{
-			var host = SFSArray.NewInstance();
-			host.AddUtfString("Room 1");
-			host.AddUtfString("127.0.0.1");
-			host.AddInt(port);
-			host.AddShort(1);
 			var hosts = SFSArray.NewInstance();
-			hosts.AddSFSArray(host);
+			for (int i = 0; i < ports.Length; i++)
+			{
+				var host = SFSArray.NewInstance();
+				host.AddUtfString("Room " + (i + 1));
+				host.AddUtfString("127.0.0.1");
+				host.AddInt(ports[i]);
+				host.AddShort((short)(i + 1));
+				hosts.AddSFSArray(host);
+			}
 			state.Lobby.Vars.PutSFSArray("s", hosts);
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the game's servers: the console program (`dotnet run --project stubs/GameServer [--http PORT] [--sfs PORT]`).
+// Stand-in for the game's servers: the console program (`dotnet run --project stubs/GameServer [--http PORT] [--sfs PORT] [--sfs2 PORT]`).
 using System;
 using System.Threading;
 
@@ -9,26 +9,32 @@ namespace GameServer
 		public static int Main(string[] args)
 		{
 			int http = 8080, sfs = 9933;
+			int? sfs2 = null;
 			for (int i = 0; i < args.Length; i += 2)
 			{
 				int port;
-				if (i + 1 >= args.Length || !int.TryParse(args[i + 1], out port) || (args[i] != "--http" && args[i] != "--sfs"))
+				if (i + 1 >= args.Length || !int.TryParse(args[i + 1], out port) || (args[i] != "--http" && args[i] != "--sfs" && args[i] != "--sfs2"))
 				{
-					Console.Error.WriteLine("Usage: GameServer [--http PORT] [--sfs PORT]");
+					Console.Error.WriteLine("Usage: GameServer [--http PORT] [--sfs PORT] [--sfs2 PORT]");
 					return 2;
 				}
 				if (args[i] == "--http")
 				{
 					http = port;
 				}
-				else
+				else if (args[i] == "--sfs")
 				{
 					sfs = port;
 				}
+				else
+				{
+					sfs2 = port;
+				}
 			}
-			var server = new Server(http, sfs);
+			// --sfs2: the second host's SmartFox port (default: the first's + 1).
+			var server = new Server(http, sfs, null, sfs2);
 			server.Start();
-			Console.WriteLine("GameServer: web API on http://127.0.0.1:{0}/, SmartFox on 127.0.0.1:{1}", server.HttpPort, server.SfsPort);
+			Console.WriteLine("GameServer: web API on http://127.0.0.1:{0}/, SmartFox on 127.0.0.1:{1} (host 1) and 127.0.0.1:{2} (host 2)", server.HttpPort, server.SfsPort, server.SecondSfsPort);
 			// Typed commands: "campaigns v1|v2|lottery" (below); "gift NICK|ACCOUNTID CARDS" holds a gift of bingo cards for that player (as the admin would).
 			string line;
 			while ((line = Console.ReadLine()) != null)

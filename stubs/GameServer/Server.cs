@@ -5,6 +5,7 @@ namespace GameServer
 	{
 		readonly int httpPort;
 		readonly int sfsPort;
+		readonly int secondSfsPort;
 
 		public State State { get; private set; }
 		public SfsServer Sfs { get; private set; }
@@ -23,13 +24,16 @@ namespace GameServer
 		public Tracking Tracking { get; private set; }
 		public int HttpPort { get { return Web.Port; } }
 		public int SfsPort { get { return Sfs.Port; } }
+		// The second host's SmartFox port (host id 2 in the lobby's host list).
+		public int SecondSfsPort { get; private set; }
 		public string WebUrl { get { return "http://127.0.0.1:" + HttpPort; } }
 
-		// Port 0: a free port is chosen (read it from HttpPort / SfsPort after Start).
-		public Server(int httpPort = 8080, int sfsPort = 9933, State state = null)
+		// Port 0: a free port is chosen (read it from HttpPort / SfsPort after Start). The second host's port is sfsPort + 1 unless given.
+		public Server(int httpPort = 8080, int sfsPort = 9933, State state = null, int? secondSfsPort = null)
 		{
 			this.httpPort = httpPort;
 			this.sfsPort = sfsPort;
+			this.secondSfsPort = secondSfsPort ?? (sfsPort == 0 ? 0 : sfsPort + 1);
 			State = state ?? new State();
 			Sfs = new SfsServer(State);
 			Web = new WebApi(State, () => Sfs.Port);
@@ -53,10 +57,11 @@ namespace GameServer
 		public void Start()
 		{
 			Sfs.Start(sfsPort);
+			SecondSfsPort = Sfs.Start(secondSfsPort, 2);
 			Web.Start(httpPort);
 			lock (State.Sync)
 			{
-				Lobby.SetHosts(Sfs.Port);
+				Lobby.SetHosts(Sfs.Port, SecondSfsPort);
 			}
 		}
 

@@ -20,6 +20,8 @@ namespace GameServer
 		internal StreamWriter Writer;
 		internal DateTime? DroppedAt;
 		public int Id;
+		// The host (lobby host list id) whose port the client connected to.
+		public short Host;
 		public Account Account;
 		public readonly HashSet<string> Groups = new HashSet<string>();
 		public readonly List<Room> Rooms = new List<Room>();
@@ -58,7 +60,7 @@ namespace GameServer
 		readonly State state;
 		readonly Dictionary<string, ExtensionHandler> handlers = new Dictionary<string, ExtensionHandler>();
 		readonly List<Session> sessions = new List<Session>();
-		TcpListener listener;
+		readonly List<TcpListener> listeners = new List<TcpListener>();
 		int nextUserId = 1;
 		volatile bool stopped;
 
@@ -90,18 +92,25 @@ namespace GameServer
 			}
 		}
 
-		public void Start(int port)
+		// Listens for the clients of one host on its port (0: a free one, returned); host 1's is Port.
+		public int Start(int port, short host = 1)
 		{
-			listener = new TcpListener(IPAddress.Loopback, port);
+			var listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
-			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			new Thread(Accept) { IsBackground = true, Name = "SFS accept" }.Start();
+			listeners.Add(listener);
+			port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			if (host == 1)
+			{
+				Port = port;
+			}
+			new Thread(() => Accept(listener, host)) { IsBackground = true, Name = "SFS accept" }.Start();
+			return port;
 		}
 
 		public void Stop()
 		{
 			stopped = true;
-			listener.Stop();
+			listeners.ForEach(l => l.Stop());
 			lock (state.Sync)
 			{
 				foreach (Session s in sessions.ToList())
@@ -112,7 +121,7 @@ namespace GameServer
 			}
 		}
 
-		void Accept()
+		void Accept(TcpListener listener, short host)
 		{
 			while (!stopped)
 			{
@@ -125,16 +134,16 @@ namespace GameServer
 				{
 					return;
 				}
-				new Thread(() => Run(tcp)) { IsBackground = true, Name = "SFS client" }.Start();
+				new Thread(() => Run(tcp, host)) { IsBackground = true, Name = "SFS client" }.Start();
 			}
 		}
 
-		void Run(TcpClient tcp)
+		void Run(TcpClient tcp, short host)
 		{
 			tcp.NoDelay = true;
 			var utf8 = new UTF8Encoding(false);
 			var stream = tcp.GetStream();
-			var session = new Session { Tcp = tcp, Writer = new StreamWriter(stream, utf8) { AutoFlush = true, NewLine = "\n" } };
+			var session = new Session { Tcp = tcp, Host = host, Writer = new StreamWriter(stream, utf8) { AutoFlush = true, NewLine = "\n" } };
 			lock (state.Sync)
 			{
 				sessions.Add(session);

@@ -150,9 +150,10 @@ namespace GameServer
 				["videoGameType"] = new JObject { ["id"] = state.GameId, ["uid"] = state.GameName },
 				["lastLogin"] = Millis(link.Since),
 			};
-			if (sfs.FindSession(link.To) != null)
+			Session online = sfs.FindSession(link.To);
+			if (online != null)
 			{
-				friend["server"] = new JObject { ["id"] = 1 };
+				friend["server"] = new JObject { ["id"] = online.Host };
 			}
 			return friend;
 		}

@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Sfs2X.Entities.Data;
 
 namespace GameServer
 {
@@ -166,7 +167,7 @@ namespace GameServer
 				if (seg.Length == 4 && seg[0] == "facebook" && seg[1] == "game" && seg[3] == "sfsConfig.xml")
 				{
 					contentType = "text/xml";
-					return SfsConfig(seg[2]);
+					return SfsConfig(seg[2], Arg(args, "lastServer"));
 				}
 				if (seg.Length == 4 && seg[0] == "home" && seg[1] == "game" && seg[3] == "maintenance")
 				{
@@ -328,14 +329,24 @@ namespace GameServer
 			};
 		}
 
-		// Where the SmartFox server is: this machine, the stand-in's own port, the game's zone.
-		string SfsConfig(string game)
+		// Where the SmartFox server is: this machine, the port of the lobby's host that lastServer ("ip:port") names, else the
+		// stand-in's first port; the game's zone.
+		string SfsConfig(string game, string lastServer)
 		{
 			if (state.Maintenance)
 			{
 				return "<maintenance/>";
 			}
-			return string.Format("<SmartFoxConfig><ip>127.0.0.1</ip><port>{0}</port><zone>{1}</zone></SmartFoxConfig>", sfsPort(), game);
+			int port = sfsPort();
+			ISFSArray hosts = state.Lobby.Vars.GetSFSArray("s");
+			for (int i = 0; hosts != null && i < hosts.Size(); i++)
+			{
+				if (lastServer == hosts.GetSFSArray(i).GetUtfString(1) + ":" + hosts.GetSFSArray(i).GetInt(2))
+				{
+					port = hosts.GetSFSArray(i).GetInt(2);
+				}
+			}
+			return string.Format("<SmartFoxConfig><ip>127.0.0.1</ip><port>{0}</port><zone>{1}</zone></SmartFoxConfig>", port, game);
 		}
 
 		static string Arg(Dictionary<string, string> args, string key)

@@ -109,6 +109,29 @@ namespace Game.Tests.Social
 			}
 		}
 
+		// A friend logged in to the lobby's second host: the friend menu offers "Change room", which moves the game there.
+		[Fact]
+		public void ChangeRoomMovesToTheFriendsHost()
+		{
+			using (var run = new GameRun())
+			using (var tcp = new System.Net.Sockets.TcpClient("127.0.0.1", run.Server.SecondSfsPort))
+			{
+				Account me = Connection.LoginTests.LogIn(run), other;
+				Lobby.LobbyTests.LogInOther(run, tcp, "Pedro", out other);
+				Call(run, other, "POST", "/friends/requests/" + me.Id);
+				Call(run, me, "PUT", "/friends/requests/" + other.Id + "?accept=true");
+				FriendListManager.Instance.RequestFriendList();
+				Assert.True(run.RunUntil(() => InFriendList(other.Id)));
+				var menu = GameRun.Find<WidgetFriendMenu>();
+				menu.ActiveFriendMenu(FriendListManager.Instance.FriendList.GetListData().Single(f => f.Relationship.Friend.Id == other.Id));
+				Button join = menu.GetChildButton("JoinButton");
+				Assert.Equal("Change room", join.GetChildLabel("Label").text);
+				join.OnTouched(join);
+				Assert.True(run.RunUntil(() => GameClient.Instance.GetSmartfoxPort() == run.Server.SecondSfsPort
+					&& GameController.Instance.Connection.IsConnectionReady() && run.Server.Sfs.FindSession(me.Id)?.Host == 2, 30));
+			}
+		}
+
 		[Fact]
 		public void BlockHidesTheUser()
 		{
