@@ -3,6 +3,7 @@ using System.Net.Http;
 using GameServer;
 using Newtonsoft.Json.Linq;
 using TaldaRio;
+using TaldaRio.UI.Friends;
 using Xunit;
 
 namespace Game.Tests.Social
@@ -42,6 +43,23 @@ namespace Game.Tests.Social
 			return FriendListManager.Instance.FriendList.GetListData().Any(f => f.Relationship.Friend.Id == id);
 		}
 
+		// The requests the friends panel's Requests tab shows.
+		static int ReceivedShown()
+		{
+			return FriendListManager.Instance.WidgetFriendList.ContentNotifications.GetComponentsInChildren<FriendsNotificationElement>(true).Length;
+		}
+
+		// The other player asks; the friends panel opened on its Requests tab (as its tab button does) lists that request.
+		static void OpenRequestsTab(GameRun run, Account me, Account other)
+		{
+			Call(run, other, "POST", "/friends/requests/" + me.Id);
+			WidgetFriendList panel = FriendListManager.Instance.WidgetFriendList;
+			panel.ShowWidget();
+			run.RunUntil(() => false, 1);
+			panel.GetComponentInChildren<TabWidget>().OnTabButtonSelected(panel.GetChildWidget<TabButton>("TabRequests"));
+			Assert.True(run.RunUntil(() => ReceivedShown() == 1));
+		}
+
 		[Fact]
 		public void RequestAndAcceptMakesBothFriends()
 		{
@@ -65,15 +83,52 @@ namespace Game.Tests.Social
 			using (var run = new GameRun())
 			{
 				Account me = Connection.LoginTests.LogIn(run), other = Other(run);
-				Call(run, other, "POST", "/friends/requests/" + me.Id);
-				FriendListManager.Instance.RequestFriendRequests();
-				Assert.True(run.RunUntil(() => FriendListManager.Instance.ReceivedRequestList.Count() == 1));
+				OpenRequestsTab(run, me, other);
 				FriendListManager.RejectFriendRequest(other.Id);
 				Assert.True(run.RunUntil(() => Call(run, other, "GET", "/friends/requests").Value<JArray>("values").Count == 0));
+				// The Requests tab drops the answered request, and its count follows.
+				Assert.True(run.RunUntil(() => ReceivedShown() == 0 && FriendListManager.Instance.ReceivedNotificationsCount == 0));
 				FriendListManager.Instance.RequestFriendList();
 				run.RunUntil(() => false, 1);
 				Assert.False(InFriendList(other.Id));
 				Assert.False(Lists(run, other, me.Id));
+			}
+		}
+
+		// Accepted on the Requests tab: the tab drops it at once, and the other player is a friend.
+		[Fact]
+		public void AcceptLeavesTheRequestsTab()
+		{
+			using (var run = new GameRun())
+			{
+				Account me = Connection.LoginTests.LogIn(run), other = Other(run);
+				OpenRequestsTab(run, me, other);
+				FriendListManager.AcceptFriendRequest(other.Id);
+				Assert.True(run.RunUntil(() => ReceivedShown() == 0, 0.5f));
+				Assert.True(run.RunUntil(() => InFriendList(other.Id)));
+			}
+		}
+
+		// A friend logged in to the lobby's second host: the friend menu offers "Change room", which moves the game there.
+		[Fact]
+		public void ChangeRoomMovesToTheFriendsHost()
+		{
+			using (var run = new GameRun())
+			using (var tcp = new System.Net.Sockets.TcpClient("127.0.0.1", run.Server.SecondSfsPort))
+			{
+				Account me = Connection.LoginTests.LogIn(run), other;
+				Lobby.LobbyTests.LogInOther(run, tcp, "Pedro", out other);
+				Call(run, other, "POST", "/friends/requests/" + me.Id);
+				Call(run, me, "PUT", "/friends/requests/" + other.Id + "?accept=true");
+				FriendListManager.Instance.RequestFriendList();
+				Assert.True(run.RunUntil(() => InFriendList(other.Id)));
+				var menu = GameRun.Find<WidgetFriendMenu>();
+				menu.ActiveFriendMenu(FriendListManager.Instance.FriendList.GetListData().Single(f => f.Relationship.Friend.Id == other.Id));
+				Button join = menu.GetChildButton("JoinButton");
+				Assert.Equal("Change room", join.GetChildLabel("Label").text);
+				join.OnTouched(join);
+				Assert.True(run.RunUntil(() => GameClient.Instance.GetSmartfoxPort() == run.Server.SecondSfsPort
+					&& GameController.Instance.Connection.IsConnectionReady() && run.Server.Sfs.FindSession(me.Id)?.Host == 2, 30));
 			}
 		}
 
@@ -109,6 +164,11 @@ namespace Game.Tests.Social
 				{
 					Assert.Equal("Mariela", me.Nick);
 				}
+				// The own profile shows the player's name (not the placeholder) with the nick beside it.
+				GameClient.Instance.RequestUserProfile(me.Id);
+				PopupUserProfile profile = run.WaitForPopup<PopupUserProfile>();
+				Assert.True(run.RunUntil(() => profile.GetChildLabel("LabelUserName").text == "Mariela"));
+				Assert.Equal("(Mariela)", profile.GetChildLabel("LabelNickName").text);
 			}
 		}
 	}
