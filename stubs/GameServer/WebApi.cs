@@ -272,16 +272,18 @@ namespace GameServer
 			return list.ToString(Formatting.None);
 		}
 
-		// The master bundles (AssetBundleManager.MasterBundleConfig): "initial" when one is set, its bundle the scenes' common audio.
+		// The master bundles (AssetBundleManager.MasterBundleConfig): "initial" when one is set, its bundle and the other bundles
+		// the server holds (the voice) the scenes' common audio.
 		static JObject BundleConfig(State state)
 		{
 			var config = new JObject();
+			string[] names = new[] { state.InitialBundle }.Concat(state.Bundles.Keys.Where(n => n != state.InitialBundle)).ToArray();
 			if (state.InitialBundle != null)
 				config["initial"] = new JObject
 				{
 					["config"] = new JObject { ["name"] = state.InitialBundle, ["version"] = 1 },
-					["bundles"] = new JArray(new JObject { ["name"] = state.InitialBundle, ["isrequired"] = true }),
-					["collection"] = new JObject { ["CommonAudio"] = new JArray(state.InitialBundle) },
+					["bundles"] = new JArray(names.Select(n => new JObject { ["name"] = n, ["isrequired"] = true })),
+					["collection"] = new JObject { ["CommonAudio"] = new JArray(names) },
 				};
 			return config;
 		}

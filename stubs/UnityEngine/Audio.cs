@@ -3,7 +3,8 @@ namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		public int samples { get; private set; }
+		// A blank placeholder clip (missing art) holds one second of silence.
+		public int samples { get; private set; } = 44100;
 		public int channels { get; private set; } = 1;
 		public int frequency { get; private set; } = 44100;
 		public float length => frequency == 0 ? 0f : (float)samples / frequency;
