@@ -289,17 +289,18 @@ namespace GameServer
 		}
 
 		// The ad networks the game is set up with, each zone's (login, back from a game, idle, rewarded video) in order of
-		// preference, and each network's ids; the offer wall (trialpay) only for the coins touchpoint.
+		// preference, and each network's ids; AdMob's idle zone a banner, the web ad (imads) last back from a game; the offer
+		// wall (trialpay) only for the coins touchpoint.
 		static JObject AdService()
 		{
 			Func<string, bool, JObject> location = (name, reward) => new JObject { ["location"] = name, ["is_reward"] = reward };
 			return new JObject
 			{
-				["providers"] = new JArray("chartboost", "sponsorpay", "vidcoin", "admob.default", "trialpay"),
+				["providers"] = new JArray("chartboost", "sponsorpay", "vidcoin", "admob.default", "trialpay", "imads"),
 				["zones"] = new JObject
 				{
 					["login"] = new JObject { ["providers"] = new JArray("chartboost", "admob.default") },
-					["back"] = new JObject { ["providers"] = new JArray("chartboost", "admob.default") },
+					["back"] = new JObject { ["providers"] = new JArray("chartboost", "admob.default", "imads") },
 					["idle"] = new JObject { ["providers"] = new JArray("admob.default", "chartboost") },
 					["reward"] = new JObject { ["providers"] = new JArray("vidcoin", "sponsorpay", "chartboost") },
 				},
@@ -311,7 +312,11 @@ namespace GameServer
 				["vidcoin"] = new JObject { ["android"] = new JObject { ["gameID"] = "bingo-android", ["def_placement"] = "reward" } },
 				["admob"] = new JObject
 				{
-					["banks"] = new JObject { ["default"] = new JObject { ["zones"] = new JObject { ["default"] = new JObject { ["unit_ad"] = "bingo/interstitial", ["is_interstitial"] = true } } } },
+					["banks"] = new JObject { ["default"] = new JObject { ["zones"] = new JObject
+					{
+						["default"] = new JObject { ["unit_ad"] = "bingo/interstitial", ["is_interstitial"] = true },
+						["idle"] = new JObject { ["unit_ad"] = "bingo/banner", ["is_interstitial"] = false },
+					} } },
 				},
 				["trialpay"] = new JObject { ["zones"] = new JObject { ["coins"] = new JObject { ["touchpoint"] = "freeCoinsButton", ["vic"] = "bingo-coins" } } },
 			};

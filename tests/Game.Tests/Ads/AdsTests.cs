@@ -44,6 +44,22 @@ namespace Game.Tests.Ads
 			}
 		}
 
+		// Back from a game, the networks that answer no fill pass the zone on to the web ad, which opens its hidden popup on
+		// the server's ad page.
+		[Fact]
+		public void BackZoneFallsThroughToTheWebAd()
+		{
+			using (var run = new GameRun())
+			{
+				FreeLobby(run, out Account account);
+				AdController.Instance.PlayAd("back");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupAdWebview>() != null));
+				UniWebView view = GameRun.Find<PopupAdWebview>().GetComponentInChildren<UniWebView>();
+				Assert.StartsWith(ProjectSettings.GetGameHost() + "/publisMobile.jsp?campaign=back&", view.Url);
+				Assert.False(AdController.Instance.ShowingAd());
+			}
+		}
+
 		// At login the tracking SDK is started for the player the server logged in (not the first account made).
 		[Fact]
 		public void AnalyticsLoginCarriesTheServersUserId()
