@@ -14,5 +14,12 @@ namespace TaldaRio.Firebase
 		public override IntegrationVersions SdkVersions { get { return sdkVersions; } }
 		public override SemVer UnityPackageVersion { get { return SemVer.Unknown; } }
 		public override SemVer ProxyVersion { get { return proxyVersion; } }
+
+		// Started by the analytics at startup; with no native SDK here nothing is sent.
+		protected override void Initialize()
+		{
+			base.Initialize();
+			UnityEngine.Debug.Log("Firebase: started (nothing sent)");
+		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using DeltaDNA;
 using GameServer;
@@ -60,19 +61,39 @@ namespace Game.Tests.Ads
 			}
 		}
 
-		// At login the tracking SDK is started for the player the server logged in (not the first account made).
+		// At login the tracking SDK is started for the player the server logged in (not the first account made), and on this
+		// first run it is sent the new player, game started and client device events.
 		[Fact]
 		public void AnalyticsLoginCarriesTheServersUserId()
 		{
-			using (var run = new GameRun())
+			var events = new List<string>();
+			UnityEngine.Application.LogCallback record = (text, trace, type) =>
 			{
-				lock (run.Server.State.Sync)
+				if (text.StartsWith("DeltaDNA: event "))
+					events.Add(text.Split(' ')[2]);
+			};
+			UnityEngine.Application.logMessageReceived += record;
+			// The SDK logs its events in a debug build, as the host's.
+			bool debugBuild = UnityEngine.Debug.isDebugBuild;
+			UnityEngine.Debug.isDebugBuild = true;
+			try
+			{
+				using (var run = new GameRun())
 				{
-					run.Server.State.CreateAccount("Other", "other@test", "secret", "MALE", "dev0", false);
+					lock (run.Server.State.Sync)
+					{
+						run.Server.State.CreateAccount("Other", "other@test", "secret", "MALE", "dev0", false);
+					}
+					Account account = Connection.LoginTests.LogIn(run);
+					Assert.True(run.RunUntil(() => DDNA.Instance.UserID == account.Id.ToString()));
+					Assert.True(DDNA.Instance.HasStarted);
+					Assert.Equal(new[] { "newPlayer", "gameStarted", "clientDevice" }, events.Take(3));
 				}
-				Account account = Connection.LoginTests.LogIn(run);
-				Assert.True(run.RunUntil(() => DDNA.Instance.UserID == account.Id.ToString()));
-				Assert.True(DDNA.Instance.HasStarted);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= record;
+				UnityEngine.Debug.isDebugBuild = debugBuild;
 			}
 		}
 	}

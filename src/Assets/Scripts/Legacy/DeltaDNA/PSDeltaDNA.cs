@@ -169,7 +169,10 @@ namespace TaldaRio.DeltaDNA
             if (Prefs.Get(PF_KEY_FIRST_RUN, 1) > 0)
             {
                 Prefs.Set(PF_KEY_FIRST_RUN, 0);
+                SendNewPlayerEvent();
             }
+            SendGameStartedEvent();
+            SendClientDeviceEvent();
         }
         
         private void SendNewPlayerEvent()
