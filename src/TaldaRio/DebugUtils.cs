@@ -40,7 +40,7 @@ namespace TaldaRio
 			{
 				var list = new List<ResourceObject>();
 				long total = 0;
-				foreach (var obj in UnityEngine.Object.FindObjectsOfType(type))
+				foreach (var obj in Resources.FindObjectsOfTypeAll(type))
 				{
 					var texture = obj as Texture;
 					long size = texture != null ? (long)texture.width * texture.height * 4 : 0;

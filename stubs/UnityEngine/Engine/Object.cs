@@ -13,6 +13,30 @@ namespace UnityEngine
 		internal bool m_Destroyed;
 		string m_Name = "";
 
+		// Assets (objects outside the scene: textures, clips ...), held weakly: one nothing holds any more is unloaded.
+		static readonly List<WeakReference<Object>> s_Assets = new List<WeakReference<Object>>();
+		static int s_AssetsPrune = 1024;
+
+		public Object()
+		{
+			if (this is GameObject || this is Component || this is ScriptableObject) return;
+			lock (s_Assets)
+			{
+				if (s_Assets.Count >= s_AssetsPrune)
+				{
+					s_Assets.RemoveAll(r => !r.TryGetTarget(out Object o) || !o);
+					s_AssetsPrune = Math.Max(1024, s_Assets.Count * 2);
+				}
+				s_Assets.Add(new WeakReference<Object>(this));
+			}
+		}
+
+		internal static List<Object> LoadedAssets(Type type)
+		{
+			lock (s_Assets)
+				return s_Assets.Select(r => r.TryGetTarget(out Object o) && o && type.IsInstanceOfType(o) ? o : null).Where(o => o is object).ToList();
+		}
+
 		public HideFlags hideFlags;
 
 		public string name

@@ -53,6 +53,16 @@ namespace UnityEngine
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object { return LoadAsync(path, typeof(T)); }
 		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest(() => Load(path, type)); }
 
+		// Every loaded object of the type: the assets held, the scene's objects (inactive ones too) and the settings assets.
+		public static Object[] FindObjectsOfTypeAll(Type type)
+		{
+			List<Object> found = Object.LoadedAssets(type);
+			foreach (GameObject go in Engine.AllSceneObjects())
+				found.AddRange(go.m_Components.Prepend<Object>(go).Where(type.IsInstanceOfType));
+			found.AddRange(ScriptableObject.s_Live.Where(so => so && type.IsInstanceOfType(so)));
+			return found.ToArray();
+		}
+
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(() => { }); }
 
 		public static void UnloadAsset(Object assetToUnload)

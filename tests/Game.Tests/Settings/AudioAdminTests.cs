@@ -156,6 +156,20 @@ namespace Game.Tests.Settings
 			Program.Click(title);
 		}
 
+		// The performance page counts the textures loaded (the lobby's background and images), not only those in the scene.
+		[Fact]
+		public void PerformancePageCountsTheLoadedTextures()
+		{
+			using (var run = new GameRun())
+			{
+				NewPlayer(run).Admin = true;
+				EnterLobby(run);
+				OpenAdminPage(run, "Performance");
+				string line = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Select(t => t.text).FirstOrDefault(t => t.StartsWith("UnityEngine.Texture2D "));
+				Assert.Matches(@" Count:[1-9]", line);
+			}
+		}
+
 		// The campaign tester knocks the decision point picked in its list: the server's campaign there is decided (the
 		// client declines a native one at once).
 		[Fact]
