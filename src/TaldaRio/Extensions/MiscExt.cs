@@ -275,7 +275,8 @@ namespace TaldaRio.Extensions
 			return "^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
 		}
 
-		// The url with the parameters added to its query (escaped); includePublicKey adds the game's public id (UPID).
+		// The url with the parameters appended to its query as given (a caller may pass "value&more=..." as one value, as
+		// PopupMiniGameWebview does); includePublicKey adds the game's public id (UPID).
 		public static string BuildURL(this string url, Dictionary<string, string> parameters, bool includePublicKey = true)
 		{
 			var all = new Dictionary<string, string>();
@@ -290,7 +291,7 @@ namespace TaldaRio.Extensions
 			}
 			if (all.Count == 0)
 				return url;
-			return url + (url.Contains("?") ? "&" : "?") + all.ToUrl();
+			return url + (url.Contains("?") ? "&" : "?") + string.Join("&", all.Select(p => p.Key + "=" + p.Value));
 		}
 
 		public static bool EqualsIgnoreCase(this string s, string other)

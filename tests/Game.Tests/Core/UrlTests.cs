@@ -7,28 +7,24 @@ namespace Game.Tests.Core
 {
 	public class UrlTests
 	{
-		// As TalsavikAuthentication builds its login URL: every value escaped so the server reads it back unchanged,
-		// the game's public id added; a URL that has a query already (PopupCampaignWebview) is extended with '&'.
+		// As PopupMiniGameWebview builds the mini game's URL: the values are appended as given (its token carries the game's
+		// own parameters), the game's public id added; a URL that has a query already (PopupCampaignWebview) is extended with '&'.
 		[Fact]
-		public void BuiltUrlsCarryEscapedArgumentsAndThePublicKey()
+		public void BuiltUrlsCarryArgumentsAsGivenAndThePublicKey()
 		{
 			var settings = ProjectSettings.GetInstance();
 			string upid = settings.UnityProjectId;
 			settings.UnityProjectId = "upid-1";
 			try
 			{
-				string url = "http://127.0.0.1:1/api/platform/login/bingo/pc".BuildURL(new Dictionary<string, string>
+				string url = "http://127.0.0.1:1/html5/minislots/index.html".BuildURL(new Dictionary<string, string>
 				{
-					{ "email", "ana+bingo@mail.test" },
-					{ "username", "Ana María" },
-					{ "password", "p&q=1 %" },
+					{ "talsavikToken", "TOKEN&gameID=1&sound=true" },
 				});
-				var uri = UriUtils.TryParseUri(url);
-				Assert.Equal("/api/platform/login/bingo/pc", uri.AbsolutePath);
-				var args = UriUtils.TryParseQueryArgs(uri, true);
-				Assert.Equal("ana+bingo@mail.test", args["email"]);
-				Assert.Equal("Ana María", args["username"]);
-				Assert.Equal("p&q=1 %", args["password"]);
+				var args = UriUtils.TryParseQueryArgs(UriUtils.TryParseUri(url), true);
+				Assert.Equal("TOKEN", args["talsavikToken"]);
+				Assert.Equal("1", args["gameID"]);
+				Assert.Equal("true", args["sound"]);
 				Assert.Equal("upid-1", args["publicKey"]);
 
 				Assert.Equal("http://cdn/page?_=z1&id=7", "http://cdn/page?_=z1".BuildURL(new Dictionary<string, string> { { "id", "7" } }, false));
