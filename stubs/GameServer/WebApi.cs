@@ -274,32 +274,35 @@ namespace GameServer
 			return list.ToString(Formatting.None);
 		}
 
-		// The master bundles (AssetBundleManager.MasterBundleConfig): "initial" when one is set, its bundle the scenes' common audio.
+		// The master bundles (AssetBundleManager.MasterBundleConfig): "initial" when one is set, its bundle and the other bundles
+		// the server holds (the voice) the scenes' common audio.
 		static JObject BundleConfig(State state)
 		{
 			var config = new JObject();
+			string[] names = new[] { state.InitialBundle }.Concat(state.Bundles.Keys.Where(n => n != state.InitialBundle)).ToArray();
 			if (state.InitialBundle != null)
 				config["initial"] = new JObject
 				{
 					["config"] = new JObject { ["name"] = state.InitialBundle, ["version"] = 1 },
-					["bundles"] = new JArray(new JObject { ["name"] = state.InitialBundle, ["isrequired"] = true }),
-					["collection"] = new JObject { ["CommonAudio"] = new JArray(state.InitialBundle) },
+					["bundles"] = new JArray(names.Select(n => new JObject { ["name"] = n, ["isrequired"] = true })),
+					["collection"] = new JObject { ["CommonAudio"] = new JArray(names) },
 				};
 			return config;
 		}
 
 		// The ad networks the game is set up with, each zone's (login, back from a game, idle, rewarded video) in order of
-		// preference, and each network's ids; the offer wall (trialpay) only for the coins touchpoint.
+		// preference, and each network's ids; AdMob's idle zone a banner, the web ad (imads) last back from a game; the offer
+		// wall (trialpay) only for the coins touchpoint.
 		static JObject AdService()
 		{
 			Func<string, bool, JObject> location = (name, reward) => new JObject { ["location"] = name, ["is_reward"] = reward };
 			return new JObject
 			{
-				["providers"] = new JArray("chartboost", "sponsorpay", "vidcoin", "admob.default", "trialpay"),
+				["providers"] = new JArray("chartboost", "sponsorpay", "vidcoin", "admob.default", "trialpay", "imads"),
 				["zones"] = new JObject
 				{
 					["login"] = new JObject { ["providers"] = new JArray("chartboost", "admob.default") },
-					["back"] = new JObject { ["providers"] = new JArray("chartboost", "admob.default") },
+					["back"] = new JObject { ["providers"] = new JArray("chartboost", "admob.default", "imads") },
 					["idle"] = new JObject { ["providers"] = new JArray("admob.default", "chartboost") },
 					["reward"] = new JObject { ["providers"] = new JArray("vidcoin", "sponsorpay", "chartboost") },
 				},
@@ -311,7 +314,11 @@ namespace GameServer
 				["vidcoin"] = new JObject { ["android"] = new JObject { ["gameID"] = "bingo-android", ["def_placement"] = "reward" } },
 				["admob"] = new JObject
 				{
-					["banks"] = new JObject { ["default"] = new JObject { ["zones"] = new JObject { ["default"] = new JObject { ["unit_ad"] = "bingo/interstitial", ["is_interstitial"] = true } } } },
+					["banks"] = new JObject { ["default"] = new JObject { ["zones"] = new JObject
+					{
+						["default"] = new JObject { ["unit_ad"] = "bingo/interstitial", ["is_interstitial"] = true },
+						["idle"] = new JObject { ["unit_ad"] = "bingo/banner", ["is_interstitial"] = false },
+					} } },
 				},
 				["trialpay"] = new JObject { ["zones"] = new JObject { ["coins"] = new JObject { ["touchpoint"] = "freeCoinsButton", ["vic"] = "bingo-coins" } } },
 			};
