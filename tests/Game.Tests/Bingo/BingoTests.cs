@@ -135,5 +135,19 @@ namespace Game.Tests.Bingo
 				Assert.False(GameRun.Find<BingoPlayWidget>() != null);
 			}
 		}
+
+		// The round's back button asks to leave, as the Escape key does.
+		[Fact]
+		public void BackButtonAsksToLeave()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run, 30);
+				Program.Click("BingoGameScene/ButtonBack");
+				PopupExitGame popup = null;
+				Assert.True(run.RunUntil(() => (popup = GameRun.Find<PopupExitGame>()) != null, 10));
+				Assert.Null(GameRun.Find<PopupStore>());
+			}
+		}
 	}
 }
