@@ -273,12 +273,16 @@ public class BingoGameScene : GameScene
 			cardData[raw[i]] = Utils.CopyOfRange(raw, i, i + BingoStatus.BYTES_PER_CARD);
 	}
 
+	// Prizes that a card's lines still count down to. Tombola prizes are won line by line; a bingo room's line, double
+	// line and bingo are counted by the card itself (NextPrice), so its lines hold none (CardLineWidget.UpdateLinePriced
+	// reads only the tombola rule: it drops the prize after the won one).
 	private List<BingoWinners.Type> PricesLeft()
 	{
 		List<BingoWinners.Type> prices = new List<BingoWinners.Type>();
-		BingoWinners.Type last = roomType == BingoRoom.RoomType.Tombola ? BingoWinners.Type.Tombolino : BingoWinners.Type.Bingo;
+		if (roomType != BingoRoom.RoomType.Tombola)
+			return prices;
 		List<BingoWinners.Type> won = playWidget.GetPricesAlreadyWon();
-		for (BingoWinners.Type t = FirstPrize(); t <= last; t++)
+		for (BingoWinners.Type t = FirstPrize(); t <= BingoWinners.Type.Tombolino; t++)
 			if (won == null || !won.Contains(t))
 				prices.Add(t);
 		return prices;
