@@ -37,8 +37,16 @@ namespace TaldaRio
 			base.RegisterServerCommands();
 			SubscribeToServerEvent(SFSEvent.USER_ENTER_ROOM, c => RefreshPlayerList());
 			SubscribeToServerEvent(SFSEvent.USER_EXIT_ROOM, c => RefreshPlayerList());
-			SubscribeToServerExtension("game.manualAbsent", p => ManualAbsentActive = p.GetBool("manualAbsent"));
+			SubscribeToServerExtension("game.manualAbsent", OnReceivedManualAbsent);
 			SubscribeToServerExtension("game.points", p => FinalPoints = p.GetIntArray("points"));
+		}
+
+		// The server has the player away (game.manualAbsent): the away overlay shows until its Ready button brings it back.
+		private void OnReceivedManualAbsent(ISFSObject p)
+		{
+			ManualAbsentActive = p.GetBool("manualAbsent");
+			if (ManualAbsentActive)
+				OpenPopupUnique<PopupManualAbsent>();
 		}
 
 		protected override void OnRoomJoin()

@@ -18,6 +18,8 @@ namespace GameServer
 		readonly Dictionary<(string, long), Room> invites = new Dictionary<(string, long), Room>();
 		// Start votes of a room whose owner asked to start before it filled: account id -> answer (null: not yet).
 		readonly Dictionary<Room, Dictionary<long, bool?>> votes = new Dictionary<Room, Dictionary<long, bool?>>();
+		// Account ids of the players away from their game (game.manualAbsent).
+		readonly HashSet<long> away = new HashSet<long>();
 
 		public int PlayNowSeats = 50;
 
@@ -37,6 +39,7 @@ namespace GameServer
 			sfs.On("room.lobby", BackToLobby);
 			sfs.On("game.start", GameStart);
 			sfs.On("game.confirm", GameConfirm);
+			sfs.On("game.manualAbsent", ManualAbsent);
 		}
 
 		static long Millis(DateTime time)
@@ -204,6 +207,7 @@ namespace GameServer
 		void BackToLobby(Session s, ISFSObject p, Room ignored)
 		{
 			Room room = s.Rooms.FirstOrDefault(r => r.IsGame);
+			away.Remove(s.Account.Id);
 			sfs.Join(s, state.Lobby);
 			if (room != null && room.Users.Count == 0 && Settings(room).GetLong("bel") > 0)
 			{
@@ -295,6 +299,27 @@ namespace GameServer
 			}
 			string url = string.Format("http://127.0.0.1:{0}/home/game/{1}/match?platform={2}&coins={3}&players={4}", port, game, Uri.EscapeDataString(platform), coins, players);
 			return Tuple.Create(200, (object)("{\"url\":\"" + url + "\"}"));
+		}
+
+		// manualAbsent: the player leaves its game for a while (true) or is back (false); answered with the state kept.
+		void ManualAbsent(Session s, ISFSObject p, Room room)
+		{
+			room = room ?? s.Rooms.FirstOrDefault(r => r.IsGame);
+			if (room == null)
+			{
+				return;
+			}
+			if (p.GetBool("manualAbsent"))
+			{
+				away.Add(s.Account.Id);
+			}
+			else
+			{
+				away.Remove(s.Account.Id);
+			}
+			var res = SFSObject.NewInstance();
+			res.PutBool("manualAbsent", away.Contains(s.Account.Id));
+			sfs.Reply(s, "game.manualAbsent", res, room);
 		}
 
 		void CancelStart(Room room)

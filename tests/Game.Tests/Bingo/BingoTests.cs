@@ -136,6 +136,23 @@ namespace Game.Tests.Bingo
 			}
 		}
 
+		// Away from the game info popup: the server answers, the away overlay shows; its Ready button brings the player back.
+		[Fact]
+		public void AwayShowsTheOverlayUntilReady()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run, 30);
+				Program.Click("BingoGameScene/ButtonInfo");
+				Assert.NotNull(run.WaitForPopup<PopupGameInfo>());
+				Program.Click("PopupGameInfo/ButtonAway");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupManualAbsent>() != null && Scene.ManualAbsentActive, 10));
+				run.RunUntil(() => false, 1);
+				Program.Click("PopupManualAbsent/AnchorMiddleCenter/ButtonReady");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupManualAbsent>() == null && !Scene.ManualAbsentActive, 10));
+			}
+		}
+
 		// The round's back button asks to leave, as the Escape key does.
 		[Fact]
 		public void BackButtonAsksToLeave()
