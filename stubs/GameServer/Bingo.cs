@@ -59,6 +59,8 @@ namespace GameServer
 		public Social Social;
 		// Offers double or nothing on a bingo prize.
 		public Bonus Bonus;
+		// Game rooms opened from now on hold nominations (set from the console).
+		public bool Nominations;
 
 		// Told when a room's round ends, with the ids of its bingo winners (a room no longer listed is then closed, not replayed).
 		public event Action<Room, long[]> RoundOver;
@@ -105,7 +107,7 @@ namespace GameServer
 			if (!r.ContainsKey("maxCards")) r.PutInt("maxCards", state.BingoMaxCards);
 			if (!r.ContainsKey("cardPrice")) r.PutInt("cardPrice", state.BingoCardPrice);
 			if (!r.ContainsKey("maxFreeCards")) r.PutInt("maxFreeCards", state.BingoMaxFreeCards);
-			if (!r.ContainsKey("nominations")) r.PutBool("nominations", false);
+			if (!r.ContainsKey("nominations")) r.PutBool("nominations", Nominations);
 			if (!r.ContainsKey("nominationsCost")) r.PutInt("nominationsCost", 100);
 			room.Vars.PutSFSObject("r", r);
 			round = new Round { Room = room };
@@ -392,7 +394,6 @@ namespace GameServer
 		// End of the buy phase: auto-buys, then the balls if any card was bought (else a new buy phase).
 		void StartPlaying(Round round)
 		{
-			EndVoting(round);
 			foreach (Session s in round.Room.Users)
 			{
 				Player p = PlayerOf(round, s.Account);
@@ -412,6 +413,7 @@ namespace GameServer
 				TellStatus(round);
 				return;
 			}
+			EndVoting(round);
 			round.Playing = true;
 			for (int i = 0; i < Prizes; i++)
 			{

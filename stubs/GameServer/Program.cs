@@ -109,6 +109,15 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: bingo buy " + buy + " s, ball every " + ball + " s");
 				}
+				// "nominations on|off": game rooms opened after it hold (or not) nominations, voted in each buy phase.
+				if (parts.Length == 2 && parts[0] == "nominations" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.Bingo.Nominations = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: nominations " + parts[1]);
+				}
 				// "coins NICK N": that player's coins become N (as the admin would), pushed to the client.
 				long coins;
 				if (parts.Length == 3 && parts[0] == "coins" && long.TryParse(parts[2], out coins))

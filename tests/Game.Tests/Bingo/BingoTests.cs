@@ -136,6 +136,26 @@ namespace Game.Tests.Bingo
 			}
 		}
 
+		// Nominations on (server console): the buy phase's voting shows, and a vote for a nominated player is charged and counted.
+		[Fact]
+		public void NominationsVoteIsChargedAndCounted()
+		{
+			using (var run = new GameRun())
+			{
+				run.Server.Bingo.Nominations = true;
+				Account account = EnterRoom(run, 2);
+				const string nominated = "BingoGameScene/NominationsWidget/Nominated1/NominatedWidget(Clone)/";
+				Assert.True(run.RunUntil(() => GameRun.Find<BingoNominationsNominatedWidget>() != null
+					&& GameRun.Find<BingoNominationsNominatedWidget>().GetChildLabel("LabelNickname").text == account.Nick, 30));
+				Program.Click(nominated + "ButtonSave");
+				Assert.True(run.RunUntil(() => GameRun.Find<BingoNominationsNominatedWidget>().GetChildLabel("LabelRate").text == "100%", 10));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(5000 - 100, account.Coins);
+				}
+			}
+		}
+
 		// Away from the game info popup: the server answers, the away overlay shows; its Ready button brings the player back.
 		[Fact]
 		public void AwayShowsTheOverlayUntilReady()
