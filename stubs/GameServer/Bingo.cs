@@ -20,6 +20,8 @@ namespace GameServer
 			public int FreeUsed;
 			public int AutoCards;
 			public int AutoGames;
+			// The number of the lucky ball bought this round, drawn before the others.
+			public int? Lucky;
 			// This round: coins paid for cards, coins won, points won.
 			public long Paid, Won;
 			public int Points;
@@ -141,6 +143,7 @@ namespace GameServer
 				p.Pool.Clear();
 				p.Bought.Clear();
 				p.FreeUsed = 0;
+				p.Lucky = null;
 				p.Paid = p.Won = p.Points = 0;
 			}
 			StartVoting(round);
@@ -217,6 +220,10 @@ namespace GameServer
 			res.PutInt("gc", s.Account.GiftCards);
 			res.PutInt("freeCardsAmount", p.FreeUsed);
 			res.PutLongArray("pzl", round.Prizes);
+			if (p.Lucky.HasValue)
+			{
+				res.PutInt("luckyBall", p.Lucky.Value);
+			}
 			if (round.Winners.Size() > 0)
 			{
 				res.PutSFSArray("wn", round.Winners);
@@ -343,6 +350,28 @@ namespace GameServer
 			sfs.Reply(s, "bingo.luckyBallInfo", res, room);
 		}
 
+		// A lucky ball bought in the store (its item held, not yet used) becomes the player's number: one of its cards' numbers not
+		// drawn yet (any left in the bag without cards), told with bingo.luckyBall and drawn before the others.
+		void GiveLuckyBall(Round round, Session s)
+		{
+			OwnedItem owned = s.Account == null ? null : s.Account.Inventory.FirstOrDefault(o => o.Item == luckyBallItem && !o.InUse);
+			if (owned == null || round.Bag.Count == 0)
+			{
+				return;
+			}
+			owned.InUse = true;
+			Player p = PlayerOf(round, s.Account);
+			List<byte> numbers = p.Pool.Where(c => p.Bought.Contains(c[0])).SelectMany(c => c.Skip(1)).Where(round.Bag.Contains).ToList();
+			if (numbers.Count == 0)
+			{
+				numbers = round.Bag;
+			}
+			p.Lucky = numbers[random.Next(numbers.Count)];
+			var res = SFSObject.NewInstance();
+			res.PutInt("luckyBall", p.Lucky.Value);
+			sfs.Reply(s, "bingo.luckyBall", res, round.Room);
+		}
+
 		void Tick()
 		{
 			lock (state.Sync)
@@ -364,6 +393,10 @@ namespace GameServer
 						{
 							sfs.Reply(s, "utils.nominations", Voting(round, false), round.Room);
 						}
+					}
+					foreach (Session s in round.Room.Users)
+					{
+						GiveLuckyBall(round, s);
 					}
 					if (round.NextRound != null)
 					{
@@ -451,7 +484,8 @@ namespace GameServer
 
 		void DrawBall(Round round)
 		{
-			int index = random.Next(round.Bag.Count);
+			int lucky = round.Players.Values.Where(p => p.Lucky.HasValue && p.Bought.Count > 0).Select(p => round.Bag.IndexOf((byte)p.Lucky.Value)).FirstOrDefault(i => i >= 0, -1);
+			int index = lucky >= 0 ? lucky : random.Next(round.Bag.Count);
 			byte ball = round.Bag[index];
 			round.Bag.RemoveAt(index);
 			round.Drawn.Add(ball);

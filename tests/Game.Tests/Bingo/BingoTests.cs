@@ -136,6 +136,32 @@ namespace Game.Tests.Bingo
 			}
 		}
 
+		// The lucky ball bought after a card: its price charged, the number told (the button shows it taken) and drawn first, from the card.
+		[Fact]
+		public void LuckyBallBoughtIsANumberOfTheCardsDrawnFirst()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = EnterRoom(run, 4, 300);
+				Program.Click(Buttons + "ButtonCards1");
+				Assert.True(run.RunUntil(() => Scene.NumBoughtCards == 1, 10));
+				Program.Click("BingoGameScene/BuyWidget/ButtonLuckyBall");
+				Assert.NotNull(run.WaitForPopup<PopupBingoLuckyBall>());
+				run.RunUntil(() => false, 1);
+				Program.Click("PopupBingoLuckyBall/ButtonBuy");
+				Button lucky = GameRun.Find<BingoBuyWidget>().GetChildButton("ButtonLuckyBall");
+				Assert.True(run.RunUntil(() => lucky.Disabled, 10));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(5000 - 100 - 50, account.Coins);
+				}
+				BingoPlayWidget play = null;
+				Assert.True(run.RunUntil(() => (play = GameRun.Find<BingoPlayWidget>()) != null && play.CurrentBall != null, 30));
+				byte first = play.CurrentBall.GetDrum()[0];
+				Assert.Contains(Scene.GetComponentsInChildren<CardCellWidget>(), c => c.Value == first);
+			}
+		}
+
 		// Nominations on (server console): the buy phase's voting shows, and a vote for a nominated player is charged and counted.
 		[Fact]
 		public void NominationsVoteIsChargedAndCounted()
