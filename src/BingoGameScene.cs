@@ -132,7 +132,7 @@ public class BingoGameScene : GameScene
 	protected override void OnUpdate()
 	{
 		base.OnUpdate();
-		if (pendingBalls.Count > 0 && !roundEnding && (!gameStarted || playWidget.CanTriggerNewBall()))
+		if (pendingBalls.Count > 0 && !roundEnding && !DuelPopupShowing && (!gameStarted || playWidget.CanTriggerNewBall()))
 			PlayBall(pendingBalls.Dequeue());
 	}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Sfs2X.Core;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
+using UnityEngine;
 
 namespace TaldaRio
 {
@@ -30,7 +31,8 @@ namespace TaldaRio
 
 		private WidgetPlayerBox[] playerBoxes;
 
-		public bool DuelPopupFinished { get; private set; }
+		// The versus intro of a created game is showing: the game waits for it.
+		public bool DuelPopupShowing { get; private set; }
 
 		protected override void RegisterServerCommands()
 		{
@@ -54,7 +56,6 @@ namespace TaldaRio
 			base.OnRoomJoin();
 			Room room = gameClient.GetLastJoinedRoom();
 			maxPlayersGame = room == null ? 0 : room.MaxUsers;
-			DuelPopupFinished = false;
 			RefreshPlayerList();
 		}
 
@@ -70,13 +71,19 @@ namespace TaldaRio
 			long bet = gameClient.GetRoomBetCoins();
 			if (bet > 0 && gameClient.GetRoomGameStarted() == null)
 				OpenPopup<PopupWaitingUsers>(p => p.Init(room.MaxUsers, gameClient.GetRoomPairs(), gameClient.GetRoomFast(), gameClient.GetRoomRounds(), gameClient.GetRoomMaxPoints(), bet));
+			else if (bet > 0)
+				OpenDuelPopup();
 		}
 
 		protected override void OnRoomChangedVariable(Sfs2X.Entities.Variables.RoomVariable var, string varName)
 		{
 			base.OnRoomChangedVariable(var, varName);
 			if (varName == "$GS")
+			{
 				ClosePopup<PopupWaitingUsers>();
+				RefreshPlayerList();
+				OpenDuelPopup();
+			}
 			else if (varName == "r")
 				RefreshPlayerList();
 		}
@@ -133,10 +140,32 @@ namespace TaldaRio
 			}
 		}
 
+		// A created game has started: the versus intro that fits its players (pairs, 2, 3 or 4) shows their boxes.
+		private void OpenDuelPopup()
+		{
+			List<GameObject> boxes = new List<GameObject>();
+			foreach (WidgetPlayerBox box in playerBoxes)
+				boxes.Add(box.gameObject);
+			if (gameClient.GetRoomPairs())
+				OpenDuelPopup<PopupGameDuelVsPairs>(boxes);
+			else if (PlayerList.Count >= 4)
+				OpenDuelPopup<PopupGameDuelVs4>(boxes);
+			else if (PlayerList.Count == 3)
+				OpenDuelPopup<PopupGameDuelVs3>(boxes);
+			else
+				OpenDuelPopup<PopupGameDuelVs2>(boxes);
+		}
+
+		private void OpenDuelPopup<T>(List<GameObject> boxes) where T : PopupGameDuel
+		{
+			OpenPopupUnique<T>(p => p.Init(boxes));
+			DuelPopupShowing = true;
+		}
+
 		// The versus intro has ended: the game goes on.
 		public virtual void OnDuelPopupFinished()
 		{
-			DuelPopupFinished = true;
+			DuelPopupShowing = false;
 			gameStopped = false;
 		}
 	}

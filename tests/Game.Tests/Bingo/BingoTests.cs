@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using Game.Tests.Lobby;
 using GameServer;
+using Sfs2X.Entities.Data;
 using TaldaRio;
 using UnityEngine;
 using Xunit;
@@ -133,6 +137,34 @@ namespace Game.Tests.Bingo
 				Assert.Equal("0", buy.GetChildLabel("LabelNumCardsBought").text);
 				Assert.False(buy.GetChildButton("ButtonCards3").Disabled);
 				Assert.False(GameRun.Find<BingoPlayWidget>() != null);
+			}
+		}
+
+		// A created game for two starts when a second player joins: the versus intro shows both, and the balls wait for it.
+		[Fact]
+		public void CreatedGameOpensTheVersusIntroWhenItStarts()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = Game.Tests.Connection.LoginTests.LogIn(run);
+				GameClient.Instance.RequestNewRoom(2, 1500, false, false, false, false, new string[0], null);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupWaitingUsers>() != null, 30));
+				using (var tcp = new TcpClient("127.0.0.1", run.Server.SfsPort))
+				{
+					Account ana;
+					StreamWriter writer = LobbyTests.LogInOther(run, tcp, "Ana", out ana);
+					var join = SFSObject.NewInstance();
+					join.PutUtfString("nameRoom", GameClient.Instance.GetLastJoinedRoom().Name);
+					var ext = SFSObject.NewInstance();
+					ext.PutUtfString("cmd", "room.join");
+					ext.PutSFSObject("params", join);
+					LobbyTests.Send(writer, "ext", ext);
+					PopupGameDuelVs2 duel = null;
+					Assert.True(run.RunUntil(() => (duel = GameRun.Find<PopupGameDuelVs2>()) != null, 30));
+					Assert.True(Scene.DuelPopupShowing);
+					Assert.Equal(new[] { account.Nick, "Ana" }, duel.GetComponentsInChildren<GameDuelPlayerWidget>().Select(w => w.GetChildLabel("LabelNickname").text));
+					Assert.True(run.RunUntil(() => GameRun.Find<PopupGameDuelVs2>() == null && !Scene.DuelPopupShowing, 30));
+				}
 			}
 		}
 
