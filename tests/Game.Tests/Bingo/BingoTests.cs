@@ -220,7 +220,7 @@ namespace Game.Tests.Bingo
 		{
 			using (var run = new GameRun())
 			{
-				EnterRoom(run, 30);
+				EnterRoom(run, 4);
 				Program.Click("BingoGameScene/ButtonInfo");
 				Assert.NotNull(run.WaitForPopup<PopupGameInfo>());
 				Program.Click("PopupGameInfo/ButtonAway");
@@ -237,7 +237,7 @@ namespace Game.Tests.Bingo
 		{
 			using (var run = new GameRun())
 			{
-				EnterRoom(run, 30);
+				EnterRoom(run, 4);
 				Program.Click("BingoGameScene/ButtonBack");
 				PopupExitGame popup = null;
 				Assert.True(run.RunUntil(() => (popup = GameRun.Find<PopupExitGame>()) != null, 10));
