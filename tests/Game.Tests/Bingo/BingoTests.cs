@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using Game.Tests.Lobby;
 using GameServer;
+using Sfs2X.Entities.Data;
 using TaldaRio;
 using UnityEngine;
 using Xunit;
@@ -151,6 +155,111 @@ namespace Game.Tests.Bingo
 				Assert.Equal("0", buy.GetChildLabel("LabelNumCardsBought").text);
 				Assert.False(buy.GetChildButton("ButtonCards3").Disabled);
 				Assert.False(GameRun.Find<BingoPlayWidget>() != null);
+			}
+		}
+
+		// A created game for two starts when a second player joins: the versus intro shows both, and the balls wait for it.
+		[Fact]
+		public void CreatedGameOpensTheVersusIntroWhenItStarts()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = Game.Tests.Connection.LoginTests.LogIn(run);
+				GameClient.Instance.RequestNewRoom(2, 1500, false, false, false, false, new string[0], null);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupWaitingUsers>() != null, 30));
+				using (var tcp = new TcpClient("127.0.0.1", run.Server.SfsPort))
+				{
+					Account ana;
+					StreamWriter writer = LobbyTests.LogInOther(run, tcp, "Ana", out ana);
+					var join = SFSObject.NewInstance();
+					join.PutUtfString("nameRoom", GameClient.Instance.GetLastJoinedRoom().Name);
+					var ext = SFSObject.NewInstance();
+					ext.PutUtfString("cmd", "room.join");
+					ext.PutSFSObject("params", join);
+					LobbyTests.Send(writer, "ext", ext);
+					PopupGameDuelVs2 duel = null;
+					Assert.True(run.RunUntil(() => (duel = GameRun.Find<PopupGameDuelVs2>()) != null, 30));
+					Assert.True(Scene.DuelPopupShowing);
+					Assert.Equal(new[] { account.Nick, "Ana" }, duel.GetComponentsInChildren<GameDuelPlayerWidget>().Select(w => w.GetChildLabel("LabelNickname").text));
+					Assert.True(run.RunUntil(() => GameRun.Find<PopupGameDuelVs2>() == null && !Scene.DuelPopupShowing, 30));
+				}
+			}
+		}
+
+		// The lucky ball bought after a card: its price charged, the number told (the button shows it taken) and drawn first, from the card.
+		[Fact]
+		public void LuckyBallBoughtIsANumberOfTheCardsDrawnFirst()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = EnterRoom(run, 4, 300);
+				Program.Click(Buttons + "ButtonCards1");
+				Assert.True(run.RunUntil(() => Scene.NumBoughtCards == 1, 10));
+				Program.Click("BingoGameScene/BuyWidget/ButtonLuckyBall");
+				Assert.NotNull(run.WaitForPopup<PopupBingoLuckyBall>());
+				run.RunUntil(() => false, 1);
+				Program.Click("PopupBingoLuckyBall/ButtonBuy");
+				Button lucky = GameRun.Find<BingoBuyWidget>().GetChildButton("ButtonLuckyBall");
+				Assert.True(run.RunUntil(() => lucky.Disabled, 10));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(5000 - 100 - 50, account.Coins);
+				}
+				BingoPlayWidget play = null;
+				Assert.True(run.RunUntil(() => (play = GameRun.Find<BingoPlayWidget>()) != null && play.CurrentBall != null, 30));
+				byte first = play.CurrentBall.GetDrum()[0];
+				Assert.Contains(Scene.GetComponentsInChildren<CardCellWidget>(), c => c.Value == first);
+			}
+		}
+
+		// Nominations on (server console): the buy phase's voting shows, and a vote for a nominated player is charged and counted.
+		[Fact]
+		public void NominationsVoteIsChargedAndCounted()
+		{
+			using (var run = new GameRun())
+			{
+				run.Server.Bingo.Nominations = true;
+				Account account = EnterRoom(run, 2);
+				const string nominated = "BingoGameScene/NominationsWidget/Nominated1/NominatedWidget(Clone)/";
+				Assert.True(run.RunUntil(() => GameRun.Find<BingoNominationsNominatedWidget>() != null
+					&& GameRun.Find<BingoNominationsNominatedWidget>().GetChildLabel("LabelNickname").text == account.Nick, 30));
+				Program.Click(nominated + "ButtonSave");
+				Assert.True(run.RunUntil(() => GameRun.Find<BingoNominationsNominatedWidget>().GetChildLabel("LabelRate").text == "100%", 10));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(5000 - 100, account.Coins);
+				}
+			}
+		}
+
+		// Away from the game info popup: the server answers, the away overlay shows; its Ready button brings the player back.
+		[Fact]
+		public void AwayShowsTheOverlayUntilReady()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run, 4);
+				Program.Click("BingoGameScene/ButtonInfo");
+				Assert.NotNull(run.WaitForPopup<PopupGameInfo>());
+				Program.Click("PopupGameInfo/ButtonAway");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupManualAbsent>() != null && Scene.ManualAbsentActive, 10));
+				run.RunUntil(() => false, 1);
+				Program.Click("PopupManualAbsent/AnchorMiddleCenter/ButtonReady");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupManualAbsent>() == null && !Scene.ManualAbsentActive, 10));
+			}
+		}
+
+		// The round's back button asks to leave, as the Escape key does.
+		[Fact]
+		public void BackButtonAsksToLeave()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run, 4);
+				Program.Click("BingoGameScene/ButtonBack");
+				PopupExitGame popup = null;
+				Assert.True(run.RunUntil(() => (popup = GameRun.Find<PopupExitGame>()) != null, 10));
+				Assert.Null(GameRun.Find<PopupStore>());
 			}
 		}
 	}
