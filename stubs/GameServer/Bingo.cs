@@ -529,7 +529,7 @@ namespace GameServer
 				w.Item1.Account.Coins += perCard * w.Item2;
 				w.Item1.Won += perCard * w.Item2;
 				w.Item1.Points += (int)points;
-				w.Item1.Account.Experience += points;
+				Bonus.AddExperience(w.Item1.Account, points);
 				w.Item1.Account.WeekPoints += points;
 				if (prize == Prizes - 1)
 				{

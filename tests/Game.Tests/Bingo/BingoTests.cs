@@ -13,7 +13,7 @@ namespace Game.Tests.Bingo
 		const string Buttons = "BingoGameScene/BuyWidget/TabContent/Manual/";
 
 		// A logged-in player put in a bingo room by the server; the round's timing made short.
-		static Account EnterRoom(GameRun run, int buySeconds = 2, int ballMillis = 100)
+		internal static Account EnterRoom(GameRun run, int buySeconds = 2, int ballMillis = 100)
 		{
 			lock (run.Server.State.Sync)
 			{

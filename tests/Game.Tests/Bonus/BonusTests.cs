@@ -106,19 +106,20 @@ namespace Game.Tests.Bonus
 			}
 		}
 
-		// lobby.levelUp opens the level up popup with the new level and its coins.
+		// A line won in a round reaches the next level: lobby.levelUp opens the level up popup with the new level and its coins.
 		[Fact]
 		public void LevelUpOpensItsPopupWithTheNewLevel()
 		{
 			using (var run = new GameRun())
 			{
-				Account account = LoginTests.LogIn(run);
+				Account account = Bingo.BingoTests.EnterRoom(run);
 				lock (run.Server.State.Sync)
 				{
-					run.Server.Bonus.AddExperience(account, State.LevelStart(3));
+					account.Experience = State.LevelStart(3) - 1;
 				}
+				Program.Click("BingoGameScene/BuyWidget/TabContent/Manual/ButtonCards1");
 				PopupLevelUp popup = null;
-				Assert.True(run.RunUntil(() => (popup = GameRun.Find<PopupLevelUp>()) != null));
+				Assert.True(run.RunUntil(() => (popup = GameRun.Find<PopupLevelUp>()) != null, 40));
 				Assert.Equal("3", popup.GetChildLabel("LabelLevel").text);
 				Assert.Equal("+300", popup.GetChildLabel("LabelRewardCoins").text);
 				Assert.Equal("2", popup.GetChildLabel("LabelLevelBefore").text);
