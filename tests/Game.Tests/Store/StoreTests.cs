@@ -100,6 +100,20 @@ namespace Game.Tests.Store
 			}
 		}
 
+		// A discounted pack's band: its price cut to the nearest round figure, the rest shown as given (55,000 coins at 10%).
+		[Fact]
+		public void DiscountedBandShowsTheRoundedPriceAndTheGivenCoins()
+		{
+			using (var run = new GameRun())
+			{
+				Connection.LoginTests.LogIn(run);
+				GameClient.Instance.RequestCurrencyPacks(CurrencyType.Coins);
+				Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Length == 3));
+				var bands = UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Select(b => b.GetChildLabel("NormalValuePanel/LabelValue").text + " " + b.GetChildLabel("LabelFreeValue").text);
+				Assert.Contains("50,000 + 5,000", bands);
+			}
+		}
+
 		// The power-ups popup as its lobby button opens it: buying Coins x2 with coins charges it and adds it; using it puts it in use.
 		[Fact]
 		public void BuyingAPowerUpChargesItsPriceAndAddsIt()

@@ -54,7 +54,7 @@ public class StoreBandWidget : WidgetContainer
             
             if (price >= 1000) {
                 int cut = Convert.ToInt32 (Mathf.Pow (10, Mathf.RoundToInt (Mathf.Log10 (price)) - 1));
-                price = Mathf.RoundToInt (price / cut) * cut;
+                price = Mathf.RoundToInt ((float) price / cut) * cut;
             }
             
             int gift = amount - price;
