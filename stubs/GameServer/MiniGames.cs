@@ -1,6 +1,7 @@
 // Stand-in for the game's mini games and content services: the quiz (minigame.quiz, minigame.quizStart, minigame.answer),
 // the downloadable locale files (/api/locales/{category}/{file}/lastUpdate and /{culture}) and the remote graphics of
-// the themes (/graphicsResources/mobile/{game}/themes/{theme}/..., blank PNGs for the themes the server has pictures of).
+// the themes (/graphicsResources/mobile/{game}/themes/{theme}/..., blank PNGs for the themes the server has pictures of)
+// and the special offer's background (/graphicsResources/mobile/{game}/widgets/special_offer_bg, blank).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -200,6 +201,10 @@ namespace GameServer
 				}
 				Downloads.Add(string.Join("/", seg));
 				return Tuple.Create(200, (object)(seg[6] == "logo" ? Social.BlankPng(32, 16) : Social.BlankPng(64, 64)));
+			}
+			if (seg.Length == 5 && seg[0] == "graphicsResources" && seg[2] == state.GameName && seg[3] == "widgets" && seg[4] == "special_offer_bg")
+			{
+				return Tuple.Create(200, (object)Social.BlankPng(200, 70));
 			}
 			return null;
 		}

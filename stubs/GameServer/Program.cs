@@ -97,6 +97,15 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: lobby web view " + parts[1]);
 				}
+				// "offer on|off": from the next start of a client, the lobby shows (or not) the special offer sticker.
+				if (parts.Length == 2 && parts[0] == "offer" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.SpecialOffer = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: special offer " + parts[1]);
+				}
 				// "bingo BUYSECONDS BALLSECONDS": the buy phase and the time between balls of the rounds started after it.
 				double buy, ball;
 				if (parts.Length == 3 && parts[0] == "bingo" && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out buy)

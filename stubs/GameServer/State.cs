@@ -145,6 +145,7 @@ namespace GameServer
 			new CurrencyPack { Id = 3, Sku = "bingo.coins.3", CurrencyType = 0, Amount = 120000, Discount = 20 },
 			new CurrencyPack { Id = 4, Sku = "bingo.credits.1", CurrencyType = 1, Amount = 50 },
 			new CurrencyPack { Id = 5, Sku = "bingo.credits.2", CurrencyType = 1, Amount = 300, Discount = 15 },
+			new CurrencyPack { Id = 6, Sku = "PACK-ITEMPACK-GENERIC-LABEL", CurrencyType = 0, Amount = 25000, Price = 1.99m, Offer = true },
 		};
 		public readonly Dictionary<string, string> PaymentPlatforms = new Dictionary<string, string> { { "android", "google" }, { "ios", "apple" } };
 		public readonly HashSet<string> CreditedReceipts = new HashSet<string>();
@@ -158,6 +159,8 @@ namespace GameServer
 		public bool CampaignsV2;
 		// The lobby shows the minigame web view in its box (global property game.conf.lobby_webview_show).
 		public bool LobbyWebview;
+		// The lobby shows the special offer sticker (global property show_special_offer_sticker), selling the Offer pack.
+		public bool SpecialOffer;
 		// Loyalty ranges by level: the client shows the one at index "lr" of the user values.
 		public readonly List<LevelRange> LoyaltyRanges = new List<LevelRange>
 		{

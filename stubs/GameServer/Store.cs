@@ -5,7 +5,7 @@ using Sfs2X.Entities.Data;
 
 namespace GameServer
 {
-	// A currency pack sold through a platform store (Sku: its product id there); Discount in percent.
+	// A currency pack sold through a platform store (Sku: its product id there); Discount in percent; Offer: sold by the special offer only.
 	public class CurrencyPack
 	{
 		public int Id;
@@ -15,6 +15,7 @@ namespace GameServer
 		public int Discount;
 		public decimal Price = 0.99m;
 		public string Iso = "GBP";
+		public bool Offer;
 	}
 
 	// An item a user owns: uses left (null: unlimited), whether it is in use.
@@ -136,7 +137,7 @@ namespace GameServer
 			string pm = p.GetUtfString("pm");
 			int ct = p.ContainsKey("ct") ? p.GetInt("ct") : -1;
 			var cp = SFSArray.NewInstance();
-			foreach (CurrencyPack pack in state.Packs.Where(x => ct < 0 || x.CurrencyType == ct))
+			foreach (CurrencyPack pack in state.Packs.Where(x => !x.Offer && (ct < 0 || x.CurrencyType == ct)))
 			{
 				cp.AddSFSObject(PackObject(pack, pm));
 			}

@@ -261,6 +261,7 @@ namespace GameServer
 				["payment"] = new JObject { ["fortumo"] = new JObject { ["enable"] = false } },
 				["gplus_login_enabled"] = false,
 				["change_nick_for_all"] = true,
+				["show_special_offer_sticker"] = state.SpecialOffer,
 			};
 			var list = new JArray
 			{

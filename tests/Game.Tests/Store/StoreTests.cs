@@ -114,6 +114,28 @@ namespace Game.Tests.Store
 			}
 		}
 
+		// With the server's flag on, the lobby's special offer shows its pack; its touch begins the purchase, declined by the billing stand-in.
+		[Fact]
+		public void SpecialOfferShowsItsPackAndBeginsItsPurchase()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.SpecialOffer = true;
+				}
+				LogInWithStore(run);
+				WidgetSpecialOffer offer = null;
+				Assert.True(run.RunUntil(() => (offer = GameRun.Find<WidgetSpecialOffer>()) != null && offer.GetChildLabel("WidgetCostLabel").text == "1.99 GBP"));
+				Assert.Equal("25000", offer.GetChildLabel("WidgetRewardLabel").text);
+				// The welcome popups over the lobby closed, as the player would.
+				run.WaitForPopup<PopupError>(seconds: 3);
+				Program.Click("LobbyScene/WidgetSpecialOffer/ButtonOffer");
+				string failed = Locales.Instance.Get("PopupError.PurchaseGenericFailed");
+				Assert.True(run.RunUntil(() => PopupErrorText() == failed));
+			}
+		}
+
 		// The power-ups popup as its lobby button opens it: buying Coins x2 with coins charges it and adds it; using it puts it in use.
 		[Fact]
 		public void BuyingAPowerUpChargesItsPriceAndAddsIt()
