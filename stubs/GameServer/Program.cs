@@ -106,6 +106,15 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: special offer " + parts[1]);
 				}
+				// "boacompra on|off": the store lists BoaCompra among its payment methods (or not) from its next opening.
+				if (parts.Length == 2 && parts[0] == "boacompra" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.BoaCompra = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: BoaCompra " + parts[1]);
+				}
 				// "bingo BUYSECONDS BALLSECONDS": the buy phase and the time between balls of the rounds started after it.
 				double buy, ball;
 				if (parts.Length == 3 && parts[0] == "bingo" && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out buy)

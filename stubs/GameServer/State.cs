@@ -161,6 +161,8 @@ namespace GameServer
 		public bool LobbyWebview;
 		// The lobby shows the special offer sticker (global property show_special_offer_sticker), selling the Offer pack.
 		public bool SpecialOffer;
+		// The store lists BoaCompra among its payment methods (console "boacompra on|off").
+		public bool BoaCompra;
 		// Loyalty ranges by level: the client shows the one at index "lr" of the user values.
 		public readonly List<LevelRange> LoyaltyRanges = new List<LevelRange>
 		{

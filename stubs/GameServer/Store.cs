@@ -131,7 +131,8 @@ namespace GameServer
 			return obj;
 		}
 
-		// pm: the payment platform; ct: the currency (all when absent); zone echoed when asked. pcmp: other payment methods (none).
+		// pm: the payment platform; ct: the currency (all when absent); zone echoed when asked. pcmp: other payment methods, each
+		// {method: {uid}} (BoaCompra when on). Packs asked for BoaCompra carry its ids (one price list, filter 0) and currency.
 		void CurrencyPacks(Session s, ISFSObject p, Room room)
 		{
 			string pm = p.GetUtfString("pm");
@@ -139,11 +140,27 @@ namespace GameServer
 			var cp = SFSArray.NewInstance();
 			foreach (CurrencyPack pack in state.Packs.Where(x => !x.Offer && (ct < 0 || x.CurrencyType == ct)))
 			{
-				cp.AddSFSObject(PackObject(pack, pm));
+				ISFSObject obj = PackObject(pack, pm);
+				if (pm == "BOACOMPRA")
+				{
+					obj.PutShort("idCurrencyPack", (short)pack.Id);
+					obj.PutLong("idCurrencyPackFilter", 0);
+					obj.PutUtfString("currency", pack.Iso);
+				}
+				cp.AddSFSObject(obj);
+			}
+			var pcmp = SFSArray.NewInstance();
+			if (state.BoaCompra)
+			{
+				var method = SFSObject.NewInstance();
+				method.PutUtfString("uid", "BOACOMPRA");
+				var boaCompra = SFSObject.NewInstance();
+				boaCompra.PutSFSObject("method", method);
+				pcmp.AddSFSObject(boaCompra);
 			}
 			var res = SFSObject.NewInstance();
 			res.PutUtfString("pm", pm);
-			res.PutSFSArray("pcmp", SFSArray.NewInstance());
+			res.PutSFSArray("pcmp", pcmp);
 			res.PutSFSArray("cp", cp);
 			if (p.ContainsKey("zone"))
 			{

@@ -176,6 +176,10 @@ namespace GameServer
 				{
 					return DevicePayments(seg[2]);
 				}
+				if (seg.Length == 7 && seg[0] == "api" && seg[1] == "payment" && seg[2] == "boacompra")
+				{
+					return BoaCompraCheckout(seg[5], args);
+				}
 				if (seg.Length == 4 && seg[0] == "api" && seg[1] == "payment")
 				{
 					return VerifyReceipt(seg[2], args);
@@ -406,6 +410,29 @@ namespace GameServer
 				return Error("unknown_platform", "No store for platform " + platformLabel);
 			}
 			return new JObject { [platform] = new JArray(state.Packs.Select(p => p.Sku)) }.ToString(Formatting.None);
+		}
+
+		// The BoaCompra checkout of pack idCurrencyPack for the player of talsavikToken: the form that the client posts to url,
+		// BoaCompra's payment page, in its web view. BoaCompra is not here: url is this server's, which serves no such page.
+		string BoaCompraCheckout(string packId, Dictionary<string, string> args)
+		{
+			Account account = state.FindByToken(Arg(args, "talsavikToken"));
+			CurrencyPack pack = state.Packs.FirstOrDefault(p => p.Id.ToString() == packId);
+			if (account == null || pack == null)
+			{
+				return account == null ? Error("invalid_token", "The token is not valid") : Error("unknown_pack", "No pack " + packId);
+			}
+			string host = "http://127.0.0.1:" + Port;
+			string order = account.Id + "-" + pack.Id + "-" + DateTime.UtcNow.Ticks;
+			string amount = ((long)(pack.Price * 100)).ToString();
+			string hash = Convert.ToHexString(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(state.GameId + order + amount + pack.Iso))).ToLowerInvariant();
+			return new JObject
+			{
+				["store_id"] = state.GameId.ToString(), ["return"] = host + "/api/payment/boacompra/return", ["notify_url"] = host + "/api/payment/boacompra/notify",
+				["currency_code"] = pack.Iso, ["order_id"] = order, ["order_description"] = pack.Amount + (pack.CurrencyType == 0 ? " coins" : " credits"),
+				["amount"] = amount, ["client_email"] = account.Email ?? string.Empty, ["hash_key"] = hash, ["test_mode"] = "1", ["payment_id"] = string.Empty,
+				["language"] = "en_US", ["url"] = host + "/boacompra/payment",
+			}.ToString(Formatting.None);
 		}
 
 		// A store receipt (data: base64 of {json, signature}) checked against the store's key; the pack bought is credited to

@@ -136,6 +136,29 @@ namespace Game.Tests.Store
 			}
 		}
 
+		// With BoaCompra among the payment methods, a band's touch asks how to pay; BoaCompra opens its checkout form in the web view.
+		[Fact]
+		public void BoaCompraChosenOpensItsCheckoutInTheWebView()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.BoaCompra = true;
+				}
+				LogInWithStore(run);
+				BuyFromStore(run);
+				var choice = run.WaitForPopup<PopupPaymentMethod>();
+				Assert.Equal("BoaCompra", choice.GetChildButton("ButtonOption2").GetChildLabel("Label").text);
+				var boaCompra = choice.GetChildButton("ButtonOption2");
+				boaCompra.OnTouched(boaCompra);
+				UniWebView view = null;
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupBoacompraWebview>() != null && (view = GameRun.Find<UniWebView>())?.Url != null));
+				Assert.Equal(run.Server.WebUrl + "/boacompra/payment", view.Url);
+				Assert.Contains("amount=99", view.PostData);
+			}
+		}
+
 		// The power-ups popup as its lobby button opens it: buying Coins x2 with coins charges it and adds it; using it puts it in use.
 		[Fact]
 		public void BuyingAPowerUpChargesItsPriceAndAddsIt()
