@@ -159,6 +159,32 @@ namespace Game.Tests.Store
 			}
 		}
 
+		// Offerwalls on: the store shows its TrialPay button, whose touch opens the TrialPay wall for the player (no offers there).
+		[Fact]
+		public void TrialPayButtonOpensTheOfferWall()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = Connection.LoginTests.LogIn(run);
+				GameClient.Instance.RequestCurrencyPacks(CurrencyType.Coins);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupStore>() != null));
+				var logs = new List<string>();
+				UnityEngine.Application.LogCallback record = (text, trace, type) => logs.Add(text);
+				UnityEngine.Application.logMessageReceived += record;
+				try
+				{
+					var trialPay = GameRun.Find<PopupStore>().GetChildButton("ButtonBuyTrialPay");
+					Assert.True(trialPay.gameObject.activeInHierarchy);
+					trialPay.OnTouched(trialPay);
+					Assert.True(run.RunUntil(() => logs.Contains("TrialPay: no offers for freeCoinsButton (sid " + account.Id + "), the wall stays closed")));
+				}
+				finally
+				{
+					UnityEngine.Application.logMessageReceived -= record;
+				}
+			}
+		}
+
 		// The power-ups popup as its lobby button opens it: buying Coins x2 with coins charges it and adds it; using it puts it in use.
 		[Fact]
 		public void BuyingAPowerUpChargesItsPriceAndAddsIt()
