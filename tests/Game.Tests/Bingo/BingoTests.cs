@@ -58,6 +58,18 @@ namespace Game.Tests.Bingo
 			}
 		}
 
+		// The corner menu's power-ups button in a round opens the power-ups popup with the server's items.
+		[Fact]
+		public void BoostersButtonOpensThePowerUps()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run);
+				Program.Click("BingoGameScene/BoostersButton");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupPowerUps>() != null && UnityEngine.Object.FindObjectsOfType<PowerUpWidget>().Length == 2, 10));
+			}
+		}
+
 		[Fact]
 		public void BuyingWithTooFewCoinsWarnsAndDealsNothing()
 		{
