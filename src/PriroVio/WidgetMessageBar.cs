@@ -4,7 +4,8 @@ using TaldaRio.Extensions;
 
 namespace PriroVio
 {
-	// One inbox message row: title, text and an unread mark; touching the row views the message, "ButtonDelete" removes it.
+	// One inbox message row: title, text and an unread mark; touching the row views the message, "ButtonDelete" deletes it
+	// (removed first, so that what its OnDelete removes in turn, e.g. a rejected gift, is not removed twice).
 	public class WidgetMessageBar : Button
 	{
 		public Action<WidgetMessageBar> OnMessageViewed;
@@ -25,7 +26,11 @@ namespace PriroVio
 			GetChildButton("ButtonDelete").Map(b =>
 			{
 				b.gameObject.SetActive(message.MessageData.CanBeDeleted());
-				b.OnTouched = _ => PSPluginController.Instance.InboxController.RemoveMessage(message.MessageData.GetId());
+				b.OnTouched = _ =>
+				{
+					if (PSPluginController.Instance.InboxController.RemoveMessage(message.MessageData.GetId()))
+						message.MessageData.OnDelete();
+				};
 			});
 			OnTouched = _ => View();
 			UpdateUnread();

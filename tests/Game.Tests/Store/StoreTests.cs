@@ -33,6 +33,19 @@ namespace Game.Tests.Store
 			button.OnTouched(button);
 		}
 
+		// Logged in, then gifts of bingo cards held by the server, told by the lobby ping.
+		static Account LogInWithGifts(GameRun run, params int[] cards)
+		{
+			Account account = Connection.LoginTests.LogIn(run);
+			lock (run.Server.State.Sync)
+			{
+				foreach (int n in cards)
+					GameServer.Store.Give(run.Server.State, account, "bingo.card.gift", n, null);
+			}
+			GameClient.Instance.SendLobbyPing();
+			return account;
+		}
+
 		static string PopupErrorText()
 		{
 			return GameRun.Find<PopupError>()?.GetChildLabel("LabelText").text;
@@ -213,18 +226,43 @@ namespace Game.Tests.Store
 			}
 		}
 
+		// Two gifts in the inbox: one row's delete button, then "Delete all", each removes its message once and declines its gift on the server.
+		[Fact]
+		public void DeletedGiftMessagesDeclineTheirGifts()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = LogInWithGifts(run, 3, 2);
+				var inbox = PriroVio.PSPluginController.Instance.InboxController;
+				Assert.True(run.RunUntil(() => inbox.MessageList.Count == 2));
+				int removals = 0;
+				inbox.OnMessageRemoved += (i, m) => removals++;
+				// The gift dialogs closed unanswered, as the player would.
+				run.WaitForPopup<PopupError>(seconds: 3);
+				Program.Click("LobbyScene/ButtonInbox");
+				// Touched once its intro has brought it in.
+				Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<PriroVio.WidgetMessageBar>().Length == 2
+					&& GameRun.Find<PriroVio.PopupInbox>().transform.position == UnityEngine.Vector3.zero));
+				Program.Click("PopupInbox/ScrollHolder/WidgetMessageBar0/ButtonDelete");
+				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return account.Gifts.Count == 1; } }));
+				Assert.Equal(1, removals);
+				Assert.Null(GameRun.Find<PopupSystem>());
+
+				Program.Click("PopupInbox/ButtonDeleteAll");
+				Program.Click("PopupGeneric/ButtonAccept");
+				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return account.Gifts.Count == 0; } }));
+				Assert.Equal(2, removals);
+				Assert.Empty(GameController.Instance.GiftController.PendingGifts);
+			}
+		}
+
 		// A gift the server holds: the lobby ping tells its count, store.gifts brings it, its dialog accepts it.
 		[Fact]
 		public void GiftAcceptedAddsItsContentAndLeavesTheList()
 		{
 			using (var run = new GameRun())
 			{
-				Account account = Connection.LoginTests.LogIn(run);
-				lock (run.Server.State.Sync)
-				{
-					GameServer.Store.Give(run.Server.State, account, "bingo.card.gift", 3, null);
-				}
-				GameClient.Instance.SendLobbyPing();
+				Account account = LogInWithGifts(run, 3);
 				string title = Locales.Instance.Get("Gifts.Title.bingo.card.gift") + " (x3)";
 				var gift = run.WaitForPopup<PopupSystem>(p => p.GetChildLabel("LabelTitle").text == title);
 				Assert.NotNull(gift);

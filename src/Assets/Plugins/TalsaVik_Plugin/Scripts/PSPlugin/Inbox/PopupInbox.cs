@@ -219,7 +219,9 @@ namespace PriroVio
             ShowDialog("Delete all messages", "Do you really want to delete all messages? This action can not be undone.", res => {
                 if (res == PopupGeneric.ResultCode.Accept)
                 {
+                    var deleted = new List<InboxController.InboxMessage>(PersistentSingleton<PSPluginController, ShowInHierarchy>.Instance.InboxController.MessageList);
                     PersistentSingleton<PSPluginController, ShowInHierarchy>.Instance.InboxController.RemoveAllMessages();
+                    deleted.ForEach(m => m.MessageData.OnDelete());
                 }
             }, true, false, "InboxDeleteAll", null, null, true);
         }
