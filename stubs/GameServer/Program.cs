@@ -130,6 +130,24 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: maintenance " + parts[1]);
 				}
+				// "offer on|off": from the next start of a client, the lobby shows (or not) the special offer sticker.
+				if (parts.Length == 2 && parts[0] == "offer" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.SpecialOffer = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: special offer " + parts[1]);
+				}
+				// "boacompra on|off": the store lists BoaCompra among its payment methods (or not) from its next opening.
+				if (parts.Length == 2 && parts[0] == "boacompra" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.BoaCompra = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: BoaCompra " + parts[1]);
+				}
 				// "bingo BUYSECONDS BALLSECONDS": the buy phase and the time between balls of the rounds started after it.
 				double buy, ball;
 				if (parts.Length == 3 && parts[0] == "bingo" && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out buy)

@@ -5,7 +5,7 @@ using Sfs2X.Entities.Data;
 
 namespace GameServer
 {
-	// A currency pack sold through a platform store (Sku: its product id there); Discount in percent.
+	// A currency pack sold through a platform store (Sku: its product id there); Discount in percent; Offer: sold by the special offer only.
 	public class CurrencyPack
 	{
 		public int Id;
@@ -15,6 +15,7 @@ namespace GameServer
 		public int Discount;
 		public decimal Price = 0.99m;
 		public string Iso = "GBP";
+		public bool Offer;
 	}
 
 	// An item a user owns: uses left (null: unlimited), whether it is in use.
@@ -130,19 +131,36 @@ namespace GameServer
 			return obj;
 		}
 
-		// pm: the payment platform; ct: the currency (all when absent); zone echoed when asked. pcmp: other payment methods (none).
+		// pm: the payment platform; ct: the currency (all when absent); zone echoed when asked. pcmp: other payment methods, each
+		// {method: {uid}} (BoaCompra when on). Packs asked for BoaCompra carry its ids (one price list, filter 0) and currency.
 		void CurrencyPacks(Session s, ISFSObject p, Room room)
 		{
 			string pm = p.GetUtfString("pm");
 			int ct = p.ContainsKey("ct") ? p.GetInt("ct") : -1;
 			var cp = SFSArray.NewInstance();
-			foreach (CurrencyPack pack in state.Packs.Where(x => ct < 0 || x.CurrencyType == ct))
+			foreach (CurrencyPack pack in state.Packs.Where(x => !x.Offer && (ct < 0 || x.CurrencyType == ct)))
 			{
-				cp.AddSFSObject(PackObject(pack, pm));
+				ISFSObject obj = PackObject(pack, pm);
+				if (pm == "BOACOMPRA")
+				{
+					obj.PutShort("idCurrencyPack", (short)pack.Id);
+					obj.PutLong("idCurrencyPackFilter", 0);
+					obj.PutUtfString("currency", pack.Iso);
+				}
+				cp.AddSFSObject(obj);
+			}
+			var pcmp = SFSArray.NewInstance();
+			if (state.BoaCompra)
+			{
+				var method = SFSObject.NewInstance();
+				method.PutUtfString("uid", "BOACOMPRA");
+				var boaCompra = SFSObject.NewInstance();
+				boaCompra.PutSFSObject("method", method);
+				pcmp.AddSFSObject(boaCompra);
 			}
 			var res = SFSObject.NewInstance();
 			res.PutUtfString("pm", pm);
-			res.PutSFSArray("pcmp", SFSArray.NewInstance());
+			res.PutSFSArray("pcmp", pcmp);
 			res.PutSFSArray("cp", cp);
 			if (p.ContainsKey("zone"))
 			{

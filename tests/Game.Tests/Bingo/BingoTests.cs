@@ -17,7 +17,7 @@ namespace Game.Tests.Bingo
 		const string Buttons = "BingoGameScene/BuyWidget/TabContent/Manual/";
 
 		// A logged-in player put in a bingo room by the server; the round's timing made short.
-		static Account EnterRoom(GameRun run, int buySeconds = 2, int ballMillis = 100)
+		internal static Account EnterRoom(GameRun run, int buySeconds = 2, int ballMillis = 100)
 		{
 			lock (run.Server.State.Sync)
 			{
@@ -59,6 +59,18 @@ namespace Game.Tests.Bingo
 				{
 					Assert.Equal(5000 - 2 * 100, account.Coins);
 				}
+			}
+		}
+
+		// The corner menu's power-ups button in a round opens the power-ups popup with the server's items.
+		[Fact]
+		public void BoostersButtonOpensThePowerUps()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run);
+				Program.Click("BingoGameScene/BoostersButton");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupPowerUps>() != null && UnityEngine.Object.FindObjectsOfType<PowerUpWidget>().Length == 2, 10));
 			}
 		}
 

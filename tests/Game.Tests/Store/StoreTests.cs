@@ -33,6 +33,19 @@ namespace Game.Tests.Store
 			button.OnTouched(button);
 		}
 
+		// Logged in, then gifts of bingo cards held by the server, told by the lobby ping.
+		static Account LogInWithGifts(GameRun run, params int[] cards)
+		{
+			Account account = Connection.LoginTests.LogIn(run);
+			lock (run.Server.State.Sync)
+			{
+				foreach (int n in cards)
+					GameServer.Store.Give(run.Server.State, account, "bingo.card.gift", n, null);
+			}
+			GameClient.Instance.SendLobbyPing();
+			return account;
+		}
+
 		static string PopupErrorText()
 		{
 			return GameRun.Find<PopupError>()?.GetChildLabel("LabelText").text;
@@ -100,6 +113,91 @@ namespace Game.Tests.Store
 			}
 		}
 
+		// A discounted pack's band: its price cut to the nearest round figure, the rest shown as given (55,000 coins at 10%).
+		[Fact]
+		public void DiscountedBandShowsTheRoundedPriceAndTheGivenCoins()
+		{
+			using (var run = new GameRun())
+			{
+				Connection.LoginTests.LogIn(run);
+				GameClient.Instance.RequestCurrencyPacks(CurrencyType.Coins);
+				Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Length == 3));
+				var bands = UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Select(b => b.GetChildLabel("NormalValuePanel/LabelValue").text + " " + b.GetChildLabel("LabelFreeValue").text);
+				Assert.Contains("50,000 + 5,000", bands);
+			}
+		}
+
+		// With the server's flag on, the lobby's special offer shows its pack; its touch begins the purchase, declined by the billing stand-in.
+		[Fact]
+		public void SpecialOfferShowsItsPackAndBeginsItsPurchase()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.SpecialOffer = true;
+				}
+				LogInWithStore(run);
+				WidgetSpecialOffer offer = null;
+				Assert.True(run.RunUntil(() => (offer = GameRun.Find<WidgetSpecialOffer>()) != null && offer.GetChildLabel("WidgetCostLabel").text == "1.99 GBP"));
+				Assert.Equal("25000", offer.GetChildLabel("WidgetRewardLabel").text);
+				// The welcome popups over the lobby closed, as the player would.
+				run.WaitForPopup<PopupError>(seconds: 3);
+				Program.Click("LobbyScene/WidgetSpecialOffer/ButtonOffer");
+				string failed = Locales.Instance.Get("PopupError.PurchaseGenericFailed");
+				Assert.True(run.RunUntil(() => PopupErrorText() == failed));
+			}
+		}
+
+		// With BoaCompra among the payment methods, a band's touch asks how to pay; BoaCompra opens its checkout form in the web view.
+		[Fact]
+		public void BoaCompraChosenOpensItsCheckoutInTheWebView()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.BoaCompra = true;
+				}
+				LogInWithStore(run);
+				BuyFromStore(run);
+				var choice = run.WaitForPopup<PopupPaymentMethod>();
+				Assert.Equal("BoaCompra", choice.GetChildButton("ButtonOption2").GetChildLabel("Label").text);
+				var boaCompra = choice.GetChildButton("ButtonOption2");
+				boaCompra.OnTouched(boaCompra);
+				UniWebView view = null;
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupBoacompraWebview>() != null && (view = GameRun.Find<UniWebView>())?.Url != null));
+				Assert.Equal(run.Server.WebUrl + "/boacompra/payment", view.Url);
+				Assert.Contains("amount=99", view.PostData);
+			}
+		}
+
+		// Offerwalls on: the store shows its TrialPay button, whose touch opens the TrialPay wall for the player (no offers there).
+		[Fact]
+		public void TrialPayButtonOpensTheOfferWall()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = Connection.LoginTests.LogIn(run);
+				GameClient.Instance.RequestCurrencyPacks(CurrencyType.Coins);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupStore>() != null));
+				var logs = new List<string>();
+				UnityEngine.Application.LogCallback record = (text, trace, type) => logs.Add(text);
+				UnityEngine.Application.logMessageReceived += record;
+				try
+				{
+					var trialPay = GameRun.Find<PopupStore>().GetChildButton("ButtonBuyTrialPay");
+					Assert.True(trialPay.gameObject.activeInHierarchy);
+					trialPay.OnTouched(trialPay);
+					Assert.True(run.RunUntil(() => logs.Contains("TrialPay: no offers for freeCoinsButton (sid " + account.Id + "), the wall stays closed")));
+				}
+				finally
+				{
+					UnityEngine.Application.logMessageReceived -= record;
+				}
+			}
+		}
+
 		// The power-ups popup as its lobby button opens it: buying Coins x2 with coins charges it and adds it; using it puts it in use.
 		[Fact]
 		public void BuyingAPowerUpChargesItsPriceAndAddsIt()
@@ -128,18 +226,43 @@ namespace Game.Tests.Store
 			}
 		}
 
+		// Two gifts in the inbox: one row's delete button, then "Delete all", each removes its message once and declines its gift on the server.
+		[Fact]
+		public void DeletedGiftMessagesDeclineTheirGifts()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = LogInWithGifts(run, 3, 2);
+				var inbox = PriroVio.PSPluginController.Instance.InboxController;
+				Assert.True(run.RunUntil(() => inbox.MessageList.Count == 2));
+				int removals = 0;
+				inbox.OnMessageRemoved += (i, m) => removals++;
+				// The gift dialogs closed unanswered, as the player would.
+				run.WaitForPopup<PopupError>(seconds: 3);
+				Program.Click("LobbyScene/ButtonInbox");
+				// Touched once its intro has brought it in.
+				Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<PriroVio.WidgetMessageBar>().Length == 2
+					&& GameRun.Find<PriroVio.PopupInbox>().transform.position == UnityEngine.Vector3.zero));
+				Program.Click("PopupInbox/ScrollHolder/WidgetMessageBar0/ButtonDelete");
+				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return account.Gifts.Count == 1; } }));
+				Assert.Equal(1, removals);
+				Assert.Null(GameRun.Find<PopupSystem>());
+
+				Program.Click("PopupInbox/ButtonDeleteAll");
+				Program.Click("PopupGeneric/ButtonAccept");
+				Assert.True(run.RunUntil(() => { lock (run.Server.State.Sync) { return account.Gifts.Count == 0; } }));
+				Assert.Equal(2, removals);
+				Assert.Empty(GameController.Instance.GiftController.PendingGifts);
+			}
+		}
+
 		// A gift the server holds: the lobby ping tells its count, store.gifts brings it, its dialog accepts it.
 		[Fact]
 		public void GiftAcceptedAddsItsContentAndLeavesTheList()
 		{
 			using (var run = new GameRun())
 			{
-				Account account = Connection.LoginTests.LogIn(run);
-				lock (run.Server.State.Sync)
-				{
-					GameServer.Store.Give(run.Server.State, account, "bingo.card.gift", 3, null);
-				}
-				GameClient.Instance.SendLobbyPing();
+				Account account = LogInWithGifts(run, 3);
 				string title = Locales.Instance.Get("Gifts.Title.bingo.card.gift") + " (x3)";
 				var gift = run.WaitForPopup<PopupSystem>(p => p.GetChildLabel("LabelTitle").text == title);
 				Assert.NotNull(gift);
