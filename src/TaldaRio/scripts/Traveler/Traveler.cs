@@ -340,7 +340,8 @@ namespace TaldaRio
 
 		public void HideLoadingPopup(Action onFinished=null)
 		{
-			if (loadingPopup)
+			// One that is already closing (a scene closed it) may have passed its OnPreDestroy: waiting for it could hang the travel.
+			if (loadingPopup && !loadingPopup.IsClosing)
 			{
 				loadingPopup.OnPreDestroy += (p) => { if (onFinished != null) onFinished(); };
 				loadingPopup.Close();
