@@ -108,6 +108,7 @@ namespace GameServer
 		public Dictionary<string, string> Bundles = new Dictionary<string, string>
 		{
 			["common_audio"] = "{\"main\":\"common_audio\",\"assets\":{\"common_audio\":\"AssetBundles/CommonAudio\"}}",
+			["voice_chica"] = "{\"main\":\"voice_chica\",\"assets\":{\"voice_chica\":\"AssetBundles/VoiceChica\"}}",
 		};
 		public int MaxRounds = 3;
 		public int MaxPointsRounds = 5;

@@ -113,6 +113,24 @@ namespace Game.Tests.Bingo
 			}
 		}
 
+		// Each drawn ball is called from the voice bundle the server serves; with the sound switched off no call plays.
+		[Fact]
+		public void DrawnBallIsCalledUnlessTheSoundIsOff()
+		{
+			using (var run = new GameRun())
+			{
+				EnterRoom(run, 2, 300);
+				Program.Click(Buttons + "ButtonCards1");
+				Func<string, bool> playing = name => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip.name.StartsWith(name));
+				BingoPlayWidget play = null;
+				Assert.True(run.RunUntil(() => (play = GameRun.Find<BingoPlayWidget>())?.CurrentBall != null && playing("Ball" + play.CurrentBall.GetCurrentDrum()), 30));
+				AudioManager.Instance.SetSfxEnabled(false);
+				int drawn = play.CurrentBall.GetDrum().Length;
+				Assert.True(run.RunUntil(() => play.CurrentBall.GetDrum().Length > drawn + 4, 10));
+				Assert.False(playing("Ball"));
+			}
+		}
+
 		[Fact]
 		public void LineOnTheServerReachesTheWinManagerWithWinnerAndPrize()
 		{
