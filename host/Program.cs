@@ -21,6 +21,8 @@ public static class Program
 			var kv = entry.Split('=', ' ');
 			UnityEngine.Purchasing.UnityPurchasing.SetTestPrice(kv[0], decimal.Parse(kv[1], CultureInfo.InvariantCulture), kv[2]);
 		}
+		// The device's AccountKit login (e-mail and phone sign-in).
+		TaldaRio.AccountKitAuthentication.Bridge = new AccountKitLogin();
 		var scene = args.Length > 0 ? args[0] : "StartupScene";
 		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH|LABEL, type PATH TEXT, back, push [open] JSON, quit");
 		EngineLoop.Start(scene);

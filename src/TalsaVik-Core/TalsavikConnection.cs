@@ -189,7 +189,7 @@ namespace TaldaRio {
                         onSuccess(credentials);
                     }, statusError => {
                         var isPhone = PlayerPrefs.GetInt("savedIsPhone", 0);
-                        var accountKitLoginType = isPhone == 1 ? AccountKit.LoginType.Email : AccountKit.LoginType.Phone;
+                        var accountKitLoginType = isPhone == 1 ? AccountKit.LoginType.Phone : AccountKit.LoginType.Email;
                         var savedEmailOrPhone = PlayerPrefs.GetString("savedEmailOrPhone", null);
                         AccountKitAuthentication.Login(accountKitLoginType, savedEmailOrPhone, authCode => {
                                 PSLog.L(CONN_LOG_CATEGORY, true).Invoke(PSLog.Format(CONN_LOG_CATEGORY, "AccountKit login ok"));

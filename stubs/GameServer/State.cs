@@ -11,6 +11,8 @@ namespace GameServer
 		public long Id;
 		public string Nick;
 		public string Email;
+		// An AccountKit account's phone number ("44-..."), where it signed in by phone.
+		public string Phone;
 		public string Password;
 		public string Token;
 		public string DeviceId;

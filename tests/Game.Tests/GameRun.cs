@@ -24,6 +24,7 @@ namespace Game.Tests
 			System.Reflection.Assembly.Load("Assembly-CSharp");
 			EngineLoop.Reset();
 			ResetSingletons();
+			AccountKitAuthentication.Bridge = new AccountKitLogin();
 			if (withServer)
 			{
 				Server = new GameServer.Server(0, 0);

@@ -38,6 +38,14 @@ namespace Game.Tests.Login
 			return GameController.Instance?.Connection?.IsConnectionReady() == true && GameRun.Find<LobbyScene>() != null;
 		}
 
+		// A login scene button, then its popup once it takes touches.
+		static void OpenPopup(GameRun run, string button, string popupButton)
+		{
+			Program.Click(button);
+			Assert.True(run.RunUntil(() => Shown(popupButton), 5));
+			run.RunUntil(() => false, 1);
+		}
+
 		// Lobby -> settings -> logout: back at the login scene, SmartFox session and platform token gone.
 		static void LogOut(GameRun run)
 		{
@@ -54,26 +62,57 @@ namespace Game.Tests.Login
 			Assert.True(Shown("PopupConfiguration/ButtonLogout"));
 			run.RunUntil(() => false, 1);
 			Program.Click("PopupConfiguration/ButtonLogout");
-			Assert.True(run.RunUntil(() => Node.CurrentScene is LoginScene && !Shown("LoginScene/LabelLoading") && Shown("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin"), 30));
+			Assert.True(run.RunUntil(() => Node.CurrentScene is LoginScene && !Shown("LoginScene/LabelLoading") && Shown("LoginScene/LoginButtons/EmailGroup/ButtonLogin"), 30));
 			run.RunUntil(() => false, 1);
 		}
 
+		// Sign up by phone number (with the calling code that the web API gives) reaches the lobby; after logout, Log in with
+		// that number signs in to the same account.
 		[Fact]
-		public void RegisteredAccountLogsInAgainAfterLogout()
+		public void PhoneAccountLogsInAgainAfterLogout()
 		{
 			using (var run = StartAtLogin())
 			{
-				Program.Click("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin");
+				OpenPopup(run, "LoginScene/LoginButtons/EmailGroup/ButtonSignUp", "PopupSignUp/ButtonCreate");
+				Program.Type("PopupSignUp/TextFieldMail", "600111222");
+				Program.Type("PopupSignUp/TextFieldName", "Pedro");
+				Program.Click("PopupSignUp/CheckBoxMale");
+				Program.Click("PopupSignUp/ButtonCreate");
 				Assert.True(run.RunUntil(() => Ready(run), 30));
 				Account account;
 				lock (run.Server.State.Sync)
 					account = run.Server.State.Accounts.Single();
-				Assert.Equal(PlayerPrefs.GetString("guest.email"), account.Email);
+				Assert.Equal(("44-600111222", null, "Pedro", "MALE"), (account.Phone, account.Email, account.Nick, account.Gender));
 				LogOut(run);
-				Program.Click("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin");
+				OpenPopup(run, "LoginScene/LoginButtons/EmailGroup/ButtonLogin", "PopupLogin/ButtonLogin");
+				Assert.Equal("600111222", Program.Find("PopupLogin/TextFieldMail").GetComponent<TextField>().GetText());
+				Program.Click("PopupLogin/ButtonLogin");
 				Assert.True(run.RunUntil(() => Ready(run), 30));
 				Assert.Equal(account.Id, GameClient.Instance.Player.UserVariables.TalsavikId);
-				Assert.Contains(run.Server.Web.Requests, r => r.StartsWith("/api/platform/login/"));
+				Assert.Equal(2, run.Server.Web.Requests.Count(r => r.StartsWith("/api/accountkit/login/")));
+			}
+		}
+
+		// Sign up asks for an e-mail (or a phone number) that looks right and a name of two letters or more.
+		[Fact]
+		public void SignUpChecksTheMailAndTheName()
+		{
+			using (var run = StartAtLogin())
+			{
+				OpenPopup(run, "LoginScene/LoginButtons/EmailGroup/ButtonSignUp", "PopupSignUp/ButtonCreate");
+				foreach (var (mail, name, error) in new[] { ("", "Maria", "SignUpErrors.mail"), ("maria@nowhere", "Maria", "SignUpErrors.mail"), ("maria@example.com", "M", "SignUpErrors.name") })
+				{
+					Program.Type("PopupSignUp/TextFieldMail", mail);
+					Program.Type("PopupSignUp/TextFieldName", name);
+					Program.Click("PopupSignUp/ButtonCreate");
+					Assert.True(run.RunUntil(() => GameRun.Find<PopupError>() != null, 5));
+					Assert.Equal(Locales.Instance.Get(error), GameRun.Find<PopupError>().GetChildLabel("LabelText").text);
+					Program.Click("PopupError/ButtonAccept");
+					run.RunUntil(() => GameRun.Find<PopupError>() == null, 5);
+					run.RunUntil(() => false, 1);
+				}
+				lock (run.Server.State.Sync)
+					Assert.Empty(run.Server.State.Accounts);
 			}
 		}
 
@@ -91,42 +130,6 @@ namespace Game.Tests.Login
 				Assert.Equal(string.Empty, PlayerPrefs.GetString("talsavikToken"));
 				lock (run.Server.State.Sync)
 					Assert.Null(account.Token);
-			}
-		}
-
-		[Fact]
-		public void WrongPasswordKeepsThePlayerAtLogin()
-		{
-			using (var run = StartAtLogin())
-			{
-				Account account;
-				lock (run.Server.State.Sync)
-					account = run.Server.State.CreateAccount("guest1", "guest.1234@yopmail.com", "other", "MALE", "dev", false);
-				PlayerPrefs.SetString("guest.email", account.Email);
-				PlayerPrefs.SetString("guest.pass", "wrong");
-				Program.Click("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin");
-				Assert.True(run.RunUntil(() => Shown("LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin"), 10));
-				run.RunUntil(() => false, 1);
-				run.RunUntil(() => false, 1);
-				Assert.False(GameClient.Instance.IsConnected);
-				Assert.Equal(string.Empty, PlayerPrefs.GetString("talsavikToken", string.Empty));
-			}
-		}
-
-		// A phone number gets the calling code that the web API gives, then signs in through AccountKit as an e-mail does.
-		[Fact]
-		public void PhoneNumberEndsAtTheLoginServiceLikeAnEmail()
-		{
-			using (var run = StartAtLogin())
-			{
-				Program.Click("LoginScene/LoginButtons/EmailGroup/ButtonLogin");
-				Assert.True(run.RunUntil(() => Shown("PopupLogin/ButtonLogin"), 5));
-				run.RunUntil(() => false, 1);
-				Program.Type("PopupLogin/TextFieldMail", "600111222");
-				Program.Click("PopupLogin/ButtonLogin");
-				Assert.True(run.RunUntil(() => GameRun.Find<PopupGeneric>() != null && GameRun.Find<PopupLoading>() == null, 15));
-				Assert.Equal(Locales.Instance.Get("Login.Error.platform"), GameRun.Find<PopupGeneric>().GetChildLabel("LabelDesc").text);
-				Assert.Equal("44-600111222", PlayerPrefs.GetString("savedEmailOrPhone"));
 			}
 		}
 

@@ -10,7 +10,7 @@ namespace Game.Tests.Start
 {
 	public class StartTests
 	{
-		const string GuestButton = "LoginScene/LoginButtons/GuestGroup/ButtonGuestLogin";
+		const string SignUpButton = "LoginScene/LoginButtons/EmailGroup/ButtonSignUp";
 		const string CoinsLabel = "LobbyScene/TopMenu/EconomyInfo/Coins/LabelNumCoins";
 
 		static bool Active(string path)
@@ -31,13 +31,23 @@ namespace Game.Tests.Start
 			return Active(CoinsLabel) && GameObject.Find("/" + CoinsLabel).GetComponent<tk2dTextMesh>().text == OnlyAccount(server).Coins.ToStringLocale();
 		}
 
-		// From StartupScene to the login scene, the Guest button, then the lobby showing the server's coins.
-		static void StartAsGuest(GameRun run, Server server)
+		// From StartupScene to the login scene, where the scene's start has bound the buttons and found no saved account; then BUTTON.
+		static void ClickAtLogin(GameRun run, string button)
 		{
 			run.Start();
-			// The scene's start has bound the button, its login chain has found no saved account, the travel is over.
-			Assert.True(run.RunUntil(() => Active(GuestButton) && GameObject.Find("/" + GuestButton).GetComponent<Button>().OnTouched != null && !Traveler.IsTraveling, 30));
-			Program.Click(GuestButton);
+			Assert.True(run.RunUntil(() => Active(button) && GameObject.Find("/" + button).GetComponent<Button>().OnTouched != null && !Traveler.IsTraveling, 30));
+			Program.Click(button);
+		}
+
+		// Sign up by e-mail (AccountKit) with a name, then the lobby showing the server's coins.
+		static void StartBySignUp(GameRun run, Server server)
+		{
+			ClickAtLogin(run, SignUpButton);
+			Assert.True(run.RunUntil(() => Active("PopupSignUp/ButtonCreate"), 5));
+			run.RunUntil(() => false, 1);
+			Program.Type("PopupSignUp/TextFieldMail", "maria@example.com");
+			Program.Type("PopupSignUp/TextFieldName", "Mariah");
+			Program.Click("PopupSignUp/ButtonCreate");
 			Assert.True(run.RunUntil(() => CoinsShown(server), 30));
 		}
 
@@ -51,7 +61,7 @@ namespace Game.Tests.Start
 		}
 
 		[Fact]
-		public void GuestButtonRegistersAndTheLobbyShowsTheServersCoins()
+		public void SignUpByEmailRegistersAndTheLobbyShowsTheServersCoins()
 		{
 			using (var run = new GameRun())
 			{
@@ -59,34 +69,41 @@ namespace Game.Tests.Start
 				{
 					run.Server.State.InitialCoins = 7321;
 				}
-				StartAsGuest(run, run.Server);
-				Account guest = OnlyAccount(run.Server);
-				Assert.Equal(guest.Id, GameClient.Instance.Player.UserVariables.TalsavikId);
-				Assert.Equal(guest.Email, PlayerPrefs.GetString("guest.email"));
+				StartBySignUp(run, run.Server);
+				Account account = OnlyAccount(run.Server);
+				Assert.Equal(account.Id, GameClient.Instance.Player.UserVariables.TalsavikId);
+				Assert.Equal(("maria@example.com", "Mariah", "FEMALE"), (account.Email, account.Nick, account.Gender));
+				Assert.Equal("Mariah", GameClient.Instance.Player.UserVariables.NickName);
 			}
 		}
 
-		// A second start logs in by the saved token; once the server no longer knows the token, the Guest button
-		// logs in with the saved guest e-mail and password. The server keeps one account throughout.
+		// A second start logs in by the saved AccountKit token; once the server no longer knows the token, Log in with the
+		// saved e-mail signs in again. The server keeps one account throughout.
 		[Fact]
 		public void LaterStartsLogInWithTheStoredAccount()
 		{
 			using (var first = new GameRun())
 			{
-				StartAsGuest(first, first.Server);
-				Account guest = OnlyAccount(first.Server);
+				StartBySignUp(first, first.Server);
+				Account account = OnlyAccount(first.Server);
 
 				GameRun second = Restart(first).Start();
 				Assert.True(second.RunUntil(() => CoinsShown(first.Server), 30));
-				Assert.Equal(guest.Id, GameClient.Instance.Player.UserVariables.TalsavikId);
+				Assert.Equal(account.Id, GameClient.Instance.Player.UserVariables.TalsavikId);
 
 				lock (first.Server.State.Sync)
 				{
-					guest.Token = null;
+					account.Token = null;
+					account.Coins = 1234;
 				}
-				StartAsGuest(Restart(first), first.Server);
-				Assert.Equal(guest.Id, GameClient.Instance.Player.UserVariables.TalsavikId);
-				Assert.Same(guest, OnlyAccount(first.Server));
+				GameRun third = Restart(first);
+				ClickAtLogin(third, "LoginScene/LoginButtons/EmailGroup/ButtonLogin");
+				Assert.True(third.RunUntil(() => Active("PopupLogin/ButtonLogin"), 5));
+				third.RunUntil(() => false, 1);
+				Program.Click("PopupLogin/ButtonLogin");
+				Assert.True(third.RunUntil(() => CoinsShown(first.Server), 30));
+				Assert.Equal(account.Id, GameClient.Instance.Player.UserVariables.TalsavikId);
+				Assert.Same(account, OnlyAccount(first.Server));
 			}
 		}
 

@@ -184,7 +184,7 @@ namespace TaldaRio
         }
 
         /// <summary>If true a guest button should be available</summary>
-        public static bool HasGuestButton { get { return true; } }
+        public static bool HasGuestButton { get { return false; } }
 
         public static bool EnableAdminMenu
         {
