@@ -21,6 +21,7 @@ public static class Program
 			var kv = entry.Split('=', ' ');
 			UnityEngine.Purchasing.UnityPurchasing.SetTestPrice(kv[0], decimal.Parse(kv[1], CultureInfo.InvariantCulture), kv[2]);
 		}
+		PlayDevice();
 		var scene = args.Length > 0 ? args[0] : "StartupScene";
 		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH|LABEL, type PATH TEXT, back, push [open] JSON, quit");
 		EngineLoop.Start(scene);
@@ -140,6 +141,15 @@ public static class Program
 		Console.WriteLine(line);
 		foreach (Transform child in t)
 			Print(child, depth + 1);
+	}
+
+	// The device's Android plug-in, as a device answers it: play services present, a device token from GCM for the sender id, an
+	// advertising id. Off Android the plug-in controller's class name is null, hence the leading ".".
+	public static void PlayDevice()
+	{
+		AndroidJavaObject.Answers[".CheckPlayServices"] = a => true;
+		AndroidJavaObject.Answers["unity.talsavik.com.psplugin.gcm.PSGcmWrapper.Register"] = a => "token-" + a[0];
+		AndroidJavaObject.Answers["com.google.android.gms.ads.identifier.AdvertisingIdClient.getAdvertisingIdInfo.getId"] = a => "idfa-1";
 	}
 
 	// "push [open] JSON": a push message handed to the game as the device's native plug-in does: received while the game runs

@@ -9,13 +9,10 @@ namespace Game.Tests.Push
 {
 	public class PushTests
 	{
-		// The test plays the Android plug-in: play services present, a device token from GCM, an advertising id.
-		// Off Android the plug-in controller's class name is null, hence the leading ".".
+		// The test plays the Android plug-in as the host does.
 		static void PlugInOnAndroid(Action body)
 		{
-			AndroidJavaObject.Answers[".CheckPlayServices"] = a => true;
-			AndroidJavaObject.Answers["unity.talsavik.com.psplugin.gcm.PSGcmWrapper.Register"] = a => "token-" + a[0];
-			AndroidJavaObject.Answers["com.google.android.gms.ads.identifier.AdvertisingIdClient.getAdvertisingIdInfo.getId"] = a => "idfa-1";
+			Program.PlayDevice();
 			try
 			{
 				body();
@@ -29,8 +26,6 @@ namespace Game.Tests.Push
 		// Logged in, the device registered and its endpoint made on the server (CreateEndPoint at login).
 		static PushController Ready(GameRun run)
 		{
-			// The build's GCM sender id (the settings of this copy have none).
-			ProjectSettings.GetInstance().GameSettings.PushNotifications.GoogleConsoleProjectId = "1234";
 			Connection.LoginTests.LogIn(run);
 			PushController push = PSPluginController.Instance.PushController;
 			Assert.True(run.RunUntil(() => push.IsServiceActive, 20));
