@@ -1,4 +1,5 @@
-// Stand-in for the Fortumo plug-in (carrier billing, Android only): never initialised on this platform; a purchase answers "failed".
+// Stand-in for the Fortumo plug-in (carrier billing): initialised when the game inits it, as the plug-in answers on a device;
+// a billing service, so every purchase is declined (answers "failed", never "billed").
 using System;
 using UnityEngine;
 
@@ -13,11 +14,12 @@ namespace Fortumo
 		public static void InitFortumo(Action<string> callback)
 		{
 			onResult = callback;
+			Initialized = true;
 		}
 
 		public static void MakePurchase(string itemId)
 		{
-			Debug.Log("Fortumo: carrier billing is not available, purchase of " + itemId + " failed");
+			Debug.Log("Fortumo: purchase of " + itemId + " declined");
 			if (onResult != null)
 			{
 				onResult("failed");

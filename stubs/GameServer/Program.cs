@@ -182,6 +182,15 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: nominations " + parts[1]);
 				}
+				// "fortumo on|off": from the next start of a client, Fortumo carrier billing is enabled (payment.fortumo.enable), or not.
+				if (parts.Length == 2 && parts[0] == "fortumo" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.Fortumo = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: Fortumo " + parts[1]);
+				}
 				// "coins NICK N": that player's coins become N (as the admin would), pushed to the client.
 				long coins;
 				if (parts.Length == 3 && parts[0] == "coins" && long.TryParse(parts[2], out coins))

@@ -166,6 +166,8 @@ namespace GameServer
 		public bool SpecialOffer;
 		// The store lists BoaCompra among its payment methods (console "boacompra on|off").
 		public bool BoaCompra;
+		// Fortumo carrier billing is enabled (global property payment.fortumo.enable; console "fortumo on|off").
+		public bool Fortumo;
 		// Loyalty ranges by level: the client shows the one at index "lr" of the user values.
 		public readonly List<LevelRange> LoyaltyRanges = new List<LevelRange>
 		{

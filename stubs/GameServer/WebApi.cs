@@ -269,6 +269,7 @@ namespace GameServer
 				["change_nick_for_all"] = true,
 				["show_special_offer_sticker"] = state.SpecialOffer,
 			};
+			global["payment"]["fortumo"]["enable"] = state.Fortumo;
 			var list = new JArray
 			{
 				new JObject { ["code"] = "global_properties", ["value"] = global.ToString(Formatting.None) },

@@ -172,6 +172,30 @@ namespace Game.Tests.Store
 			}
 		}
 
+		// Fortumo enabled: the store shows its Fortumo button; carrier billing declines the purchase, the game says so and credits nothing.
+		[Fact]
+		public void FortumoPurchaseIsDeclinedAndCreditsNothing()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.Fortumo = true;
+				}
+				Account account = LogInWithStore(run);
+				GameClient.Instance.RequestCurrencyPacks(CurrencyType.Coins);
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupStore>() != null));
+				var fortumo = GameRun.Find<PopupStore>().GetChildButton("ButtonBuyFortumo");
+				Assert.True(fortumo.gameObject.activeInHierarchy);
+				fortumo.OnTouched(fortumo);
+				Assert.True(run.RunUntil(() => PopupErrorText() == Locales.Instance.Get("PopupError.PurchaseGenericFailed")));
+				lock (run.Server.State.Sync)
+				{
+					Assert.Equal(5000, account.Coins);
+				}
+			}
+		}
+
 		// Offerwalls on: the store shows its TrialPay button, whose touch opens the TrialPay wall for the player (no offers there).
 		[Fact]
 		public void TrialPayButtonOpensTheOfferWall()

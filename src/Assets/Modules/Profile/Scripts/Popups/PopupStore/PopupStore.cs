@@ -74,7 +74,7 @@ public class PopupStore : Popup
                         {
                             Close();
                         }
-                    });
+                    }, null); // through StoreController (PaymentSystemExt), which shows the purchase and its result
             };
 
             if (replaceTrialPayButton)
