@@ -25,6 +25,8 @@ namespace GameServer
 			// This round: coins paid for cards, coins won, points won.
 			public long Paid, Won;
 			public int Points;
+			// The prizes (by index) that a power-up in use multiplied for it, as it is told them: with what it was paid.
+			public readonly Dictionary<int, ISFSObject> OwnWinners = new Dictionary<int, ISFSObject>();
 		}
 
 		class Round
@@ -145,6 +147,7 @@ namespace GameServer
 				p.FreeUsed = 0;
 				p.Lucky = null;
 				p.Paid = p.Won = p.Points = 0;
+				p.OwnWinners.Clear();
 			}
 			StartVoting(round);
 			SetRoundVariable(round);
@@ -226,7 +229,7 @@ namespace GameServer
 			}
 			if (round.Winners.Size() > 0)
 			{
-				res.PutSFSArray("wn", round.Winners);
+				res.PutSFSArray("wn", WinnersOf(round, s.Account));
 			}
 			if (p.AutoGames > 0)
 			{
@@ -522,10 +525,13 @@ namespace GameServer
 			if (won)
 			{
 				res.PutBool("w", true);
-				res.PutSFSArray("wn", round.Winners);
 			}
 			foreach (Session s in round.Room.Users)
 			{
+				if (won)
+				{
+					res.PutSFSArray("wn", WinnersOf(round, s.Account));
+				}
 				sfs.Reply(s, "bingo.ball", res, round.Room);
 				if (won)
 				{
@@ -560,13 +566,21 @@ namespace GameServer
 			}
 			long perCard = round.Prizes[prize] / winners.Sum(w => w.Item2);
 			long points = 50L * (prize + 1);
+			var multiplied = new List<Tuple<Player, long, long>>();
 			foreach (var w in winners)
 			{
-				w.Item1.Account.Coins += perCard * w.Item2;
-				w.Item1.Won += perCard * w.Item2;
-				w.Item1.Points += (int)points;
-				Bonus.AddExperience(w.Item1.Account, points);
-				w.Item1.Account.WeekPoints += points;
+				// A power-up in use (Coins x2, Points x2) multiplies the coins or points that its player wins by the benefit's value.
+				long coinsPerCard = (long)(perCard * Multiplier(w.Item1.Account, "lobby.multiplicator.coins"));
+				long wonPoints = (long)(points * Multiplier(w.Item1.Account, "lobby.multiplicator"));
+				if (coinsPerCard != perCard || wonPoints != points)
+				{
+					multiplied.Add(Tuple.Create(w.Item1, coinsPerCard, wonPoints));
+				}
+				w.Item1.Account.Coins += coinsPerCard * w.Item2;
+				w.Item1.Won += coinsPerCard * w.Item2;
+				w.Item1.Points += (int)wonPoints;
+				Bonus.AddExperience(w.Item1.Account, wonPoints);
+				w.Item1.Account.WeekPoints += wonPoints;
 				if (prize == Prizes - 1)
 				{
 					w.Item1.Account.GamesWon++;
@@ -574,21 +588,53 @@ namespace GameServer
 				sfs.PushUserVars(w.Item1.Account);
 				if (prize == Prizes - 1 && Bonus != null)
 				{
-					Bonus.Offer(w.Item1.Account, perCard * w.Item2, round.Room);
+					Bonus.Offer(w.Item1.Account, coinsPerCard * w.Item2, round.Room);
 				}
 			}
-			var wn = SFSObject.NewInstance();
-			wn.PutInt("prize", prize);
-			wn.PutInt("ballNumber", ball);
-			wn.PutInt("ballPosition", round.Drawn.Count);
-			wn.PutLong("prizeAmountPerPlayerCard", perCard);
-			wn.PutLong("pointsPerPlayer", points);
-			wn.PutLongArray("playersIds", winners.Select(w => w.Item1.Account.Id).ToArray());
-			wn.PutUtfStringArray("playersNicks", winners.Select(w => w.Item1.Account.Nick).ToArray());
-			wn.PutIntArray("playersLevels", winners.Select(w => w.Item1.Account.Level).ToArray());
-			wn.PutByteArray("playersNumCardsAwarded", new ByteArray(winners.Select(w => (byte)w.Item2).ToArray()));
-			round.Winners.AddSFSObject(wn);
+			Func<long, long, ISFSObject> winnersObject = (coinsPerCard, wonPoints) =>
+			{
+				var wn = SFSObject.NewInstance();
+				wn.PutInt("prize", prize);
+				wn.PutInt("ballNumber", ball);
+				wn.PutInt("ballPosition", round.Drawn.Count);
+				wn.PutLong("prizeAmountPerPlayerCard", coinsPerCard);
+				wn.PutLong("pointsPerPlayer", wonPoints);
+				wn.PutLongArray("playersIds", winners.Select(w => w.Item1.Account.Id).ToArray());
+				wn.PutUtfStringArray("playersNicks", winners.Select(w => w.Item1.Account.Nick).ToArray());
+				wn.PutIntArray("playersLevels", winners.Select(w => w.Item1.Account.Level).ToArray());
+				wn.PutByteArray("playersNumCardsAwarded", new ByteArray(winners.Select(w => (byte)w.Item2).ToArray()));
+				return wn;
+			};
+			round.Winners.AddSFSObject(winnersObject(perCard, points));
+			foreach (var m in multiplied)
+			{
+				m.Item1.OwnWinners[prize] = winnersObject(m.Item2, m.Item3);
+			}
 			return true;
+		}
+
+		// The value of that account's benefit in use of that description (lobby.multiplicator.coins ...), 1 without one.
+		static double Multiplier(Account a, string description)
+		{
+			ISFSObject benefit = a.Benefits.FirstOrDefault(b => b.GetUtfString("de") == description);
+			return benefit == null ? 1 : benefit.GetDouble("d");
+		}
+
+		// The round's winners as that player is told them: a prize that a power-up multiplied for it with what it was paid.
+		ISFSArray WinnersOf(Round round, Account a)
+		{
+			Player p;
+			if (a == null || !round.Players.TryGetValue(a.Id, out p) || p.OwnWinners.Count == 0)
+			{
+				return round.Winners;
+			}
+			var wn = SFSArray.NewInstance();
+			for (int i = 0; i < round.Winners.Size(); i++)
+			{
+				ISFSObject own;
+				wn.AddSFSObject(p.OwnWinners.TryGetValue(i, out own) ? own : round.Winners.GetSFSObject(i));
+			}
+			return wn;
 		}
 
 		// Nominations (rooms with r.nominations): the players in the room are voted during the buy phase.

@@ -151,6 +151,29 @@ namespace Game.Tests.Bingo
 			}
 		}
 
+		// Coins x2 in use: the line pays its winner double, and the winner's popup shows what was paid.
+		[Fact]
+		public void LineWonWithCoinsX2InUsePaysDouble()
+		{
+			using (var run = new GameRun())
+			{
+				Account account = EnterRoom(run, 2, 200);
+				lock (run.Server.State.Sync)
+				{
+					account.Benefits.AddRange(run.Server.State.Items.Single(i => i.Title == "Coins x2").Benefits);
+				}
+				Program.Click(Buttons + "ButtonCards1");
+				PopupBingoGameUserWins popup = null;
+				Assert.True(run.RunUntil(() => (popup = GameRun.Find<PopupBingoGameUserWins>()) != null, 40));
+				// One card of 100 coins: the line's 15% of the pot, doubled.
+				Assert.Equal("30", popup.GetChildLabel("LabelCoins").text);
+				lock (run.Server.State.Sync)
+				{
+					Assert.True(account.Coins >= 5000 - 100 + 30);
+				}
+			}
+		}
+
 		[Fact]
 		public void RoundEndResetsTheBuyWidget()
 		{
