@@ -21,6 +21,8 @@ public static class Program
 			var kv = entry.Split('=', ' ');
 			UnityEngine.Purchasing.UnityPurchasing.SetTestPrice(kv[0], decimal.Parse(kv[1], CultureInfo.InvariantCulture), kv[2]);
 		}
+		// GAME_FACEBOOK_USER "ID NAME", GAME_FACEBOOK_FRIENDS "ID=NAME;...", GAME_GOOGLE_ACCOUNT "ID NAME": the accounts on the device.
+		Device.SignIn(Environment.GetEnvironmentVariable("GAME_FACEBOOK_USER"), Environment.GetEnvironmentVariable("GAME_FACEBOOK_FRIENDS"), Environment.GetEnvironmentVariable("GAME_GOOGLE_ACCOUNT"));
 		var scene = args.Length > 0 ? args[0] : "StartupScene";
 		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH|LABEL, type PATH TEXT, back, push [open] JSON, quit");
 		EngineLoop.Start(scene);

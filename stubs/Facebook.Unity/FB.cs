@@ -1,8 +1,13 @@
-// Stand-in for Facebook.Unity (Facebook SDK for Unity): a sign-in service where init succeeds and nobody is logged in
-// unless a test logs a user in with FB.SetTestUser; the Graph API, requests and shares are not available.
+// Stand-in for Facebook.Unity (Facebook SDK for Unity): a sign-in service where init succeeds and a login signs in the
+// device's Facebook user (FB.SetDeviceUser, which the host sets from its settings), or is cancelled when there is none; the
+// token is kept on the device as the SDK keeps it. The Graph API answers the app's info and the user's invitable friends;
+// requests and shares answer as sent. A test may log a user in with FB.SetTestUser.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -19,6 +24,23 @@ namespace Facebook.Unity
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 		public static string GraphApiVersion { get; set; }
+		// The namespace of the game's app on Facebook (its registration there, which this stand-in holds).
+		public static string AppNamespace { get; set; } = "bingo";
+
+		static string appId;
+		static string[] deviceUser;
+		static Dictionary<string, string> deviceFriends = new Dictionary<string, string>();
+		static int posts;
+
+		static string TokenFile { get { return Path.Combine(Application.persistentDataPath, "FacebookToken.json"); } }
+
+		// Stand-in only: the Facebook user signed in on the device (the Facebook app), whom a login signs in, and that user's
+		// friends (id -> name) who do not play yet; no id: nobody, and a login is cancelled.
+		public static void SetDeviceUser(string userId, string name, IDictionary<string, string> friends = null)
+		{
+			deviceUser = string.IsNullOrEmpty(userId) ? null : new[] { userId, name ?? string.Empty };
+			deviceFriends = friends == null ? new Dictionary<string, string>() : new Dictionary<string, string>(friends);
+		}
 
 		// Stand-in only: logs a user in with the given token, as a finished login would.
 		public static void SetTestUser(string userId, string token)
@@ -32,6 +54,13 @@ namespace Facebook.Unity
 			HideUnityDelegate onHideUnity = null, InitDelegate onInitComplete = null)
 		{
 			IsInitialized = true;
+			FB.appId = appId;
+			// The token of the last login on this device, as the SDK keeps it.
+			if (AccessToken.CurrentAccessToken == null && File.Exists(TokenFile))
+			{
+				var kept = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(TokenFile));
+				AccessToken.CurrentAccessToken = new AccessToken(kept["token"], kept["userId"], DateTime.Parse(kept["expires"]).ToUniversalTime(), kept["permissions"].Split(',', StringSplitOptions.RemoveEmptyEntries));
+			}
 			Debug.Log("FB: initialized, app " + appId);
 			if (onInitComplete != null)
 			{
@@ -54,13 +83,27 @@ namespace Facebook.Unity
 			LogIn(permissions, callback);
 		}
 
-		// No login dialog here: the login is cancelled unless a user is logged in, who then grants the asked permissions.
+		// No login dialog here: the device's user (or the user logged in) signs in and grants the asked permissions; with
+		// nobody on the device the login is cancelled. The token names its user (id and name), as the server stand-in reads it.
 		static void LogIn(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			var token = AccessToken.CurrentAccessToken;
+			if (token == null && deviceUser != null)
+			{
+				var user = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { id = deviceUser[0], name = deviceUser[1] })));
+				token = AccessToken.CurrentAccessToken = new AccessToken(user.TrimEnd('=').Replace('+', '-').Replace('/', '_') + "." + Guid.NewGuid().ToString("N"),
+					deviceUser[0], DateTime.UtcNow.AddDays(60), new List<string>());
+			}
 			if (token != null && permissions != null)
 			{
 				token.Grant(permissions);
+			}
+			if (token != null && deviceUser != null)
+			{
+				File.WriteAllText(TokenFile, JsonConvert.SerializeObject(new Dictionary<string, string>
+				{
+					{ "token", token.TokenString }, { "userId", token.UserId }, { "expires", token.ExpirationTime.ToString("o") }, { "permissions", string.Join(",", token.Permissions) }
+				}));
 			}
 			Answer(callback, token == null ? FBResult.Cancel() : FBResult.Token(token));
 		}
@@ -68,30 +111,58 @@ namespace Facebook.Unity
 		public static void LogOut()
 		{
 			AccessToken.CurrentAccessToken = null;
+			File.Delete(TokenFile);
 		}
 
+		// The app's info (its id as the query) and the logged-in user's invitable friends; other queries are not available.
 		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
 		{
 			Debug.Log(string.Format("FB: API {0} {1}", method, query));
-			Answer(callback, Unavailable("graph not available"));
+			if (IsLoggedIn && method == HttpMethod.GET && query == appId)
+			{
+				Answer(callback, new FBResult(new Dictionary<string, object> { { "id", appId }, { "namespace", AppNamespace } }, null, false, null));
+			}
+			else if (IsLoggedIn && method == HttpMethod.GET && query.StartsWith("me/invitable_friends") && AccessToken.CurrentAccessToken.UserId == deviceUser?[0])
+			{
+				// No pictures are served here: each is a silhouette without a URL.
+				var picture = new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "is_silhouette", true }, { "url", string.Empty } } } };
+				var friends = deviceFriends.Select(f => new Dictionary<string, object> { { "id", f.Key }, { "name", f.Value }, { "picture", picture } }).ToList<object>();
+				Answer(callback, new FBResult(new Dictionary<string, object> { { "data", friends } }, null, false, null));
+			}
+			else
+			{
+				Answer(callback, Unavailable("graph not available"));
+			}
 		}
 
+		// A request sent to the chosen friends.
 		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
 			int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
 		{
-			Answer(callback, Unavailable("app requests not available"));
+			Debug.Log("FB: AppRequest to " + string.Join(",", to ?? new string[0]) + ": " + message);
+			Answer(callback, IsLoggedIn ? new FBResult(new Dictionary<string, object> { { "request", (++posts).ToString() }, { "to", string.Join(",", to ?? new string[0]) } }, null, false, null)
+				: Unavailable(null));
 		}
 
+		// A post on the user's timeline.
 		public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null,
 			FacebookDelegate<IShareResult> callback = null)
 		{
-			Answer(callback, Unavailable("share not available"));
+			Debug.Log("FB: ShareLink " + contentURL + " \"" + contentTitle + "\"");
+			Answer(callback, Post());
 		}
 
 		public static void FeedShare(string toId = "", Uri link = null, string linkName = "", string linkCaption = "", string linkDescription = "",
 			Uri picture = null, string mediaSource = "", FacebookDelegate<IShareResult> callback = null)
 		{
-			Answer(callback, Unavailable("share not available"));
+			Debug.Log("FB: FeedShare " + link + " \"" + linkName + "\"");
+			Answer(callback, Post());
+		}
+
+		static FBResult Post()
+		{
+			return IsLoggedIn ? new FBResult(new Dictionary<string, object> { { "postId", AccessToken.CurrentAccessToken.UserId + "_" + (++posts) } }, null, false, null)
+				: Unavailable(null);
 		}
 
 		// No app was opened from a link.

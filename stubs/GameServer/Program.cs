@@ -148,6 +148,15 @@ namespace GameServer
 					}
 					Console.WriteLine("GameServer: BoaCompra " + parts[1]);
 				}
+				// "gplus on|off": from the next start of a client, the login scene offers (or not) Google+ sign-in.
+				if (parts.Length == 2 && parts[0] == "gplus" && (parts[1] == "on" || parts[1] == "off"))
+				{
+					lock (server.State.Sync)
+					{
+						server.State.GPlusLogin = parts[1] == "on";
+					}
+					Console.WriteLine("GameServer: Google+ login " + parts[1]);
+				}
 				// "bingo BUYSECONDS BALLSECONDS": the buy phase and the time between balls of the rounds started after it.
 				double buy, ball;
 				if (parts.Length == 3 && parts[0] == "bingo" && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out buy)

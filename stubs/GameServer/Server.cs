@@ -22,6 +22,7 @@ namespace GameServer
 		public Push Push { get; private set; }
 		public MiniGames MiniGames { get; private set; }
 		public Tracking Tracking { get; private set; }
+		public SignIn SignIn { get; private set; }
 		public int HttpPort { get { return Web.Port; } }
 		public int SfsPort { get { return Sfs.Port; } }
 		// The second host's SmartFox port (host id 2 in the lobby's host list).
@@ -52,6 +53,7 @@ namespace GameServer
 			MiniGames = new MiniGames(State, Sfs, Web);
 			Push = new Push(Web);
 			Tracking = new Tracking(Web);
+			SignIn = new SignIn(State, Web);
 		}
 
 		public void Start()

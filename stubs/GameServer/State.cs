@@ -166,6 +166,8 @@ namespace GameServer
 		public bool SpecialOffer;
 		// The store lists BoaCompra among its payment methods (console "boacompra on|off").
 		public bool BoaCompra;
+		// The login scene offers Google+ (global property gplus_login_enabled; console "gplus on|off").
+		public bool GPlusLogin;
 		// Loyalty ranges by level: the client shows the one at index "lr" of the user values.
 		public readonly List<LevelRange> LoyaltyRanges = new List<LevelRange>
 		{

@@ -265,7 +265,7 @@ namespace GameServer
 					["flurry"] = new JObject { ["android"] = new JObject { ["app_id"] = "flurry-" + state.GameId } },
 				},
 				["payment"] = new JObject { ["fortumo"] = new JObject { ["enable"] = false } },
-				["gplus_login_enabled"] = false,
+				["gplus_login_enabled"] = state.GPlusLogin,
 				["change_nick_for_all"] = true,
 				["show_special_offer_sticker"] = state.SpecialOffer,
 			};
@@ -374,7 +374,7 @@ namespace GameServer
 		}
 
 		// What TalsavikCredentials.Parse reads; the SmartFox login sends username and password (the token) back.
-		string Credentials(Account a)
+		internal string Credentials(Account a)
 		{
 			return new JObject
 			{

@@ -36,7 +36,7 @@ namespace Game.Tests.Settings
 		}
 
 		// The lobby's settings button, clicked once nothing is over the lobby (a popup that opens late takes the touch).
-		static void OpenSettings(GameRun run)
+		internal static void OpenSettings(GameRun run)
 		{
 			for (int i = 0; i < 3 && GameRun.Find<PopupConfiguration>() == null; i++)
 			{
