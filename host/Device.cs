@@ -10,7 +10,8 @@ public static class Device
 {
 	const string GooglePlusLogin = "unity.talsavik.com.psplugin.login.GooglePlusLogin.GetInstance";
 
-	static bool googleConnected;
+	// The Google account stays connected to the game on the device (a file in its data) until the game disconnects it.
+	static string GoogleConnected { get { return System.IO.Path.Combine(Application.persistentDataPath, "GoogleSignIn"); } }
 
 	// facebookUser "ID NAME", facebookFriends "ID=NAME;...", googleAccount "ID NAME" (null or empty: none on the device).
 	// Facebook's stand-in signs in its user; the Google+ plug-in's native side (Connect, IsConnected, Disconnect) is played
@@ -22,16 +23,20 @@ public static class Device
 			.ToDictionary(f => f[0].Trim(), f => f.Length > 1 ? f[1].Trim() : string.Empty);
 		Facebook.Unity.FB.SetDeviceUser(fb[0], fb.Length > 1 ? fb[1] : fb[0], friends);
 		var google = (googleAccount ?? string.Empty).Trim().Split(' ', 2);
-		googleConnected = false;
-		AndroidJavaObject.Answers[GooglePlusLogin + ".IsConnected"] = a => googleConnected;
-		AndroidJavaObject.Answers[GooglePlusLogin + ".Disconnect"] = a => googleConnected = false;
+		AndroidJavaObject.Answers[GooglePlusLogin + ".IsConnected"] = a => System.IO.File.Exists(GoogleConnected);
+		AndroidJavaObject.Answers[GooglePlusLogin + ".Disconnect"] = a =>
+		{
+			System.IO.File.Delete(GoogleConnected);
+			return null;
+		};
 		AndroidJavaObject.Answers[GooglePlusLogin + ".Connect"] = a =>
 		{
 			// A silent connect only finds an account that was connected before; without an account on the device it fails.
-			googleConnected = google[0] != string.Empty && (!(bool)a[0] || googleConnected);
-			var answer = new Dictionary<string, object> { { "callback_id", a[1] }, { "success", googleConnected } };
-			if (googleConnected)
+			var connected = google[0] != string.Empty && (!(bool)a[0] || System.IO.File.Exists(GoogleConnected));
+			var answer = new Dictionary<string, object> { { "callback_id", a[1] }, { "success", connected } };
+			if (connected)
 			{
+				System.IO.File.WriteAllText(GoogleConnected, google[0]);
 				var name = google.Length > 1 ? google[1] : google[0];
 				var idToken = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { sub = google[0], name })));
 				answer["scope"] = "openid profile email";

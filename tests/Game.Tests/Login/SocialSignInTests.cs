@@ -122,6 +122,25 @@ namespace Game.Tests.Login
 			});
 		}
 
+		// Free coins' share posts on Facebook once the player lets it, and the server grants the share's coins (social.share).
+		[Fact]
+		public void FreeCoinsShareIsPostedAndRewarded()
+		{
+			OnDevice("10001 Ann Lee", null, () =>
+			{
+				using (GameRun run = FacebookLogin())
+				{
+					Node.CurrentScene.OpenPopup<PopupFreeCoins>();
+					Button share = run.WaitForPopup<PopupFreeCoins>().GetChildButton("ButtonShare");
+					share.OnTouched(share);
+					Assert.NotNull(run.WaitForPopup<PopupSystem>(p => p.GetChildLabel("LabelText").text == Locales.Instance.Get("Facebook.AskForPostPermission")));
+					run.RunUntil(() => false, 1);
+					Program.Click("PopupSystem/ButtonBuy");
+					Assert.True(run.RunUntil(() => GameClient.Instance.Player.UserVariables.Coins == 5200));
+				}
+			});
+		}
+
 		// With the server's gplus flag on, Google+ takes the login scene's centre and signs in the device's Google account.
 		[Fact]
 		public void GooglePlusLoginSignsInTheDeviceAccount()
