@@ -24,6 +24,8 @@ public static class Program
 		// The device's AccountKit login (e-mail and phone sign-in).
 		TaldaRio.AccountKitAuthentication.Bridge = new AccountKitLogin();
 		PlayDevice();
+		// GAME_FACEBOOK_USER "ID NAME", GAME_FACEBOOK_FRIENDS "ID=NAME;...", GAME_GOOGLE_ACCOUNT "ID NAME": the accounts on the device.
+		Device.SignIn(Environment.GetEnvironmentVariable("GAME_FACEBOOK_USER"), Environment.GetEnvironmentVariable("GAME_FACEBOOK_FRIENDS"), Environment.GetEnvironmentVariable("GAME_GOOGLE_ACCOUNT"));
 		var scene = args.Length > 0 ? args[0] : "StartupScene";
 		Console.WriteLine("host: loading " + scene + "; commands: wait SECONDS, tree [PATH], click PATH|LABEL, type PATH TEXT, back, push [open] JSON, quit");
 		EngineLoop.Start(scene);

@@ -170,6 +170,8 @@ namespace GameServer
 		public bool BoaCompra;
 		// Fortumo carrier billing is enabled (global property payment.fortumo.enable; console "fortumo on|off").
 		public bool Fortumo;
+		// The login scene offers Google+ (global property gplus_login_enabled; console "gplus on|off").
+		public bool GPlusLogin;
 		// Loyalty ranges by level: the client shows the one at index "lr" of the user values.
 		public readonly List<LevelRange> LoyaltyRanges = new List<LevelRange>
 		{
