@@ -73,11 +73,13 @@ namespace Game.Tests.Login
 			});
 		}
 
-		// Settings' Facebook button links the account in use; the game goes on with it, through Facebook, coins kept.
-		[Fact]
-		public void SettingsLinksTheAccountToFacebook()
+		// Settings' Facebook (Google+) button links the account in use; the game goes on with it, through that service, coins kept.
+		[Theory]
+		[InlineData("ButtonFbMatch", "10001 Ann Lee", null, TalsavikConnection.LoginType.Facebook, "facebook/10001")]
+		[InlineData("ButtonGPlusMatch", null, "g-1 Gail Green", TalsavikConnection.LoginType.GooglePlus, "google/g-1")]
+		public void SettingsLinksTheAccount(string button, string facebookUser, string googleAccount, TalsavikConnection.LoginType type, string user)
 		{
-			OnDevice("10001 Ann Lee", null, () =>
+			OnDevice(facebookUser, googleAccount, () =>
 			{
 				using (var run = new GameRun())
 				{
@@ -87,12 +89,12 @@ namespace Game.Tests.Login
 					string oldToken = account.Token;
 					Settings.AudioAdminTests.OpenSettings(run);
 					run.RunUntil(() => false, 1);
-					Program.Click("PopupConfiguration/ButtonFbMatch");
-					Assert.True(run.RunUntil(() => Ready(run, TalsavikConnection.LoginType.Facebook), 30));
+					Program.Click("PopupConfiguration/" + button);
+					Assert.True(run.RunUntil(() => Ready(run, type), 30));
 					lock (run.Server.State.Sync)
 					{
 						Assert.Single(run.Server.State.Accounts);
-						Assert.Equal(account.Id, run.Server.SignIn.Users["facebook/10001"]);
+						Assert.Equal(account.Id, run.Server.SignIn.Users[user]);
 						Assert.NotEqual(oldToken, account.Token);
 					}
 					Assert.Equal(7000, GameClient.Instance.Player.UserVariables.Coins);
