@@ -1,9 +1,10 @@
-// Stand-in for the game's servers: the Facebook and Google sign-in routes of the web API. A sign-in service's token names its
+// Stand-in for the game's servers: the Facebook, Google and AccountKit sign-in routes of the web API. A sign-in service's token names its
 // user (the Facebook stand-in's access token, the Google id token that the host plays: a base64url JSON of the user's id and
 // name before the first '.'); the route turns it into that user's account, created on the first sign-in, or links the user
 // to the account of the TalsaVik token given, answering that account's credentials with a new token.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -26,7 +27,7 @@ namespace GameServer
 		}
 
 		// GET /facebook/game/token/{token}/{expiry}/[?talsavikToken=..]; POST /api/google/login/token/{game}/{environment}/
-		// with id_token [and talsavikToken]; null for other paths.
+		// with id_token [and talsavikToken]; GET /api/accountkit/login/{game}/{device}?code=..; null for other paths.
 		Tuple<int, object> Route(string method, string[] seg, Dictionary<string, string> args)
 		{
 			string idToken;
@@ -38,7 +39,43 @@ namespace GameServer
 			{
 				return Tuple.Create(200, (object)Credentials("google", User(args.TryGetValue("id_token", out idToken) ? idToken : null, "sub"), args));
 			}
+			if (seg.Length == 5 && seg[0] == "api" && seg[1] == "accountkit" && seg[2] == "login")
+			{
+				return Tuple.Create(200, (object)AccountKitLogin(args));
+			}
 			return null;
+		}
+
+		// AccountKit: the auth code (the host's AccountKit stand-in's, hex of "Email:address" or "Phone:cc-number") names what its user
+		// confirmed; that e-mail's or phone's account, made on first use with the sign-up's username and gender.
+		string AccountKitLogin(Dictionary<string, string> args)
+		{
+			string confirmed;
+			try
+			{
+				confirmed = Encoding.UTF8.GetString(Convert.FromHexString(WebApi.Arg(args, "code") ?? string.Empty));
+			}
+			catch (FormatException)
+			{
+				return Error("invalid_code", "The AccountKit code is not valid");
+			}
+			bool phone = confirmed.StartsWith("Phone:");
+			string value = confirmed.Substring(confirmed.IndexOf(':') + 1);
+			if (value.Length == 0 || !phone && !confirmed.StartsWith("Email:"))
+			{
+				return Error("invalid_code", "The AccountKit code is not valid");
+			}
+			Account account = phone ? state.Accounts.FirstOrDefault(a => a.Phone == value) : state.FindByEmail(value);
+			if (account == null)
+			{
+				account = state.CreateAccount(WebApi.Arg(args, "username"), phone ? null : value, null, WebApi.Arg(args, "gender"), WebApi.Arg(args, "idDevice"), false);
+				account.Phone = phone ? value : null;
+			}
+			else
+			{
+				state.NewToken(account);
+			}
+			return web.Credentials(account);
 		}
 
 		// The user a token names: {id, name}, null when it names none.

@@ -197,10 +197,6 @@ namespace GameServer
 						case "phoneCountryCode": contentType = "text/plain"; return state.PhoneCountryCode;
 					}
 				}
-				if (seg.Length == 5 && seg[0] == "api" && seg[1] == "accountkit" && seg[2] == "login")
-				{
-					return AccountKitLogin(args);
-				}
 				if (seg.Length == 5 && seg[0] == "api" && seg[1] == "user" && seg[2] == "config")
 				{
 					return UserConfig(method == "POST", seg[3] + "/" + seg[4], args, body, out status);
@@ -268,12 +264,11 @@ namespace GameServer
 					},
 					["flurry"] = new JObject { ["android"] = new JObject { ["app_id"] = "flurry-" + state.GameId } },
 				},
-				["payment"] = new JObject { ["fortumo"] = new JObject { ["enable"] = false } },
+				["payment"] = new JObject { ["fortumo"] = new JObject { ["enable"] = state.Fortumo } },
 				["gplus_login_enabled"] = state.GPlusLogin,
 				["change_nick_for_all"] = true,
 				["show_special_offer_sticker"] = state.SpecialOffer,
 			};
-			global["payment"]["fortumo"]["enable"] = state.Fortumo;
 			var list = new JArray
 			{
 				new JObject { ["code"] = "global_properties", ["value"] = global.ToString(Formatting.None) },
@@ -367,7 +362,7 @@ namespace GameServer
 			return string.Format("<SmartFoxConfig><ip>127.0.0.1</ip><port>{0}</port><zone>{1}</zone></SmartFoxConfig>", port, game);
 		}
 
-		static string Arg(Dictionary<string, string> args, string key)
+		internal static string Arg(Dictionary<string, string> args, string key)
 		{
 			string value;
 			return args.TryGetValue(key, out value) ? value : null;
@@ -525,38 +520,6 @@ namespace GameServer
 				return Error("wrong_password", "Wrong password");
 			}
 			state.NewToken(account);
-			return Credentials(account);
-		}
-
-		// AccountKit: the auth code (the host's AccountKit stand-in's, hex of "Email:address" or "Phone:cc-number") names what its user
-		// confirmed; that e-mail's or phone's account, made on first use with the sign-up's username and gender.
-		string AccountKitLogin(Dictionary<string, string> args)
-		{
-			string confirmed;
-			try
-			{
-				confirmed = Encoding.UTF8.GetString(Convert.FromHexString(Arg(args, "code") ?? string.Empty));
-			}
-			catch (FormatException)
-			{
-				return Error("invalid_code", "The AccountKit code is not valid");
-			}
-			bool phone = confirmed.StartsWith("Phone:");
-			string value = confirmed.Substring(confirmed.IndexOf(':') + 1);
-			if (value.Length == 0 || !phone && !confirmed.StartsWith("Email:"))
-			{
-				return Error("invalid_code", "The AccountKit code is not valid");
-			}
-			Account account = phone ? state.Accounts.FirstOrDefault(a => a.Phone == value) : state.FindByEmail(value);
-			if (account == null)
-			{
-				account = state.CreateAccount(Arg(args, "username"), phone ? null : value, null, Arg(args, "gender"), Arg(args, "idDevice"), false);
-				account.Phone = phone ? value : null;
-			}
-			else
-			{
-				state.NewToken(account);
-			}
 			return Credentials(account);
 		}
 
