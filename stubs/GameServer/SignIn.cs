@@ -30,14 +30,13 @@ namespace GameServer
 		// with id_token [and talsavikToken]; GET /api/accountkit/login/{game}/{device}?code=..; null for other paths.
 		Tuple<int, object> Route(string method, string[] seg, Dictionary<string, string> args)
 		{
-			string idToken;
 			if (seg.Length == 5 && seg[0] == "facebook" && seg[1] == "game" && seg[2] == "token")
 			{
 				return Tuple.Create(200, (object)Credentials("facebook", User(seg[3], "id"), args));
 			}
 			if (seg.Length == 6 && seg[0] == "api" && seg[1] == "google" && seg[2] == "login" && seg[3] == "token" && method == "POST")
 			{
-				return Tuple.Create(200, (object)Credentials("google", User(args.TryGetValue("id_token", out idToken) ? idToken : null, "sub"), args));
+				return Tuple.Create(200, (object)Credentials("google", User(WebApi.Arg(args, "id_token"), "sub"), args));
 			}
 			if (seg.Length == 5 && seg[0] == "api" && seg[1] == "accountkit" && seg[2] == "login")
 			{
@@ -96,7 +95,6 @@ namespace GameServer
 
 		string Credentials(string service, string[] user, Dictionary<string, string> args)
 		{
-			string talsavikToken;
 			if (user == null)
 			{
 				return Error("invalid_token", "The " + service + " token is not valid");
@@ -104,7 +102,8 @@ namespace GameServer
 			string key = service + "/" + user[0];
 			long id;
 			Account account = Users.TryGetValue(key, out id) ? state.FindById(id) : null;
-			if (args.TryGetValue("talsavikToken", out talsavikToken) && !string.IsNullOrEmpty(talsavikToken))
+			string talsavikToken = WebApi.Arg(args, "talsavikToken");
+			if (!string.IsNullOrEmpty(talsavikToken))
 			{
 				Account current = state.FindByToken(talsavikToken);
 				if (current == null || (account != null && account != current))
