@@ -1326,7 +1326,6 @@ namespace TaldaRio
                     {
                         showTutorial = FeaturesTutorial();
                         InitialCoins = ev.GetInt("new");
-                        showTutorial = true;
                     }
                     if ( ev.ContainsKey("freePairsGame"))
                     {
