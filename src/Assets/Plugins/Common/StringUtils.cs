@@ -94,16 +94,16 @@ namespace TaldaRio
                     _holder = "0";
                 break;
                 case 1:
-                    _holder = "0" + _culture.NumberFormat.NumberDecimalSeparator + "#";
+                    _holder = "0" + "." + "#";
                 break;
                 case 2:
-                    _holder = "0" + _culture.NumberFormat.NumberDecimalSeparator + "##";
+                    _holder = "0" + "." + "##";
                 break;
                 case 3:
-                    _holder = "0" + _culture.NumberFormat.NumberDecimalSeparator + "###";
+                    _holder = "0" + "." + "###";
                 break;
                 default:
-                    _holder = "0" + _culture.NumberFormat.NumberDecimalSeparator + "##";
+                    _holder = "0" + "." + "##";
                 break;
             }
 
