@@ -407,7 +407,7 @@ namespace TaldaRio.UI
 							{
 								// Update auto-movement
 								moveToAlpha[i] +=
-									(1 / dist) * (Time.deltaTime / AutoMoveDuration);
+									(1 / dist) * (dTime / AutoMoveDuration);
 								SetScrollPosition(Tweener.Lerp(moveToStart[i], moveToTarget[i],
 										Tweener.EaseOut(AutoMoveFunction, Mathf.Clamp01(moveToAlpha[i]))),
 									(Axis2D)i);
