@@ -170,7 +170,7 @@ public class PopupCreateGame : Popup
 	private void GetShareLink(Action<string> Callback)
 	{
 		string text = string.Format("{0}/api/user/match/{1}/{2}/link", ProjectSettings.GetGameHost(), ProjectSettings.GetGameName(), ProjectSettings.GetPlatformLabel());
-		BaseAuthentication.ExtraParams.AddToUrl(text);
+		text = BaseAuthentication.ExtraParams.AddToUrl(text);
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add("coins", betCoins.ToString());
 		dictionary.Add("players", GetNumPlayers().ToString());
@@ -288,7 +288,7 @@ public class PopupCreateGame : Popup
 				return i;
 			}
 		}
-		throw new Exception("No slice found with more coins than desired!");
+		return sliderSlicesCoins.Length - 1;
 	}
 
 	private long GetFirstBetWithMoreCoinsThan(long bet)
@@ -753,10 +753,10 @@ public class PopupCreateGame : Popup
 	{
 		PersistentSingleton<Traveler, ShowInHierarchy>.Instance.ShowLoadingPopup(delegate
 		{
-			bool privateGame = privateGameItem != null && checkBoxPrivateGame.IsChecked();
+			bool privateGame = (privateGameItem != null || hasPrivateGameItem) && checkBoxPrivateGame.IsChecked();
 			bool roundsGame = checkBoxRoundsGame.IsChecked();
-			bool pairsGame = pairsGameItem != null && checkBoxPairsGame.IsChecked();
-			bool fastGame = fastGameItem != null && checkBoxFastGame.IsChecked();
+			bool pairsGame = (pairsGameItem != null || hasPairsGameItem) && checkBoxPairsGame.IsChecked();
+			bool fastGame = (fastGameItem != null || hasFastGameItem) && checkBoxFastGame.IsChecked();
 			string[] invitees = GetFriendsChecked();
 			int numPlayers = GetNumPlayers();
 			bool useCredits = GameController.GetGlobalFlag("game.create_game_items_prefer_credits");
