@@ -318,6 +318,8 @@ namespace TaldaRio
 			{
 				List<BundleConfig> result = new List<BundleConfig>();
 				var bundleConfigList = GetBundlesFromCollection(collection);
+				if (bundleConfigList == null)
+					return result;
 				for (int i = 0; i < bundleConfigList.Count; i++)
 				{
 					BundleConfig item = bundleConfigList[i];
@@ -652,6 +654,16 @@ namespace TaldaRio
 				
 				loadingBundle = true;
 				
+				if (HasAssetBundle(bundleName))
+				{
+					loadingBundle = false;
+					if (onFinished != null)
+					{
+						onFinished(true);
+					}
+					yield break;
+				}
+
 				string path = GenerateAssetBundleLocalPath(bundleName, version, isPreInstalled, prefix);
 				int index = path.IndexOf("://");
 				if (index != -1)
@@ -785,6 +797,16 @@ namespace TaldaRio
 				}
 
 				loadingBundle = true;
+
+				if (HasAssetBundle(bundleName))
+				{
+					loadingBundle = false;
+					if (onFinished != null)
+					{
+						onFinished(true);
+					}
+					yield break;
+				}
 
 				www = HTTPClient.Instance.DownloadAssetBundle(url, version, null,
 					response =>
