@@ -107,12 +107,12 @@ namespace TaldaRio
 		{
 			public float EaseIn(float t, float b, float c, float d, params float[] data)
 			{
-				return t;
+				return c * t / d + b;
 			}
 			
 			public float EaseOut(float t, float b, float c, float d, params float[] data)
 			{
-				return t;
+				return c * t / d + b;
 			}
 		}
 		
@@ -129,12 +129,12 @@ namespace TaldaRio
 
 			public float EaseIn(float t, float b, float c, float d, params float[] data)
 			{
-				return StepFunction(t);
+				return b + c * StepFunction(t / d);
 			}
 			
 			public float EaseOut(float t, float b, float c, float d, params float[] data)
 			{
-				return StepFunction(t);
+				return b + c * StepFunction(t / d);
 			}
 		}
 		
@@ -306,7 +306,7 @@ namespace TaldaRio
 		{
 			public float EaseIn (float t, float b, float c, float d, params float[] data)
 			{
-				return c - EaseOut(d - t, b, c, d, data) + b;
+				return c - EaseOut(d - t, 0, c, d, data) + b;
 			}
 			
 			public float EaseOut (float t, float b, float c, float d, params float[] data)
