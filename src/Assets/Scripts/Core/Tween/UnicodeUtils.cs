@@ -15,7 +15,7 @@ namespace TaldaRio
 
 		public static String FromUnicodeToString(string input)
 		{
-			return new Regex(@"\\[uU]([0-9A-F]{4})").Replace(input, match => ((char)Int32.Parse(match.Groups[1].Value, NumberStyles.HexNumber)).ToString());
+			return new Regex(@"\\[uU]([0-9A-Fa-f]{4})").Replace(input, match => ((char)Int32.Parse(match.Groups[1].Value, NumberStyles.HexNumber)).ToString());
 		}
 		
 		public static String FromUnicodeToStringByteLevel(string input)
