@@ -143,7 +143,7 @@ namespace TaldaRio.DeltaDNA
                     eventBuilder = new EventBuilder();
                 }
 
-                var platform = "ANDROID";
+                var platform = proxy.Platform.ToString().ToUpperInvariant();
 
 				eventBuilder.AddParam("platform", platform);
 
