@@ -43,7 +43,7 @@ namespace TaldaRio
 			ButtonRight = GetChildButton("ButtonRight").NullChain(b => { b.OnTouched = _ => OnRightButtonClicked(); return b; });
 			LabelValue = GetChildLabel("LabelValue");
 
-			ValuesArray = new List<int> ();
+			if (ValuesArray == null) ValuesArray = new List<int> ();
 		}
 		#endregion
 		
