@@ -227,7 +227,18 @@ namespace TaldaRio
             }
             catch
             {
-                return TryToFormat(key, args, newArgs.Length + 1);
+                int needed = 0;
+                foreach (Match m in Regex.Matches(localizations[key], @"\{(\d+)"))
+                {
+                    needed = Math.Max(needed, int.Parse(m.Groups[1].Value) + 1);
+                }
+
+                if (needed > newArgs.Length)
+                {
+                    return TryToFormat(key, args, needed - args.Length);
+                }
+
+                return localizations[key];
             }
         }
 
