@@ -164,8 +164,10 @@ public class LocalizedSprite : MonoBehaviour, IUpdateHandler
 
     public bool IsDesiredDefinition(string defName, string spriteName, string localeCode)
     {
-        return defName.Contains(spriteName.Substring(0, spriteName.LastIndexOf('_'))) &&
-               defName.Substring(defName.LastIndexOf('_')).Contains("_" + localeCode);
+        int defSeparator = defName.LastIndexOf('_');
+        return defSeparator >= 0 &&
+               defName.Substring(0, defSeparator) == spriteName.Substring(0, spriteName.LastIndexOf('_')) &&
+               defName.Substring(defSeparator).Contains("_" + localeCode);
     }
 
     private bool SpriteNameDoesNotExist(tk2dSprite spr, string spriteName)
