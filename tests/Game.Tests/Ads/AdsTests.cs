@@ -58,6 +58,11 @@ namespace Game.Tests.Ads
 				UniWebView view = GameRun.Find<PopupAdWebview>().GetComponentInChildren<UniWebView>();
 				Assert.StartsWith(ProjectSettings.GetGameHost() + "/publisMobile.jsp?campaign=back&", view.Url);
 				Assert.False(AdController.Instance.ShowingAd());
+				// Hidden until the page answers: it stays hidden when the game comes back from the background.
+				UnityEngine.EngineLoop.Pause(true);
+				UnityEngine.EngineLoop.Pause(false);
+				run.RunUntil(() => false, 2);
+				Assert.False(GameRun.Find<PopupAdWebview>().GetComponentInChildren<WidgetWebview>().Visible);
 			}
 		}
 

@@ -18,6 +18,7 @@ public class PopupWebview : TaldaRio.Popup
     #region Private Variables
 
     private readonly List<TaldaRio.Popup> covering = new List<TaldaRio.Popup>();
+    private bool visibleBeforePause;
 
     #endregion
 
@@ -209,11 +210,12 @@ public class PopupWebview : TaldaRio.Popup
 
         if (pauseStatus)
         {
+            this.visibleBeforePause = this.widgetWebview.Visible;
             this.widgetWebview.Visible = false;
         }
         else
         {
-            this.ChangeVisibility(true);
+            this.widgetWebview.Visible = this.visibleBeforePause;
         }
     }
 
