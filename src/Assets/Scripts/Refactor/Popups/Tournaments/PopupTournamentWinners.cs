@@ -38,7 +38,7 @@ namespace TaldaRio.Tournaments
             this.tournament = tournament;
 
             InitTabButtons();
-            this.actualRound = actualRound >= 0 ? (actualRound <= tabButtons.Count ? actualRound : tabButtons.Count) : 0;
+            this.actualRound = actualRound >= 0 ? (actualRound < tabButtons.Count ? actualRound : tabButtons.Count - 1) : 0;
             snapWidget.StartingScreen = this.actualRound;
             snapWidget.Reload();
         }
