@@ -93,6 +93,10 @@ namespace TaldaRio
                         break;
                 }
             }
+            else
+            {
+                onAnimationFinished();
+            }
         }
 
         private void OnShowFinished(Action onAnimationFinished)
@@ -149,6 +153,10 @@ namespace TaldaRio
                         }
                         break;
                 }
+            }
+            else
+            {
+                onAnimationFinished();
             }
         }
 
