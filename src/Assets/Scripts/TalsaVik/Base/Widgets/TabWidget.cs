@@ -71,8 +71,10 @@ namespace TaldaRio
             var oldTabButton = CurrentTab ?? DefaultTab;
             CurrentTab = newTabButton;
             InTransition = false;
-			oldTabButton.Content.OnTabChangedCompleted(false);
-            CurrentTab.Content.OnTabChangedCompleted(true);
+			if (oldTabButton != null && oldTabButton.Content != null)
+				oldTabButton.Content.OnTabChangedCompleted(false);
+            if (CurrentTab.Content != null)
+                CurrentTab.Content.OnTabChangedCompleted(true);
         }
 
         private void TryMoveDiamond(TabButton newTabButton)
