@@ -137,7 +137,6 @@ public class RankingPlayerWidget : Node
     }
     
     private void OnFriendsUpdated() {
-        gameClient.Player.OnFriendsUpdated -= OnFriendsUpdated;   
         
         for (int i = 0; i < gameClient.Player.Friends.Count; ++i) {
             Friend f = gameClient.Player.Friends[i];
