@@ -115,7 +115,7 @@ public class PopupGameInfo : Popup
 
             // Si el modo ausente está desactivado moverlo a la posición del
             // botón de modo ausente.
-            if (!gameScene.FeaturesAusentMode)
+            if (!gameScene.FeaturesAusentMode && awayButton != null)
             {
                 rankingButton.transform.position = awayButton.transform.position;
             }
