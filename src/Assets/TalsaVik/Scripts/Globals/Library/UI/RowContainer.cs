@@ -260,7 +260,8 @@ namespace TaldaRio
                 ScrollSnap.Initialize();
 
                 IsBuilding  = false;
-                OnInitFinished();
+                if (OnInitFinished != null)
+                    OnInitFinished();
                 ScrollPanel.enabled = true;
 
                 onFinished();
@@ -432,7 +433,7 @@ namespace TaldaRio
         public void ScrollTo(int cell)
         {
             if (Rows > 0)
-                ScrollPanel.MoveTo(Mathf.FloorToInt((float) cell / (float) Rows) / (((float) Columns - 1)), Axis2D.X);
+                ScrollPanel.MoveTo(Columns > 1 ? Mathf.FloorToInt((float) cell / (float) Rows) / (((float) Columns - 1)) : 0f, Axis2D.X);
         }
         public void MoveRight(int despl = 1, bool anim = true) { }
 
