@@ -23,7 +23,7 @@ public class UserLevelInfoWidget : WidgetContainer {
     this.labelExpAdded = GetChildLabel("LabelExpAdded");     
          
     if (labelExpAdded) labelExpAdded.SetActive(false);     
-  this.expAdded = gameClient.Player.UserVariables.UserPoints;     
+  if (gameClient.Player.UserVariables != null) this.expAdded = gameClient.Player.UserVariables.UserPoints;     
     gameClient.Player.OnUserVariablesUpdated -= OnUserVariablesUpdated;     
     gameClient.Player.OnUserVariablesUpdated += OnUserVariablesUpdated;     
     OnUserVariablesUpdated(false);     
