@@ -93,6 +93,38 @@ namespace Game.Tests.Login
 			}
 		}
 
+		// A phone number whose calling code the web API can't give fails; Log in with an e-mail then signs in that e-mail's account.
+		[Fact]
+		public void MailLogInAfterAFailedPhoneTrySignsInTheMailsAccount()
+		{
+			using (var run = StartAtLogin())
+			{
+				OpenPopup(run, "LoginScene/LoginButtons/EmailGroup/ButtonSignUp", "PopupSignUp/ButtonCreate");
+				Program.Type("PopupSignUp/TextFieldMail", "rosa@example.com");
+				Program.Type("PopupSignUp/TextFieldName", "Rosa");
+				Program.Click("PopupSignUp/ButtonCreate");
+				Assert.True(run.RunUntil(() => Ready(run), 30));
+				long id = GameClient.Instance.Player.UserVariables.TalsavikId;
+				LogOut(run);
+				lock (run.Server.State.Sync)
+					run.Server.State.PhoneCountryCode = string.Empty;
+				OpenPopup(run, "LoginScene/LoginButtons/EmailGroup/ButtonLogin", "PopupLogin/ButtonLogin");
+				Program.Type("PopupLogin/TextFieldMail", "600111222");
+				Program.Click("PopupLogin/ButtonLogin");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupError>() != null, 10));
+				Program.Click("PopupError/ButtonAccept");
+				run.RunUntil(() => GameRun.Find<PopupError>() == null, 5);
+				run.RunUntil(() => false, 1);
+				lock (run.Server.State.Sync)
+					run.Server.State.PhoneCountryCode = "44";
+				Program.Type("PopupLogin/TextFieldMail", "rosa@example.com");
+				Program.Click("PopupLogin/ButtonLogin");
+				Assert.True(run.RunUntil(() => Ready(run), 30));
+				Assert.Equal(id, GameClient.Instance.Player.UserVariables.TalsavikId);
+				Assert.Equal(0, PlayerPrefs.GetInt("savedIsPhone"));
+			}
+		}
+
 		// Sign up asks for an e-mail (or a phone number) that looks right and a name of two letters or more.
 		[Fact]
 		public void SignUpChecksTheMailAndTheName()

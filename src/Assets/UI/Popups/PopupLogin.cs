@@ -50,6 +50,7 @@ public class PopupLogin : Popup
 	private void Login()
 	{
 		emailOrPhone = this.GetChildWidget<TextField>("TextFieldMail").GetText(); 
+		this.isPhone = false;
 		if (this.LooksLikePhone())
 		{
 			this.isPhone = true;
