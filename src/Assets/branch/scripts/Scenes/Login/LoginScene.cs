@@ -282,7 +282,7 @@ namespace TaldaRio
                     {
                         string currentTimestamp = Utils.GetCurrentUnixTimestampMillis().ToString();
                         currentTimestamp = currentTimestamp.Substring(currentTimestamp.Length - 4);
-                        var email = "guest." + currentTimestamp + "@yopmail.com";
+                        var email = "guest." + currentTimestamp + CreateGuestPassword() + "@yopmail.com";
                         var nickname = "guest" + currentTimestamp;
                         var pass = CreateGuestPassword();
                         TalsavikAuthentication.Register(email, nickname, pass, "MALE", (TalsavikCredentials credentials) =>
