@@ -162,8 +162,8 @@ public class BingoRoom : SFSObjectWrapper<BingoRoom> {
     public bool GetAutoBuyConfig(ref int games, ref int cards) {
         ISFSObject autoBuyData = rawObj.GetObject("b", null);
         if (autoBuyData != null) {
-            games = rawObj.GetInt("games", 0);
-            cards = rawObj.GetInt("cards", 0);
+            games = autoBuyData.GetInt("games", 0);
+            cards = autoBuyData.GetInt("cards", 0);
             return true;
         }
         return false;
@@ -198,18 +198,18 @@ public class BingoRoom : SFSObjectWrapper<BingoRoom> {
 
     public long GetSuperBingoJackpot() {
         ISFSObject sfsObject = RoomToJoin == null ? null : RoomToJoin.GetVariable("bingo").GetSFSObjectValue();
-        return sfsObject.GetLong("superBingoJackpot", 0L);
+        return sfsObject == null ? 0L : sfsObject.GetLong("superBingoJackpot", 0L);
     }
 
     public long GetSuperBingoBall() {
         ISFSObject sfsObject = RoomToJoin == null ? null : RoomToJoin.GetVariable("bingo").GetSFSObjectValue();
-        return sfsObject.GetLong("superBingoBall", 0L);
+        return sfsObject == null ? 0L : sfsObject.GetLong("superBingoBall", 0L);
     }
 
     public long GetRoomTimeLeftToStart() {
         //Room time init + room duration store + room duration game
         ISFSObject sfsObject = RoomToJoin == null ? null : RoomToJoin.GetVariable("bingo").GetSFSObjectValue();
-        bool isPlaying = sfsObject.GetBool("s", false);
+        bool isPlaying = sfsObject != null && sfsObject.GetBool("s", false);
         long timeInit = GetRoomTimeInit();
         int durationStore = GetRoomDurationStore();
         int durationGame = GetRoomDurationGame();
@@ -246,6 +246,6 @@ public class BingoRoom : SFSObjectWrapper<BingoRoom> {
     }
 
     public string GetRoomDynamicName() {
-        return RoomToJoin.Name;
+        return RoomToJoin == null ? string.Empty : RoomToJoin.Name;
     }
 };
