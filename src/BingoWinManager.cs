@@ -19,7 +19,7 @@ public class BingoWinManager : WidgetContainer {
     }
 
     public void UpdateWinners(BingoWinners[] winners, BingoBall ball, bool anim = true) {
-        for (int i = 0; i < winners.Length; i++) {
+        for (int i = 0; winners != null && i < winners.Length; i++) {
             bool isContained = false;
             for (int x = 0; x < pricesAlreadyWon.Count; x++) {
                 if (winners[i].PriceType == pricesAlreadyWon[x]) {
