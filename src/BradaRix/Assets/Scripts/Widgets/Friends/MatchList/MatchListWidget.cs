@@ -74,7 +74,7 @@ namespace TaldaRio.UI.Friends
 				this.ScrollPositionVertical = 1;
 				Vector3 position = Content.localPosition;
 				float offset = position.y * 0.787f;
-				Content.localPosition = new Vector3(position.x, offset, position.y);
+				Content.localPosition = new Vector3(position.x, offset, position.z);
 			}
 			else {
 				if (firstActive) {
