@@ -68,8 +68,8 @@ namespace TaldaRio.UI.Friends
             labelTitle.color = isLocalPlayerWinner ? WinColor : LossColor;
 
             // Desactivamos los avatares que no se van a mostrar  
-            int diff = GameInfo.UserGameCoinsList.Count - avatars.Length;
-            int limitArrayElementsToCheck = GameInfo.UserGameCoinsList.Count - 1;
+            int diff = avatars.Length - GameInfo.UserGameCoinsList.Count;
+            int limitArrayElementsToCheck = avatars.Length - 1;
             while( diff > 0)
             {
                 int maxIndex = avatars.Length - 1;
