@@ -88,6 +88,7 @@ namespace TaldaRio
                 {
                     Debug.LogWarning("LayoutLater already called");
                 }
+                pendingLayoutCallback += callback;
                 return;
             }
 
