@@ -212,7 +212,7 @@ namespace TaldaRio.UI
 
             public bool Insert(int index, T item)
             {
-                if (data.InRange(index))
+                if (index >= 0 && index <= data.Count)
                 {
                     data.Insert(index, item);
                     item.SetParent(this);
@@ -225,7 +225,7 @@ namespace TaldaRio.UI
 
             public bool InsertRange(int index, IEnumerable<T> items)
             {
-                if (data.InRange(index))
+                if (index >= 0 && index <= data.Count)
                 {
                     data.InsertRange(index, items);
 
@@ -354,7 +354,7 @@ namespace TaldaRio.UI
 
             public virtual List<IDataProvider> GetData(Pair<int, int> range)
             {
-                return data as List<IDataProvider>;
+                return data == null ? null : data.ConvertAll(item => (IDataProvider)item);
             }
         }
     }
