@@ -64,7 +64,7 @@ namespace TaldaRio.UI
                     templateCache[t] = widget;
                 }
                 
-                if (pooledAttrib.Cache)
+                if (pooledAttrib.Pool)
                 {
                     GameObjectPool.Instance.InitPool(widget, new GameObjectPool.PoolConfig(
                         pooledAttrib.InitialSize,
