@@ -120,7 +120,7 @@ namespace TaldaRio {
                     if (Duration > 0)
                     {
                         var progress  = onEnd
-                                        ? (Direction == ProgressDirection.Right ? 1 :  0)
+                                        ? (Direction == ProgressDirection.Right ? 0 :  1)
                                         : (Direction == ProgressDirection.Right
                                               ? (float)remaining / Duration
                                               : 1 - (float)remaining / Duration);
