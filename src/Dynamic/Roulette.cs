@@ -144,6 +144,7 @@ namespace TaldaRio
 						if (this.stopping)
 						{
 							this.stopping = false;
+							this.maxVelocity = this.Velocity;
 							var sliceAngle = this.GetSliceAngle(this.targetSliceId);
 							if (sliceAngle < 0)
 							{
@@ -338,6 +339,7 @@ namespace TaldaRio
 			var ang = GetSliceAngle(sliceId);
 			if (RouletteBody != null)
 				RotateBody(-ang);
+			this.updatingSlice = false;
 			UpdateCurrentSlice();
 		}
 
