@@ -131,7 +131,7 @@ namespace TaldaRio
                                     PSLog.E(CommonLogCategories.Facebook)(PSLog.Format(
                                                                               CommonLogCategories.Facebook,
                                                                               "Couldn't get app info. Some functionality won't be working as expected."));
-                                    onSuccess(AccessToken.CurrentAccessToken);
+                                    onError(TalsavikCredentials.Error.PlatformError("Couldn't get a valid access token."));
                                 }
                             });
                     }
@@ -177,6 +177,11 @@ namespace TaldaRio
 
         static void RequestCredentials(AccessToken token, string talsavikToken, Action<TalsavikCredentials> onSuccess, Action<TalsavikCredentials.Error> onError)
         {
+            RequestCredentials(token, talsavikToken, onSuccess, onError, true);
+        }
+
+        static void RequestCredentials(AccessToken token, string talsavikToken, Action<TalsavikCredentials> onSuccess, Action<TalsavikCredentials.Error> onError, bool canRetry)
+        {
             var host = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.GameHost;
             var exp = token.ExpirationTime;
             PSLog.L(CommonLogCategories.FacebookAuth)(PSLog.Format(CommonLogCategories.FacebookAuth, "Token expiration date: {0}", exp));
@@ -195,11 +200,15 @@ namespace TaldaRio
             BaseAuthentication.LogSecret(CommonLogCategories.FacebookAuth, "Credentials", url);
             PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance().Get(url, response =>
             {
-                if (response.HasError)
+                if (response.HasError && canRetry)
                 {
                     TryRefreshToken(newToken =>
-                        RequestCredentials(newToken, talsavikToken, onSuccess, onError),
+                        RequestCredentials(newToken, talsavikToken, onSuccess, onError, false),
                         credentialsError => onError(credentialsError));
+                }
+                else if (response.HasError)
+                {
+                    onError(TalsavikCredentials.Error.HTTPError(response.Error));
                 }
                 else
                 {

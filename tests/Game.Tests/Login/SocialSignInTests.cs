@@ -73,6 +73,26 @@ namespace Game.Tests.Login
 			});
 		}
 
+		// When the server answers the Facebook sign-in with an HTTP error (again after the token is refreshed), the player is told.
+		[Fact]
+		public void FacebookLoginTellsWhenTheServerFails()
+		{
+			OnDevice("10001 Ann Lee", null, () =>
+			{
+				using (var run = new GameRun())
+				{
+					run.Server.Web.Routes.Insert(0, (method, seg, args) => seg.Length > 2 && seg[0] == "facebook" && seg[1] == "game" && seg[2] == "token"
+						? Tuple.Create(500, (object)"{}") : null);
+					run.Start();
+					const string button = "LoginScene/LoginButtons/FbGroup/ButtonFbLogin";
+					Assert.True(run.RunUntil(() => Node.CurrentScene is LoginScene && GameRun.Find<PopupLoading>() == null && Program.Find(button) != null, 30));
+					run.RunUntil(() => false, 1);
+					Program.Click(button);
+					Assert.NotNull(run.WaitForPopup<PopupGeneric>(p => p.GetChildLabel("LabelDesc").text == Locales.Instance.Get("Login.Error.http"), 30));
+				}
+			});
+		}
+
 		// Settings' Facebook (Google+) button links the account in use; the game goes on with it, through that service, coins kept.
 		[Theory]
 		[InlineData("ButtonFbMatch", "10001 Ann Lee", null, TalsavikConnection.LoginType.Facebook, "facebook/10001")]
