@@ -239,6 +239,7 @@ namespace TaldaRio
             }
             if (doPlay && newBG && newBG.clip)
             {
+                destroyer = bgSource;
                 if (IsMusicEnabled)
                 {
                     PersistentSingleton<AudioManager, ReuseGameObject>.Instance.PlayFade(newBG, startVolume, targetVolume, 1f, false, false, AudioManager.SoundClass.Music);
@@ -262,6 +263,10 @@ namespace TaldaRio
                 {
                     newBG.volume = 0;
                     newBG.Play();
+                    if (destroyer)
+                    {
+                        destroyer.DestroySafe();
+                    }
                 }
                 
                 backgroundVolume = targetVolume;
@@ -470,13 +475,17 @@ namespace TaldaRio
 
         void ProcessShoutQueue()
         {
-            if (shoutQueue.Count > 0)
+            while (shoutQueue.Count > 0)
             {
-                Shout(shoutQueue.Peek(), () =>
+                if (Shout(shoutQueue.Peek(), () =>
                 {
                     shoutQueue.Dequeue();
                     ProcessShoutQueue();
-                });
+                }) != null)
+                {
+                    break;
+                }
+                shoutQueue.Dequeue();
             }
         }
 
