@@ -56,7 +56,7 @@ namespace TaldaRio
         {
             get
             {
-                return secondColor.ColorVal;
+                return secondColor != null ? secondColor.ColorVal : Color.cyan;
             }
             set
             {
