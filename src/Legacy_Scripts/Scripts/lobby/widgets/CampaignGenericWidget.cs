@@ -381,7 +381,7 @@ public class CampaignGenericWidget : TaldaRio.Node {
         List<string> items = new List<string>();
 
         int size = 0;
-        foreach (FacebookFriend friend in listFacebookFriends) {
+        foreach (FacebookFriend friend in listFacebookFriends ?? new List<FacebookFriend>()) {
             items.Add(friend.id);
             size++;
 
