@@ -19,12 +19,14 @@ public class CampaignPackItemWidget : TaldaRio.Node
         if (itemDropId.Equals("lobby.coins"))
         {
             GetComponent<tk2dSprite>().SetSprite("campaign-item_coins");
+            transform.localScale = Vector3.one;
             labelValue.text = benefit.GetInt("int", 0).ToStringLocale();
             labelValue.color = new Color(0.988235296f, 0.7137255f, 0.411764711f, 1f);
         }
         else if (itemDropId.Equals("lobby.credits"))
         {
             GetComponent<tk2dSprite>().SetSprite("campaign-iItem_credits");
+            transform.localScale = Vector3.one;
             labelValue.text = benefit.GetInt("int", 0).ToStringLocale();
             labelValue.color = new Color(0f, 0.5568628f, 0.8745098f);
         }
