@@ -234,7 +234,7 @@ namespace PriroVio
                 {
                     if (IsViewOnProcess)
                     {
-                        ViewMessage();
+                        return ViewMessage() ? PushActionResult.Success : PushActionResult.Error;
                     }
                     else
                     {
