@@ -63,7 +63,7 @@ public class CustomShader : MonoBehaviour, IUpdateHandler
 		this.text = !this.text ? this.gameObject.GetComponent<tk2dTextMesh>() : this.text;
 		this.unitySprite = !this.unitySprite ? this.gameObject.GetComponent<SpriteRenderer>() : this.unitySprite;
 		this.Dirty = true;
-        this.CurrentMaterial = null;
+        this.RefreshMaterial();
         this.UpdateShader(false);
 	}
 
@@ -128,7 +128,7 @@ public class CustomShader : MonoBehaviour, IUpdateHandler
         
 		foreach(var p in this.Params)
 		{
-			if(param.Equals(p, false))
+			if(param.Equals(p, true))
 			{
 				p.FillFrom(param);
 			    p.Owner = this;
