@@ -46,8 +46,19 @@ namespace TaldaRio.UI.Friends
                 else
                 {
                     var friendBar = this.friendBars[i];
+                    friendBar.SetActive(true);
                     friendBar.GetComponent<WidgetFriendBar>().Init(friend);
                 }
+            }
+
+            for (var i = friendList.Count; i < this.friendBars.Count; i++)
+            {
+                if (this.friendBars[i] == this.selectedBar)
+                {
+                    this.BarUnselected();
+                }
+
+                this.friendBars[i].SetActive(false);
             }
         }
 
