@@ -117,6 +117,7 @@ namespace TaldaRio
             else
             {
                 LogI("Null ad unit for zone {0}, skipping", zone);
+                Callback(false);
             }
         }
 
