@@ -47,7 +47,8 @@ namespace Game.Tests.Bonus
 		}
 
 		// The daily gift as a guest, after another reward action's answer (free coins asks social.share): its button opens
-		// the Facebook-login gift with the daily gift's coins; choosing it grants them once and the button waits a day.
+		// the Facebook-login gift with the daily gift's coins; choosing it with no Facebook user on the device grants nothing,
+		// with one it grants them once and the button waits a day.
 		[Fact]
 		public void DailyGiftGrantsItsCoinsOnce()
 		{
@@ -64,9 +65,23 @@ namespace Game.Tests.Bonus
 				Assert.Equal(Locales.Instance.Get("PopupDailyGift.FbLogin"), popup.GetChildLabel("LabelTitle").text);
 				Assert.Equal(Locales.Instance.Get("Generic.Currency.Coins") + "\n300", popup.GetChildLabel("LabelDescription").text);
 				Touch(popup.GetChildWidget<DailyGiftWidget>("Gift1"), "ButtonChoose");
-				Assert.True(run.RunUntil(() => GameRun.Find<PopupDailyGiftReceived>() != null));
+				Assert.False(run.RunUntil(() => GameRun.Find<PopupDailyGiftReceived>() != null, 3));
+				// Nor is the gift kept for the lobby to claim later.
+				Assert.False(PlayerPrefs.HasKey("dailyGift.facebook"));
+				Device.SignIn("30001 Dan Reed", null, null);
+				try
+				{
+					Touch(popup.GetChildWidget<DailyGiftWidget>("Gift1"), "ButtonChoose");
+					Assert.True(run.RunUntil(() => GameRun.Find<PopupDailyGiftReceived>() != null));
+				}
+				finally
+				{
+					Device.SignIn(null, null, null);
+					Facebook.Unity.FB.LogOut();
+				}
 				Touch(GameRun.Find<PopupDailyGiftReceived>(), "ButtonAccept");
-				Assert.True(run.RunUntil(() => Coins() == 5300 && lobby.GetChildButton("ButtonDailyGift").Disabled));
+				Assert.True(run.RunUntil(() => (lobby = GameRun.Find<NewLobbyWidget>()) != null && GameClient.Instance.Player?.UserVariables != null
+					&& Coins() == 5300 && lobby.GetChildButton("ButtonDailyGift").Disabled));
 				GameClient.Instance.RequestLobbyAction("social.dailyGift", 10, 1);
 				run.RunUntil(() => false, 2);
 				lock (run.Server.State.Sync)

@@ -69,13 +69,13 @@ public class DailyGiftWidget : Widget
             case RewardType.FBLogin:
                 chooseButton.OnTouched = _ =>
                 {
-                    if (!PlayerPrefs.HasKey("dailyGift.facebook"))
-                    {
-                        PlayerPrefs.SetInt("dailyGift.facebook", this.id);
-                    }
-                    
                     GameController.Instance.Connection.MatchFacebookAccount(success =>
                     {
+                        if (!success) return;
+                        if (!PlayerPrefs.HasKey("dailyGift.facebook"))
+                        {
+                            PlayerPrefs.SetInt("dailyGift.facebook", this.id);
+                        }
                         GameController.Instance.CurrentScene.OpenPopupUnique<PopupDailyGiftReceived>(p =>
                         {
                             p.Init(benefit, typeOfReward);
