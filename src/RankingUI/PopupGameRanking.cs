@@ -350,7 +350,10 @@ public class PopupGameRanking : TaldaRio.Popup
 
         if (!this.pairsGame)
         {
-            this.AddBand(this.players[pos]);
+            if (this.rankingBands.Count < this.players.Count)
+            {
+                this.AddBand(this.players[pos]);
+            }
         }
         else
         {
