@@ -26,7 +26,15 @@ public static class RenderUtils
 			filter = go.AddComponent<MeshFilter>();
 		}
 
-		filter.sharedMesh = new Mesh { name = "Quad", bounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f)) };
+		filter.sharedMesh = new Mesh
+		{
+			name = "Quad",
+			vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) },
+			uv = new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) },
+			normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
+			triangles = new[] { 0, 2, 1, 2, 3, 1 },
+			bounds = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f))
+		};
 
 		var renderer = go.GetComponent<MeshRenderer>();
 		if (renderer == null)

@@ -102,6 +102,9 @@ namespace UnityEngine
 		Vector3[] verts = new Vector3[0];
 
 		public Bounds bounds;
+		public Vector2[] uv;
+		public Vector3[] normals;
+		public int[] triangles;
 
 		public Mesh() { }
 
