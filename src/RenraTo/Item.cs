@@ -183,9 +183,9 @@ namespace TaldaRio {
 			public int Compare (Item x, Item y)
 			{
 				return (Comparison.Of(x.CostCoins != null, y.CostCoins != null) || 
-					Comparison.Of(x.CostCoins.Value, y.CostCoins.Value) ||
+					Comparison.Of(x.CostCoins.GetValueOrDefault(), y.CostCoins.GetValueOrDefault()) ||
 						Comparison.Of(x.CostCredits != null, y.CostCredits != null) ||
-							Comparison.Of(x.CostCredits.Value, y.CostCredits.Value)).Ord;
+							Comparison.Of(x.CostCredits.GetValueOrDefault(), y.CostCredits.GetValueOrDefault())).Ord;
 			}
 		}
 
