@@ -288,7 +288,7 @@ namespace TaldaRio
 						{
 						    AudioManager.Instance.StopBackgroundMusic();
 						}
-						backgroundVolume = sceneSettings.DefaultBackgroundVolume;
+						backgroundVolume = (sceneSettings != null) ? sceneSettings.DefaultBackgroundVolume : BaseSettings<TaldaRio.ProjectSettings>.GetInstance().MusicSettings.DefaultBackgroundVolume;
 						backgroundMusic = ThemeManager.Instance.CurrentBackgroundMusic;
 					}
 					else
@@ -1234,6 +1234,10 @@ namespace TaldaRio
 				{
 					ISFSObject campaign = campaignList[i];
 					ISFSObject sfsobject = campaign.GetObject("a", null);
+					if (sfsobject == null)
+					{
+						continue;
+					}
 					byte @byte = sfsobject.GetByte("ts", byte.MaxValue);
 					if (@byte == campaignZone)
 					{
@@ -1285,6 +1289,10 @@ namespace TaldaRio
 				{
 					ISFSObject campaign = campaignList[i];
 					ISFSObject campaignData = campaign.GetObject("a", null);
+					if (campaignData == null)
+					{
+						continue;
+					}
 					byte campaignType = campaignData.GetByte("ts", byte.MaxValue);
 					if (campaignType == campaignZone)
 					{
