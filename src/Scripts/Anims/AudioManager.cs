@@ -408,6 +408,10 @@ namespace TaldaRio
                 {
                     bgSource.volume = 0.0f;
                     bgSource.Play();
+                    if (oldSource)
+                    {
+                        StopFade(oldSource, true);
+                    }
                 }
 
                 //Keep track of current music clip and volume            
