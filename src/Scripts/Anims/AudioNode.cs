@@ -68,7 +68,7 @@ namespace TaldaRio
             source = newSource;
             source.loop = !isSfx;
             source.volume = currentVolume;
-            this.Play();
+            this.Play(currentVolume);
         }
 
         public void Mute()
