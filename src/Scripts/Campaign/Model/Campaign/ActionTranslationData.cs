@@ -25,7 +25,7 @@ namespace TaldaRio.Model.Campaign
 
         public string ButtonReject
         {
-            get { return rawHash.Get("ButtonReject", string.Empty); }
+            get { return rawHash.Get("buttonReject", string.Empty); }
         }
 
         public override string ToString()
