@@ -104,7 +104,6 @@ public class CreateGameFriendWidget : Node
 
     private void OnFriendsUpdated()
     {
-        gameClient.Player.OnFriendsUpdated -= new Action(OnFriendsUpdated);
         for (int i = 0; i < gameClient.Player.Friends.Count; i++)
         {
             Friend playerFriend = gameClient.Player.Friends[i];
