@@ -291,7 +291,7 @@ public class PopupInviteFriends : Popup
 
         int totalFriends = 0;
 
-        foreach (FacebookFriend fbFriend in listFacebookFriends)
+        foreach (FacebookFriend fbFriend in listFacebookFriends ?? new List<FacebookFriend>())
         {
             if (fbFriend.selected)
             {
@@ -321,6 +321,7 @@ public class PopupInviteFriends : Popup
     {
         int timesToSendInvitation = friendsToInvite.Count;
         List<string> currentBatch = new List<string>();
+        List<string> sentFriends = new List<string>();
 
         for (int i = 0; i < timesToSendInvitation; ++i)
         {
@@ -332,13 +333,25 @@ public class PopupInviteFriends : Popup
 
             currentBatch = friendsToInvite[i];
    
-            GameController.GetInstance().FBController.SendInvitation(Locales.Instance.Get("Facebook.Invitation"), currentBatch.ToArray(), callback);
+            List<string> batch = new List<string>(currentBatch);
+            GameController.GetInstance().FBController.SendInvitation(Locales.Instance.Get("Facebook.Invitation"), currentBatch.ToArray(), success =>
+            {
+                if (success)
+                    sentFriends.AddRange(batch);
+                callback(success);
+            });
             currentBatch.Clear();
         }
 
-        if (totalFriendsInvited.Count > 0)
+        // Wait for the last invitation result
+        while (GameController.GetInstance().FBController.isSendingInvitation)
         {
-            OnInviteSuccess(string.Empty, totalFriendsInvited);
+            yield return new WaitForSeconds(0.5f);
+        }
+
+        if (sentFriends.Count > 0)
+        {
+            OnInviteSuccess(string.Empty, sentFriends);
         }
         else
         {
@@ -353,7 +366,7 @@ public class PopupInviteFriends : Popup
     private int GetNumFriendsChecked()
     {
         int total = 0;
-        foreach (FacebookFriend fbFriend in listFacebookFriends)
+        foreach (FacebookFriend fbFriend in listFacebookFriends ?? new List<FacebookFriend>())
         {
             if (fbFriend.selected)
             {
