@@ -165,7 +165,7 @@ namespace TaldaRio
                     previousJoint = Joint;
                     stepped = true;
 
-                    Curve = Mathf.Clamp(ForwardDirection ? Joint : Joint - 1, 0, Spline.CurveCount);
+                    Curve = Mathf.Clamp(ForwardDirection ? Joint : Joint - 1, 0, Spline.CurveCount - 1);
                     if (!AutoStep || StepSleepTime > 0)
                         Progress = (float)Joint / Spline.CurveCount;
                 }
