@@ -75,7 +75,7 @@ namespace TaldaRio
 
         private readonly Queue<DecisionPoint> queuedDecisions = new Queue<DecisionPoint>();
         
-        private DecisionPoint _lastGameResult;
+        private DecisionPoint _lastGameResult = DecisionPoint.NONE;
 
         public DecisionPoint LastGameResult
         {
@@ -102,14 +102,20 @@ namespace TaldaRio
                         "({0}) Game does not feature campaignsV2. Check {1} property.", decisionPoint, V2Property));
                 return;
             }
-            if (PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.campaign != null)
+            if (PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.campaign != null ||
+                PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.awaitingCampaign)
             {
                 PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.queuedDecisions.Enqueue(decisionPoint);
                 return;
             }
+            PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.awaitingCampaign = true;
             CampaignApiRequests.GetCampaign(decisionPoint, clientData,
                 result => PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.ParseCampaign(result, clientData),
-                error => Debug.LogError(error));
+                error =>
+                {
+                    PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.OnCampaignRequestFinished();
+                    Debug.LogError(error);
+                });
         }
 
         public static void KnocGameEndDecisionPoint(bool imWinner, string roomName=null)
@@ -134,6 +140,8 @@ namespace TaldaRio
 
         public void DecisionWasMade(int idActionDecision, ActionDecisionType decisionType, Hashtable decisionData = null)
         {
+            if (campaign == null)
+                return;
             CampaignApiRequests.PostDecision(campaign.FindActionDecisionById(idActionDecision), decisionType);
             var newDecision = campaign.DecisionWasMade(decisionType, decisionData);
             if (newDecision != null)
@@ -145,10 +153,12 @@ namespace TaldaRio
         private void ParseCampaign(string text, Hashtable clientData)
         {
             Debug.Log("Received campaign data: " + text);
+            awaitingCampaign = false;
             if (text == "{}")
             {
                 PSLog.D(LOG_CATEGORY, true)(
                     PSLog.Format(LOG_CATEGORY, "DecisionPoint came empty."));
+                OnCampaignRequestFinished();
                 return;
             }
             TestModel(text);
@@ -170,6 +180,13 @@ namespace TaldaRio
             }
             var firstActionDecision = campaign.CurrentDecision;
             ProcessActionDecision(firstActionDecision);
+        }
+
+        private void OnCampaignRequestFinished()
+        {
+            awaitingCampaign = false;
+            if (campaign == null && queuedDecisions.Count > 0)
+                KnockDecisionPoint(queuedDecisions.Dequeue());
         }
 
         private void EndCampaign()
@@ -269,6 +286,7 @@ namespace TaldaRio
         }
 
         private Campaign campaign;
+        private bool awaitingCampaign;
         private PopupCampaignWebview popupWebview;
 
         private static readonly Enum LOG_CATEGORY = CommonLogCategories.Campaigns;

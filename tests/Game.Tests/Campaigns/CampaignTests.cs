@@ -46,6 +46,28 @@ namespace Game.Tests.Campaigns
 			}
 		}
 
+		// Leaving a room where no game ended knocks no decision point again: the login point's campaign ran once.
+		[Fact]
+		public void LeavingARoomDoesNotRerunTheLoginCampaign()
+		{
+			using (var run = new GameRun())
+			{
+				lock (run.Server.State.Sync)
+				{
+					run.Server.State.CampaignsV2 = true;
+				}
+				Account account = Bingo.BingoTests.EnterRoom(run, 30);
+				Assert.True(run.RunUntil(() => RecordsOf(run, account.Id, 4, 0) == 1, 30));
+				Program.Click("BingoGameScene/ButtonBack");
+				Assert.True(run.RunUntil(() => GameRun.Find<PopupExitGame>() != null, 10));
+				run.RunUntil(() => false, 1);
+				Program.Click("PopupExitGame/ButtonAccept");
+				Assert.True(run.RunUntil(() => GameRun.Find<LobbyScene>() != null && !Traveler.IsTraveling, 30));
+				run.RunUntil(() => false, 3);
+				Assert.Equal(1, RecordsOf(run, account.Id, 4, 0));
+			}
+		}
+
 		// The open.tournament command asks for the next tournament and opens its popup.
 		[Fact]
 		public void OpenTournamentCommandOpensTheTournamentPopup()
