@@ -89,7 +89,7 @@ namespace TaldaRio
 
             private string GetResult()
             {
-                if (EventArgs != null)
+                if (EventArgs != null && EventArgs.Error == null && !EventArgs.Cancelled)
                 {
                     var downloadEventArgs = EventArgs as DownloadStringCompletedEventArgs;
                     if (downloadEventArgs != null)
@@ -403,6 +403,7 @@ namespace TaldaRio
                         formItem = Encoding.ASCII.GetBytes(String.Format("Content-Type: {0}{1}{1}", fileDef.ContentType, Environment.NewLine));
                         stream.Write(formItem, 0, formItem.Length);
 
+                        if (retries < RETRIES && fileDef.Stream.CanSeek) fileDef.Stream.Position = 0;
                         Utils.CopyTo(fileDef.Stream, stream);
 
                         formItem = Encoding.ASCII.GetBytes(Environment.NewLine);
