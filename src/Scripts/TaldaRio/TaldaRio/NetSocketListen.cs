@@ -15,7 +15,7 @@ namespace TaldaRio {
 
 		public bool Listen<T>(int maxPendingClients) where T : NetSocketClient {
 			try{
-				StartListener(maxPendingClients);
+				StartListener<T>(maxPendingClients);
 				return true;
 			} catch(Exception e) {
 				if(OnListenError != null)
@@ -35,9 +35,9 @@ namespace TaldaRio {
 			OnListenError = null;
 		}
 
-		void StartListener(int pendingClients) {
+		void StartListener<T>(int pendingClients) where T : NetSocketClient {
 			Listener.Start(pendingClients);
-			Listener.BeginAcceptTcpClient(AcceptClientCallBack<NetSocketClient>, this);
+			Listener.BeginAcceptTcpClient(AcceptClientCallBack<T>, this);
 		}
 
 		void AcceptClientCallBack<T>(IAsyncResult result) where T : NetSocketClient {
@@ -45,10 +45,15 @@ namespace TaldaRio {
 			if (state.Listener != null) {
 				try {
 					TcpClient client = Listener.EndAcceptTcpClient(result);
-					T socket = (T)Activator.CreateInstance(typeof(T), client, state.Name);
-					socket.OpenStreams();
-					if(OnClientConnected != null)
-						OnClientConnected(state, socket);
+					try {
+						T socket = (T)Activator.CreateInstance(typeof(T), client, state.Name);
+						socket.OpenStreams();
+						if(OnClientConnected != null)
+							OnClientConnected(state, socket);
+					} catch(Exception e) {
+						if(OnListenError != null && state.Listener != null)
+							OnListenError(state, e);
+					}
 
 					Listener.BeginAcceptTcpClient(AcceptClientCallBack<T>, this);
 				} catch(Exception e) {
