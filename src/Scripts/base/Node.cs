@@ -353,7 +353,7 @@ namespace TaldaRio
 
 						if ( depth > 1 )
 						{
-							widgetList.AddRange (GetAllChildrenInputProcessors (((Transform) child).gameObject, depth = depth - 1));
+							widgetList.AddRange (GetAllChildrenInputProcessors (((Transform) child).gameObject, depth - 1));
 						}
 					}
 
@@ -927,7 +927,7 @@ namespace TaldaRio
 		{
 			this.OpenPopup<PopupSystem> (p => p.Init (message, PopupSystem.CustomType.SimpleMessage, title, true, (accept, remember) =>
 			{
-				onAccept (accept, remember);
+				onAccept?.Invoke (accept, remember);
 			}), null, popupTag);
 		}
 
