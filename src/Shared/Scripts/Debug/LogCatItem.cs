@@ -20,7 +20,7 @@ namespace TaldaRio {
 		}
 
 		public override int GetHashCode () {
-			return base.GetHashCode () ^ Category.GetHashCode ();
+			return Category.GetHashCode ();
 		}
 
 		public LogCatItem GenerateCopy () {
