@@ -167,7 +167,7 @@ namespace TaldaRio
                 OnReceivedPalomasTips(amount);
                 return true;
             }
-            return false;
+            return result;
         }
 
         #endregion
