@@ -99,7 +99,7 @@ namespace TaldaRio.UI.Friends
                 scrollRegion.ScrollPositionVertical = 1f;
                 Vector3 oldPosition = scrollRegion.Content.localPosition;
                 float yOffset = oldPosition.y * 0.787f;
-                scrollRegion.Content.localPosition = new Vector3(oldPosition.x, yOffset, oldPosition.y);
+                scrollRegion.Content.localPosition = new Vector3(oldPosition.x, yOffset, oldPosition.z);
             }
         }
     }
