@@ -66,8 +66,9 @@ namespace TaldaRio
 
         public static void InitializeStatic()
         {
+            bool existed = Singleton<T, T2>.instance != null;
             T instance = Instance;
-            instance.Initialize();
+            if (existed) instance.Initialize();
         }
 
         protected virtual void Initialize()
