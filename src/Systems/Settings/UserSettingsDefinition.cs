@@ -61,7 +61,7 @@ namespace TaldaRio.Settings
                     {
                         var meta = Hashable.CreateOrNull<UserSettingsMetaData>(userPrefs.GetHash(metaData.Name) ?? userPrefs.Get<string>(metaData.Name, "{}").FromJSONString());
 
-                        if (metaData.Nounce == meta.Nounce)
+                        if (meta != null && metaData.Nounce == meta.Nounce)
                         {
                             PSLog.L(CommonLogCategories.UserSettings, true)(PSLog.Format(CommonLogCategories.UserSettings, "Remote settings in sync, no actions taken."));
                             onFinished(syncState, true);
