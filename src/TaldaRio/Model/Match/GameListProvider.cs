@@ -12,7 +12,10 @@ namespace TaldaRio.Model.Match
 
 		public bool RemoveWithId(long id)
 		{
-			return RemoveAll(g => g.Id == id);
+			bool removed = RemoveAll(g => g.Id == id);
+			if (removed)
+				NotifyChanged();
+			return removed;
 		}
 	}
 }
