@@ -161,7 +161,7 @@ namespace TaldaRio
         }
         protected override void FetchNodeProperties()
         {
-            initialRotation = !absolut ? GameObject.transform.rotation.eulerAngles.z : GameObject.transform.localRotation.eulerAngles.z;
+            initialRotation = absolut ? GameObject.transform.rotation.eulerAngles.z : GameObject.transform.localRotation.eulerAngles.z;
             finalRotation = degrees;
         }
 
@@ -236,19 +236,21 @@ namespace TaldaRio
         private float initialScaleY;
         private float finalScaleX;
         private float finalScaleY;
+        private readonly float deltaScaleX;
+        private readonly float deltaScaleY;
 
         public NodeActionScaleBy(float duration, float scaleX, float scaleY)
             : base(duration, null)
         {
-            finalScaleX = scaleX;
-            finalScaleY = scaleY;
+            deltaScaleX = scaleX;
+            deltaScaleY = scaleY;
         }
 
         public NodeActionScaleBy(float duration, float scale)
             : base(duration, null)
         {
-            finalScaleX = scale;
-            finalScaleY = scale;
+            deltaScaleX = scale;
+            deltaScaleY = scale;
         }
 
         protected override void FetchNodeProperties()
@@ -256,8 +258,8 @@ namespace TaldaRio
             initialScaleX = GameObject.transform.localScale.x;
             initialScaleY = GameObject.transform.localScale.y;
 
-            finalScaleX += initialScaleX;
-            finalScaleY += initialScaleY;
+            finalScaleX = initialScaleX + deltaScaleX;
+            finalScaleY = initialScaleY + deltaScaleY;
         }
 
         public override void Run()
@@ -440,14 +442,17 @@ namespace TaldaRio
                 return;
             }
 
-            var finished = false;
+            var finished = true;
 
             foreach (var action in runningActionList)
             {
-                action.Update(dt);
-                if (action.HasFinished)
+                if (!action.HasFinished)
                 {
-                    finished = true;
+                    action.Update(dt);
+                }
+                if (!action.HasFinished)
+                {
+                    finished = false;
                 }
   
             }
