@@ -229,7 +229,7 @@ namespace TaldaRio
 			{
 				if (travelState == TravelState.Outro)
 				{
-					if (gameController)
+					if (gameController && gameController.CurrentScene != null)
 					{
 						IsPreparingScene = true;
 						bool sceneSetupFinished = false;
@@ -305,7 +305,7 @@ namespace TaldaRio
 				introTasks -= 1;
 			}
 			
-			while (introTasks > 0 && (!travelData.WaitForGlobalServices || GameController.GetInstance().globalSerivicesStarted)) yield return null;
+			while (introTasks > 0 || (travelData.WaitForGlobalServices && !GameController.GetInstance().globalSerivicesStarted)) yield return null;
 			Popup.ResetDepth();
 		}
 
