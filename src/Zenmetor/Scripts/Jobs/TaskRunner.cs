@@ -30,7 +30,7 @@ namespace TaldaRio.Jobs
             {
                 if (TaskRunner.Instance._delayed.Any(d => d.name == name))
                     return;
-                QueueOnMainThread(action, time);
+                TaskRunner.Instance._delayed.Add(new DelayedQueueItem() { time = time != 0 ? Time.time + time : 0, action = action, name = name });
             }
         }
 
@@ -81,6 +81,7 @@ namespace TaldaRio.Jobs
             try
             {
                 var timer = 0f;
+                var start = Time.realtimeSinceStartup;
                 lock (_actions)
                 {
                     while (_actions.Count > 0)
@@ -92,7 +93,7 @@ namespace TaldaRio.Jobs
                         }
                         var action = _actions.Dequeue();
                         action();
-                        timer += Time.deltaTime;
+                        timer = Time.realtimeSinceStartup - start;
                     }
                 }
 
