@@ -204,6 +204,7 @@ namespace PriroVio{
 
         public void RemoveAllMessages()
         {
+            lock (pendingMessageList)
             lock (lockObj)
             {
                 MessageList.Clear();
@@ -219,6 +220,7 @@ namespace PriroVio{
 
         public bool RemoveMessage(string messageId)
         {
+            lock (pendingMessageList)
             lock (lockObj)
             {
                 for (int i = pendingMessageList.Count - 1; i >= 0; --i)
