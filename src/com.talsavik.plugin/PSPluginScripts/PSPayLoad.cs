@@ -106,6 +106,11 @@ namespace PriroVio
 
         public Hashtable GetHash(string key, Hashtable defaultValue = null)
         {
+            Hashtable nested = rawData != null ? rawData[key] as Hashtable : null;
+            if (nested != null)
+            {
+                return nested;
+            }
             return
                 MiniJsonExtensions.hashtableFromJson(GetString(key, defaultValue == null
                     ? "{}"
