@@ -83,10 +83,12 @@ namespace PriroVio{
             InboxController = this.GetOrAddComponent<InboxController>();
             ShareController = this.GetOrAddComponent<ShareController>();
                         
+            #if UNITY_ANDROID && !UNITY_EDITOR
             using (var javaClass = new AndroidJavaClass(CLASS_NAME))
             {
                 javaClass.CallStatic("Initialize");
             }
+            #endif
         }
 
         public void OnReceivedGlobalProperties() {
@@ -122,6 +124,7 @@ namespace PriroVio{
 		protected override void OnPause(bool pauseStatus)
 		{
 			base.OnPause (pauseStatus);
+			#if UNITY_ANDROID && !UNITY_EDITOR
 			using (AndroidJavaClass psplugin = new AndroidJavaClass(CLASS_NAME))
 			{
 				//Pause main activity
@@ -135,6 +138,7 @@ namespace PriroVio{
 					psplugin.CallStatic("onResume");
 				}
 			}
+			#endif
 		}
 
         private void LateUpdate()
