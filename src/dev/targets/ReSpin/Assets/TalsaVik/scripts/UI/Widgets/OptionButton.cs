@@ -262,13 +262,17 @@ namespace TaldaRio
         {
             if (!Cycle)
             {
-                ButtonLeft.Enable(SelectedIndex > 0);
-                ButtonRight.Enable(SelectedIndex >= 0 && SelectedIndex < options.Count-1);
+                if (ButtonLeft != null)
+                    ButtonLeft.Enable(SelectedIndex > 0);
+                if (ButtonRight != null)
+                    ButtonRight.Enable(SelectedIndex >= 0 && SelectedIndex < options.Count-1);
             }
             else
             {
-                ButtonLeft.Enable(true);
-                ButtonRight.Enable(true);
+                if (ButtonLeft != null)
+                    ButtonLeft.Enable(true);
+                if (ButtonRight != null)
+                    ButtonRight.Enable(true);
             }
         }
     }
