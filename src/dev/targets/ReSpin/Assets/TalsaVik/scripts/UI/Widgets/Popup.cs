@@ -201,6 +201,7 @@ namespace TaldaRio
         }
 
         protected bool isOpening = false;
+        private bool addedToPopupCount;
         public virtual void Open()
 		{
 			if(gameObject != null)
@@ -241,7 +242,7 @@ namespace TaldaRio
                 {
                     if (isStackable) gameObject.SetActive(true);
 
-                    if (ShouldAddToPopupCount()) popusVisibleCount++;
+                    if (ShouldAddToPopupCount()) { popusVisibleCount++; addedToPopupCount = true; }
 
                     if (OnOpen != null)
                     {
@@ -324,7 +325,7 @@ namespace TaldaRio
 				SortContainers();
 			}
 
-            if (ShouldAddToPopupCount()) popusVisibleCount = Mathf.Max(0, popusVisibleCount -= 1);
+            if (addedToPopupCount) popusVisibleCount = Mathf.Max(0, popusVisibleCount -= 1);
 
             if(popusCount == 0 && NumPopupLoading() == 0 && popusVisibleCount == 0 || popusVisibleCount >= 30)
             {
