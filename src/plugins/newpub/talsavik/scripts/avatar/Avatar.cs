@@ -47,7 +47,7 @@ public class Avatar : TaldaRio.Button
     private string currentURL;
     private bool AlreadyDead;
 
-    public bool HasAvatar { get { return talsavikId != -1L; } }
+    public bool HasAvatar { get { return talsavikId != 0L; } }
 
     protected override void OnAwake()
     {
