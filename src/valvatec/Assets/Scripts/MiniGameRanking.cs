@@ -181,7 +181,7 @@ public class MiniGameRanking : Node
         {
             ordered.Sort((RankingPlayer x, RankingPlayer y) => x.Points.ReverseCompareTo(y.Points));
         }
-        for (int num = 0; num < rankingBands.Count; num++)
+        for (int num = 0; num < ordered.Count; num++)
         {
             players.Find((RankingPlayer player) => player.UserVars.TalsavikId == ordered[num].UserVars.TalsavikId).Position = num;
         }
@@ -222,6 +222,12 @@ public class MiniGameRanking : Node
         else
         {
             list3.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.ReverseCompareTo(y.First.Points));
+        }
+        for (int num = 0; num < list3.Count; num++)
+        {
+            Pair<RankingPlayer, RankingPlayer> rankedPair = list2.Find((Pair<RankingPlayer, RankingPlayer> p) => p.First.UserVars.TalsavikId == list3[num].First.UserVars.TalsavikId);
+            rankedPair.First.Position = num;
+            rankedPair.Second.Position = num;
         }
     }
 
@@ -272,7 +278,10 @@ public class MiniGameRanking : Node
         players[pos] = CreatePlayerFromUserVars(playerBox.UserVars, pos);
         if (!pairsGame)
         {
-            AddBand(players[pos]);
+            if (rankingBands.Count < players.Count)
+            {
+                AddBand(players[pos]);
+            }
             return;
         }
         int num = NumValidPlayers();
