@@ -60,7 +60,7 @@ namespace TaldaRio.UI.Friends
                 ScrollPositionVertical = 1f;
                 Vector3 oldPosition = Content.localPosition;
                 float yOffset = oldPosition.y * 0.787f;
-                Content.localPosition = new Vector3(oldPosition.x, yOffset, oldPosition.y);
+                Content.localPosition = new Vector3(oldPosition.x, yOffset, oldPosition.z);
             }
             else if (firstActivation)
             {
