@@ -81,10 +81,10 @@ public class MiniGameRanking : Node
                 RankingPlayer item = CreatePlayerFromUserVars(userVars, j);
                 players.Add(item);
             }
-            Pair<RankingPlayer, RankingPlayer> bandPlayers = new Pair<RankingPlayer, RankingPlayer>(players[0], players[2]);
-            Pair<RankingPlayer, RankingPlayer> bandPlayers2 = new Pair<RankingPlayer, RankingPlayer>(players[1], players[3]);
-            AddPairBand(bandPlayers);
-            AddPairBand(bandPlayers2);
+            Pair<RankingPlayer, RankingPlayer> firstPair = new Pair<RankingPlayer, RankingPlayer>(players[0], players[2]);
+            Pair<RankingPlayer, RankingPlayer> secondPair = new Pair<RankingPlayer, RankingPlayer>(players[1], players[3]);
+            AddPairBand(firstPair);
+            AddPairBand(secondPair);
             return;
         }
         for (int i = 0; i < playerBoxes.Count; i++)
@@ -154,18 +154,18 @@ public class MiniGameRanking : Node
             UpdatePairsGameData(playerPoints);
             return;
         }
-        List<RankingPlayer> list = CollapsePlayers();
-        for (int i = 0; i < list.Count; i++)
+        List<RankingPlayer> collapsedPlayers = CollapsePlayers();
+        for (int i = 0; i < collapsedPlayers.Count; i++)
         {
             if (i < players.Count && i < playerPoints.Count())
             {
-                list[i].Points.FinalPoints = playerPoints[i];
+                collapsedPlayers[i].Points.FinalPoints = playerPoints[i];
             }
         }
         List<RankingPlayer> ordered = new List<RankingPlayer>();
-        for (int j = 0; j < list.Count; j++)
+        for (int j = 0; j < collapsedPlayers.Count; j++)
         {
-            RankingPlayer rankingPlayer = list[j];
+            RankingPlayer rankingPlayer = collapsedPlayers[j];
             if (rankingPlayer == null)
             {
                 Debug.LogError("UpdateData MiniGameRanking, null player!");
@@ -181,66 +181,65 @@ public class MiniGameRanking : Node
         {
             ordered.Sort((RankingPlayer x, RankingPlayer y) => x.Points.ReverseCompareTo(y.Points));
         }
-        for (int num = 0; num < ordered.Count; num++)
+        for (int position = 0; position < ordered.Count; position++)
         {
-            players.Find((RankingPlayer player) => player.UserVars.TalsavikId == ordered[num].UserVars.TalsavikId).Position = num;
+            players.Find((RankingPlayer player) => player.UserVars.TalsavikId == ordered[position].UserVars.TalsavikId).Position = position;
         }
     }
 
     private void UpdatePairsGameData(int[] playerPoints)
     {
-        List<Pair<RankingPlayer, RankingPlayer>> list = new List<Pair<RankingPlayer, RankingPlayer>>(2)
+        List<Pair<RankingPlayer, RankingPlayer>> orderedPairs = new List<Pair<RankingPlayer, RankingPlayer>>(2)
         {
             new Pair<RankingPlayer, RankingPlayer>(GetPlayerAtTablePosition(0), GetPlayerAtTablePosition(2)),
             new Pair<RankingPlayer, RankingPlayer>(GetPlayerAtTablePosition(1), GetPlayerAtTablePosition(3))
         };
-        List<Pair<RankingPlayer, RankingPlayer>> list2 = list;
-        list2[0].First.Points.FinalPoints = playerPoints[0];
-        list2[1].First.Points.FinalPoints = playerPoints[1];
+        orderedPairs[0].First.Points.FinalPoints = playerPoints[0];
+        orderedPairs[1].First.Points.FinalPoints = playerPoints[1];
         if (!communityBoard)
         {
-            list2[0].Second.Points.FinalPoints = playerPoints[2];
-            list2[1].Second.Points.FinalPoints = playerPoints[3];
+            orderedPairs[0].Second.Points.FinalPoints = playerPoints[2];
+            orderedPairs[1].Second.Points.FinalPoints = playerPoints[3];
         }
-        List<Pair<RankingPlayer, RankingPlayer>> list3 = (from pair in list2
+        List<Pair<RankingPlayer, RankingPlayer>> collapsedPairs = (from pair in orderedPairs
             select new Pair<RankingPlayer, RankingPlayer>(new RankingPlayer(pair.First.UserVars, pair.First.Points, pair.First.Position), new RankingPlayer(pair.Second.UserVars, pair.Second.Points, pair.Second.Position))).ToList();
         if (!communityBoard)
         {
             if (descendent)
             {
-                list3.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.CompareTo(x.Second.Points, y.First.Points, y.Second.Points));
+                collapsedPairs.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.CompareTo(x.Second.Points, y.First.Points, y.Second.Points));
             }
             else
             {
-                list3.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.ReverseCompareTo(x.Second.Points, y.First.Points, y.Second.Points));
+                collapsedPairs.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.ReverseCompareTo(x.Second.Points, y.First.Points, y.Second.Points));
             }
         }
         else if (descendent)
         {
-            list3.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.CompareTo(y.First.Points));
+            collapsedPairs.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.CompareTo(y.First.Points));
         }
         else
         {
-            list3.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.ReverseCompareTo(y.First.Points));
+            collapsedPairs.Sort((Pair<RankingPlayer, RankingPlayer> x, Pair<RankingPlayer, RankingPlayer> y) => x.First.Points.ReverseCompareTo(y.First.Points));
         }
-        for (int num = 0; num < list3.Count; num++)
+        for (int position = 0; position < collapsedPairs.Count; position++)
         {
-            Pair<RankingPlayer, RankingPlayer> rankedPair = list2.Find((Pair<RankingPlayer, RankingPlayer> p) => p.First.UserVars.TalsavikId == list3[num].First.UserVars.TalsavikId);
-            rankedPair.First.Position = num;
-            rankedPair.Second.Position = num;
+            Pair<RankingPlayer, RankingPlayer> rankedPair = orderedPairs.Find((Pair<RankingPlayer, RankingPlayer> p) => p.First.UserVars.TalsavikId == collapsedPairs[position].First.UserVars.TalsavikId);
+            rankedPair.First.Position = position;
+            rankedPair.Second.Position = position;
         }
     }
 
     private RankingPlayer GetPlayerAtTablePosition(int index)
     {
-        int num = 0;
+        int i = 0;
         foreach (GameObject playerBox in playerBoxes)
         {
             if (playerBox.GetComponent<WidgetSmallPlayerBox>().TablePosition == index)
             {
-                return players[num];
+                return players[i];
             }
-            num++;
+            i++;
         }
         return players[index];
     }
@@ -257,16 +256,16 @@ public class MiniGameRanking : Node
 
     private int NumValidPlayers()
     {
-        int num = 0;
+        int res = 0;
         for (int i = 0; i < playerBoxes.Count; i++)
         {
             UserVariables userVars = playerBoxes[i].GetComponent<WidgetSmallPlayerBox>().UserVars;
             if (userVars.TalsavikId != 0)
             {
-                num++;
+                res++;
             }
         }
-        return num;
+        return res;
     }
 
     public void UpdatePlayerBoxesData(WidgetSmallPlayerBox playerBox, int pos)
@@ -284,14 +283,13 @@ public class MiniGameRanking : Node
             }
             return;
         }
-        int num = NumValidPlayers();
-        if (num == 4)
+        if (NumValidPlayers() == 4)
         {
             ClearPairRankings();
-            Pair<RankingPlayer, RankingPlayer> bandPlayers = new Pair<RankingPlayer, RankingPlayer>(players[0], players[2]);
-            Pair<RankingPlayer, RankingPlayer> bandPlayers2 = new Pair<RankingPlayer, RankingPlayer>(players[1], players[3]);
-            AddPairBand(bandPlayers);
-            AddPairBand(bandPlayers2);
+            Pair<RankingPlayer, RankingPlayer> firstPair = new Pair<RankingPlayer, RankingPlayer>(players[0], players[2]);
+            Pair<RankingPlayer, RankingPlayer> secondPair = new Pair<RankingPlayer, RankingPlayer>(players[1], players[3]);
+            AddPairBand(firstPair);
+            AddPairBand(secondPair);
         }
     }
 
@@ -304,9 +302,9 @@ public class MiniGameRanking : Node
     {
         if (rankingPairBands != null && rankingPairBands.Count > 0)
         {
-            for (int num = rankingPairBands.Count - 1; num >= 0; num--)
+            for (int i = rankingPairBands.Count - 1; i >= 0; i--)
             {
-                Utils.Destroy(rankingPairBands[num].gameObject, 0f);
+                Utils.Destroy(rankingPairBands[i].gameObject, 0f);
             }
             rankingPairBands.Clear();
         }
@@ -316,9 +314,9 @@ public class MiniGameRanking : Node
     {
         if (rankingBands != null && rankingBands.Count > 0)
         {
-            for (int num = rankingBands.Count - 1; num >= 0; num--)
+            for (int i = rankingBands.Count - 1; i >= 0; i--)
             {
-                Utils.Destroy(rankingBands[num].gameObject, 0f);
+                Utils.Destroy(rankingBands[i].gameObject, 0f);
             }
             rankingBands.Clear();
         }
