@@ -83,15 +83,15 @@ public class LocalizedLabel : MonoBehaviour
 
     public void SetLabelText(string baseKey, params object[] args)
     {
-        string text = CleanRoot(GetRootName());
-        string key = (!IsKeyAbsolute) ? (text + "." + baseKey) : baseKey;
+        string root = CleanRoot(GetRootName());
+        string key = (!IsKeyAbsolute) ? (root + "." + baseKey) : baseKey;
         tk2dTextMesh component = GetComponent<tk2dTextMesh>();
         if (component != null)
         {
-            string text2 = string.Empty;
+            string localized = string.Empty;
             try
             {
-                text2 = TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>.Instance.Get(key, args);
+                localized = TaldaRio.Singleton<TaldaRio.Locales, TaldaRio.SingletonNoFeatures>.Instance.Get(key, args);
                 LocaleKey = baseKey;
             }
             catch (Exception e)
@@ -101,7 +101,7 @@ public class LocalizedLabel : MonoBehaviour
                     baseKey, this.GetGameObjectPath(), e));
             }
 
-            component.text = text2;
+            component.text = localized;
 
             if (overrideMaxChars)
             {
