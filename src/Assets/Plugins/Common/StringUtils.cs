@@ -86,7 +86,6 @@ namespace TaldaRio
         /// <returns>Short-hand representation of number value</returns>
         public static string ShortenFriendlyNumber(float num, int _decimals = 2)
         {
-            var _culture = CultureInfo.CurrentCulture;
             string _holder = string.Empty;
             switch (_decimals)
             {
@@ -94,16 +93,16 @@ namespace TaldaRio
                     _holder = "0";
                 break;
                 case 1:
-                    _holder = "0" + "." + "#";
+                    _holder = "0.#";
                 break;
                 case 2:
-                    _holder = "0" + "." + "##";
+                    _holder = "0.##";
                 break;
                 case 3:
-                    _holder = "0" + "." + "###";
+                    _holder = "0.###";
                 break;
                 default:
-                    _holder = "0" + "." + "##";
+                    _holder = "0.##";
                 break;
             }
 
