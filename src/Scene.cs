@@ -109,9 +109,9 @@ namespace TaldaRio
 			AssetBundleManager assetBundleManager = PersistentSingleton<AssetBundleManager, ReuseGameObject>.Instance;
 			if (assetBundleManager)
 			{
-				foreach (TaldaRio.AssetBundleManager.BundleConfig current in loadedBundles)
+				foreach (TaldaRio.AssetBundleManager.BundleConfig bundle in loadedBundles)
 				{
-					assetBundleManager.UnLoadAssetBundle(current, false);
+					assetBundleManager.UnLoadAssetBundle(bundle, false);
 				}
 			}
 			loadedBundles.Clear();
@@ -183,15 +183,15 @@ namespace TaldaRio
 			NotificationsCount = -1;
 			if (HasMenuMetroButton())
 			{
-				UnityEngine.GameObject gameObject = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(Redirector.LoadResource("Prefabs/Widgets/MenuMetroButton"));
-				tk2dCameraAnchor child = this.GetChildWidget<tk2dCameraAnchor>("Anchor (LowerLeft)");
-				if (gameObject != null && child != null)
+				UnityEngine.GameObject menuMetroButtonObj = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(Redirector.LoadResource("Prefabs/Widgets/MenuMetroButton"));
+				tk2dCameraAnchor lowerLeftAnchor = this.GetChildWidget<tk2dCameraAnchor>("Anchor (LowerLeft)");
+				if (menuMetroButtonObj != null && lowerLeftAnchor != null)
 				{
-					gameObject.transform.parent = child.transform;
-					gameObject.transform.localScale = child.transform.localScale;
-					gameObject.transform.localPosition = Vector3.zero;
-					gameObject.IncSortingOrderRecursively(CornerMenuBaseSortlingLayer);
-					MenuMetroButton = gameObject.GetComponent<MenuMetroButton>();
+					menuMetroButtonObj.transform.parent = lowerLeftAnchor.transform;
+					menuMetroButtonObj.transform.localScale = lowerLeftAnchor.transform.localScale;
+					menuMetroButtonObj.transform.localPosition = Vector3.zero;
+					menuMetroButtonObj.IncSortingOrderRecursively(CornerMenuBaseSortlingLayer);
+					MenuMetroButton = menuMetroButtonObj.GetComponent<MenuMetroButton>();
 					MenuMetroButton.UpdateMinSortingOrder();
 				}
 			}
@@ -409,12 +409,12 @@ namespace TaldaRio
 					{
 						if (success)
 						{
-							List<CommonShouterBankFromBundle> list = ShouterBankFromBundle<CommonShouterBankFromBundle>.CreateBanksFromBundleList(requiredBundles);
+							List<CommonShouterBankFromBundle> shouterBanks = ShouterBankFromBundle<CommonShouterBankFromBundle>.CreateBanksFromBundleList(requiredBundles);
 							if (PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.Shouter != null)
 							{
-								foreach (CommonShouterBankFromBundle data in list)
+								foreach (CommonShouterBankFromBundle bank in shouterBanks)
 								{
-									PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.Shouter.RegisterBank(data);
+									PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.Shouter.RegisterBank(bank);
 								}
 							}
 							loadedBundles.Clear();
@@ -557,7 +557,7 @@ namespace TaldaRio
 			if (ActiveNodes != null && ActiveNodes.Count > 0)
 			{
 				float deltaTime = UnityEngine.Time.unscaledDeltaTime;
-				this.ActiveNodes.RemoveAll((TaldaRio.Node l) => l == null);
+				this.ActiveNodes.RemoveAll((TaldaRio.Node node) => node == null);
 				for (int i = 0; i < this.ActiveNodes.Count; i++)
 				{
 					this.ActiveNodes[i].UpdateActions(deltaTime);
@@ -667,13 +667,13 @@ namespace TaldaRio
 			SubscribeToServerEvent(SFSEvent.ROOM_JOIN_ERROR, OnRoomJoinError);
 			SubscribeToServerEvent("UserVariablesInitialized", OnUserVariablesInitialized);
 			SubscribeToServerEvent("lobby.listfriends", OnReceivedListFriends);
-			SubscribeToServerEvent("friend.online", delegate (ServerCommand c)
+			SubscribeToServerEvent("friend.online", delegate (ServerCommand command)
 			{
-				OnFriendUpdate(c, true);
+				OnFriendUpdate(command, true);
 			});
-			SubscribeToServerEvent("friend.offline", delegate (ServerCommand c)
+			SubscribeToServerEvent("friend.offline", delegate (ServerCommand command)
 			{
-				OnFriendUpdate(c, false);
+				OnFriendUpdate(command, false);
 			});
 			SubscribeToServerEvent("lobby.levelUp", OnReceivedLevelUp);
 			SubscribeToServerExtension("lobby.payment", OnReceivedPayment);
@@ -784,29 +784,29 @@ namespace TaldaRio
 
 		protected virtual void OnReceivedItemsByEquipmentType(ISFSObject obj)
 		{
-			string @string = obj.GetString("zone", string.Empty);
-			if (@string != "coins" && @string != "exp")
+			string zone = obj.GetString("zone", string.Empty);
+			if (zone != "coins" && zone != "exp")
 			{
 				return;
 			}
-			List<Item> list = SFSObjectWrapper<Item>.CreateFromArray(obj.GetArray("items", new SFSArray()));
-			List<Item> list2 = new List<Item>();
-			foreach (Item item in list)
+			List<Item> items = SFSObjectWrapper<Item>.CreateFromArray(obj.GetArray("items", new SFSArray()));
+			List<Item> powerUps = new List<Item>();
+			foreach (Item item in items)
 			{
-				if (item.EquipmentTypes.Length == 1 && item.EquipmentTypes.Contains("coinsmultiplicator") && item.Benefits != null && item.Benefits.Count > 0 && item.Benefits.Find((Benefit x) => x.IsMultiplicatorCoins()) != null)
+				if (item.EquipmentTypes.Length == 1 && item.EquipmentTypes.Contains("coinsmultiplicator") && item.Benefits != null && item.Benefits.Count > 0 && item.Benefits.Find((Benefit benefit) => benefit.IsMultiplicatorCoins()) != null)
 				{
-					list2.Add(item);
+					powerUps.Add(item);
 				}
 				if (item.EquipmentTypes.Length == 1 && item.EquipmentTypes.Contains("pointsmultiplicator"))
 				{
-					list2.Add(item);
+					powerUps.Add(item);
 				}
 			}
-			foreach (Item value in list2)
+			foreach (Item powerUp in powerUps)
 			{
-				this.powerUpItems.Add(new Pair<string, Item>(@string, value));
+				this.powerUpItems.Add(new Pair<string, Item>(zone, powerUp));
 			}
-			this.powerUpsGate.Map((MultiGate g) => g.Knock());
+			this.powerUpsGate.Map((MultiGate gate) => gate.Knock());
 		}
 
 		public virtual void OnReceivedLobbyPong(int games, int players, int gifts)
@@ -934,14 +934,14 @@ namespace TaldaRio
 
 		private void OnReceivedListFriends(ServerCommand command)
 		{
-			SFSObject sfsobject = command.SmartFoxEvent.Params["params"] as SFSObject;
-			ISFSArray sfsarray = sfsobject.GetSFSArray("f");
-			if (sfsarray.Count <= 0)
+			SFSObject parameters = command.SmartFoxEvent.Params["params"] as SFSObject;
+			ISFSArray friends = parameters.GetSFSArray("f");
+			if (friends.Count <= 0)
 			{
 				gameClient.RequestLobbyUsers();
 				return;
 			}
-			gameClient.Player.AddFriends(sfsobject);
+			gameClient.Player.AddFriends(parameters);
 		}
 
 		public void OnReceivedNewListFriends(List<FriendExtract> friends)
@@ -959,16 +959,16 @@ namespace TaldaRio
 			}
 			for (int i = 0; i < friends.Count; i++)
 			{
-				bool flag = friends[i].Relationship.Friend.Id == gameClient.Player.UserVariables.TalsavikId;
-				bool flag2 = friends[i].VideoGame.Id != gameClient.IdVideoGame;
-				if (friends[i].Server != null && !flag && flag2)
+				bool isMe = friends[i].Relationship.Friend.Id == gameClient.Player.UserVariables.TalsavikId;
+				bool inOtherGame = friends[i].VideoGame.Id != gameClient.IdVideoGame;
+				if (friends[i].Server != null && !isMe && inOtherGame)
 				{
 					gameClient.FriendsConnected[friends[i].Relationship.Friend.Id] = true;
 				}
 			}
-			PersistentSingleton<FriendListManager, ShowInHierarchy>.Instance.WidgetFriendList.NoFriendsLabel.Map(delegate(GameObject obj)
+			PersistentSingleton<FriendListManager, ShowInHierarchy>.Instance.WidgetFriendList.NoFriendsLabel.Map(delegate(GameObject noFriendsLabel)
 			{
-				if (obj.IsActive())
+				if (noFriendsLabel.IsActive())
 				{
 					PersistentSingleton<FriendListManager, ShowInHierarchy>.Instance.WidgetFriendList.SetActiveFriendsLabel(false);
 				}
@@ -979,20 +979,20 @@ namespace TaldaRio
 		{
 			if (PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.FeaturesFriends())
 			{
-				SFSObject sfsobject = command.SmartFoxEvent.Params["params"] as SFSObject;
-				long @long = sfsobject.GetLong("idUser", -1L);
-				if (@long > 0L)
+				SFSObject parameters = command.SmartFoxEvent.Params["params"] as SFSObject;
+				long userId = parameters.GetLong("idUser", -1L);
+				if (userId > 0L)
 				{
-					FriendListManager.Instance.RequestFriendInfo(@long, online);
+					FriendListManager.Instance.RequestFriendInfo(userId, online);
 				}
 			}
 		}
 
 		public void OnFriendOffline(FriendExtract friend)
 		{
-			bool flag = friend.Relationship.Friend.Id == gameClient.Player.UserVariables.TalsavikId;
-			bool flag2 = friend.VideoGame.Id != gameClient.IdVideoGame;
-			if (flag || !flag2)
+			bool isMe = friend.Relationship.Friend.Id == gameClient.Player.UserVariables.TalsavikId;
+			bool inOtherGame = friend.VideoGame.Id != gameClient.IdVideoGame;
+			if (isMe || !inOtherGame)
 			{
 				return;
 			}
@@ -1000,18 +1000,18 @@ namespace TaldaRio
 			gameClient.FriendsConnected.Remove(id);
 			for (int i = 0; i < gameClient.Player.Friends.Count; i++)
 			{
-				Friend friend2 = gameClient.Player.Friends[i];
-				if (friend2.TalsavikId == id)
+				Friend playerFriend = gameClient.Player.Friends[i];
+				if (playerFriend.TalsavikId == id)
 				{
-					friend2.Online = false;
+					playerFriend.Online = false;
 				}
 			}
 		}
 
 		public void OnReceivedNewFriend(FriendExtract friend)
 		{
-			bool flag = friend.Relationship.Friend.Id == gameClient.Player.UserVariables.TalsavikId;
-			if (friend.Server == null || flag)
+			bool isMe = friend.Relationship.Friend.Id == gameClient.Player.UserVariables.TalsavikId;
+			if (friend.Server == null || isMe)
 			{
 				return;
 			}
@@ -1022,27 +1022,27 @@ namespace TaldaRio
 			if (gameClient.Player.Friends.Count > 0)
 			{
 				gameClient.Player.UpdateFriend(friend);
-				bool flag2 = friend.Server != null;
-				TaldaRio.Model.Friend.User friend2 = friend.Relationship.Friend;
-				long id = friend2.Id;
-				string notificationFriendName = friend2.Nickname ?? friend2.RealName;
-				bool flag3 = false;
-				bool flag4 = gameClient.FriendsConnected.ContainsKey(id);
-				if (!flag4)
+				bool online = friend.Server != null;
+				TaldaRio.Model.Friend.User friendUser = friend.Relationship.Friend;
+				long id = friendUser.Id;
+				string notificationFriendName = friendUser.Nickname ?? friendUser.RealName;
+				bool newlyConnected = false;
+				bool wasConnected = gameClient.FriendsConnected.ContainsKey(id);
+				if (!wasConnected)
 				{
-					gameClient.FriendsConnected.Add(id, flag2);
-					flag3 = true;
+					gameClient.FriendsConnected.Add(id, online);
+					newlyConnected = true;
 				}
-				if (flag2)
+				if (online)
 				{
-					if (flag3 && gameClient.FeaturesFriendsConnectionToasts())
+					if (newlyConnected && gameClient.FeaturesFriendsConnectionToasts())
 					{
 						FriendToastData data = new FriendToastData(id, notificationFriendName, 10f, null);
 						PersistentSingleton<ToastManager, ReuseGameObject>.Instance.AddNewToastData<FriendToastData>(data);
 						return;
 					}
 				}
-				else if (!flag2 && flag4)
+				else if (!online && wasConnected)
 				{
 					gameClient.FriendsConnected.Remove(id);
 				}
@@ -1055,28 +1055,28 @@ namespace TaldaRio
 			{
 				gameClient.FriendsConnected = new Dictionary<long, bool>();
 			}
-			SFSObject sfsobject = command.SmartFoxEvent.Params["params"] as SFSObject;
+			SFSObject parameters = command.SmartFoxEvent.Params["params"] as SFSObject;
 			if (gameClient.Player.Friends.Count > 0)
 			{
-				gameClient.Player.UpdateFriend(sfsobject);
-				bool @bool = sfsobject.GetBool("online", false);
-				long @long = sfsobject.GetLong("id", -1L);
-				string utfString = sfsobject.GetUtfString("nickname");
-				bool flag = false;
-				if (!gameClient.FriendsConnected.ContainsKey(@long))
+				gameClient.Player.UpdateFriend(parameters);
+				bool online = parameters.GetBool("online", false);
+				long friendId = parameters.GetLong("id", -1L);
+				string nickname = parameters.GetUtfString("nickname");
+				bool newlyConnected = false;
+				if (!gameClient.FriendsConnected.ContainsKey(friendId))
 				{
-					gameClient.FriendsConnected.Add(@long, @bool);
-					flag = true;
+					gameClient.FriendsConnected.Add(friendId, online);
+					newlyConnected = true;
 				}
-				else if (!@bool && gameClient.FriendsConnected.ContainsKey(@long))
+				else if (!online && gameClient.FriendsConnected.ContainsKey(friendId))
 				{
-					gameClient.FriendsConnected.Remove(@long);
+					gameClient.FriendsConnected.Remove(friendId);
 				}
-				if (@bool)
+				if (online)
 				{
-					if (flag)
+					if (newlyConnected)
 					{
-						FriendToastData data = new FriendToastData(@long, utfString, 10f, null);
+						FriendToastData data = new FriendToastData(friendId, nickname, 10f, null);
 						PersistentSingleton<ToastManager, ReuseGameObject>.Instance.AddNewToastData<FriendToastData>(data);
 						return;
 					}
@@ -1086,9 +1086,9 @@ namespace TaldaRio
 
 		private void OnReceivedLobbyUsers(ServerCommand command)
 		{
-			SFSObject sfsobject = command.SmartFoxEvent.Params["params"] as SFSObject;
-			ISFSArray sfsarray = sfsobject.GetSFSArray("ud");
-			gameClient.Player.AddFriends(sfsarray);
+			SFSObject parameters = command.SmartFoxEvent.Params["params"] as SFSObject;
+			ISFSArray users = parameters.GetSFSArray("ud");
+			gameClient.Player.AddFriends(users);
 		}
 
 		protected SFSObject paramsLevelUp;
@@ -1153,37 +1153,37 @@ namespace TaldaRio
 
 		protected virtual void OnReceivedLobbyOG(ServerCommand command)
 		{
-			SFSObject obj = command.SmartFoxEvent.Params["params"] as SFSObject;
+			SFSObject parameters = command.SmartFoxEvent.Params["params"] as SFSObject;
 			PSLog.D(CommonLogCategories.Facebook, true)(PSLog.Format(CommonLogCategories.Facebook, ": Received lobby.og : ", () => new object[]
 			{
-				obj.GetDump()
+				parameters.GetDump()
 			}));
-			if (!obj.ContainsKey("method"))
+			if (!parameters.ContainsKey("method"))
 			{
 				return;
 			}
-			if (obj.GetUtfString("method") == "POST" && obj.ContainsKey("action") && obj.ContainsKey("params"))
+			if (parameters.GetUtfString("method") == "POST" && parameters.ContainsKey("action") && parameters.ContainsKey("params"))
 			{
-				string utfString = obj.GetUtfString("action");
-				string[] utfStringArray = obj.GetUtfStringArray("params");
-				Dictionary<string, string> dictionary = new Dictionary<string, string>(utfStringArray.Length);
-				for (int i = 0; i < utfStringArray.Length; i += 2)
+				string action = parameters.GetUtfString("action");
+				string[] paramPairs = parameters.GetUtfStringArray("params");
+				Dictionary<string, string> ogParams = new Dictionary<string, string>(paramPairs.Length);
+				for (int i = 0; i < paramPairs.Length; i += 2)
 				{
-					dictionary[utfStringArray.GetValue(i) as string] = (utfStringArray.GetValue(i + 1) as string);
+					ogParams[paramPairs.GetValue(i) as string] = (paramPairs.GetValue(i + 1) as string);
 				}
-				float @float = obj.GetFloat("graphApiVersion", -1f);
-				FacebookController.PostOpenGraphStory(utfString, dictionary, @float);
+				float graphApiVersion = parameters.GetFloat("graphApiVersion", -1f);
+				FacebookController.PostOpenGraphStory(action, ogParams, graphApiVersion);
 			}
 		}
 
 		protected virtual void OnReceivedAchievement(ServerCommand command)
 		{
-			SFSObject sfsobject = command.SmartFoxEvent.Params["params"] as SFSObject;
-			PersistentSingleton<ToastManager, ReuseGameObject>.Instance.AddNewToastData(new Achievement(sfsobject));
-			string utfString = sfsobject.GetUtfString("t");
-			if (utfString == "A" && sfsobject.ContainsKey("fb"))
+			SFSObject parameters = command.SmartFoxEvent.Params["params"] as SFSObject;
+			PersistentSingleton<ToastManager, ReuseGameObject>.Instance.AddNewToastData(new Achievement(parameters));
+			string achievementType = parameters.GetUtfString("t");
+			if (achievementType == "A" && parameters.ContainsKey("fb"))
 			{
-				FacebookController.PostAchievement(sfsobject.GetUtfString("fb"));
+				FacebookController.PostAchievement(parameters.GetUtfString("fb"));
 			}
 		}
 
@@ -1233,18 +1233,18 @@ namespace TaldaRio
 				for (int i = 0; i < campaignList.Count; i++)
 				{
 					ISFSObject campaign = campaignList[i];
-					ISFSObject sfsobject = campaign.GetObject("a", null);
-					if (sfsobject == null)
+					ISFSObject campaignData = campaign.GetObject("a", null);
+					if (campaignData == null)
 					{
 						continue;
 					}
-					byte @byte = sfsobject.GetByte("ts", byte.MaxValue);
-					if (@byte == campaignZone)
+					byte campaignType = campaignData.GetByte("ts", byte.MaxValue);
+					if (campaignType == campaignZone)
 					{
-						byte byte2 = sfsobject.GetByte("z", byte.MaxValue);
-						long @long = campaign.GetLong("di", 0L);
-						ISFSArray array = campaign.GetArray("pk", null);
-						return @long <= gameClient.ServerTime && byte2 == 0 && (array == null || array.Size() <= 1);
+						byte zone = campaignData.GetByte("z", byte.MaxValue);
+						long dateInit = campaign.GetLong("di", 0L);
+						ISFSArray packs = campaign.GetArray("pk", null);
+						return dateInit <= gameClient.ServerTime && zone == 0 && (packs == null || packs.Size() <= 1);
 					}
 				}
 			}
@@ -1347,70 +1347,70 @@ namespace TaldaRio
 		protected virtual void OnReceivedCampaignList(ServerCommand command)
 		{
 			BaseEvent baseEvent = command.SmartFoxEvent;
-			SFSObject sfsobject = (SFSObject)baseEvent.Params["params"];
-			ISFSArray sfsarray = sfsobject.GetSFSArray("c");
-			ISFSArray sfsarray2 = sfsobject.GetSFSArray("a");
-			ISFSArray sfsarray3 = sfsobject.GetSFSArray("pk");
+			SFSObject parameters = (SFSObject)baseEvent.Params["params"];
+			ISFSArray campaignArray = parameters.GetSFSArray("c");
+			ISFSArray campaignDataArray = parameters.GetSFSArray("a");
+			ISFSArray packArray = parameters.GetSFSArray("pk");
 			if (campaignList == null)
 			{
 				campaignList = new List<ISFSObject>();
 			}
 			campaignList.Clear();
-			for (int i = 0; i < sfsarray.Size(); i++)
+			for (int i = 0; i < campaignArray.Size(); i++)
 			{
-				ISFSObject @object = sfsarray.GetObject(i, null);
-				int val = 0;
+				ISFSObject campaign = campaignArray.GetObject(i, null);
+				int campaignDataId = 0;
 				int j = 0;
-				while (j < sfsarray2.Size())
+				while (j < campaignDataArray.Size())
 				{
-					ISFSObject object2 = sfsarray2.GetObject(j, null);
-                    int[] gamecampaignlist = object2.GetIntArray("c", null);
+					ISFSObject campaignData = campaignDataArray.GetObject(j, null);
+                    int[] gamecampaignlist = campaignData.GetIntArray("c", null);
                     if (gamecampaignlist == null)
                         gamecampaignlist = new int[0];
 
-                    foreach (int c in gamecampaignlist)
+                    foreach (int campaignId in gamecampaignlist)
 					{
-						if (c == @object.GetInt("id", -1))
+						if (campaignId == campaign.GetInt("id", -1))
 						{
-							@object.PutSFSObject("a", object2);
-							val = object2.GetInt("id", -1);
+							campaign.PutSFSObject("a", campaignData);
+							campaignDataId = campaignData.GetInt("id", -1);
 							break;
 						}
 					}
-					if (val != 0)
+					if (campaignDataId != 0)
 					{
 						break;
 					}
 					j++;
 				}
-				SFSArray sfsarray4 = SFSArray.NewInstance();
-				for (int k = 0; k < sfsarray3.Size(); k++)
+				SFSArray packs = SFSArray.NewInstance();
+				for (int k = 0; k < packArray.Size(); k++)
 				{
-					ISFSObject object3 = sfsarray3.GetObject(k, null);
-                    int[] campaignidlistids = object3.GetIntArray("ad", null);
+					ISFSObject pack = packArray.GetObject(k, null);
+                    int[] campaignidlistids = pack.GetIntArray("ad", null);
                     if (campaignidlistids == null)
                         campaignidlistids = new int[0];
 
-                    foreach (int num3 in campaignidlistids)
+                    foreach (int dataId in campaignidlistids)
 					{
-						if (num3 == val)
+						if (dataId == campaignDataId)
 						{
-							sfsarray4.AddSFSObject(object3);
+							packs.AddSFSObject(pack);
 							break;
 						}
 					}
 				}
-				if (sfsarray4.Size() > 0)
+				if (packs.Size() > 0)
 				{
-					@object.PutSFSArray("pk", sfsarray4);
+					campaign.PutSFSArray("pk", packs);
 				}
-				campaignList.Add(@object);
+				campaignList.Add(campaign);
 			}
 			campaignList.Sort(delegate(ISFSObject x, ISFSObject y)
 			{
-				int num4 = (!x.ContainsKey("ord")) ? 99 : x.GetInt("ord");
-				int value = (!y.ContainsKey("ord")) ? 99 : y.GetInt("ord");
-				return num4.CompareTo(value);
+				int orderX = (!x.ContainsKey("ord")) ? 99 : x.GetInt("ord");
+				int orderY = (!y.ContainsKey("ord")) ? 99 : y.GetInt("ord");
+				return orderX.CompareTo(orderY);
 			});
 			if (this.lastCampaignZoneFail >= 0)
 			{
@@ -1420,15 +1420,14 @@ namespace TaldaRio
 
 		protected virtual void OnReceivedGifts(ServerCommand command)
 		{
-			SFSObject sfsobject = (SFSObject)command.SmartFoxEvent.Params["params"];
-			long @long = sfsobject.GetLong("t", -1L);
-			ISFSArray sfsarray = sfsobject.GetArray("gifts", null);
-			if (sfsarray == null)
+			SFSObject parameters = (SFSObject)command.SmartFoxEvent.Params["params"];
+			long sendTime = parameters.GetLong("t", -1L);
+			ISFSArray giftArray = parameters.GetArray("gifts", null);
+			if (giftArray == null)
 			{
-				sfsarray = new SFSArray();
+				giftArray = new SFSArray();
 			}
-			ISFSArray sfs_gifts = sfsarray;
-			PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.GetInstance().GiftController.HandlePendingGifts(@long, SFSObjectWrapper<Gift>.CreateFromArray(sfs_gifts));
+			PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.GetInstance().GiftController.HandlePendingGifts(sendTime, SFSObjectWrapper<Gift>.CreateFromArray(giftArray));
 		}
 
 		public virtual void OnGiftsReceived(List<Gift> pendingGifts)
@@ -1441,9 +1440,9 @@ namespace TaldaRio
 
 		protected virtual void OnReceivedError(ServerCommand command)
 		{
-			SFSObject sfsobject = command.SmartFoxEvent.Params["params"] as SFSObject;
-			int @int = sfsobject.GetInt("idMessage");
-			if (@int == 27 && this.CanShowCampaign(Scene.CampaignZone.LastChance))
+			SFSObject parameters = command.SmartFoxEvent.Params["params"] as SFSObject;
+			int messageId = parameters.GetInt("idMessage");
+			if (messageId == 27 && this.CanShowCampaign(Scene.CampaignZone.LastChance))
 			{
 				StartCoroutine(this.ShowCampaigns(Scene.CampaignZone.LastChance, false));
 			}
@@ -1451,7 +1450,7 @@ namespace TaldaRio
 			{
 				this.OpenPopup<PopupSystem>(delegate(PopupSystem p)
 				{
-					p.Init(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupSystem.ErrorMessage." + @int, new object[0]), @int, null, false, null, true, null, false);
+					p.Init(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupSystem.ErrorMessage." + messageId, new object[0]), messageId, null, false, null, true, null, false);
 				}, null, null);
 			}
 			PersistentSingleton<Traveler, ShowInHierarchy>.Instance.HideLoadingPopup(null);
@@ -1459,17 +1458,17 @@ namespace TaldaRio
 
 		protected virtual void OnUserVariablesUpdate(ServerCommand command)
 		{
-			SFSUser sfsuser = (SFSUser)command.SmartFoxEvent.Params["user"];
-			System.Collections.ArrayList arrayList = (System.Collections.ArrayList)command.SmartFoxEvent.Params["changedVars"];
-			if (sfsuser != null && arrayList != null)
+			SFSUser user = (SFSUser)command.SmartFoxEvent.Params["user"];
+			System.Collections.ArrayList changedVars = (System.Collections.ArrayList)command.SmartFoxEvent.Params["changedVars"];
+			if (user != null && changedVars != null)
 			{
-				foreach (object obj in arrayList)
+				foreach (object changedVar in changedVars)
 				{
-					string text = (string)obj;
-					UserVariable userVariable = sfsuser.GetVariable(text);
+					string varName = (string)changedVar;
+					UserVariable userVariable = user.GetVariable(varName);
 					if (userVariable != null)
 					{
-						this.OnUserChangedVariable(userVariable, text);
+						this.OnUserChangedVariable(userVariable, varName);
 					}
 				}
 			}
@@ -1481,17 +1480,17 @@ namespace TaldaRio
 
 		protected virtual void OnRoomVariablesUpdate(ServerCommand command)
 		{
-			SFSRoom sfsroom = (SFSRoom)command.SmartFoxEvent.Params["room"];
-			System.Collections.ArrayList arrayList = (System.Collections.ArrayList)command.SmartFoxEvent.Params["changedVars"];
-			if (sfsroom != null && arrayList != null)
+			SFSRoom room = (SFSRoom)command.SmartFoxEvent.Params["room"];
+			System.Collections.ArrayList changedVars = (System.Collections.ArrayList)command.SmartFoxEvent.Params["changedVars"];
+			if (room != null && changedVars != null)
 			{
-				foreach (object obj in arrayList)
+				foreach (object changedVar in changedVars)
 				{
-					string text = (string)obj;
-					RoomVariable roomVariable = sfsroom.GetVariable(text);
+					string varName = (string)changedVar;
+					RoomVariable roomVariable = room.GetVariable(varName);
 					if (roomVariable != null)
 					{
-						this.OnRoomChangedVariable(roomVariable, text);
+						this.OnRoomChangedVariable(roomVariable, varName);
 					}
 				}
 			}
@@ -1559,8 +1558,8 @@ namespace TaldaRio
 			try
 			{
 				sfs = (SFSObject)baseEvent.Params["params"];
-				string utfString = sfs.GetUtfString("status");
-				ToastManager.FireInfoToast(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupSystem.PSPromoTitle", new object[0]), Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupPSPromo.Status." + utfString, new object[0]));
+				string status = sfs.GetUtfString("status");
+				ToastManager.FireInfoToast(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupSystem.PSPromoTitle", new object[0]), Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupPSPromo.Status." + status, new object[0]));
 			}
 			catch (Exception ex)
 			{
@@ -1619,15 +1618,15 @@ namespace TaldaRio
 		{
 			BaseEvent baseEvent = command.SmartFoxEvent;
 			SFSObject parameters = (SFSObject)baseEvent.Params["params"];
-			ISFSArray sfsarray = parameters.GetSFSArray("rt");
-			if (sfsarray == null)
+			ISFSArray rankingTable = parameters.GetSFSArray("rt");
+			if (rankingTable == null)
 			{
 				ShowErrorMessage("There is not enough data to show the ranking", PopupError.FeedbackType.Neutral, false, null);
 				return;
 			}
 			long nextRanking = parameters.GetLong("nr");
-			ISFSObject sfsobject = parameters.GetObject("rw", null);
-			Benefit nextBenefit = (sfsobject == null) ? null : new Benefit(sfsobject);
+			ISFSObject rewardData = parameters.GetObject("rw", null);
+			Benefit nextBenefit = (rewardData == null) ? null : new Benefit(rewardData);
 			this.OpenPopup<PopupRanking>(delegate(PopupRanking p)
 			{
 				p.Init(nextRanking, nextBenefit);
@@ -1657,19 +1656,19 @@ namespace TaldaRio
 			SubscribeToServerEvent("tournament.next", delegate(ServerCommand e)
 			{
 				UnsubscribeToServerEvent("tournament.next");
-				SFSObject sfsobject = (SFSObject)e.SmartFoxEvent.Params["params"];
-				UnityEngine.Debug.LogError(sfsobject.GetDump());
-				ISFSObject sfsobject2 = sfsobject.GetSFSObject("tournament");
-				if (sfsobject2 == null || this.IsPopupOpen<PopupTournamentInfo>(null))
+				SFSObject parameters = (SFSObject)e.SmartFoxEvent.Params["params"];
+				UnityEngine.Debug.LogError(parameters.GetDump());
+				ISFSObject tournamentData = parameters.GetSFSObject("tournament");
+				if (tournamentData == null || this.IsPopupOpen<PopupTournamentInfo>(null))
 				{
 					UnityEngine.Debug.Log("RequestTournamentNext arrived but no tournament available or popup already open.");
 					return;
 				}
-				bool joined = sfsobject.GetBool("joined");
-				bool playing = sfsobject.GetBool("playing");
-				bool winner = sfsobject.GetBool("winner");
-				bool free = sfsobject.GetBool("free");
-				Tournament activeTournament = new Tournament(sfsobject2);
+				bool joined = parameters.GetBool("joined");
+				bool playing = parameters.GetBool("playing");
+				bool winner = parameters.GetBool("winner");
+				bool free = parameters.GetBool("free");
+				Tournament activeTournament = new Tournament(tournamentData);
 				this.OpenPopup<PopupTournamentInfo>(delegate(PopupTournamentInfo popup)
 				{
 					popup.Init(activeTournament, joined, playing, winner, free, GameClient.GetTournamentNextRound(activeTournament));
