@@ -169,27 +169,27 @@ public class PopupCreateGame : Popup
 
 	private void GetShareLink(Action<string> Callback)
 	{
-		string text = string.Format("{0}/api/user/match/{1}/{2}/link", ProjectSettings.GetGameHost(), ProjectSettings.GetGameName(), ProjectSettings.GetPlatformLabel());
-		text = BaseAuthentication.ExtraParams.AddToUrl(text);
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add("coins", betCoins.ToString());
-		dictionary.Add("players", GetNumPlayers().ToString());
-		text = text.BuildURL(dictionary, false);
-		PersistentSingleton<HTTPClient, ReuseGameObject>.Instance.Get(text, delegate(HTTPClient.ResponseData response)
+		string url = string.Format("{0}/api/user/match/{1}/{2}/link", ProjectSettings.GetGameHost(), ProjectSettings.GetGameName(), ProjectSettings.GetPlatformLabel());
+		url = BaseAuthentication.ExtraParams.AddToUrl(url);
+		Dictionary<string, string> parameters = new Dictionary<string, string>();
+		parameters.Add("coins", betCoins.ToString());
+		parameters.Add("players", GetNumPlayers().ToString());
+		url = url.BuildURL(parameters, false);
+		PersistentSingleton<HTTPClient, ReuseGameObject>.Instance.Get(url, delegate(HTTPClient.ResponseData response)
 		{
 			if (response.HasError)
 			{
 				Callback(string.Empty);
 				return;
 			}
-			Hashtable hashtable = response.Data.FromJSONString();
-			if (!hashtable.ContainsKey("url"))
+			Hashtable json = response.Data.FromJSONString();
+			if (!json.ContainsKey("url"))
 			{
 				Callback(string.Empty);
 			}
 			else
 			{
-				Callback(hashtable.GetString("url", string.Empty));
+				Callback(json.GetString("url", string.Empty));
 			}
 		}, 30f);
 	}
@@ -358,31 +358,31 @@ public class PopupCreateGame : Popup
 
 	private void InitGameModeConfig()
 	{
-		Button childButton = GetChildButton("ButtonGameModePrev");
-		Button childButton2 = GetChildButton("ButtonGameModeNext");
-		childButton.OnTouched = delegate
+		Button buttonGameModePrev = GetChildButton("ButtonGameModePrev");
+		Button buttonGameModeNext = GetChildButton("ButtonGameModeNext");
+		buttonGameModePrev.OnTouched = delegate
 		{
 			currentGameModeIndex = Utils.Mod(currentGameModeIndex - 1, gameModes.Length);
 			ApplyGameMode();
 		};
-		childButton2.OnTouched = delegate
+		buttonGameModeNext.OnTouched = delegate
 		{
 			currentGameModeIndex = Utils.Mod(currentGameModeIndex + 1, gameModes.Length);
 			ApplyGameMode();
 		};
 		if (gameModes.Length == 1)
 		{
-			childButton.SetActive(false);
-			childButton2.SetActive(false);
-			tk2dTextMesh childLabel = GetChildLabel("ButtonCreate/LabelMode");
-			if ((bool)childLabel)
+			buttonGameModePrev.SetActive(false);
+			buttonGameModeNext.SetActive(false);
+			tk2dTextMesh labelMode = GetChildLabel("ButtonCreate/LabelMode");
+			if ((bool)labelMode)
 			{
-				childLabel.SetActive(false);
+				labelMode.SetActive(false);
 			}
-			tk2dTextMesh childLabel2 = GetChildLabel("ButtonCreate/LabelCreate");
-			if ((bool)childLabel2)
+			tk2dTextMesh labelCreate = GetChildLabel("ButtonCreate/LabelCreate");
+			if ((bool)labelCreate)
 			{
-				childLabel2.transform.localPosition = Vector3.zero;
+				labelCreate.transform.localPosition = Vector3.zero;
 			}
 		}
 	}
@@ -396,22 +396,22 @@ public class PopupCreateGame : Popup
 		{
 			checkBoxPairsGame.Check();
 		}
-		tk2dTextMesh childLabel = GetChildLabel("ButtonCreate/LabelMode");
+		tk2dTextMesh labelMode = GetChildLabel("ButtonCreate/LabelMode");
 		if (gameMode.LocaleKey == null)
 		{
-			childLabel.SetActive(false);
+			labelMode.SetActive(false);
 		}
 		else
 		{
-			childLabel.text = Singleton<Locales, SingletonNoFeatures>.GetInstance().Get(gameMode.LocaleKey);
+			labelMode.text = Singleton<Locales, SingletonNoFeatures>.GetInstance().Get(gameMode.LocaleKey);
 		}
 	}
 
 	private bool CheckNumPlayersGameModeConflicts(int numPlayers)
 	{
 		GameMode gameMode = currentGameMode;
-		bool flag = checkBoxPairsGame.IsChecked();
-		bool flag2 = checkBoxPrivateGame.IsChecked();
+		bool pairsGameChecked = checkBoxPairsGame.IsChecked();
+		bool privateGameChecked = checkBoxPrivateGame.IsChecked();
 		if (!gameMode.AllowedNumPlayers.Contains(numPlayers))
 		{
 			return false;
@@ -419,17 +419,17 @@ public class PopupCreateGame : Popup
 		switch (numPlayers)
 		{
 		case 2:
-			if (flag)
+			if (pairsGameChecked)
 			{
 				return false;
 			}
 			break;
 		case 3:
-			if (flag)
+			if (pairsGameChecked)
 			{
 				return false;
 			}
-			if (gameMode.ThreePlayersOnlyInPrivate && !flag2)
+			if (gameMode.ThreePlayersOnlyInPrivate && !privateGameChecked)
 			{
 				return false;
 			}
@@ -445,25 +445,25 @@ public class PopupCreateGame : Popup
 		checkBoxPlayers2.SetActive(false);
 		checkBoxPlayers3.SetActive(false);
 		checkBoxPlayers4.SetActive(false);
-		bool flag = false;
+		bool alreadyChecked = false;
 		foreach (int allowedNumPlayer in currentGameMode.AllowedNumPlayers)
 		{
 			switch (allowedNumPlayer)
 			{
 			case 2:
-				checkBoxPlayers2.SetChecked(!flag);
+				checkBoxPlayers2.SetChecked(!alreadyChecked);
 				checkBoxPlayers2.SetActive(true);
-				flag = true;
+				alreadyChecked = true;
 				break;
 			case 4:
-				checkBoxPlayers4.SetChecked(!flag);
+				checkBoxPlayers4.SetChecked(!alreadyChecked);
 				checkBoxPlayers4.SetActive(true);
-				flag = true;
+				alreadyChecked = true;
 				break;
 			case 3:
-				checkBoxPlayers3.SetChecked(!flag);
+				checkBoxPlayers3.SetChecked(!alreadyChecked);
 				checkBoxPlayers3.SetActive(true);
-				flag = true;
+				alreadyChecked = true;
 				break;
 			}
 		}
@@ -471,16 +471,16 @@ public class PopupCreateGame : Popup
 
 	private void CheckAndResolveNumPlayersGameModeConflicts()
 	{
-		int num = FindNumPlayers();
-		if (num == 4 && currentGameMode.ForcePairs)
+		int numPlayers = FindNumPlayers();
+		if (numPlayers == 4 && currentGameMode.ForcePairs)
 		{
 			checkBoxPairsGame.Check();
 		}
-		if (num != 4 && checkBoxPairsGame.IsChecked())
+		if (numPlayers != 4 && checkBoxPairsGame.IsChecked())
 		{
 			checkBoxPairsGame.Uncheck();
 		}
-		if (num == 3 && currentGameMode.ThreePlayersOnlyInPrivate)
+		if (numPlayers == 3 && currentGameMode.ThreePlayersOnlyInPrivate)
 		{
 			checkBoxPrivateGame.Check();
 		}
@@ -566,9 +566,9 @@ public class PopupCreateGame : Popup
 		displayedGameOptions.Sort((Node n1, Node n2) => Array.IndexOf(gameConfigOrdering, n1.name) - Array.IndexOf(gameConfigOrdering, n2.name));
 		for (int i = 0; i < displayedGameOptions.Count; i++)
 		{
-			Node node = displayedGameOptions[i];
-			Transform childTransform = GetChildTransform("GameConfigVirtualPosition" + i);
-			node.transform.localPosition = childTransform.localPosition;
+			Node configNode = displayedGameOptions[i];
+			Transform virtualPosition = GetChildTransform("GameConfigVirtualPosition" + i);
+			configNode.transform.localPosition = virtualPosition.localPosition;
 		}
 	}
 
@@ -631,28 +631,28 @@ public class PopupCreateGame : Popup
 			}
 			CheckAndResolveNumPlayersGameModeConflicts();
 		}
-		tk2dTextMesh childLabel = configNode.GetChildLabel("LabelPrice");
-		tk2dSprite childSprite = configNode.GetChildSprite("SpriteCurrency");
+		tk2dTextMesh labelPrice = configNode.GetChildLabel("LabelPrice");
+		tk2dSprite spriteCurrency = configNode.GetChildSprite("SpriteCurrency");
 		if (inventoryItem == null)
 		{
-			bool globalFlag = GameController.GetGlobalFlag("game.create_game_items_prefer_credits");
-			int num = 0;
-			int num2 = 0;
+			bool preferCredits = GameController.GetGlobalFlag("game.create_game_items_prefer_credits");
+			int costCoins = 0;
+			int costCredits = 0;
 			if (sample.CostCoins.HasValue)
 			{
-				num = sample.CostCoins.Value;
+				costCoins = sample.CostCoins.Value;
 			}
 			if (sample.CostCredits.HasValue)
 			{
-				num2 = sample.CostCredits.Value;
+				costCredits = sample.CostCredits.Value;
 			}
-			childLabel.text = ((!globalFlag) ? num.ToString() : num2.ToString());
-			childSprite.SetSprite((!globalFlag) ? "coin" : "credits");
+			labelPrice.text = ((!preferCredits) ? costCoins.ToString() : costCredits.ToString());
+			spriteCurrency.SetSprite((!preferCredits) ? "coin" : "credits");
 		}
 		else
 		{
-			childLabel.gameObject.SetActive(false);
-			childSprite.gameObject.SetActive(false);
+			labelPrice.gameObject.SetActive(false);
+			spriteCurrency.gameObject.SetActive(false);
 		}
 	}
 
@@ -673,24 +673,24 @@ public class PopupCreateGame : Popup
 	private void DrawBet()
 	{
 		long coins = gameClient.Player.UserVariables.Coins;
-		float num = (float)(coins * defaultSliderPercent) / 100f;
-		long num2 = ((coins >= minCoins * 100) ? ((coins >= minCoins * 180) ? ((coins >= minCoins * 660) ? ((coins >= minCoins * 1060) ? ((coins < minCoins * 4460) ? (((coins - minCoins * 660) / (minCoins * 200) + 80 - 1) / 1) : 99) : (((coins - minCoins * 260) / (minCoins * 20) + 60 - 1) / 1)) : (((coins - minCoins * 60) / (minCoins * 10) + 40 - 1) / 1)) : (((coins - minCoins * 20) / (minCoins * 2) + 20 - 1) / 1)) : (((coins / minCoins - 1) / 1)));
-		sliderSlicesCoins = new long[num2 + 1];
-		for (int i = 0; i <= num2; i++)
+		float defaultBet = (float)(coins * defaultSliderPercent) / 100f;
+		long maxSliceIndex = ((coins >= minCoins * 100) ? ((coins >= minCoins * 180) ? ((coins >= minCoins * 660) ? ((coins >= minCoins * 1060) ? ((coins < minCoins * 4460) ? (((coins - minCoins * 660) / (minCoins * 200) + 80 - 1) / 1) : 99) : (((coins - minCoins * 260) / (minCoins * 20) + 60 - 1) / 1)) : (((coins - minCoins * 60) / (minCoins * 10) + 40 - 1) / 1)) : (((coins - minCoins * 20) / (minCoins * 2) + 20 - 1) / 1)) : (((coins / minCoins - 1) / 1)));
+		sliderSlicesCoins = new long[maxSliceIndex + 1];
+		for (int i = 0; i <= maxSliceIndex; i++)
 		{
-			int num3 = i + 1;
-			sliderSlicesCoins[i] = ((coins >= minCoins * 100 && num3 > 20) ? ((coins >= minCoins * 180 && num3 > 40) ? ((coins >= minCoins * 660 && num3 > 60) ? ((coins >= minCoins * 1060 && num3 > 80) ? ((coins >= minCoins * 4460 && num3 > 99) ? coins : (minCoins * 660 + (num3 - 80) * (minCoins * 200))) : (minCoins * 260 + (num3 - 60) * (minCoins * 20))) : (minCoins * 60 + (num3 - 40) * (minCoins * 10))) : (minCoins * 20 + (num3 - 20) * (minCoins * 2))) : (num3 * minCoins));
+			int sliceNumber = i + 1;
+			sliderSlicesCoins[i] = ((coins >= minCoins * 100 && sliceNumber > 20) ? ((coins >= minCoins * 180 && sliceNumber > 40) ? ((coins >= minCoins * 660 && sliceNumber > 60) ? ((coins >= minCoins * 1060 && sliceNumber > 80) ? ((coins >= minCoins * 4460 && sliceNumber > 99) ? coins : (minCoins * 660 + (sliceNumber - 80) * (minCoins * 200))) : (minCoins * 260 + (sliceNumber - 60) * (minCoins * 20))) : (minCoins * 60 + (sliceNumber - 40) * (minCoins * 10))) : (minCoins * 20 + (sliceNumber - 20) * (minCoins * 2))) : (sliceNumber * minCoins));
 		}
-		if (num2 < 1)
+		if (maxSliceIndex < 1)
 		{
-			num2 = 1L;
-			num = minCoins;
+			maxSliceIndex = 1L;
+			defaultBet = minCoins;
 		}
-		float step = 1f / (float)num2;
+		float step = 1f / (float)maxSliceIndex;
 		sliderBar = GetChildWidget<Slider>("Slider");
 		sliderBar.Continous = false;
-		long num4 = ((!((double)num >= (double)minCoins)) ? minCoins : GetFirstBetWithMoreCoinsThan((long)num));
-		betCoins = num4;
+		long initialBet = ((!((double)defaultBet >= (double)minCoins)) ? minCoins : GetFirstBetWithMoreCoinsThan((long)defaultBet));
+		betCoins = initialBet;
 		sliderBar.DefaultValue = betCoins;
 		sliderBar.Step = step;
 		sliderBar.Max = coins;
@@ -701,15 +701,15 @@ public class PopupCreateGame : Popup
 		labelBetPrice.text = betCoins.ToStringLocale();
 		sliderBar.OnValueChanged += delegate(float oldValue, float newValue, float sanitizedValue)
 		{
-			float num5 = Mathf.Floor(newValue * 100f);
-			if (num5 == -100f)
+			float sliderPercent = Mathf.Floor(newValue * 100f);
+			if (sliderPercent == -100f)
 			{
-				num5 = 100f;
+				sliderPercent = 100f;
 			}
-			int num6 = Mathf.CeilToInt((float)num2 * num5 / 100f);
+			int sliceIndex = Mathf.CeilToInt((float)maxSliceIndex * sliderPercent / 100f);
 			if (coins > minCoins)
 			{
-				betCoins = sliderSlicesCoins[(sliderSlicesCoins.Length > 1) ? num6 : 0];
+				betCoins = sliderSlicesCoins[(sliderSlicesCoins.Length > 1) ? sliceIndex : 0];
 				if (betCoins > 500000000)
 				{
 					betCoins = 500000000L;
@@ -727,24 +727,24 @@ public class PopupCreateGame : Popup
 	{
 		for (int i = 0; i < listFriends.Count; i++)
 		{
-			CreateGameFriendWidget createGameFriendWidget = listFriends[i];
+			CreateGameFriendWidget oldWidget = listFriends[i];
 			listFriends[i] = null;
-			Destroy(createGameFriendWidget.gameObject);
+			Destroy(oldWidget.gameObject);
 		}
 		listFriends.Clear();
-		int num = 0;
-		foreach (Transform item in base.transform.FindChild("PanelRight").FindChild("VirtualListFriends"))
+		int friendIndex = 0;
+		foreach (Transform slot in base.transform.FindChild("PanelRight").FindChild("VirtualListFriends"))
 		{
-			if (num >= gameClient.Player.Friends.Count)
+			if (friendIndex >= gameClient.Player.Friends.Count)
 			{
 				break;
 			}
-			GameObject gameObject = InstantiateObject(CreateGameFriendWidget, item.transform);
-			gameObject.transform.position = item.gameObject.transform.position;
-			CreateGameFriendWidget component = gameObject.GetComponent<CreateGameFriendWidget>();
-			component.Init(gameClient.Player.Friends[num], defaultZ);
-			listFriends.Add(component);
-			num++;
+			GameObject widgetObject = InstantiateObject(CreateGameFriendWidget, slot.transform);
+			widgetObject.transform.position = slot.gameObject.transform.position;
+			CreateGameFriendWidget friendWidget = widgetObject.GetComponent<CreateGameFriendWidget>();
+			friendWidget.Init(gameClient.Player.Friends[friendIndex], defaultZ);
+			listFriends.Add(friendWidget);
+			friendIndex++;
 		}
 		GetChildLabel("LabelDisconnectedFriends").text = Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupCreateGame.online", GetNumDisconnectedFriends());
 	}
@@ -785,16 +785,16 @@ public class PopupCreateGame : Popup
 			};
 			SubscribeToServerExtension("store.buy", delegate(ISFSObject obj)
 			{
-				int @int = obj.GetInt("id");
-				if (privateGameItem != null && @int == privateGameItem.Id)
+				int itemId = obj.GetInt("id");
+				if (privateGameItem != null && itemId == privateGameItem.Id)
 				{
 					hasPrivateGameItem = true;
 				}
-				if (pairsGameItem != null && @int == pairsGameItem.Id)
+				if (pairsGameItem != null && itemId == pairsGameItem.Id)
 				{
 					hasPairsGameItem = true;
 				}
-				if (fastGameItem != null && @int == fastGameItem.Id)
+				if (fastGameItem != null && itemId == fastGameItem.Id)
 				{
 					hasFastGameItem = true;
 				}
@@ -822,12 +822,12 @@ public class PopupCreateGame : Popup
 	{
 		usingPrefs = true;
 		SetNumPlayers((!PlayerPrefs.HasKey("creategame.players")) ? 2 : PlayerPrefs.GetInt("creategame.players"));
-		int num = ((!PlayerPrefs.HasKey("creategame.rounds")) ? 0 : PlayerPrefs.GetInt("creategame.rounds"));
-		int num2 = ((!PlayerPrefs.HasKey("creategame.pairs")) ? 0 : PlayerPrefs.GetInt("creategame.pairs"));
-		int num3 = ((!PlayerPrefs.HasKey("creategame.fast")) ? 0 : PlayerPrefs.GetInt("creategame.fast"));
-		checkBoxRoundsGame.SetChecked(num == 1);
-		checkBoxPairsGame.SetChecked(num2 == 1);
-		checkBoxFastGame.SetChecked(num3 == 1);
+		int roundsPref = ((!PlayerPrefs.HasKey("creategame.rounds")) ? 0 : PlayerPrefs.GetInt("creategame.rounds"));
+		int pairsPref = ((!PlayerPrefs.HasKey("creategame.pairs")) ? 0 : PlayerPrefs.GetInt("creategame.pairs"));
+		int fastPref = ((!PlayerPrefs.HasKey("creategame.fast")) ? 0 : PlayerPrefs.GetInt("creategame.fast"));
+		checkBoxRoundsGame.SetChecked(roundsPref == 1);
+		checkBoxPairsGame.SetChecked(pairsPref == 1);
+		checkBoxFastGame.SetChecked(fastPref == 1);
 	}
 
 	private void OpenNotEnoughCoins()
@@ -862,41 +862,38 @@ public class PopupCreateGame : Popup
 
 	private long GetTotalCost()
 	{
-		long num = betCoins;
+		long totalCost = betCoins;
 		if (checkBoxPrivateGame.IsChecked() && !hasPrivateGameItem)
 		{
-			long num2 = num;
-			int? costCoins = privateGameItem.CostCoins;
-			num = num2 + ((!costCoins.HasValue) ? 0 : costCoins.Value);
+			int? privateCostCoins = privateGameItem.CostCoins;
+			totalCost = totalCost + ((!privateCostCoins.HasValue) ? 0 : privateCostCoins.Value);
 		}
 		if (checkBoxPairsGame.IsChecked() && !hasPairsGameItem)
 		{
-			long num3 = num;
-			int? costCoins2 = pairsGameItem.CostCoins;
-			num = num3 + ((!costCoins2.HasValue) ? 0 : costCoins2.Value);
+			int? pairsCostCoins = pairsGameItem.CostCoins;
+			totalCost = totalCost + ((!pairsCostCoins.HasValue) ? 0 : pairsCostCoins.Value);
 		}
 		if (checkBoxFastGame.IsChecked() && !hasFastGameItem)
 		{
-			long num4 = num;
-			int? costCoins3 = fastGameItem.CostCoins;
-			num = num4 + ((!costCoins3.HasValue) ? 0 : costCoins3.Value);
+			int? fastCostCoins = fastGameItem.CostCoins;
+			totalCost = totalCost + ((!fastCostCoins.HasValue) ? 0 : fastCostCoins.Value);
 		}
-		return num;
+		return totalCost;
 	}
 
 	private string[] GetFriendsChecked()
 	{
-		string[] array = new string[GetNumFriendsChecked()];
-		int num = 0;
-		foreach (CreateGameFriendWidget listFriend in listFriends)
+		string[] nicknames = new string[GetNumFriendsChecked()];
+		int index = 0;
+		foreach (CreateGameFriendWidget friend in listFriends)
 		{
-			if (listFriend.IsSelected())
+			if (friend.IsSelected())
 			{
-				array[num] = listFriend.GetNickname();
-				num++;
+				nicknames[index] = friend.GetNickname();
+				index++;
 			}
 		}
-		return array;
+		return nicknames;
 	}
 
 	private int GetNumFriendsChecked()
