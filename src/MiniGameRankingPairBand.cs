@@ -59,12 +59,12 @@ public class MiniGameRankingPairBand : Node
         labelUserName1.text = Players.Second.Points.Nickname;
         labelLevel0.text = Players.First.UserVars.Level + string.Empty;
         labelLevel1.text = Players.Second.UserVars.Level + string.Empty;
-        int num = Players.First.Points.FinalPoints;
+        int points = Players.First.Points.FinalPoints;
         if (!communityBoard)
         {
-            num += Players.Second.Points.FinalPoints;
+            points += Players.Second.Points.FinalPoints;
         }
-        labelPoints.text = num + " " + Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupEndGameRound.Points");
+        labelPoints.text = points + " " + Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupEndGameRound.Points");
         avatar0.Init(Players.First.UserVars.TalsavikId);
         avatar1.Init(Players.Second.UserVars.TalsavikId);
     }

@@ -20,8 +20,8 @@ namespace TaldaRio.Scripts.Popups
 
 		public void Init(PopupMiniGameWebview.MinigameType type, UnityEngine.Transform box = null, Popup.OnPopupDelegate onClosed = null)
 		{
-			bool flag = type == PopupMiniGameWebview.MinigameType.MiniGamePopup;
-			this.ConfigurePopupSettings(flag, flag, flag, onClosed);
+			bool isPopup = type == PopupMiniGameWebview.MinigameType.MiniGamePopup;
+			this.ConfigurePopupSettings(isPopup, isPopup, isPopup, onClosed);
 			this.ConfigureWidgetWebview(box, true);
 			this.widgetWebview.OnMessageReceived += new WidgetWebview.MessageHandler(this.HandleMessageReceived);
             string baseMinigameUrl = (type != MinigameType.MiniLocoSlot) ? MiniGameUrl : MiniLocoSlotUrl;

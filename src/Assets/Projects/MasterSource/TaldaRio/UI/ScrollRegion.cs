@@ -289,11 +289,11 @@ namespace TaldaRio.UI
 				int i = (int)axis;
 				float max = ContentBounds.size[i] - ViewBounds.size[i];
 				float delta = (ViewBounds.min[i] - (value * max));
-				float num = (this.ContentRect.LocalPosition[i] + delta) - ContentBounds.min[i];
+				float newPosition = (this.ContentRect.LocalPosition[i] + delta) - ContentBounds.min[i];
 				Vector3 localPosition = (Vector3)this.ContentRect.LocalPosition;
-				if (Mathf.Abs((float)(localPosition[i] - num)) > 0.01f)
+				if (Mathf.Abs((float)(localPosition[i] - newPosition)) > 0.01f)
 				{
-					localPosition[i] = num;
+					localPosition[i] = newPosition;
 					this.ContentRect.LocalPosition = (Vector2)localPosition;
 					dragSpeed[i] = 0;
 					UpdateBounds(true);
