@@ -52,16 +52,16 @@ namespace TaldaRio
             var host = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.GameHost;
             var url = string.Format("{0}/api/platform/register/{1}/{2}", host, BaseAuthentication.ExtraParams.GameName, BaseAuthentication.ExtraParams.Device);
 
-            url = url.BuildURL(new Dictionary<string, string>
+            var form = new Dictionary<string, string>
             {
                 { "email", email },
                 { "username", username },
                 { "password", password },
                 { "gender", gender }
-            });
+            };
             url = BaseAuthentication.ExtraParams.AddToUrl(url);
             
-            PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance().Get(url, response =>
+            PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance().SendForm(url, form, response =>
             {
                 if (response.HasError)
                 {
@@ -109,15 +109,15 @@ namespace TaldaRio
         {
             var host = PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.GameHost;
             var url = string.Format("{0}/api/platform/login/{1}/{2}", host, BaseAuthentication.ExtraParams.GameName, BaseAuthentication.ExtraParams.Device);
-            url = url.BuildURL(new Dictionary<string, string>
+            var form = new Dictionary<string, string>
             {
                 { "email", email },
                 { "password", password }
-            });
+            };
             url = BaseAuthentication.ExtraParams.AddToUrl(url);
 
             BaseAuthentication.LogSecret(CommonLogCategories.TalsavikAuth, "Login credentials", url);
-            PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance().Get(url, response =>
+            PersistentSingleton<HTTPClient, ReuseGameObject>.GetInstance().SendForm(url, form, response =>
             {
                 if (response.HasError)
                 {
