@@ -140,6 +140,15 @@ namespace Game.Tests.Settings
 					Assert.True(run.RunUntil(() => atClient.Contains(NetAdminServer.AdminServerMessageType.RemoteLog_Subscribe), 10));
 					Debug.Log("remote line 42");
 					Assert.True(run.RunUntil(() => atServer.Contains("remote line 42") && atClient.Contains(NetAdminServer.AdminServerMessageType.Success), 10));
+					// A peer whose frame header claims a gigabyte is dropped at once, not waited for.
+					using (var peer = new TcpClient("127.0.0.1", NetAdminServer.ADMIN_SERVER_PORT))
+					{
+						var dropped = new List<Exception>();
+						server.OnClientReceiveError += dropped.Add;
+						Assert.True(run.RunUntil(() => server.ConnectedClients == 2, 10));
+						peer.GetStream().Write(BitConverter.GetBytes(2).Concat(BitConverter.GetBytes(1 << 30)).ToArray(), 0, 8);
+						Assert.True(run.RunUntil(() => dropped.Count == 1, 10));
+					}
 				}
 				finally
 				{

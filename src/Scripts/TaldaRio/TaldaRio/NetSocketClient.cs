@@ -14,6 +14,9 @@ namespace TaldaRio {
 			Frame = 2,
 		}
 
+		// The longest frame taken from a peer: a length beyond it is not allocated, the peer is dropped.
+		public const int MAX_FRAME_LENGTH = 16 * 1024 * 1024;
+
 		NetworkStream	stream;
 		BinaryReader	reader;
 		BinaryWriter	writer;
@@ -102,6 +105,8 @@ namespace TaldaRio {
 						throw new Exception("Client wants to disconnect.");
 					case NetMessageType.Frame:
 						int length = reader.ReadInt32();
+						if(length < 0 || length > MAX_FRAME_LENGTH)
+							throw new Exception("Frame length out of range: " + length);
 						byte[] data = reader.ReadBytes(length);
 						if(data != null && data.Length > 0)
 							OnReceiveData(this, data);
