@@ -2,6 +2,7 @@ using System.Linq;
 using System.Net.Http;
 using GameServer;
 using Newtonsoft.Json.Linq;
+using Sfs2X.Entities.Data;
 using TaldaRio;
 using TaldaRio.UI.Friends;
 using Xunit;
@@ -58,6 +59,30 @@ namespace Game.Tests.Social
 			run.RunUntil(() => false, 1);
 			panel.GetComponentInChildren<TabWidget>().OnTabButtonSelected(panel.GetChildWidget<TabButton>("TabRequests"));
 			Assert.True(run.RunUntil(() => ReceivedShown() == 1));
+		}
+
+		// The friends list the server sends (lobby.listfriends) puts the online friends in single-player rooms after those in
+		// shared rooms, and orders those in single-player rooms by their week points.
+		[Fact]
+		public void FriendsInSinglePlayerRoomsSortByWeekPoints()
+		{
+			var list = new SFSArray();
+			foreach (var (id, points, single) in new[] { (1L, 100L, true), (2L, 50L, true), (3L, 10L, false) })
+			{
+				var friend = new SFSObject();
+				var room = new SFSObject();
+				room.PutBool("g", single);
+				friend.PutLong("id", id);
+				friend.PutBool("online", true);
+				friend.PutLongArray("p", new[] { points, 1L });
+				friend.PutSFSObject("r", room);
+				list.AddSFSObject(friend);
+			}
+			var parameters = new SFSObject();
+			parameters.PutSFSArray("f", list);
+			var player = new Player();
+			player.AddFriends(parameters);
+			Assert.Equal(new long[] { 3, 1, 2 }, player.Friends.Select(f => f.TalsavikId));
 		}
 
 		[Fact]

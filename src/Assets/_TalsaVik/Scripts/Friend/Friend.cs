@@ -219,7 +219,7 @@ public class Friend {
 			bool isSinglePlayerRoomA = this.Room.GetBool("g");
 			bool isSinglePlayerRoomB = otherObject.Room.GetBool("g");
 
-			if (isSinglePlayerRoomA && isSinglePlayerRoomB)
+			if (!isSinglePlayerRoomA && isSinglePlayerRoomB)
 				return -1;
 
 			if (isSinglePlayerRoomA && !isSinglePlayerRoomB)
