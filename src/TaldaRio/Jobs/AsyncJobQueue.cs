@@ -77,13 +77,13 @@ namespace TaldaRio.Jobs
 			lock(queue) {
 				if (queue.Count > 0) {
 					task = queue.Dequeue();
+				} else {
+					Busy = false;
 				}
 			}
 		
 			if (task != null) {
 				TriggerTask(task);
-			} else {
-				Busy = false;
 			}
 		}
 
