@@ -90,10 +90,10 @@ public class MiniGameRanking : Node
         for (int i = 0; i < playerBoxes.Count; i++)
         {
             UserVariables userVars2 = playerBoxes[i].GetComponent<WidgetSmallPlayerBox>().UserVars;
+            RankingPlayer rankingPlayer = CreatePlayerFromUserVars(userVars2, i);
+            players.Add(rankingPlayer);
             if (userVars2.TalsavikId != 0)
             {
-                RankingPlayer rankingPlayer = CreatePlayerFromUserVars(userVars2, i);
-                players.Add(rankingPlayer);
                 AddBand(rankingPlayer);
             }
         }
@@ -277,7 +277,7 @@ public class MiniGameRanking : Node
         players[pos] = CreatePlayerFromUserVars(playerBox.UserVars, pos);
         if (!pairsGame)
         {
-            if (rankingBands.Count < players.Count)
+            if (rankingBands.Count < NumValidPlayers())
             {
                 AddBand(players[pos]);
             }
