@@ -154,6 +154,7 @@ namespace TaldaRio
         private Dictionary<string, string> nextHeaders;
         private string nextContentType;
         private AsyncJobQueue jobQueue;
+        private volatile bool timedOut;
 
         public PSWebClient(CookieContainer container = null, bool autoRedirect = true, float timeout = -1, AsyncJobQueue queue = null)
         {
@@ -250,6 +251,19 @@ namespace TaldaRio
             }
         }
 
+        // HttpWebRequest.Timeout does not apply to async requests: one that outlasts Timeout is cancelled as timed out
+        private void WaitForRequest(AutoResetEvent waitHandle)
+        {
+            if (Timeout > 0 ? waitHandle.WaitOne(TimeSpan.FromSeconds(Timeout)) : waitHandle.WaitOne())
+            {
+                return;
+            }
+            timedOut = true;
+            CancelAsync();
+            waitHandle.WaitOne();
+            timedOut = false;
+        }
+
         private void GetWorker(string url, Action<PSWebResponse> onFinished, Dictionary<string, string> headers = null, int retries = RETRIES)
         {
             //Expected to work on background thread
@@ -261,7 +275,7 @@ namespace TaldaRio
                 //Remove event listener
                 DownloadStringCompleted -= onComplete;
                 var exception = args.Error as WebException;
-                if (exception != null && exception.Status == WebExceptionStatus.Timeout)
+                if (exception != null && (exception.Status == WebExceptionStatus.Timeout || timedOut))
                 {
                     //Forward progress if we timeout
                     if (--retries > 0)
@@ -278,7 +292,7 @@ namespace TaldaRio
             //Move along!
             PSLog.D(CommonLogCategories.HTTPVerbose)(PSLog.Format(CommonLogCategories.HTTPVerbose, "GET request url:{0}", () => new object[] { url }));
             DownloadStringAsync(new Uri(url));
-            waitHandle.WaitOne();
+            WaitForRequest(waitHandle);
         }
 
         public void Get(string url, Action<PSWebResponse> onFinished, Dictionary<string, string> headers = null)
@@ -302,7 +316,7 @@ namespace TaldaRio
                 //Remove event listener
                 UploadStringCompleted -= onComplete;
                 var exception = args.Error as WebException;
-                if (exception != null && exception.Status == WebExceptionStatus.Timeout)
+                if (exception != null && (exception.Status == WebExceptionStatus.Timeout || timedOut))
                 {
                     //Forward progress if we timeout
                     if (--retries > 0)
@@ -318,7 +332,7 @@ namespace TaldaRio
             UploadStringCompleted += onComplete;
             PSLog.D(CommonLogCategories.HTTPVerbose)(PSLog.Format(CommonLogCategories.HTTPVerbose, "POST request url:{0} body:{1}", () => new object[] { url, data }));
             UploadStringAsync(new Uri(url), data);
-            waitHandle.WaitOne();
+            WaitForRequest(waitHandle);
         }
 
         public void Post(string url, string data, Action<PSWebResponse> onFinished, Dictionary<string, string> headers = null)
@@ -345,7 +359,7 @@ namespace TaldaRio
                 //Remove event listener
                 UploadValuesCompleted -= onComplete;
                 var exception = args.Error as WebException;
-                if (exception != null && exception.Status == WebExceptionStatus.Timeout)
+                if (exception != null && (exception.Status == WebExceptionStatus.Timeout || timedOut))
                 {
                     //Forward progress if we timeout
                     if (--retries > 0)
@@ -362,7 +376,7 @@ namespace TaldaRio
             //Move along!
             PSLog.D(CommonLogCategories.HTTPVerbose)(PSLog.Format(CommonLogCategories.HTTPVerbose, "FORM request url:{0} body:{1}", () => new object[] { url, formData == null ? "none" : formData.ToPostBody() }));
             UploadValuesAsync(new Uri(url), form);
-            waitHandle.WaitOne();
+            WaitForRequest(waitHandle);
         }
 
         public void SendForm(string url, Dictionary<string, string> formData, Action<PSWebResponse> onFinished, Dictionary<string, string> headers = null)
