@@ -49,9 +49,9 @@ public static class TimeUtils
 		return UnixEpoch.AddSeconds(seconds);
 	}
 
-	public static float CurrentSeconds()
+	public static double CurrentSeconds()
 	{
-		return (float)(DateTime.UtcNow - UnixEpoch).TotalSeconds;
+		return (DateTime.UtcNow - UnixEpoch).TotalSeconds;
 	}
 
 	public static long CurrentTimeMillis()
@@ -59,7 +59,7 @@ public static class TimeUtils
 		return (long)(DateTime.UtcNow - UnixEpoch).TotalMilliseconds;
 	}
 
-	public static float CurrentAdjustedServerTimeSeconds()
+	public static double CurrentAdjustedServerTimeSeconds()
 	{
 		return AdjustedServerTimeSeconds(CurrentSeconds());
 	}
@@ -69,7 +69,7 @@ public static class TimeUtils
 		return tAdjustedServerTimeMillis(CurrentTimeMillis());
 	}
 
-	public static float AdjustedServerTimeSeconds(float serverTime)
+	public static double AdjustedServerTimeSeconds(double serverTime)
 	{
 		return serverTime - ((TaldaRio.PersistentSingleton<TaldaRio.GameClient, TaldaRio.ShowInHierarchyNoSpawn>.Instance != null) ? TaldaRio.PersistentSingleton<TaldaRio.GameClient, TaldaRio.ShowInHierarchyNoSpawn>.Instance.TimeOffsetSeconds : 0);
 	}
